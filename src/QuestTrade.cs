@@ -1,0 +1,6 @@
+using UnityEngine;
+using TNet;
+
+public class QuestTrade : Quest
+{
+}

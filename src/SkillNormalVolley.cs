@@ -1,0 +1,7 @@
+//========================================================
+// Sends a horizontal wave of projectiles forward.
+//========================================================
+
+public class SkillNormalVolley : SkillVolley
+{
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using TNet;
+
+/// <summary>
+/// Allow the player to disconnect from the server.
+/// </summary>
+
+public class UIDisconnectButton : MonoBehaviour
+{
+	void OnClick ()
+	{
+		// Save the global data file
+		GlobalManager.Save(true);
+
+		if (TNManager.isConnected)
+		{
+			// Disconnect from the server
+			TNManager.Disconnect();
+			TNServerInstance.Stop();
+		}
+		else Application.LoadLevel(0);
+	}
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using Drararix;
+
+/// <summary>
+/// Display the player's ship's horizontal speed.
+/// </summary>
+
+[RequireComponent(typeof(UILabel))]
+public class UIPlayerSpeed : MonoBehaviour
+{
+	UILabel mLbl;
+
+	void Awake () { mLbl = GetComponent<UILabel>(); }
+
+	void Update ()
+	{
+		if (ShipCameraTarget.target != null)
+		{
+			Vehicle mover = ShipCameraTarget.target.transform.GetComponentInParent<Vehicle>();
+
+			if (mover != null)
+			{
+				mLbl.text = Mathf.RoundToInt(mover.currentSpeed * 10f).ToString();
+			}
+			else
+			{
+				Rigidbody rb = ShipCameraTarget.target.rigidbody;
+
+				if (rb != null)
+				{
+					mLbl.text = rb.velocity.ToString();
+				}
+			}
+		}
+	}
+}
