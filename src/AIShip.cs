@@ -345,7 +345,7 @@ public class AIShip : TNBehaviour
 				{
 					AddTarget(knownBuildings, gb);
 
-					if (gb.canBeAttacked && gb.isActive && GameConfig.GetReaction(mShip, gb) == GameConfig.Reaction.Enemy)
+					if (gb.canBeAttacked && gb.isActive && GameConfig.GetReaction(mShip, gb) == GameConfig.Reaction.Hostile)
 					{
 						AddTarget(knownHostiles, gb);
 						if (mShip == updateTarget) hostilesNearby = true;
@@ -358,7 +358,7 @@ public class AIShip : TNBehaviour
 
 					if (enemies.Contains(gs))
 					{
-						if (state == State.Idle && mShip == updateTarget && GameConfig.GetReaction(updateTarget, gs) != GameConfig.Reaction.Enemy)
+						if (state == State.Idle && mShip == updateTarget && GameConfig.GetReaction(updateTarget, gs) != GameConfig.Reaction.Hostile)
 						{
 							int myTier0 = (mShip.adversary == 0) ? mShip.bossTier : 3;
 							int otherTier0 = (gs.adversary == 0) ? gs.bossTier : 3;
@@ -381,7 +381,7 @@ public class AIShip : TNBehaviour
 							}
 						}
 
-						if (GameConfig.GetReaction(updateTarget, gs) == GameConfig.Reaction.Enemy)
+						if (GameConfig.GetReaction(updateTarget, gs) == GameConfig.Reaction.Hostile)
 						{
 							AddTarget(knownHostiles, gs);
 
@@ -615,7 +615,7 @@ public class AIShip : TNBehaviour
 				if (gu == null || !gu.isActive || !gu.canBeAttacked)
 					continue;
 
-				if (GameConfig.GetReaction(gu, mShip) != GameConfig.Reaction.Enemy)
+				if (GameConfig.GetReaction(gu, mShip) != GameConfig.Reaction.Hostile)
 					continue;
 
 				// If a non-ship target is near, don't engage ships
@@ -890,7 +890,7 @@ public class AIShip : TNBehaviour
 					if (u == null || !(u is GameShip)) continue;
 
 					// If it's an enemy, we don't care either
-					if (GameConfig.GetReaction(u, mShip) == GameConfig.Reaction.Enemy)
+					if (GameConfig.GetReaction(u, mShip) == GameConfig.Reaction.Hostile)
 						continue;
 
 					float hp = u.health;
@@ -939,7 +939,7 @@ public class AIShip : TNBehaviour
 					if (t.unit == null || !t.unit.isActive || !t.unit.canBeAttacked) continue;
 
 					if (useWater && mFollowTarget != null && mFollowTarget.player != null &&
-						GameConfig.GetReaction(mShip, mFollowTarget) != GameConfig.Reaction.Enemy)
+						GameConfig.GetReaction(mShip, mFollowTarget) != GameConfig.Reaction.Hostile)
 					{
 						if (sk is SkillMortar || sk is SkillInferno || sk is SkillPoison)
 							continue;
@@ -1085,7 +1085,7 @@ public class AIShip : TNBehaviour
 				
 				GameConfig.Reaction reaction = GameConfig.GetReaction(mShip, gu);
 
-				if (reaction == GameConfig.Reaction.Enemy)
+				if (reaction == GameConfig.Reaction.Hostile)
 				{
 					// Try to capture immediately if the capturable is close enough
 					if (c.IsClose(mShip))
@@ -1184,7 +1184,7 @@ public class AIShip : TNBehaviour
 
 				GameConfig.Reaction reaction = GameConfig.GetReaction(mShip, t.unit);
 
-				if (reaction == GameConfig.Reaction.Enemy)
+				if (reaction == GameConfig.Reaction.Hostile)
 				{
 					// Don't try to attack if we can't attack
 					if (!canCapture) continue;
@@ -1265,7 +1265,7 @@ public class AIShip : TNBehaviour
 				GameConfig.Reaction reaction = GameConfig.GetReaction(mShip, t.unit);
 				CapturableBuilding capturable = t.unit.GetComponent<CapturableBuilding>();
 
-				if (reaction == GameConfig.Reaction.Enemy)
+				if (reaction == GameConfig.Reaction.Hostile)
 				{
 					if (!canCapture || capturable == null || !capturable.CanBeCapturedBy(mShip.factionID)) continue;
 
@@ -1635,7 +1635,7 @@ public class AIShip : TNBehaviour
 	/// Player has hired this pirate, or cancelled the hire order.
 	/// </summary>
 
-	public void FollowTarget (GameUnit unit, bool canRepair)
+	public void FollowTarget (GameUnit unit, bool canRepair = true)
 	{
 		if (mFollowTarget != unit) tno.Send("OnFollow", TNet.Target.AllSaved, unit ? unit.id : -1, canRepair);
 	}

@@ -1,4 +1,4 @@
-using Steamworks;
+using static Steamworks;
 
 /// <summary>
 /// "Black Flag" buff lowers the unit's faction down to Pirates.
@@ -11,7 +11,7 @@ public class BuffBlackFlag : Buff
 		get
 		{
 			// Can only have black flag effect in open world on any difficulty
-			if (GameZone.regionType != GameZone.Region.OpenWorld) return false;
+			if (GameZone.regionType != GameZone.RegionType.World) return false;
 
 			// If the area is not challenging, black flag should not have any effect
 			int level = GameZone.challengeLevel;

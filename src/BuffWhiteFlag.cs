@@ -1,4 +1,4 @@
-using Steamworks;
+using static Steamworks;
 
 /// <summary>
 /// Being in a contested zone while on a black flag raises it to "White" flag level, which is even above pirates.

@@ -472,7 +472,7 @@ public abstract class Capturable : TNBehaviour
 				else mPresence[faction] += 0.25f;
 
 				// Talent bonus
-				if (unit.player != null && unit.player.specialization == (int)GamePlayer.Specialization.Support)
+				if (unit.player != null && unit.player.specialization == (int)Specialization.Support)
 				{
 					mPresence[faction] += unit.GetTalentStrength("Sup2");
 				}

@@ -63,7 +63,7 @@ public class CapturableTown : Capturable
 				{
 					if (MyPlayer.myShip != null)
 					{
-						if (MyPlayer.GetReaction(mUnit) == FactionReaction.Hostile ||
+						if (MyPlayer.GetReaction(mUnit) == GameConfig.Reaction.Hostile ||
 							MyPlayer.GetReputationRank(mUnit.factionID) < 0)
 						{
 							MyPlayer.myShip.hudText.AddLocalized("Not welcome", Color.yellow, 0f);
@@ -112,14 +112,14 @@ public class CapturableTown : Capturable
 	protected override int OnAboutToCapture (int factionID)
 	{
 		if (GameWorld.region != null && mUnit.factionID == 0 && mUnit.isPlayerClose &&
-			GameConfig.canLiberateTowns && GameZone.regionType == ZoneType.Combat &&
+			GameConfig.canLiberateTowns && GameZone.regionType == GameZone.RegionType.World &&
 			GameZone.eligibleForRandomFaction && GameWorld.region.dominantPlayerFaction != 0 && Random.value < 0.5f)
 		{
 			int maxFaction = Mathf.Min(6, GameConfig.factions.children.size);
 			int randomFaction = GameConfig.random.Range(1, maxFaction);
 
 			if (randomFaction != factionID &&
-				GameConfig.GetReaction(factionID, randomFaction) != FactionReaction.Hostile)
+				GameConfig.GetReaction(factionID, randomFaction) != GameConfig.Reaction.Hostile)
 			{
 				GameZone.eligibleForRandomFaction = false;
 				return randomFaction;
@@ -249,7 +249,7 @@ public class CapturableTown : Capturable
 			mTown.dock.AddShip(MyPlayer.myShip);
 			MyPlayer.myShip.dockedTown = mTown;
 			MyPlayer.respawnTown = mTown;
-			UIProTip.Show(ProTips.ConfigureFaction);
+			UIProTip.Show((int)GameProtips.AllTips.ConfigureFaction);
 		}
 	}
 

@@ -50,14 +50,14 @@ public class CaptureIndicator : MonoBehaviour
 				mVisible = true;
 				mRen.enabled = true;
 				TweenAlpha.Begin(gameObject, 0.25f, 1f);
-				UIProTip.Show(ProTips.CaptureVillage);
+				UIProTip.Show((int)GameProtips.AllTips.CaptureVillage);
 			}
 		}
 		else if (mVisible)
 		{
 			mVisible = false;
 			TweenAlpha.Begin(gameObject, 0.25f, 0f).SetOnFinished(delegate() { mRen.enabled = mVisible; });
-			UIProTip.Hide(ProTips.CaptureVillage, ship != null && mUnit.factionID == MyPlayer.activeFaction);
+			UIProTip.Hide((int)GameProtips.AllTips.CaptureVillage, ship != null && mUnit.factionID == MyPlayer.activeFaction);
 		}
 	}
 }

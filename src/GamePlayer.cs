@@ -754,7 +754,7 @@ public class GamePlayer : TNBehaviour
 				tno.Send("SetStartingFaction", Target.OthersSaved, mStartingFaction);
 			}
 
-			if (GameZone.regionType != GameZone.RegionType.Safe && !MyPlayer.isObserver)
+			if (GameZone.regionType != GameZone.RegionType.World && !MyPlayer.isObserver)
 			{
 				if (!TNServerInstance.isActive || TNServerInstance.playerCount > 1)
 				{
@@ -774,7 +774,7 @@ public class GamePlayer : TNBehaviour
 
 			int lvl = GameZone.challengeLevel;
 
-			if (lvl == 0 && GameZone.regionType == GameZone.RegionType.Safe)
+			if (lvl == 0 && GameZone.regionType == GameZone.RegionType.World)
 			{
 				if (!MyPlayer.Get<bool>("tutorial0"))
 					StartCoroutine(FlipTown());

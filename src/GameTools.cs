@@ -15,7 +15,7 @@ public static class GameTools
 	/// Helper function that plays a clip at the specified position. Returns the AudioSource created for the sound.
 	/// </summary>
 
-	static public AudioSource PlaySound (AudioClip clip, float volume, float pitch, Vector3 pos, bool loop, int priority = 128)
+	static public AudioSource PlaySound (AudioClip clip, float volume, float pitch, Vector3 pos, bool loop = false, int priority = 128)
 	{
 		if (clip == null) return null;
 

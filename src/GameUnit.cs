@@ -624,7 +624,7 @@ public abstract class GameUnit : TNBehaviour
 				{
 					pow += unit.soloBalanceOfPower;
 				}
-				else if (reaction == GameConfig.Reaction.Enemy)
+				else if (reaction == GameConfig.Reaction.Hostile)
 				{
 					pow -= unit.soloBalanceOfPower;
 				}
@@ -750,7 +750,7 @@ public abstract class GameUnit : TNBehaviour
 	{
 		if (!canBeAttacked) return false;
 
-		if (source != null && source.player != player && GameConfig.GetReaction(this, source) != GameConfig.Reaction.Enemy)
+		if (source != null && source.player != player && GameConfig.GetReaction(this, source) != GameConfig.Reaction.Hostile)
 		{
 			if (player != null) return false;
 			if (!GameZone.friendlyFire) return false;
@@ -848,7 +848,7 @@ public abstract class GameUnit : TNBehaviour
 					GameUnit unit = list[i];
 					if (!unit) continue;
 					if (!unit.isActive || !unit.canBeAttacked) continue;
-					if (GameConfig.GetReaction(unit, this) != GameConfig.Reaction.Enemy)
+					if (GameConfig.GetReaction(unit, this) != GameConfig.Reaction.Hostile)
 					{
 						allEnemiesDefeated = false;
 						break;
@@ -1050,7 +1050,7 @@ public abstract class GameUnit : TNBehaviour
 						if (distance < aggroRange * aggroRange || HasBuff<BuffInferno>())
 						{
 							// Make the units aggressive toward each other
-							if (reaction == GameConfig.Reaction.Enemy && unit.isActive && unit.canBeAttacked)
+							if (reaction == GameConfig.Reaction.Hostile && unit.isActive && unit.canBeAttacked)
 							{
 								mEnemiesNearby = true;
 
@@ -1074,7 +1074,7 @@ public abstract class GameUnit : TNBehaviour
 							Insert(mWeaponRange, mTempWeaponDistance, unit, distance);
 						}
 						else if (isOperational && distance < min * min &&
-							reaction == GameConfig.Reaction.Enemy && unit.isActive && unit.canBeAttacked)
+							reaction == GameConfig.Reaction.Hostile && unit.isActive && unit.canBeAttacked)
 						{
 							// Mark both units as being in combat as they are within sight range of each other
 							mIsInCombat = true;
@@ -1094,7 +1094,7 @@ public abstract class GameUnit : TNBehaviour
 			// A friendly ship is nearby while out of combat: show the tip
 			if (MyPlayer.myShip == this && GameZone.challengeLevel != 0 && anyShipNearby && !isInCombat)
 			{
-				UIProTip.Show(UIProTip.Tutorial.PirateHoldMessage);
+				UIProTip.Show((int)GameProtips.AllTips.PirateHoldMessage);
 			}
 		}
 	}
@@ -1192,7 +1192,7 @@ public abstract class GameUnit : TNBehaviour
 			{
 				float regionMult = GameConfig.GetRewardMultiplier(GameZone.challengeLevel);
 
-				if (GameConfig.sharedInstanceExperience && GameZone.regionType != GameZone.Region.Outside)
+				if (GameConfig.sharedInstanceExperience && GameZone.regionType != GameZone.RegionType.World)
 				{
 					// Count the number of players hostile to this unit
 					int count = 0;
@@ -1201,7 +1201,7 @@ public abstract class GameUnit : TNBehaviour
 					{
 						GamePlayer p = GamePlayer.list[i];
 						if (!p || p.isAFK) continue;
-						if (GameConfig.GetReaction(factionID, p.factionID) == GameConfig.Reaction.Enemy) ++count;
+						if (GameConfig.GetReaction(factionID, p.factionID) == GameConfig.Reaction.Hostile) ++count;
 					}
 
 					// Split the experience among all of them
@@ -1213,7 +1213,7 @@ public abstract class GameUnit : TNBehaviour
 						{
 							GamePlayer p = GamePlayer.list[i];
 							if (!p || p.isAFK) continue;
-							if (GameConfig.GetReaction(factionID, p.factionID) == GameConfig.Reaction.Enemy)
+							if (GameConfig.GetReaction(factionID, p.factionID) == GameConfig.Reaction.Hostile)
 							{
 								AwardXPToEnemy(p, experience, regionMult);
 							}
@@ -1230,7 +1230,7 @@ public abstract class GameUnit : TNBehaviour
 					{
 						GameUnit unit = units[i];
 
-						if (unit && unit != this && unit.player != null && !unit.player.isAFK && GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Enemy)
+						if (unit && unit != this && unit.player != null && !unit.player.isAFK && GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile)
 						{
 							AwardXPToEnemy(unit.player, experience, regionMult);
 						}
@@ -1313,7 +1313,7 @@ public abstract class GameUnit : TNBehaviour
 			if (!considerPlayers && unit.player != null) continue;
 
 			// If this is an enemy ship or tower, the battle is getting diluted
-			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Enemy)
+			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile)
 			{
 				// First unit is free of penalty
 				if (first) first = false;
@@ -1560,12 +1560,12 @@ public abstract class GameUnit : TNBehaviour
 			// Faction checks
 			if (friendly)
 			{
-				if (GameConfig.GetReaction(this, target) == GameConfig.Reaction.Enemy) continue;
+				if (GameConfig.GetReaction(this, target) == GameConfig.Reaction.Hostile) continue;
 			}
 			else if (enemy)
 			{
 				if (!target.canBeAttacked) continue;
-				if (GameConfig.GetReaction(this, target) != GameConfig.Reaction.Enemy) continue;
+				if (GameConfig.GetReaction(this, target) != GameConfig.Reaction.Hostile) continue;
 			}
 
 			float evc = CalculateValue(target, pos, dir, maxRange, maxAngle);

@@ -663,7 +663,7 @@ public class GameZone : TNBehaviour
 	/// Fill in the interesting channel information that this zone wants to show
 	/// </summary>
 
-	static public void UpdateChannelInfo (bool isLeavingZone)
+	static public void UpdateChannelInfo (bool isLeavingZone = false)
 	{
 		var zone = GameWorld.region;
 

@@ -450,7 +450,7 @@ static public class MyPlayer
 		int adj = Mathf.RoundToInt(total) - Mathf.RoundToInt(before);
 		node.value = total;
 
-		if (adj > 0) UIProTip.Show(UIProTip.ShipTip.Reputation);
+		if (adj > 0) UIProTip.Show((int)GameProtips.AllTips.Reputation);
 
 		if (adj != 0)
 		{
@@ -860,10 +860,10 @@ static public class MyPlayer
 			if (myShip != null && myShip.hudText != null)
 				myShip.hudText.Add("+" + (after - before) + " (TP)", new Color(0f, 0.75f, 0f), 0f);
 
-			UIProTip.Show(UIProTip.ShipTip.Experience);
-			UIProTip.Show(UIProTip.ShipTip.Equipment);
+			UIProTip.Show((int)GameProtips.AllTips.Experience);
+			UIProTip.Show((int)GameProtips.AllTips.Equipment);
 
-			if (after > 500) UIProTip.Show(UIProTip.ShipTip.EndGameContent);
+			if (after > 500) UIProTip.Show((int)GameProtips.AllTips.EndGameContent);
 
 			TNManager.Log(TNManager.playerName + " now has " + after + " talent points");
 
@@ -1652,7 +1652,7 @@ static public class MyPlayer
 	static public void Save (bool encoded = false)
 	{
 		saveNeeded = false;
-		GlobalManager.Save(encoded);
+		GamePlayer.Save(encoded);
 	}
 
 	/// <summary>
@@ -1910,7 +1910,7 @@ static public class MyPlayer
 					{
 						ShowMessage("+" + item.name, Color.white, 0f);
 						NGUITools.PlaySound(GameAudio.instance.gainItem, 0.35f);
-						UIProTip.Show(UIProTip.ShipTip.Inventory);
+						UIProTip.Show((int)GameProtips.AllTips.Inventory);
 					}
 
 					if (sync && onSync != null) onSync();
@@ -2232,7 +2232,7 @@ static public class MyPlayer
 
 	static public void Unlock (string key)
 	{
-		if (key == "Ship1" || key == "Ship2") UIProTip.Hide(UIProTip.ShipTip.Faction, true);
+		if (key == "Ship1" || key == "Ship2") UIProTip.Hide((int)GameProtips.AllTips.Faction, true);
 
 		DataNode node = TNManager.playerDataNode.GetChild("Unlocks", true);
 		DataNode child = node.GetChild(key, true);

@@ -200,7 +200,7 @@ public class Projectile : MonoBehaviour
 
 				if (unit.isActive && unit.canBeAttacked)
 				{
-					if (GameZone.friendlyFire || GameConfig.GetReaction(factionID, unit.factionID) == GameConfig.FactionAction.Attack)
+					if (GameZone.friendlyFire || GameConfig.GetReaction(factionID, unit.factionID) == GameConfig.Reaction.Hostile)
 					{
 						float d = damage;
 

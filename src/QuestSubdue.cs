@@ -32,7 +32,7 @@ public class QuestSubdue : Quest
 
 		if (MyPlayer.myShip == mUnit && mTargetUnit == null)
 		{
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Quest.Reaction.Enemy)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				return;
@@ -115,7 +115,7 @@ public class QuestSubdue : Quest
 				break;
 			}
 
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Quest.Reaction.Enemy)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				break;

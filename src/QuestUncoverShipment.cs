@@ -43,7 +43,7 @@ public class QuestUncoverShipment : Quest
 
 			string msg = Localization.Format("QuestUncoverShipment 0", target, need);
 
-			UIDialogWindow.Show(item.name, msg, rewards);
+			UIDialogWindow.Show(item.name, msg, rewards, null, null);
 
 			NGUITools.PlaySound(GameAudio.instance.questComplete);
 

@@ -45,7 +45,7 @@ public class SkillBuildLighthouse : SkillBuildStructure
         for (int i = 0; i < GameTown.list.size; ++i)
         {
             GameTown gt = GameTown.list[i];
-            if ((gt.position - pos).sqrMagnitude < 100) { UIProTip.Show(UIProTip.Tip.Lighthouse, null, 0); break; }
+            if ((gt.position - pos).sqrMagnitude < 100) { UIProTip.Show((int)GameProtips.AllTips.Lighthouse, null, 0); break; }
         }
 
         return null;

@@ -152,7 +152,7 @@ public class SkillChainShot : TargetableSkill
 		for (int i = 0; i < mGuns.cannons.size; ++i)
 		{
 			Cannon c = mGuns.cannons[i];
-			mGuns.Fire(c, pos, boost, dev, vel, cr, false, false, Projectile.Type.ChainShot, true);
+			mGuns.Fire(c, pos, boost, dev, vel, cr, false, false, (byte)Projectile.Type.Shredding, true);
 		}
 
 		tno.Send("PlayCSSound", Target.All);

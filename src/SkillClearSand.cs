@@ -16,7 +16,7 @@ public class SkillClearSand : TargetableSkill
 		{
 			if (reqRes == null)
 			{
-				if (GameZone.regionType == GameZone.RegionType.Default)
+				if (GameZone.regionType == GameZone.RegionType.World)
 				{
 					reqRes = new NamedInt[]
 					{

@@ -44,7 +44,7 @@ public class SkillIWIN : GameSkill
 			var unit = units[b];
 
 			if (unit && unit.isActive && unit.canBeAttacked && !unit.isQuestUnit && unit.player == null &&
-				GameConfig.GetReaction(unit, mUnit) == Reaction.Enemy &&
+				GameConfig.GetReaction(unit, mUnit) == GameConfig.Reaction.Hostile &&
 				unit.GetStat("Boss") < 2 &&
 				unit.GetStat("Adversary") == 0)
 			{

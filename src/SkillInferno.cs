@@ -20,7 +20,7 @@ public class SkillInferno : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Inferno"; } }
-	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Utility); } }
+	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Generic); } }
 	public override bool groundTargetOnly { get { return true; } }
 
 	public override float cooldown

@@ -20,7 +20,7 @@ public class SkillMortar : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Mortar"; } }
-	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Utility); } }
+	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Generic); } }
 
 	public override float cooldown
 	{

@@ -20,7 +20,7 @@ public class SkillPoison : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Poison"; } }
-	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Utility); } }
+	public override SkillType type { get { return (mUnit.player != null ? SkillType.Combat : SkillType.Generic); } }
 	public override bool groundTargetOnly { get { return true; } }
 
 	public override float cooldown

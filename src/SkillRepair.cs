@@ -443,7 +443,7 @@ public class SkillRepair : GameSkill
 		if (!mUnit.CanBeRepairedBy(mUnit)) return;
 
 		// In a town -- always try to auto-repair. That's what we're in for.
-		if (mShip == null || !mShip.isActive || mShip.dockedTown == null || GameConfig.GetReaction(mShip.dockedTown, mShip) == FactionReaction.Hostile) return;
+		if (mShip == null || !mShip.isActive || mShip.dockedTown == null || GameConfig.GetReaction(mShip.dockedTown, mShip) == GameConfig.Reaction.Hostile) return;
 
 		if (Mathf.Abs(mShip.moveAxis.y) < 0.1f)
 		{

@@ -10,7 +10,7 @@ public class UIDisconnectButton : MonoBehaviour
 	void OnClick ()
 	{
 		// Save the global data file
-		GlobalManager.Save(true);
+		GamePlayer.Save(true);
 
 		if (TNManager.isConnected)
 		{

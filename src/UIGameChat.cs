@@ -298,19 +298,19 @@ public class UIGameChat : UIChat
 					}
 					else if (cmd == "award2")
 					{
-						MyPlayer.GiveAward(str, GameData.ItemType.GoldMedalion);
+						MyPlayer.GiveAward(str, (int)GameData.ItemType.GoldMedalion);
 					}
 					else if (cmd == "award3")
 					{
-						MyPlayer.GiveAward(str, GameData.ItemType.SilverMedalion);
+						MyPlayer.GiveAward(str, (int)GameData.ItemType.SilverMedalion);
 					}
 					else if (cmd == "award4")
 					{
-						MyPlayer.GiveAward(str, GameData.ItemType.BronzeMedalion);
+						MyPlayer.GiveAward(str, (int)GameData.ItemType.BronzeMedalion);
 					}
 					else if (cmd == "award5")
 					{
-						MyPlayer.GiveAward(str, GameData.ItemType.ParticipationMedalion);
+						MyPlayer.GiveAward(str, (int)GameData.ItemType.ParticipationMedalion);
 					}
 					else if (cmd == "summon0")
 					{
@@ -418,19 +418,19 @@ public class UIGameChat : UIChat
 				}
 				else if (msg == "award2")
 				{
-					MyPlayer.GiveAward(GameData.ItemType.GoldMedalion);
+					MyPlayer.GiveAward((int)GameData.ItemType.GoldMedalion);
 				}
 				else if (msg == "award3")
 				{
-					MyPlayer.GiveAward(GameData.ItemType.SilverMedalion);
+					MyPlayer.GiveAward((int)GameData.ItemType.SilverMedalion);
 				}
 				else if (msg == "award4")
 				{
-					MyPlayer.GiveAward(GameData.ItemType.BronzeMedalion);
+					MyPlayer.GiveAward((int)GameData.ItemType.BronzeMedalion);
 				}
 				else if (msg == "award5")
 				{
-					MyPlayer.GiveAward(GameData.ItemType.ParticipationMedalion);
+					MyPlayer.GiveAward((int)GameData.ItemType.ParticipationMedalion);
 				}
 				else if (msg == "die")
 				{
@@ -693,7 +693,7 @@ public class UIGameChat : UIChat
 					}
 					else popup.AddItem(Localization.Get("Ignore"), "Ignore");
 
-					if (GameZone.regionType != GameZone.RegionType.Offline && !MyPlayer.isObserver)
+					if (GameZone.regionType != GameZone.RegionType.World && !MyPlayer.isObserver)
 					{
 						popup.AddItem(Localization.Get("Invite"), "Invite");
 					}
@@ -733,7 +733,7 @@ public class UIGameChat : UIChat
 
 	static public void Invite (string targetPlayerName)
 	{
-		if (GameZone.regionType != GameZone.RegionType.Offline)
+		if (GameZone.regionType != GameZone.RegionType.World)
 		{
 			Invite(targetPlayerName, TNManager.channelID, GameZone.challengeLevel, GameZone.regionType);
 		}

@@ -22,7 +22,7 @@ public class UIPMonClick : MonoBehaviour
 				list.Clear();
 				list.AddItem(Localization.Get("PM"), "PM");
 
-				if (GameZone.regionType == GameZone.RegionType.PvP)
+				if (GameZone.regionType == GameZone.RegionType.World)
 				{
 					list.AddItem(Localization.Get("Duel"), "Duel");
 				}

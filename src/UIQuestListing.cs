@@ -85,7 +85,7 @@ public class UIQuestListing : MonoBehaviour
 				mQuestInfo,
 				string.IsNullOrEmpty(mSymbol) ? null : mQuest.rewards,
 				mQuest.rewardItem,
-				OnAccept);
+				OnAccept, null);
 		}
 	}
 

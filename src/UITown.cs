@@ -52,7 +52,7 @@ public class UITown : MonoBehaviour
 		// Setup the buttons
 		EventDelegate.Set(editButton.onClick, delegate()
 		{
-			if (GameZone.regionType == RegionType.Home && !GameConfig.elevatedPrivileges)
+			if (GameZone.regionType == GameZone.RegionType.World && !GameConfig.elevatedPrivileges)
 			{
 				NGUITools.PlaySound(GameAudio.instance.error);
 				UIStatusBar.ShowLocalized("Admin lock");

@@ -109,7 +109,7 @@ public class UIZoneControl : MonoBehaviour
 			MyPlayer.myShip != null &&
 
 			// Zone must not be truce, or we must not have a white flag out
-			((GameZone.regionType != GameConfig.RegionType.Truce) || !MyPlayer.myShip.HasBuff<BuffWhiteFlag>()) &&
+			((GameZone.regionType != GameZone.RegionType.World) || !MyPlayer.myShip.HasBuff<BuffWhiteFlag>()) &&
 			
 			// No black flag must be raised
 			!MyPlayer.myShip.HasBuff<BuffBlackFlag>();

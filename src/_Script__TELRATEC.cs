@@ -407,7 +407,7 @@ public abstract class Quest : Attachable
 	{
 		if (MyPlayer.ship == mUnit && isValid)
 		{
-			UIProTip.Show(ProTip.Asteroid);
+			UIProTip.Show((int)GameProtips.AllTips.Asteroid);
 
 			if (MyPlayer.target == targetUnit) MyPlayer.target = null;
 			DataNode nr = rewards;
@@ -533,7 +533,7 @@ public abstract class Quest : Attachable
 			// When players are on a team, each member gets a copy of the same quest. To prevent players from potentially
 			// getting the full 'team version' of the same quest, the quest gets assigned to everyone equally. This way
 			// whoever completes the quest does not gain more than he/she normally would.
-			if (GameZone.regionType == GameZone.RegionType.Normal || !GameConfig.sharedInstanceExperience)
+			if (GameZone.regionType == GameZone.RegionType.World || !GameConfig.sharedInstanceExperience)
 			{
 				if (MyPlayer.activeFaction == 2) xp *= 1.25f;
 				MyPlayer.AwardXP(xp);
@@ -545,7 +545,7 @@ public abstract class Quest : Attachable
 				for (int i = 0; i < GamePlayer.list.size; ++i)
 				{
 					GamePlayer p = GamePlayer.list[i];
-					if (p && !p.isAFK && GameConfig.GetReaction(unit.factionID, p.factionID) != Reaction.Enemy) ++count;
+					if (p && !p.isAFK && GameConfig.GetReaction(unit.factionID, p.factionID) != GameConfig.Reaction.Hostile) ++count;
 				}
 
 				if (count == 0) return;
@@ -555,7 +555,7 @@ public abstract class Quest : Attachable
 				{
 					GamePlayer p = GamePlayer.list[i];
 
-					if (p && !p.isAFK && GameConfig.GetReaction(unit.factionID, p.factionID) != Reaction.Enemy)
+					if (p && !p.isAFK && GameConfig.GetReaction(unit.factionID, p.factionID) != GameConfig.Reaction.Hostile)
 					{
 						if (p.factionID == 2) p.AwardXP(xp * 1.25f);
 						else p.AwardXP(xp);
@@ -588,7 +588,7 @@ public class QuestCapture : Quest
 			{
 				GameUnit town = GameTown.Find(t);
 				if (town == null) Complete(false);
-				else if (GameConfig.GetReaction(town, mUnit) != Reaction.Enemy) Complete(false);
+				else if (GameConfig.GetReaction(town, mUnit) != GameConfig.Reaction.Hostile) Complete(false);
 				else if (town.GetComponent<Capturable>() == null) Complete(false);
 			}
 		}
@@ -650,7 +650,7 @@ public class QuestDefend : Quest
 		{
 			mDefend = GameTown.Find(source);
 			
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Reaction.Enemy)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				return;
@@ -1142,7 +1142,7 @@ public class QuestPirate : Quest
 	static public void CreatePirate (string shipName, Vector3 pos, float angle,
 		int extraChallenge = 0, float hp = 1f, float damage = 1f, int boss = 0)
 	{
-		GameShip.CreateRandom(shipName, pos, angle, GameShip.Faction.Pirates, extraChallenge, hp, damage, boss);
+		GameShip.CreateRandom(shipName, pos, angle, 0, extraChallenge, hp, damage, boss);
 	}
 }
 #endregion
@@ -1224,7 +1224,7 @@ public class QuestRaid : Quest
 
 			mDefend = GameUnit.Find(townName);
 
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Reaction.Enemy)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 			}

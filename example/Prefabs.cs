@@ -1,0 +1,9 @@
+// Prefabs: written by the host's scene builder.
+using UnityEngine;
+
+static public partial class Host
+{
+	static void RegisterPrefabs ()
+	{
+	}
+}

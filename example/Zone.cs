@@ -1,0 +1,9 @@
+// Zone: written by the host's scene builder.
+using UnityEngine;
+
+static public partial class Host
+{
+	static void BuildZone ()
+	{
+	}
+}
