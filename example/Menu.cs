@@ -37,6 +37,8 @@ static public partial class Host
 		menu.statusLabel.gameObject.AddComponent<BoxCollider>();
 		menu.openWorld = Toggle(t, "Open World");
 		menu.background = Add<UISprite>(t, "Background").gameObject;
+		EventDelegate.Add(menu.username.onChange, menu.UpdateState);
+		EventDelegate.Add(menu.worldName.onChange, menu.UpdateState);
 		menu.serverSelection = Add<UIPanel>(ui, "Server Selection");
 		menu.serverSelection.gameObject.SetActive(false);
 

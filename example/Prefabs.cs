@@ -1,9 +1,244 @@
-// Prefabs: written by the host's scene builder.
+// The prefabs that the game's scripts load by their Resources path, as the project would hold them.
 using UnityEngine;
 
 static public partial class Host
 {
+	const int layerDefault = 0;
+	const int layerHull = 9;
+
+	/// <summary>
+	/// Register every prefab that the sources load by path (Resources.Load, TNManager.Create, DynamicRoot.Create).
+	/// Art is left to the engine's placeholders; only the components and values the scripts look up are set.
+	/// </summary>
+
 	static void RegisterPrefabs ()
 	{
+		Engine.RegisterPrefab("Prefabs/Player", delegate()
+		{
+			GameObject go = new GameObject("Player");
+			go.AddComponent<TNObject>();
+			go.AddComponent<GamePlayer>();
+			return go;
+		});
+
+		// Ships 0 to 10 grow in size
+		for (int i = 0; i <= 10; ++i)
+		{
+			int index = i;
+			Engine.RegisterPrefab("Ships/Ship" + i, delegate() { return CreateShip("Ship" + index, 1f + index * 0.1f); });
+		}
+
+		// Town styles: a dock and a few houses each
+		foreach (string style in new string[] { "Nordic", "European", "Asian", "Tropical", "Middle Eastern" })
+		{
+			string name = style;
+			Engine.RegisterPrefab("Towns/" + name, delegate() { return CreateTown(name); });
+		}
+
+		// Buildings: guard towers of four strengths and the lighthouse
+		for (int i = 1; i <= 4; ++i)
+		{
+			int strength = i;
+			Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, delegate()
+			{
+				GuardTower gt = CreateBuilding<GuardTower>("Guard Tower S" + strength);
+				gt.strength = strength;
+				Guns(gt.gameObject, 2, 0.5f, 0.5f);
+				return gt.gameObject;
+			});
+		}
+
+		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate()
+		{
+			Lighthouse lh = CreateBuilding<Lighthouse>("Lighthouse");
+			Add<Light>(lh.transform, "Light").gameObject.AddComponent<GameLightSource>();
+			return lh.gameObject;
+		});
+
+		// Targets and highlights of the targeted skills
+		foreach (string name in new string[] { "Ground Target", "Water Target", "Ground Highlight" })
+		{
+			string n = name;
+			Engine.RegisterPrefab("Prefabs/" + n, delegate() { return new GameObject(n).AddComponent<GameTarget>().gameObject; });
+		}
+
+		// UI prefabs: the item icon and the clickable target above units
+		Engine.RegisterPrefab("Prefabs/Item Icon", delegate()
+		{
+			GameObject go = new GameObject("Item Icon");
+			go.AddComponent<BoxCollider>();
+			UIItemIcon icon = go.AddComponent<UIItemIcon>();
+			icon.icon = go.AddComponent<UISprite>();
+			icon.border = Add<UISprite>(go.transform, "Border");
+			return go;
+		});
+
+		Engine.RegisterPrefab("Prefabs/Clickable UI Target", delegate()
+		{
+			GameObject go = new GameObject("Clickable UI Target");
+			go.AddComponent<BoxCollider>();
+			UIClickableTarget ct = go.AddComponent<UIClickableTarget>();
+			ct.icon = go.AddComponent<UISprite>();
+			return go;
+		});
+
+		// Cannonballs and the loot they leave
+		Engine.RegisterPrefab("Prefabs/Cannonball", delegate()
+		{
+			GameObject go = new GameObject("Cannonball");
+			Rigidbody rb = go.AddComponent<Rigidbody>();
+			rb.mass = 0.1f;
+			go.AddComponent<SphereCollider>().radius = 0.1f;
+			go.AddComponent<Projectile>();
+			return go;
+		});
+
+		Engine.RegisterPrefab("Prefabs/Floating Loot", delegate()
+		{
+			GameObject go = new GameObject("Floating Loot");
+			SphereCollider col = go.AddComponent<SphereCollider>();
+			col.isTrigger = true;
+			col.radius = 1f;
+			go.AddComponent<FloatingLoot>();
+			return go;
+		});
+
+		// Effects without behaviour: plain objects
+		foreach (string name in new string[] { "Splash - Medium", "Explosion - Water", "Explosion - Water Barrel",
+			"Explosion - Terrain", "Landing Effect", "Takeoff Effect" })
+		{
+			string n = name;
+			Engine.RegisterPrefab("Prefabs/" + n, delegate() { return new GameObject(n); });
+		}
+	}
+
+	/// <summary>
+	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the HUD, and
+	/// a rigidbody that floats (no gravity, held at the water's level).
+	/// </summary>
+
+	static GameObject CreateShip (string name, float size)
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<TNObject>();
+		Rigidbody rb = go.AddComponent<Rigidbody>();
+		rb.useGravity = false;
+		rb.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+		rb.mass = 10f * size;
+
+		GameShip ship = go.AddComponent<GameShip>();
+		ship.radius = 1.5f * size;
+
+		GameObject hull = Add(go.transform, "Hull");
+		hull.layer = layerHull;
+		hull.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.5f, 4f) * size;
+		ship.obstacle = Add<PFObstacle>(go.transform, "Obstacle");
+		ship.obstacle.radius = 2f * size;
+		ship.aimTarget = Add(go.transform, "Aim Target").transform;
+		ship.aimTarget.localPosition = new Vector3(0f, 0.5f, 0f);
+		Add<ShipCameraTarget>(go.transform, "Camera Target");
+		Guns(go, 3, 1.5f * size, 0.6f * size);
+		Hud(go.transform, 2.5f * size);
+		return go;
+	}
+
+	/// <summary>
+	/// The gun crew with cannons along both sides (or around, for buildings).
+	/// </summary>
+
+	static void Guns (GameObject go, int perSide, float halfLength, float halfWidth)
+	{
+		GunnerCrew crew = go.AddComponent<GunnerCrew>();
+		crew.cannonRoot = Add(go.transform, "Cannons").transform;
+
+		for (int side = -1; side <= 1; side += 2)
+		{
+			for (int i = 0; i < perSide; ++i)
+			{
+				Transform t = Add(crew.cannonRoot, "Cannon").transform;
+				float z = (perSide > 1) ? Mathf.Lerp(-halfLength, halfLength, i / (perSide - 1f)) : 0f;
+				t.localPosition = new Vector3(side * halfWidth, 0.5f, z);
+				t.localRotation = Quaternion.Euler(0f, side * 90f, 0f);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The unit's world-space HUD (floating text and name tag), above the unit.
+	/// </summary>
+
+	static void Hud (Transform unit, float height)
+	{
+		UIGameUnitHud hud = Add<UIGameUnitHud>(unit, "HUD");
+		hud.transform.localPosition = new Vector3(0f, height, 0f);
+		hud.nameTag = Label(hud.transform, "Name");
+	}
+
+	/// <summary>
+	/// A building: its unit, its capture logic, its collider on the default layer (blocking the pathfinding) and its HUD.
+	/// </summary>
+
+	static T CreateBuilding<T> (string name) where T : GameBuilding
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<TNObject>();
+		T b = go.AddComponent<T>();
+		go.AddComponent<CapturableBuilding>();
+		GameObject body = Add(go.transform, "Body");
+		body.layer = layerDefault;
+		body.AddComponent<BoxCollider>().size = new Vector3(2f, 4f, 2f);
+		body.transform.localPosition = new Vector3(0f, 2f, 0f);
+		Hud(go.transform, 5f);
+		return b;
+	}
+
+	/// <summary>
+	/// A town of the given style: the town unit with its capture logic and HUD, its dock (pieces and respawn points by town
+	/// size, the harbour's terrain modifier and the docking trigger) and its houses.
+	/// </summary>
+
+	static GameObject CreateTown (string style)
+	{
+		GameObject go = new GameObject(style);
+		go.AddComponent<TNObject>();
+		GameTown town = go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
+		go.AddComponent<BoxCollider>().size = new Vector3(6f, 3f, 6f);
+		Hud(go.transform, 6f);
+
+		// The dock, facing the sea (+Z): its pieces and respawn points are named by the town size they need
+		GameObject dock = new GameObject(style + " Dock");
+		GameDock gd = dock.AddComponent<GameDock>();
+		SphereCollider trigger = dock.AddComponent<SphereCollider>();
+		trigger.isTrigger = true;
+		trigger.center = new Vector3(0f, 0f, 8f);
+		trigger.radius = 4f;
+		gd.pieceRoot = Add(dock.transform, "Pieces").transform;
+		gd.respawnRoot = Add(dock.transform, "Respawn").transform;
+		gd.terrainModifier = Add(dock.transform, "Harbour").transform;
+		gd.terrainModifier.localPosition = new Vector3(0f, 0f, 7f);
+
+		for (int size = 1; size <= 5; ++size)
+		{
+			GameObject piece = Add(gd.pieceRoot, size.ToString());
+			piece.transform.localPosition = new Vector3(0f, 0f, 1f + size * 0.5f);
+			piece.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+		}
+
+		Transform spawn = Add(gd.respawnRoot, "1").transform;
+		spawn.localPosition = new Vector3(0f, 0f, 9f);
+		spawn.localRotation = Quaternion.Euler(0f, 90f, 0f);
+		town.dockPrefabs = new GameObject[] { dock };
+
+		// Houses
+		town.buildingPrefabs = new GameObject[4];
+
+		for (int i = 0; i < town.buildingPrefabs.Length; ++i)
+		{
+			GameObject house = new GameObject(style + " House " + i);
+			house.AddComponent<BoxCollider>().size = new Vector3(1.5f, 2f, 1.5f);
+			town.buildingPrefabs[i] = house;
+		}
+		return go;
 	}
 }

@@ -1,9 +1,135 @@
-// WorldGen: written by the host's scene builder.
+// "2. WorldGen", the world map, as the scene would hold it.
 using UnityEngine;
 
 static public partial class Host
 {
+	/// <summary>
+	/// The world map scene: the world's keeper (GameWorld), the map whose zone entries UIWorldMap makes from the world
+	/// (a UIZoneInfo each), the region labels, the world options window (shown first; Accept loads the player and brings
+	/// up the region window with Play, Edit and Instance), the private instance dialog, the dialog window, the chat,
+	/// the status bar and the loading screen.
+	/// </summary>
+
 	static void BuildWorldGen ()
 	{
+		Add<GameWorld>(null, "Game World");
+
+		UIRoot root = Root();
+		root.gameObject.AddComponent<UIEnlargeUI>();
+		Transform ui = root.transform;
+		GameObject cam = ui.Find("Camera").gameObject;
+		cam.AddComponent<AudioListener>();
+		GameAudio audio = cam.AddComponent<GameAudio>();
+		audio.error = new AudioClip("Error", 0.5f);
+		audio.tap = new AudioClip("Tap", 0.1f);
+
+		// The map: UIWorldMap adds an entry for each zone under "Zones"
+		Transform t = Add<UIPanel>(ui, "World Map").transform;
+		UIWorldMap map = Add<UIWorldMap>(t, "Zones");
+		map.regionTitle = Label(t, "Region Title");
+		map.regionInfo = Label(t, "Region Info");
+		map.factionTitle = Label(t, "Faction Title");
+		map.factionInfo = Label(t, "Faction Info");
+		map.clickSound = audio.tap;
+		map.errorSound = audio.error;
+
+		// The region window: Play, the host's Edit / Next / Done, and the private instance button
+		UIPanel region = Add<UIPanel>(ui, "Region");
+		region.gameObject.SetActive(false);
+		t = region.transform;
+		Button(t, "Play").gameObject.AddComponent<UIPlayButton>();
+		UIButton edit = Button(t, "Edit");
+		edit.gameObject.AddComponent<UIEditWorldMap>().label = edit.transform.Find("Label").GetComponent<UILabel>();
+
+		// The private instance dialog
+		UIPanel instance = Add<UIPanel>(ui, "Instance Dialog");
+		instance.gameObject.SetActive(false);
+		UIInstanceDialog dlg = instance.gameObject.AddComponent<UIInstanceDialog>();
+		dlg.popup = Popup(instance.transform, "Type");
+		dlg.text = Label(instance.transform, "Info");
+		dlg.acceptButton = Button(instance.transform, "Create");
+		Button(t, "Instance").gameObject.AddComponent<UIInstanceButton>().dialog = instance;
+
+		// The world options, the first window: Accept loads the player and shows the region window
+		UIPanel options = Add<UIPanel>(ui, "World Options");
+		t = options.transform;
+		UIWorldOptions wo = options.gameObject.AddComponent<UIWorldOptions>();
+		wo.allowPlayerShips = OptionToggle(t, "Allow Player Ships");
+		wo.capPlayerStats = OptionToggle(t, "Cap Player Stats");
+		wo.pvp = OptionToggle(t, "PvP");
+		wo.challengeSlider = OptionSlider(t, "Challenge");
+		wo.challengeLabel = Label(wo.challengeSlider.transform, "Label");
+		wo.damageSlider = OptionSlider(t, "Damage");
+		wo.damageLabel = Label(wo.damageSlider.transform, "Label");
+		wo.clickSound = audio.tap;
+		wo.acceptButton = Button(t, "Accept");
+		wo.waitingLabel = Label(t, "Waiting", "Waiting for the host");
+		wo.nextWindow = region;
+		UIWindow.Show(options);
+
+		// The dialog window (its buttons answer it) with the panel it shows
+		UIDialogWindow dw = Add<UIDialogWindow>(ui, "Dialog");
+		dw.panel = Add<UIPanel>(dw.transform, "Window");
+		dw.panel.gameObject.SetActive(false);
+		t = dw.panel.transform;
+		dw.titleLabel = Label(t, "Title");
+		dw.textLabel = Label(t, "Text");
+		dw.textLabelReward = Label(t, "Reward Text");
+		dw.rewardLabel = Label(t, "Rewards");
+		UIButton accept = Button(t, "Accept");
+		UIButton cancel = Button(t, "Cancel");
+		UIButton ok = Button(t, "OK");
+		EventDelegate.Add(accept.onClick, dw.Accept);
+		EventDelegate.Add(cancel.onClick, dw.Decline);
+		EventDelegate.Add(ok.onClick, dw.Accept);
+		dw.acceptButton = accept.gameObject;
+		dw.cancelButton = cancel.gameObject;
+		dw.okButton = ok.gameObject;
+		dw.itemIcon = Add<UIItemIcon>(t, "Item Icon");
+		dw.itemIcon.icon = Add<UISprite>(dw.itemIcon.transform, "Icon");
+		dw.itemIcon.border = Add<UISprite>(dw.itemIcon.transform, "Border");
+
+		// The chat (messages travel through GameChat beside it)
+		GameObject chat = Add(ui, "Chat");
+		chat.AddComponent<TNObject>();
+		chat.AddComponent<GameChat>();
+		UIInput input = Input(chat.transform, "Input");
+		chat.AddComponent<UIGameChat>().input = input;
+
+		// The status bar
+		UIStatusBar bar = Add<UIStatusBar>(ui, "Status Bar");
+		bar.info = Label(bar.transform, "Info");
+		bar.title = Label(bar.transform, "Title");
+		bar.background = Add<UISprite>(bar.transform, "Background");
+
+		// The loading screen (hidden until Play or an instance loads the zone)
+		UILoadingScreen ls = Add<UIPanel>(ui, "Loading Screen").gameObject.AddComponent<UILoadingScreen>();
+		ls.background = Add<UISprite>(ls.transform, "Background");
+		ls.background.gameObject.SetActive(false);
+		ls.label = Label(ls.background.transform, "Label");
+		ls.progress = Add<UIProgressBar>(ls.background.transform, "Progress");
+	}
+
+	/// <summary>
+	/// A world option's checkbox: a toggle that is also a button (the options window enables it as one).
+	/// </summary>
+
+	static UIToggle OptionToggle (Transform parent, string name)
+	{
+		UIToggle tog = Toggle(parent, name);
+		tog.gameObject.AddComponent<UIButton>();
+		Label(tog.transform, "Label", name);
+		return tog;
+	}
+
+	/// <summary>
+	/// A world option's slider (with its collider).
+	/// </summary>
+
+	static UISlider OptionSlider (Transform parent, string name)
+	{
+		UISlider slider = Add<UISlider>(parent, name);
+		slider.gameObject.AddComponent<BoxCollider>();
+		return slider;
 	}
 }

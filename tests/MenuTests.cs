@@ -15,4 +15,40 @@ public class MenuTests
 		Assert.Contains("Give yourself a name", screen);
 		Assert.False(Directory.Exists(Path.Combine(data, "Worlds")));
 	}
+
+	[Fact]
+	public void SavedFilesAreListedChosenAndDeleted ()
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Worlds"));
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Worlds/Atlantis.dat"), "x");
+		File.WriteAllText(Path.Combine(data, "Worlds/Mu.dat"), "x");
+		File.WriteAllText(Path.Combine(data, "Players/Bob.player"), "x");
+
+		string screen = Play.Run("click UI Root/Menu/Worlds\nclick UI Root/Menu/Worlds/Mu\n" +
+			"click UI Root/Menu/Players\nclick UI Root/Menu/Players/Bob\nshow UI Root/Menu\n" +
+			"click UI Root/Menu/Worlds\nclick UI Root/Menu/Worlds/Delete\nshow UI Root/Menu/Status\nclick UI Root/Menu/Status\n", data);
+
+		Assert.Contains("World Name (0, 0, 0) input: Mu", screen);
+		Assert.Contains("Player Name (0, 0, 0) input: Bob", screen);
+		Assert.Contains("\"Delete Mu? Yes, delete it\"", screen);
+		Assert.False(File.Exists(Path.Combine(data, "Worlds/Mu.dat")));
+		Assert.True(File.Exists(Path.Combine(data, "Worlds/Atlantis.dat")));
+	}
+
+	[Fact]
+	public void ConnectJoinsRunningServerOrShowsFailure ()
+	{
+		string connect = "click UI Root/Menu/Player Name\ntype Carol\nclick UI Root/Menu/Address\ntype localhost\n" +
+			"click UI Root/Menu/Connect\nwait 2\nshow UI Root/Status Bar/Info\n";
+
+		string screen = Play.Run(connect);
+		Assert.Contains("refused", screen);
+		Assert.Equal("1. Menu", Play.Get("UnityEngine.Application", "loadedLevelName"));
+
+		screen = Play.Run("server\n" + connect, null, () => Play.Verb("server", rest => Play.Call("TNServerInstance", "Start", 5127)));
+		Assert.Equal("2. WorldGen", Play.Get("UnityEngine.Application", "loadedLevelName"));
+		Assert.Equal("localhost", Play.Call("UnityEngine.PlayerPrefs", "GetString", "AddressList"));
+	}
 }

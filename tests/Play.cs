@@ -1,30 +1,94 @@
 using System;
 using System.IO;
-using UnityEngine;
+using System.Reflection;
+using System.Runtime.Loader;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Starts the example's host in code and drives it with input lines, as a player would.
+/// Starts the example's host in code and drives it with input lines, as a player would. Each run loads the game anew
+/// (its own copy of the engine, the game and the host), as starting the program does, so no state leaks between runs.
 /// </summary>
 
 static public class Play
 {
+	class Game : AssemblyLoadContext
+	{
+		public Game () : base(true) { }
+
+		protected override Assembly Load (AssemblyName name)
+		{
+			if (name.Name != "Stubs" && name.Name != "Windward" && name.Name != "Example") return null;
+			return LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll"));
+		}
+	}
+
+	static Game mGame;
+
 	/// <summary>
-	/// Run the script in the data folder (a new temporary one where none is given); returns what the screen printed.
+	/// Run the script in the data folder (a new temporary one where none is given), after the setup (such as a verb the
+	/// test adds); returns what the screen printed.
 	/// </summary>
 
-	static public string Run (string script, string data = null)
+	static public string Run (string script, string data = null, Action setup = null)
 	{
-		Engine.Reset();
-		Engine.dataPath = data ?? NewData();
+		mGame = new Game();
+		Set("UnityEngine.Engine", "dataPath", data ?? NewData());
 		StringWriter screen = new StringWriter();
-		Engine.output = screen;
-		Host.Register();
-		Engine.Run(new StringReader(script));
+		Set("UnityEngine.Engine", "output", screen);
+		Call("Host", "Register");
+		if (setup != null) setup();
+		Call("UnityEngine.Engine", "Run", new StringReader(script));
 		return screen.ToString();
 	}
+
+	/// <summary>
+	/// Add a verb to the input script of the coming run (call it from the setup).
+	/// </summary>
+
+	static public void Verb (string name, Action<string> action)
+	{
+		((System.Collections.Generic.Dictionary<string, Action<string>>)Get("UnityEngine.Engine", "commands"))[name] = action;
+	}
+
+	static Type Find (string typeName)
+	{
+		foreach (Assembly asm in mGame.Assemblies)
+		{
+			Type t = asm.GetType(typeName);
+			if (t != null) return t;
+		}
+		foreach (string name in new string[] { "Stubs", "Windward", "Example" })
+		{
+			Type t = mGame.LoadFromAssemblyName(new AssemblyName(name)).GetType(typeName);
+			if (t != null) return t;
+		}
+		throw new ArgumentException(typeName);
+	}
+
+	/// <summary>
+	/// Call a static method of the last run's game.
+	/// </summary>
+
+	static public object Call (string typeName, string method, params object[] args)
+	{
+		Type[] types = Array.ConvertAll(args, a => a.GetType());
+		return Find(typeName).GetMethod(method, types).Invoke(null, args);
+	}
+
+	/// <summary>
+	/// A static field or property of the last run's game.
+	/// </summary>
+
+	static public object Get (string typeName, string member)
+	{
+		Type t = Find(typeName);
+		FieldInfo f = t.GetField(member);
+		return (f != null) ? f.GetValue(null) : t.GetProperty(member).GetValue(null);
+	}
+
+	static void Set (string typeName, string member, object value) { Find(typeName).GetField(member).SetValue(null, value); }
 
 	/// <summary>
 	/// A new, empty data folder.

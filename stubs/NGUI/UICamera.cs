@@ -10,8 +10,8 @@
 //                     OnPress(false); OnClick. currentTouchID is -1. The static hooks (onPress, onSelect, onClick) run too.
 //   rclick PATH    -> the same with currentTouchID -2 (the right button).
 //   click-at X Z   -> lastWorldPosition = (X, height, Z); a ray straight down there (Physics.RaycastAll) sets lastHit to the
-//                     nearest solid collider (else the nearest trigger, or the terrain), whose object gets the same
-//                     press/click sequence; with no hit, UICamera.fallThrough does (or nothing: the hooks only, with null).
+//                     nearest solid collider that isn't UI (else the nearest trigger, or the terrain), whose object gets
+//                     the same press/click sequence; with no hit, UICamera.fallThrough does (else the hooks only, with null).
 // An object whose collider is disabled, or whose UIButton is not enabled, gets nothing (as an unhittable object in NGUI).
 // Each message is also sent to UICamera.genericEventHandler. isOverUI is true when the object under the pointer is UI
 // (it or a parent holds a UIRect or a UIRoot).
@@ -426,23 +426,23 @@ public class UICamera : MonoBehaviour
 			RaycastHit[] hits = Physics.RaycastAll(new Ray(new Vector3(pt.x, pt.y + 1000f, pt.z), Vector3.down), 2000f);
 			lastHit = new RaycastHit();
 
-			if (hits.Length != 0)
+			// The nearest solid collider from above, else the nearest trigger (UI objects are not in the world)
+			int best = -1;
+			bool bestSolid = false;
+
+			for (int i = 0; i < hits.Length; ++i)
 			{
-				// The nearest solid collider from above, else the nearest trigger
-				int best = -1;
+				Collider col = hits[i].collider;
+				if (col != null && IsUI(col.gameObject)) continue;
+				bool solid = (col == null || !col.isTrigger);
+				if (best != -1 && (bestSolid && !solid)) continue;
+				if (best != -1 && bestSolid == solid && hits[i].distance >= hits[best].distance) continue;
+				best = i;
+				bestSolid = solid;
+			}
 
-				for (int i = 0; i < hits.Length; ++i)
-				{
-					if (best != -1 && hits[i].distance >= hits[best].distance) continue;
-					if (hits[i].collider != null && !hits[i].collider.isTrigger) best = i;
-				}
-
-				if (best == -1)
-				{
-					best = 0;
-					for (int i = 1; i < hits.Length; ++i) if (hits[i].distance < hits[best].distance) best = i;
-				}
-
+			if (best != -1)
+			{
 				lastHit = hits[best];
 				if (lastHit.collider != null) go = lastHit.collider.gameObject;
 			}
@@ -559,6 +559,8 @@ public class UICamera : MonoBehaviour
 		UILabel lbl = go.GetComponent<UILabel>();
 		if (lbl != null && lbl.enabled && !string.IsNullOrEmpty(lbl.text))
 			Append(sb, "\"" + NGUIText.StripSymbols(lbl.text) + "\"");
+		UISprite sprite = go.GetComponent<UISprite>();
+		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) Append(sb, "sprite: " + sprite.spriteName);
 		UIInput input = go.GetComponent<UIInput>();
 		if (input != null) Append(sb, "input: " + input.value + (input.isSelected ? " (selected)" : ""));
 		UIToggle tog = go.GetComponent<UIToggle>();

@@ -49,5 +49,17 @@ public class UIRect : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Re-apply the anchors (messages broadcast by the game reach every UI rectangle; with no layout here, nothing moves).
+	/// </summary>
+
+	public virtual void UpdateAnchors () { }
+
+	/// <summary>
+	/// Reset and re-apply the anchors (as UpdateAnchors).
+	/// </summary>
+
+	public void ResetAndUpdateAnchors () { UpdateAnchors(); }
+
 	protected virtual void Awake () { UICamera.Install(); }
 }

@@ -95,7 +95,7 @@ namespace TNet
 					name = basis + "<" + string.Join(",", names) + ">";
 				}
 				else if (type.Namespace == "UnityEngine" || type.Namespace == "TNet") name = type.Name;
-				else name = type.FullName;
+				else name = type.FullName.Replace('+', '.');
 			}
 			mTypeToName[type] = name;
 			return name;
@@ -142,10 +142,12 @@ namespace TNet
 				if (type == null) type = FindType(name);
 
 				// "Outer.Inner" may be a nested type "Outer+Inner"
-				for (int i = name.LastIndexOf('.'); type == null && i > 0; i = name.LastIndexOf('.', i - 1))
+				string nested = name;
+
+				for (int i = nested.LastIndexOf('.'); type == null && i > 0; i = nested.LastIndexOf('.', i - 1))
 				{
-					name = name.Substring(0, i) + "+" + name.Substring(i + 1);
-					type = FindType(name);
+					nested = nested.Substring(0, i) + "+" + nested.Substring(i + 1);
+					type = FindType(nested);
 				}
 			}
 			mNameToType[name] = type;
@@ -345,11 +347,14 @@ namespace TNet
 		}
 
 		/// <summary>
-		/// Read an object written by WriteObject.
+		/// Read an object written by WriteObject (null at the end of the stream).
 		/// </summary>
 
 		static public object ReadObject (BinaryReader reader)
 		{
+			// Nothing left to read: nothing was written
+			Stream bs = reader.BaseStream;
+			if (bs.CanSeek && bs.Position >= bs.Length) return null;
 			byte code = reader.ReadByte();
 
 			switch (code)

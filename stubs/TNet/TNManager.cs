@@ -107,13 +107,13 @@ public class TNManager : MonoBehaviour
 	/// Whether the server granted this player admin rights (SetAdmin).
 	/// </summary>
 
-	static public bool isAdmin { get { return mConnected && mAdmin; } }
+	static public bool isAdmin { get { CheckReset(); return mConnected && mAdmin; } }
 
 	/// <summary>
 	/// Id of the channel this player is in (0 if none).
 	/// </summary>
 
-	static public int channelID { get { return mConnected ? mChannelID : 0; } }
+	static public int channelID { get { CheckReset(); return mConnected ? mChannelID : 0; } }
 
 	/// <summary>
 	/// Id of the channel's host.
@@ -133,13 +133,13 @@ public class TNManager : MonoBehaviour
 	/// This player.
 	/// </summary>
 
-	static public Player player { get { return mPlayer; } }
+	static public Player player { get { CheckReset(); return mPlayer; } }
 
 	/// <summary>
 	/// This player's id.
 	/// </summary>
 
-	static public int playerID { get { return mPlayer.id; } }
+	static public int playerID { get { CheckReset(); return mPlayer.id; } }
 
 	/// <summary>
 	/// This player's name.
@@ -147,9 +147,10 @@ public class TNManager : MonoBehaviour
 
 	static public string playerName
 	{
-		get { return mPlayer.name; }
+		get { CheckReset(); return mPlayer.name; }
 		set
 		{
+			CheckReset();
 			if (mPlayer.name == value) return;
 			string before = mPlayer.name;
 			mPlayer.name = value;
@@ -169,21 +170,21 @@ public class TNManager : MonoBehaviour
 
 	static public DataNode playerData
 	{
-		get { return mPlayer.data as DataNode; }
-		set { mPlayer.data = value; }
+		get { CheckReset(); return mPlayer.data as DataNode; }
+		set { CheckReset(); mPlayer.data = value; }
 	}
 
 	/// <summary>
 	/// This player's shared data, created if there is none.
 	/// </summary>
 
-	static public DataNode playerDataNode { get { return mPlayer.dataNode; } set { mPlayer.data = value; } }
+	static public DataNode playerDataNode { get { CheckReset(); return mPlayer.dataNode; } set { CheckReset(); mPlayer.data = value; } }
 
 	/// <summary>
-	/// Milliseconds on the server's clock, which follows the simulated clock.
+	/// Milliseconds on the server's clock: the simulated clock unaffected by Time.timeScale (Time.realtimeSinceStartup), from serverTimeBase.
 	/// </summary>
 
-	static public long serverTime { get { return serverTimeBase + (long)Math.Round(Time.time * 1000.0); } }
+	static public long serverTime { get { return serverTimeBase + (long)Math.Round(Time.realtimeSinceStartup * 1000.0); } }
 
 	/// <summary>
 	/// Round-trip time to the server in milliseconds (it is in this process).
@@ -244,6 +245,7 @@ public class TNManager : MonoBehaviour
 
 	static void RefreshPlayers ()
 	{
+		CheckReset();
 		mPlayers.Clear();
 		if (!mConnected) return;
 		TNServerInstance.Channel ch = TNServerInstance.GetChannel(mChannelID);
@@ -581,6 +583,13 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Whether the channel's level is waiting to load: objects that still send are the previous level's, so what they
+	/// send is not kept by the new channel.
+	/// </summary>
+
+	static bool isLevelLoading { get { return loadLevelOperation != null && !loadLevelOperation.isDone; } }
+
+	/// <summary>
 	/// The level is there: create the channel's objects again, replay its saved calls and tell the scripts.
 	/// </summary>
 
@@ -665,10 +674,11 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Create the prefab at this Resources path, persistent. Arguments: position, rotation, velocity, angular velocity (all optional).
+	/// Create the prefab at this Resources path; it goes when its creator leaves the channel.
+	/// Arguments: position, rotation, velocity, angular velocity (all optional).
 	/// </summary>
 
-	static public void Create (string path, params object[] objs) { CreateEx(0, true, path, objs); }
+	static public void Create (string path, params object[] objs) { CreateEx(0, false, path, objs); }
 
 	/// <summary>
 	/// Create an object with the RCC function of this id (0: the plain one): it gets the prefab at the path and the arguments.
@@ -683,7 +693,7 @@ public class TNManager : MonoBehaviour
 
 		TNServerInstance.Channel ch = mConnected ? TNServerInstance.GetChannel(mChannelID) : null;
 
-		if (ch == null || !ch.players.Contains(mPlayer))
+		if (ch == null || !ch.players.Contains(mPlayer) || isLevelLoading)
 		{
 			CreateNow(rccID, path, objs, mNextOfflineID++, mPlayer.id);
 			return;
@@ -872,7 +882,7 @@ public class TNManager : MonoBehaviour
 	{
 		if (obj == null) return;
 
-		if (mConnected)
+		if (mConnected && !isLevelLoading)
 		{
 			TNServerInstance.Channel ch = TNServerInstance.GetChannel(mChannelID);
 			if (ch != null && obj.uid != 0) ch.Forget(obj.uid);
@@ -890,6 +900,7 @@ public class TNManager : MonoBehaviour
 
 	static internal void SendRFC (TNObject obj, byte rfcID, string rfcName, Target target, object[] args)
 	{
+		CheckReset();
 		if (obj == null) return;
 		if (args == null) args = new object[0];
 		bool local = false;
@@ -915,7 +926,7 @@ public class TNManager : MonoBehaviour
 		if (mConnected)
 		{
 			TNServerInstance.Channel ch = TNServerInstance.GetChannel(mChannelID);
-			bool inChannel = (ch != null && ch.players.Contains(mPlayer));
+			bool inChannel = (ch != null && ch.players.Contains(mPlayer) && !isLevelLoading);
 
 			if (inChannel && (target == Target.AllSaved || target == Target.OthersSaved) && obj.uid != 0)
 				ch.Save(obj.uid, rfcID, rfcName, args);
@@ -1086,10 +1097,14 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Write a line to the server's log.
+	/// Write a line to the server's log (to the local log file when not connected).
 	/// </summary>
 
-	static public void Log (string text) { TNServerInstance.Log(text); }
+	static public void Log (string text)
+	{
+		if (mConnected) TNServerInstance.Log(text);
+		else Tools.LogFile(text);
+	}
 
 	#endregion
 }

@@ -186,7 +186,7 @@ static public class TNServerInstance
 		Tools.LoadList(mBanFile, mBans);
 		TNManager.EnsureInstance();
 		RegisterCommands();
-		Log("Server started on port " + tcpPort);
+		Log("started on port " + tcpPort);
 		return true;
 	}
 
@@ -196,8 +196,9 @@ static public class TNServerInstance
 
 	static public void Stop ()
 	{
+		TNManager.CheckReset();
 		if (!mActive) return;
-		Log("Server stopped");
+		Log("stopped");
 
 		for (int i = 0; i < mPlayers.size; ++i)
 			if (mPlayers.buffer[i].isRemote) Print(mPlayers.buffer[i], "disconnected (the server stopped)");
@@ -533,8 +534,10 @@ static public class TNServerInstance
 			if (!string.IsNullOrEmpty(level)) ch.level = level;
 		}
 
+		// The `join` players only listen: a player of this process hosts when it can
 		ch.players.Add(p);
-		if (GetPlayerIn(ch, ch.host) == null) ch.host = p.id;
+		Player host = GetPlayerIn(ch, ch.host);
+		if (host == null || (host.isRemote && !p.isRemote)) ch.host = p.id;
 
 		for (int i = 0; i < ch.players.size; ++i)
 			if (ch.players.buffer[i].isRemote) Print(ch.players.buffer[i], p.name + " joined the channel");
@@ -566,7 +569,11 @@ static public class TNServerInstance
 		for (int i = 0; i < ch.players.size; ++i)
 			if (ch.players.buffer[i].isRemote) Print(ch.players.buffer[i], p.name + " left the channel");
 
-		if (ch.host == p.id) ch.host = (ch.players.size > 0) ? ch.players.buffer[0].id : 0;
+		if (ch.host == p.id)
+		{
+			ch.host = 0;
+			for (int i = 0; i < ch.players.size && ch.host == 0; ++i) if (!ch.players.buffer[i].isRemote) ch.host = ch.players.buffer[i].id;
+		}
 		if (ch.players.size == 0 && !ch.persistent) mChannels.Remove(ch);
 	}
 
@@ -638,10 +645,14 @@ static public class TNServerInstance
 	}
 
 	/// <summary>
-	/// Append a line to the server's log (ServerLog.txt in the data folder).
+	/// The server's log: each line is printed as "server: TEXT" and appended to ServerLog.txt in the data folder.
 	/// </summary>
 
-	static internal void Log (string text) { Tools.AppendText(mLogFile, text); }
+	static internal void Log (string text)
+	{
+		Engine.Print("server: " + text);
+		Tools.AppendText(mLogFile, text);
+	}
 
 	#endregion
 }
