@@ -99,6 +99,16 @@ static public partial class Host
 	}
 
 	/// <summary>
+	/// A prefab asset made by the function, as a field of a scene object refers to one.
+	/// </summary>
+
+	static public GameObject Asset (string path, System.Func<GameObject> make)
+	{
+		Engine.RegisterPrefab(path, make);
+		return Resources.Load(path) as GameObject;
+	}
+
+	/// <summary>
 	/// The UI root with its camera: every UI scene has one.
 	/// </summary>
 

@@ -52,12 +52,13 @@ static public partial class Host
 		modList.grid = Add<UIGrid>(mods.transform, "Grid");
 		modList.closeButton = Button(mods.transform, "Done");
 		modList.enableWhenDone = new GameObject[0];
-		GameObject row = Add(ui, "Mod Row");
-		UIModItem item = row.AddComponent<UIModItem>();
-		item.label = Label(row.transform, "Label");
-		item.toggle = Toggle(row.transform, "Toggle");
-		row.SetActive(false);
-		modList.rowPrefab = row;
+		modList.rowPrefab = Asset("UI/Mod Row", delegate ()
+		{
+			UIModItem item = Add<UIModItem>(null, "Mod Row");
+			item.label = Label(item.transform, "Label");
+			item.toggle = Toggle(item.transform, "Toggle");
+			return item.gameObject;
+		});
 
 		// The options
 		Transform opt = Add(ui, "Options").transform;

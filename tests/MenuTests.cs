@@ -51,4 +51,36 @@ public class MenuTests
 		Assert.Equal("2. WorldGen", Play.Get("UnityEngine.Application", "loadedLevelName"));
 		Assert.Equal("localhost", Play.Call("UnityEngine.PlayerPrefs", "GetString", "AddressList"));
 	}
+
+	[Fact]
+	public void EnabledModsLoadOnDone ()
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Mods/Alpha"));
+		Directory.CreateDirectory(Path.Combine(data, "Mods/Beta"));
+		File.WriteAllText(Path.Combine(data, "Mods/Alpha/version.txt"), "2");
+
+		string screen = Play.Run("show UI Root/Mods\nclick UI Root/Mods/Grid/Mod Row/Toggle\nclick UI Root/Mods/Done\nshow UI Root\n", data);
+		Assert.Contains("Mod Row/Label (200, 0, 0) \"Beta\"", screen);
+		Assert.Contains("UI Root/Menu/Create", screen);
+		dynamic mods = Play.Get("GlobalManager", "currentlyActiveMods");
+		Assert.Equal(1, (int)mods.size);
+		Assert.Equal("2", (string)mods[0].version);
+	}
+
+	[Fact]
+	public void OptionsAreAppliedAndKept ()
+	{
+		string data = Play.NewData();
+		Play.Run("click UI Root/Options/Graphics\nclick UI Root/Options/Graphics/Graphics50\nclick UI Root/Options/Music\n" +
+			"key LeftArrow\nclick UI Root/Options/Enlarge UI\nclick UI Root/Options/Mouse Toggle\n", data);
+		Assert.Equal(0.5f, Play.Get("GraphicsQuality", "level"));
+		Assert.Equal(false, Play.Get("MouseControl", "allowed"));
+
+		string screen = Play.Run("show UI Root/Options\n", data);
+		Assert.Contains("popup: Graphics50", screen);
+		Assert.Contains("slider: 0.25", screen);
+		Assert.Contains("Enlarge UI (0, 0, 0) toggle: on", screen);
+		Assert.Contains("Mouse Toggle (0, 0, 0) toggle: off", screen);
+	}
 }

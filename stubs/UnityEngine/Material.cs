@@ -33,6 +33,13 @@ namespace UnityEngine
 			return s;
 		}
 
+		// Shaders found stay the same objects (scripts keep them in static fields); the globals are forgotten.
+		static internal void Reset ()
+		{
+			mGlobals.Clear();
+			globalMaximumLOD = 0;
+		}
+
 		static public int PropertyToID (string name) { return (name ?? "").GetHashCode(); }
 
 		static public void SetGlobalColor (string name, Color c) { mGlobals[name] = c; }

@@ -43,7 +43,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Forget every collider, rigidbody, contact, ignore rule and setting (Engine.Reset calls this).
+		/// Forget every collider, rigidbody, contact, ignore rule and setting (Engine.Reset calls this), and start
+		/// the other shared state of the math, render and audio stand-ins afresh too (random seed 0, settings, shader globals).
 		/// </summary>
 
 		static public void Reset ()
@@ -56,6 +57,14 @@ namespace UnityEngine
 			mLayerIgnore = new int[32];
 			gravity = new Vector3(0f, -9.81f, 0f);
 			resolveContacts = true;
+
+			Random.Reset();
+			Shader.Reset();
+			QualitySettings.Reset();
+			RenderSettings.Reset();
+			AudioListener.volume = 1f;
+			AudioListener.pause = false;
+			Camera.current = null;
 		}
 
 		static public void IgnoreCollision (Collider a, Collider b) { IgnoreCollision(a, b, true); }
@@ -99,7 +108,10 @@ namespace UnityEngine
 		}
 
 		// Live colliders (drops the destroyed ones from the list).
-		static List<Collider> LiveColliders ()
+		static List<Collider> LiveColliders () { return LiveColliders(AllLayers); }
+
+		// Live colliders on the mask's layers.
+		static List<Collider> LiveColliders (int layerMask)
 		{
 			List<Collider> list = Collider.mList;
 			List<Collider> live;
@@ -114,6 +126,8 @@ namespace UnityEngine
 				{
 					Collider c = list[i];
 					if (!Object.IsAlive(c)) { ++dead; continue; }
+					GameObject go = c.mGameObject;
+					if (ReferenceEquals(go, null) || (layerMask & (1 << (go.layer & 31))) == 0) continue;
 					if (c.isLive) live.Add(c);
 				}
 				if (dead > 0) list.RemoveAll(c => !Object.IsAlive(c));
@@ -172,7 +186,7 @@ namespace UnityEngine
 		static public RaycastHit[] RaycastAll (Ray ray, float distance, int layerMask)
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
-			List<Collider> cols = LiveColliders();
+			List<Collider> cols = LiveColliders(layerMask);
 
 			for (int i = 0; i < cols.Count; ++i)
 			{
@@ -224,7 +238,7 @@ namespace UnityEngine
 		static public Collider[] OverlapSphere (Vector3 position, float radius, int layerMask)
 		{
 			List<Collider> result = new List<Collider>();
-			List<Collider> cols = LiveColliders();
+			List<Collider> cols = LiveColliders(layerMask);
 
 			for (int i = 0; i < cols.Count; ++i)
 			{
@@ -243,7 +257,7 @@ namespace UnityEngine
 
 		static public bool CheckSphere (Vector3 position, float radius, int layerMask)
 		{
-			List<Collider> cols = LiveColliders();
+			List<Collider> cols = LiveColliders(layerMask);
 
 			for (int i = 0; i < cols.Count; ++i)
 			{

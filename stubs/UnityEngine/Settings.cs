@@ -30,6 +30,15 @@ namespace UnityEngine
 		static public bool softVegetation = true;
 		static public int particleRaycastBudget = 256;
 
+		static internal void Reset ()
+		{
+			mLevel = 3;
+			antiAliasing = 0;
+			shadowDistance = 150f;
+			pixelLightCount = 2;
+			vSyncCount = 0;
+		}
+
 		static public int GetQualityLevel () { return mLevel; }
 		static public void SetQualityLevel (int index) { SetQualityLevel(index, true); }
 		static public void SetQualityLevel (int index, bool applyExpensiveChanges) { mLevel = Mathf.Clamp(index, 0, names.Length - 1); }
@@ -53,6 +62,15 @@ namespace UnityEngine
 		static public Material skybox;
 		static public float haloStrength = 0.5f;
 		static public float flareStrength = 1f;
+
+		static internal void Reset ()
+		{
+			fog = false;
+			fogColor = Color.gray;
+			fogDensity = 0.01f;
+			ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
+			skybox = null;
+		}
 	}
 
 	/// <summary>
