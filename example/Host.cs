@@ -49,13 +49,23 @@ static public partial class Host
 	}
 
 	/// <summary>
+	/// Give a UI object its collider, on the UI layer (5) as NGUI's objects are, so that it stays out of the world's physics.
+	/// </summary>
+
+	static public void Clickable (GameObject go)
+	{
+		go.AddComponent<BoxCollider>();
+		go.layer = 5;
+	}
+
+	/// <summary>
 	/// A clickable button (with its collider and label) under the parent.
 	/// </summary>
 
 	static public UIButton Button (Transform parent, string name, string text = null)
 	{
 		UIButton btn = Add<UIButton>(parent, name);
-		btn.gameObject.AddComponent<BoxCollider>();
+		Clickable(btn.gameObject);
 		Label(btn.transform, "Label", text ?? name);
 		return btn;
 	}
@@ -67,7 +77,7 @@ static public partial class Host
 	static public UIInput Input (Transform parent, string name, string savedAs = null)
 	{
 		GameObject go = Add(parent, name);
-		go.AddComponent<BoxCollider>();
+		Clickable(go);
 		UIInput input = go.AddComponent<UIInput>();
 		input.label = Label(go.transform, "Label");
 		if (savedAs != null) input.savedAs = savedAs;
@@ -81,7 +91,7 @@ static public partial class Host
 	static public UIPopupList Popup (Transform parent, string name)
 	{
 		GameObject go = Add(parent, name);
-		go.AddComponent<BoxCollider>();
+		Clickable(go);
 		UIPopupList list = go.AddComponent<UIPopupList>();
 		list.textLabel = Label(go.transform, "Label");
 		return list;
@@ -94,7 +104,7 @@ static public partial class Host
 	static public UIToggle Toggle (Transform parent, string name)
 	{
 		GameObject go = Add(parent, name);
-		go.AddComponent<BoxCollider>();
+		Clickable(go);
 		return go.AddComponent<UIToggle>();
 	}
 

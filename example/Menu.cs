@@ -34,7 +34,7 @@ static public partial class Host
 		menu.serverList = Popup(t, "Addresses");
 		menu.playerList = Popup(t, "Players");
 		menu.statusLabel = Label(t, "Status");
-		menu.statusLabel.gameObject.AddComponent<BoxCollider>();
+		Clickable(menu.statusLabel.gameObject);
 		menu.openWorld = Toggle(t, "Open World");
 		menu.background = Add<UISprite>(t, "Background").gameObject;
 		EventDelegate.Add(menu.username.onChange, menu.UpdateState);
@@ -70,6 +70,10 @@ static public partial class Host
 		enlarge.gameObject.AddComponent<UISavedOption>().keyName = "Enlarge UI";
 		EventDelegate.Add(enlarge.onChange, root.GetComponent<UIEnlargeUI>().UpdateMaxSize);
 		Add<MouseControl>(opt, "Mouse Control").toggle = Toggle(opt, "Mouse Toggle");
+
+		// Links and the Steam indicator
+		Popup(ui, "Useful Links").gameObject.AddComponent<UIUsefulLinks>();
+		Label(ui, "Steam Info").gameObject.AddComponent<UISteamInfo>();
 
 		// The status bar
 		UIStatusBar bar = Add<UIStatusBar>(ui, "Status Bar");
