@@ -225,7 +225,7 @@ static public partial class Host
 			piece.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
 		}
 
-		Transform spawn = Add(gd.respawnRoot, "1").transform;
+		Transform spawn = Add(gd.respawnRoot, "0").transform;
 		spawn.localPosition = new Vector3(0f, 0f, 9f);
 		spawn.localRotation = Quaternion.Euler(0f, 90f, 0f);
 		town.dockPrefabs = new GameObject[] { dock };

@@ -4,15 +4,15 @@ using UnityEngine;
 static public partial class Host
 {
 	/// <summary>
-	/// The world map scene: the world's keeper (GameWorld), the map whose zone entries UIWorldMap makes from the world
-	/// (a UIZoneInfo each), the region labels, the world options window (shown first; Accept loads the player and brings
-	/// up the region window with Play, Edit and Instance), the private instance dialog, the dialog window, the chat,
+	/// The world map scene: the world's keeper (GameWorld), the config's messages, the world map windows, the world
+	/// options window (shown first: Accept loads the player and brings up the region window), the dialog window, the chat,
 	/// the status bar and the loading screen.
 	/// </summary>
 
 	static void BuildWorldGen ()
 	{
-		Add<GameWorld>(null, "Game World");
+		Add(null, "Game World").AddComponent<TNObject>().gameObject.AddComponent<GameWorld>();
+		Add(null, "Game Config").AddComponent<TNObject>().gameObject.AddComponent<GameConfig>();
 
 		UIRoot root = Root();
 		root.gameObject.AddComponent<UIEnlargeUI>();
@@ -22,37 +22,11 @@ static public partial class Host
 		GameAudio audio = cam.AddComponent<GameAudio>();
 		audio.error = new AudioClip("Error", 0.5f);
 		audio.tap = new AudioClip("Tap", 0.1f);
-
-		// The map: UIWorldMap adds an entry for each zone under "Zones"
-		Transform t = Add<UIPanel>(ui, "World Map").transform;
-		UIWorldMap map = Add<UIWorldMap>(t, "Zones");
-		map.regionTitle = Label(t, "Region Title");
-		map.regionInfo = Label(t, "Region Info");
-		map.factionTitle = Label(t, "Faction Title");
-		map.factionInfo = Label(t, "Faction Info");
-		map.clickSound = audio.tap;
-		map.errorSound = audio.error;
-
-		// The region window: Play, the host's Edit / Next / Done, and the private instance button
-		UIPanel region = Add<UIPanel>(ui, "Region");
-		region.gameObject.SetActive(false);
-		t = region.transform;
-		Button(t, "Play").gameObject.AddComponent<UIPlayButton>();
-		UIButton edit = Button(t, "Edit");
-		edit.gameObject.AddComponent<UIEditWorldMap>().label = edit.transform.Find("Label").GetComponent<UILabel>();
-
-		// The private instance dialog
-		UIPanel instance = Add<UIPanel>(ui, "Instance Dialog");
-		instance.gameObject.SetActive(false);
-		UIInstanceDialog dlg = instance.gameObject.AddComponent<UIInstanceDialog>();
-		dlg.popup = Popup(instance.transform, "Type");
-		dlg.text = Label(instance.transform, "Info");
-		dlg.acceptButton = Button(instance.transform, "Create");
-		Button(t, "Instance").gameObject.AddComponent<UIInstanceButton>().dialog = instance;
+		UIPanel region = WorldMapWindows(ui, audio);
 
 		// The world options, the first window: Accept loads the player and shows the region window
 		UIPanel options = Add<UIPanel>(ui, "World Options");
-		t = options.transform;
+		Transform t = options.transform;
 		UIWorldOptions wo = options.gameObject.AddComponent<UIWorldOptions>();
 		wo.allowPlayerShips = OptionToggle(t, "Allow Player Ships");
 		wo.capPlayerStats = OptionToggle(t, "Cap Player Stats");
@@ -65,13 +39,89 @@ static public partial class Host
 		wo.acceptButton = Button(t, "Accept");
 		wo.waitingLabel = Label(t, "Waiting", "Waiting for the host");
 		wo.nextWindow = region;
-		UIWindow.Show(options);
+		UIWindow.Show(options);		// the window the scene opens with
 
-		// The dialog window (its buttons answer it) with the panel it shows
+		DialogWindowObject(ui);
+
+		// The chat (its messages travel through GameChat beside it)
+		GameObject chat = Add(ui, "Chat");
+		chat.AddComponent<TNObject>();
+		chat.AddComponent<GameChat>();
+		chat.AddComponent<UIGameChat>().input = Input(chat.transform, "Input");
+
+		// The status bar
+		UIStatusBar bar = Add<UIStatusBar>(ui, "Status Bar");
+		bar.info = Label(bar.transform, "Info");
+		bar.title = Label(bar.transform, "Title");
+		bar.background = Add<UISprite>(bar.transform, "Background");
+
+		// The loading screen (hidden until the zone loads)
+		UILoadingScreen ls = Add<UIPanel>(ui, "Loading Screen").gameObject.AddComponent<UILoadingScreen>();
+		ls.background = Add<UISprite>(ls.transform, "Background");
+		ls.background.gameObject.SetActive(false);
+		ls.label = Label(ls.background.transform, "Label");
+		ls.progress = Add<UIProgressBar>(ls.background.transform, "Progress");
+	}
+
+	/// <summary>
+	/// The world map under the UI root: "World Map" (its zone entries made by UIWorldMap under "Zones", the region and
+	/// faction labels), the "Region" window (hidden; returned) with Play, the host's Edit / Next / Done and the private
+	/// instance button with its dialog.
+	/// </summary>
+
+	static public UIPanel WorldMapWindows (Transform ui, GameAudio audio)
+	{
+		Transform t = Add<UIPanel>(ui, "World Map").transform;
+		UIWorldMap map = Add<UIWorldMap>(t, "Zones");
+		map.gameObject.layer = 5;
+		map.regionTitle = Label(t, "Region Title");
+		map.regionInfo = Label(t, "Region Info");
+		map.factionTitle = Label(t, "Faction Title");
+		map.factionInfo = Label(t, "Faction Info");
+		map.clickSound = audio.tap;
+		map.errorSound = audio.error;
+
+		UIPanel region = Add<UIPanel>(ui, "Region");
+		region.gameObject.SetActive(false);
+		t = region.transform;
+		Button(t, "Play").gameObject.AddComponent<UIPlayButton>();
+		UIButton edit = Button(t, "Edit");
+		edit.gameObject.AddComponent<UIEditWorldMap>().label = edit.transform.Find("Label").GetComponent<UILabel>();
+
+		InstanceWindow(ui, t);
+		return region;
+	}
+
+	/// <summary>
+	/// The private instance button under the parent and the "Instance Dialog" window it opens (hidden; Create makes the
+	/// chosen instance, Back returns to the window before).
+	/// </summary>
+
+	static public UIInstanceButton InstanceWindow (Transform ui, Transform buttonParent)
+	{
+		UIPanel instance = Add<UIPanel>(ui, "Instance Dialog");
+		instance.gameObject.SetActive(false);
+		UIInstanceDialog dlg = instance.gameObject.AddComponent<UIInstanceDialog>();
+		dlg.popup = Popup(instance.transform, "Type");
+		dlg.text = Label(instance.transform, "Info");
+		dlg.acceptButton = Button(instance.transform, "Create");
+		EventDelegate.Add(Button(instance.transform, "Back").onClick, delegate () { UIWindow.GoBack(true); });
+		UIInstanceButton btn = Button(buttonParent, "Instance").gameObject.AddComponent<UIInstanceButton>();
+		btn.dialog = instance;
+		return btn;
+	}
+
+	/// <summary>
+	/// The dialog window: "Dialog" (always active, so UIDialogWindow finds it) with its hidden "Window" panel, whose
+	/// Accept, Cancel and OK buttons answer it.
+	/// </summary>
+
+	static public UIDialogWindow DialogWindowObject (Transform ui)
+	{
 		UIDialogWindow dw = Add<UIDialogWindow>(ui, "Dialog");
 		dw.panel = Add<UIPanel>(dw.transform, "Window");
 		dw.panel.gameObject.SetActive(false);
-		t = dw.panel.transform;
+		Transform t = dw.panel.transform;
 		dw.titleLabel = Label(t, "Title");
 		dw.textLabel = Label(t, "Text");
 		dw.textLabelReward = Label(t, "Reward Text");
@@ -88,26 +138,7 @@ static public partial class Host
 		dw.itemIcon = Add<UIItemIcon>(t, "Item Icon");
 		dw.itemIcon.icon = Add<UISprite>(dw.itemIcon.transform, "Icon");
 		dw.itemIcon.border = Add<UISprite>(dw.itemIcon.transform, "Border");
-
-		// The chat (messages travel through GameChat beside it)
-		GameObject chat = Add(ui, "Chat");
-		chat.AddComponent<TNObject>();
-		chat.AddComponent<GameChat>();
-		UIInput input = Input(chat.transform, "Input");
-		chat.AddComponent<UIGameChat>().input = input;
-
-		// The status bar
-		UIStatusBar bar = Add<UIStatusBar>(ui, "Status Bar");
-		bar.info = Label(bar.transform, "Info");
-		bar.title = Label(bar.transform, "Title");
-		bar.background = Add<UISprite>(bar.transform, "Background");
-
-		// The loading screen (hidden until Play or an instance loads the zone)
-		UILoadingScreen ls = Add<UIPanel>(ui, "Loading Screen").gameObject.AddComponent<UILoadingScreen>();
-		ls.background = Add<UISprite>(ls.transform, "Background");
-		ls.background.gameObject.SetActive(false);
-		ls.label = Label(ls.background.transform, "Label");
-		ls.progress = Add<UIProgressBar>(ls.background.transform, "Progress");
+		return dw;
 	}
 
 	/// <summary>
@@ -129,7 +160,7 @@ static public partial class Host
 	static UISlider OptionSlider (Transform parent, string name)
 	{
 		UISlider slider = Add<UISlider>(parent, name);
-		slider.gameObject.AddComponent<BoxCollider>();
+		Clickable(slider.gameObject);
 		return slider;
 	}
 }

@@ -1,5 +1,6 @@
 // The zone scene "3. Procedural", as the scene would hold it.
 using UnityEngine;
+using TNet;
 
 static public partial class Host
 {
@@ -55,7 +56,9 @@ static public partial class Host
 		water.layer = 4;
 		water.AddComponent<MeshRenderer>();
 		water.AddComponent<DrararixWater>();
-		Add<GameMusic>(null, "Music");
+		GameMusic music = Add<GameMusic>(null, "Music");
+		music.normal = new AudioClip[] { Resources.Load<AudioClip>("Music/Normal 1"), Resources.Load<AudioClip>("Music/Normal 2") };
+		music.combat = new AudioClip[] { Resources.Load<AudioClip>("Music/Combat 1"), Resources.Load<AudioClip>("Music/Combat 2") };
 		Add<GameAudio>(null, "Game Audio");
 
 		// Prefabs and materials the game's scripts take from the scene
@@ -138,13 +141,246 @@ static public partial class Host
 		hudRoot.uiCamera = ui.Find("Camera").GetComponent<Camera>();
 		hudRoot.gameCamera = GameObject.Find("Main Camera").GetComponent<Camera>();
 
-		// The player's name, resources, XP and speed
+		// The player's name, resources, XP and speed, and the stats window
 		Transform hud = Add(ui, "HUD").transform;
 		Add<UILabel>(hud, "Player Name").gameObject.AddComponent<UIPlayerName>();
 		foreach (string res in new string[] { "gold", "wood", "stone", "powder" })
 			Add<UILabel>(hud, "Resource " + res).gameObject.AddComponent<UIPlayerResource>().resourceName = res;
-		UIPlayerXP xp = Add<UIPlayerXP>(hud, "XP");
-		xp.slider = xp.gameObject.AddComponent<UISlider>();
+		UIPlayerXP xp = Add<UILabel>(hud, "XP").gameObject.AddComponent<UIPlayerXP>();
+		xp.slider = Add<UISlider>(xp.transform, "Bar");
 		Add<UILabel>(hud, "Speed").gameObject.AddComponent<UIPlayerSpeed>();
+		UIPlayerStats stats = Add<UIPlayerStats>(hud, "Stats");
+		stats.statName = Label(stats.transform, "Names");
+		stats.statName.gameObject.AddComponent<BoxCollider>();
+		stats.fullStat = Label(stats.transform, "Full");
+		stats.baseStat = Label(stats.transform, "Base");
+		stats.bonusStat = Label(stats.transform, "Bonus");
+		stats.lineBreak = Add(stats.transform, "Line Break");
+		stats.percentToggle = Toggle(stats.transform, "Percent");
+
+		// The skill bar: its grid under a panel, and the icon it makes for each skill
+		UISkillBar bar = Add<UISkillBar>(Add<UIPanel>(hud, "Skill Panel").transform, "Skill Bar");
+		bar.grid = bar.gameObject.AddComponent<UIGrid>();
+		bar.controllerHelp = Add(bar.transform.parent, "Controller Help");
+		bar.controllerHelp.SetActive(false);
+		GameObject icon = Add(ui, "Skill Icon");
+		icon.AddComponent<BoxCollider>();
+		UISkillIcon si = icon.AddComponent<UISkillIcon>();
+		si.icon = Add<UISprite>(icon.transform, "Icon");
+		si.timer = Add<UISprite>(icon.transform, "Timer");
+		si.highlight = Add<UISprite>(icon.transform, "Highlight");
+		si.selection = Add<UISprite>(icon.transform, "Selection");
+		si.caption = Label(icon.transform, "Caption");
+		si.readyTween = si.highlight.gameObject.AddComponent<TweenAlpha>();
+		si.readyTween.enabled = false;
+		icon.SetActive(false);
+		bar.skillIconPrefab = icon;
+
+		// The chat: its text box is a child of it
+		UIGameChat chat = Add<UIGameChat>(hud, "Chat");
+		chat.input = Input(chat.transform, "Input");
+		chat.labelPrefab = Label(ui, "Chat Line").gameObject;
+		chat.labelPrefab.SetActive(false);
+
+		// Zone control: a bar for each faction, the contest button
+		UIZoneControl zone = Add<UIZoneControl>(hud, "Zone Control");
+		int factions = (GameConfig.factions != null) ? GameConfig.factions.children.size : 8;
+		zone.sprites = new UISprite[factions];
+		for (int i = 0; i < factions; ++i) zone.sprites[i] = Add<UISprite>(zone.transform, "Faction " + i);
+		zone.indicator = Add<UISprite>(zone.transform, "Indicator");
+		zone.indicatorTween = zone.indicator.gameObject.AddComponent<TweenAlpha>();
+		zone.indicatorTween.enabled = false;
+		zone.contestButton = Button(zone.transform, "Contest");
+		zone.contestLabel = zone.contestButton.GetComponentInChildren<UILabel>();
+		zone.contestTween = zone.contestButton.gameObject.AddComponent<TweenAlpha>();
+		zone.contestTween.enabled = false;
+		zone.label = Label(zone.transform, "Label");
+
+		// Pro tips, the status bar and the tooltip (always active; their windows hide)
+		UIProTip tip = Add<UIProTip>(hud, "Pro Tip");
+		tip.label = Label(tip.transform, "Label");
+		tip.sprite = Add<UISprite>(tip.transform, "Sprite");
+		tip.closeButton = Button(tip.transform, "Close");
+		UIStatusBar status = Add<UIStatusBar>(ui, "Status Bar");
+		status.info = Label(status.transform, "Info");
+		status.title = Label(status.transform, "Title");
+		status.background = Add<UISprite>(status.transform, "Background");
+		UIGameTooltip tooltip = Add<UIGameTooltip>(ui, "Tooltip");
+		tooltip.window = Add(tooltip.transform, "Window");
+		tooltip.icon = Add<UISprite>(tooltip.window.transform, "Icon");
+		tooltip.frame = Add<UISprite>(tooltip.window.transform, "Frame");
+		tooltip.title = Label(tooltip.window.transform, "Title");
+		tooltip.caption = Label(tooltip.window.transform, "Caption");
+		tooltip.info = Label(tooltip.window.transform, "Info");
+		tooltip.footer = Label(tooltip.window.transform, "Footer");
+
+		// Windows: the town window, the create-town window, the game menu and the popup list
+		UIGameWindow windows = Add<UIGameWindow>(ui, "Windows");
+		windows.town = BuildTownWindow(windows.transform);
+		windows.createTown = BuildCreateTown(windows.transform);
+		windows.gameMenu = Add<UIPanel>(windows.transform, "Game Menu");
+		Button(windows.gameMenu.transform, "Disconnect").gameObject.AddComponent<UIDisconnectButton>();
+		windows.gameMenu.gameObject.SetActive(false);
+		windows.popup = Popup(windows.transform, "Popup");
+		windows.popup.gameObject.SetActive(false);
+		BuildTalentWindow(windows.transform);
+
+		// The dialog window (always active; its panel hides)
+		UIDialogWindow dialog = Add<UIDialogWindow>(ui, "Dialog");
+		dialog.panel = Add<UIPanel>(dialog.transform, "Panel");
+		Transform dp = dialog.panel.transform;
+		dialog.titleLabel = Label(dp, "Title");
+		dialog.textLabel = Label(dp, "Text");
+		dialog.rewardLabel = Label(dp, "Rewards");
+		dialog.textLabelReward = Label(dp, "Reward Text");
+		dialog.acceptButton = Button(dp, "Accept").gameObject;
+		EventDelegate.Add(dialog.acceptButton.GetComponent<UIButton>().onClick, dialog.Accept);
+		dialog.cancelButton = Button(dp, "Cancel").gameObject;
+		EventDelegate.Add(dialog.cancelButton.GetComponent<UIButton>().onClick, dialog.Decline);
+		dialog.okButton = Button(dp, "OK").gameObject;
+		EventDelegate.Add(dialog.okButton.GetComponent<UIButton>().onClick, dialog.Accept);
+		GameObject item = Add(dp, "Item");
+		dialog.itemIcon = item.AddComponent<UIItemIcon>();
+		dialog.itemIcon.icon = item.AddComponent<UISprite>();
+		dialog.panel.gameObject.SetActive(false);
+
+		// The summary screen (always active; its panel hides) with its row
+		UISummaryScreen summary = Add<UISummaryScreen>(ui, "Summary");
+		summary.panel = Add<UIPanel>(summary.transform, "Panel");
+		summary.container = Add<UIWidget>(summary.panel.transform, "Container");
+		summary.grid = Add<UIGrid>(summary.container.transform, "Grid");
+		summary.row = Add(ui, "Summary Row");
+		UISummaryRow row = summary.row.AddComponent<UISummaryRow>();
+		row.lblName = Label(row.transform, "Name");
+		row.lblDamage = Label(row.transform, "Damage");
+		row.lblRepair = Label(row.transform, "Repair");
+		row.lblCapture = Label(row.transform, "Capture");
+		row.lblDefend = Label(row.transform, "Defend");
+		row.lblKills = Label(row.transform, "Kills");
+		row.lblDeaths = Label(row.transform, "Deaths");
+		row.lblRep = Label(row.transform, "Rep");
+		summary.row.SetActive(false);
+		summary.panel.gameObject.SetActive(false);
+
+		// The loading screen: shown while the zone is generated
+		UILoadingScreen loading = Add<UILoadingScreen>(ui, "Loading Screen");
+		loading.gameObject.AddComponent<UIWidget>();
+		loading.background = Add<UISprite>(loading.transform, "Background");
+		loading.label = Label(loading.transform, "Label");
+		loading.progress = Add<UIProgressBar>(loading.transform, "Progress");
+	}
+
+	/// <summary>
+	/// The town window (hidden): the town's name, info, the counts, its goods, quests and ships, rumours and renaming.
+	/// </summary>
+
+	static UITown BuildTownWindow (Transform parent)
+	{
+		UIPanel panel = Add<UIPanel>(parent, "Town");
+		Transform t = panel.transform;
+		UITown town = panel.gameObject.AddComponent<UITown>();
+		town.panel = panel;
+		town.townNameLabel = Label(t, "Town Name");
+		town.townInfoLabel = Label(t, "Town Info");
+		town.noQuestsLabel = Label(t, "No Quests");
+		town.piratesLabel = Label(t, "Pirates");
+		town.cargoCount = Label(t, "Cargo Count");
+		town.itemCount = Label(t, "Item Count");
+		town.questCount = Label(t, "Quest Count");
+		town.shipCount = Label(t, "Ship Count");
+		town.rumorCount = Label(t, "Rumor Count");
+		town.vaultCount = Label(t, "Vault Count");
+		town.townInventory = Add<UIGrid>(t, "Inventory");
+		town.townQuests = Add<UIGrid>(t, "Quests");
+		town.townShips = Add<UIGrid>(t, "Ships");
+		town.rumors = Label(t, "Rumors");
+		town.input = Input(t, "Rename");
+		town.editButton = Button(t, "Edit");
+		town.editLabel = Label(t, "Edit Label");
+
+		// Row prefabs: production and demand, a quest, a ship
+		town.productionItem = TownResourceRow(parent, "Production Row");
+		town.demandItem = TownResourceRow(parent, "Demand Row");
+		GameObject quest = Add(parent, "Quest Row");
+		quest.AddComponent<BoxCollider>();
+		UIQuestListing ql = quest.AddComponent<UIQuestListing>();
+		ql.summaryLabel = Label(quest.transform, "Summary");
+		ql.symbolLabel = Label(quest.transform, "Symbol");
+		quest.SetActive(false);
+		town.questItem = quest;
+		GameObject ship = Add(parent, "Ship Row");
+		ship.AddComponent<BoxCollider>();
+		UIShipItem si = ship.AddComponent<UIShipItem>();
+		si.nameLabel = Label(ship.transform, "Name");
+		si.priceLabel = Label(ship.transform, "Price");
+		ship.SetActive(false);
+		town.shipItem = ship;
+		panel.gameObject.SetActive(false);
+		return town;
+	}
+
+	/// <summary>
+	/// A row of the town's goods (hidden: the town window copies it).
+	/// </summary>
+
+	static GameObject TownResourceRow (Transform parent, string name)
+	{
+		GameObject go = Add(parent, name);
+		go.AddComponent<BoxCollider>();
+		UITownResource tr = go.AddComponent<UITownResource>();
+		tr.resName = Label(go.transform, "Name");
+		tr.modifier = Label(go.transform, "Modifier");
+		tr.price = Label(go.transform, "Price");
+		tr.buySell = Button(go.transform, "Buy Sell").gameObject;
+		go.SetActive(false);
+		return go;
+	}
+
+	/// <summary>
+	/// The create-town window (hidden): the town's name, the survey report and the create button.
+	/// </summary>
+
+	static UICreateTown BuildCreateTown (Transform parent)
+	{
+		UIPanel panel = Add<UIPanel>(parent, "Create Town");
+		UICreateTown ct = panel.gameObject.AddComponent<UICreateTown>();
+		ct.panel = panel;
+		ct.townName = Input(panel.transform, "Town Name");
+		ct.surveyReport = Label(panel.transform, "Survey");
+		ct.createButton = Button(panel.transform, "Create");
+		panel.gameObject.SetActive(false);
+		return ct;
+	}
+
+	/// <summary>
+	/// The talent window (hidden): a talent for each one the config names, and the respec button.
+	/// </summary>
+
+	static void BuildTalentWindow (Transform parent)
+	{
+		UIPanel panel = Add<UIPanel>(parent, "Talents");
+		Transform t = panel.transform;
+		UITalentWindow tw = panel.gameObject.AddComponent<UITalentWindow>();
+		tw.label = Label(t, "Label");
+		tw.respecButton = Button(t, "Respec");
+		tw.respecLabel = tw.respecButton.GetComponentInChildren<UILabel>();
+		if (GameConfig.data == null) GameConfig.LoadLocalData();
+		DataNode talents = (GameConfig.data != null) ? GameConfig.data.GetChild("Talents") : null;
+
+		if (talents != null)
+		{
+			for (int i = 0; i < talents.children.size; ++i)
+			{
+				GameObject go = Add(t, talents.children[i].name);
+				go.AddComponent<BoxCollider>();
+				UITalent ut = go.AddComponent<UITalent>();
+				ut.icon = Add<UISprite>(go.transform, "Icon");
+				ut.number = Label(go.transform, "Number");
+				ut.border = Add<UISprite>(go.transform, "Border");
+				ut.background = Add<UISprite>(go.transform, "Background");
+				ut.activeIndicator = Add<UISprite>(go.transform, "Active");
+			}
+		}
+		panel.gameObject.SetActive(false);
 	}
 }

@@ -126,7 +126,6 @@ public class Pathfinding : MonoBehaviour
     {
         if (mThread != null)
         {
-            mThread.Abort();
             mThread = null;
         }
         if (instance == this) instance = null;
@@ -536,7 +535,7 @@ public class Pathfinding : MonoBehaviour
 
     void ThreadUpdate()
     {
-        while (true)
+        while (mThread == Thread.CurrentThread)
         {
 			if (mQueriesWaiting && !mGenerate && mNodes != null && mNodes.Length > 0)
 			{

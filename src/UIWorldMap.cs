@@ -21,6 +21,7 @@ public class UIWorldMap : MonoBehaviour
 	public AudioClip errorSound;
 
 	List<UIZoneInfo> mZones = new List<UIZoneInfo>();
+	int mMarked = -2;
 
 	void OnEnable ()
 	{
@@ -33,6 +34,15 @@ public class UIWorldMap : MonoBehaviour
 	{
 		if (instance == this) instance = null;
 		GameWorld.onMapChanged -= Refresh;
+	}
+
+	/// <summary>
+	/// The player's data loads after the map shows (and changes as the player travels): mark the player's zone again.
+	/// </summary>
+
+	void Update ()
+	{
+		if (mZones.size != 0 && MyPlayer.zoneID != mMarked) UpdatePlayerZone();
 	}
 
 	/// <summary>
@@ -89,14 +99,22 @@ public class UIWorldMap : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Highlight the chosen zone and mark the one the player is in.
+	/// Highlight the chosen zone and mark the one the player is in. Until another is chosen, a player with a faction
+	/// has the zone they are in chosen.
 	/// </summary>
 
 	static public void UpdatePlayerZone ()
 	{
 		if (instance == null) return;
-		int chosen = UIZoneInfo.chosenZoneID;
+		instance.mMarked = MyPlayer.zoneID;
 		int mine = (MyPlayer.myShip != null) ? GameZone.id : MyPlayer.zoneID;
+
+		if (UIZoneInfo.chosenZoneID == -1 && mine != -1 && MyPlayer.savedFaction != -1)
+		{
+			UIZoneInfo.chosenZoneID = mine;
+			UIPlayButton.Refresh();
+		}
+		int chosen = UIZoneInfo.chosenZoneID;
 
 		for (int i = 0; i < instance.mZones.size; ++i)
 		{

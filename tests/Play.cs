@@ -102,6 +102,15 @@ static public class Play
 	}
 
 	/// <summary>
+	/// The lines that host the world Atlantis as Alice, accept the world options, choose the first faction's home and play:
+	/// they end in the zone, with the player's ship at a town.
+	/// </summary>
+
+	public const string Zone = "click UI Root/Menu/Player Name\ntype Alice\nclick UI Root/Menu/World Name\ntype Atlantis\n" +
+		"click UI Root/Menu/Create\nwait 3\nclick UI Root/World Options/Accept\nwait 1\n" +
+		"click UI Root/World Map/Zones/Zone 12\nclick UI Root/Region/Play\nwait 3\n";
+
+	/// <summary>
 	/// The lines typing a player name and a world name into the menu.
 	/// </summary>
 

@@ -188,7 +188,7 @@ public class UICamera : MonoBehaviour
 		selectedObject = from;
 		Notify(from, "OnDragStart", null);
 		Vector3 before = from.transform.position;
-		from.transform.position = to.transform.position;
+		if (from.GetComponent<UIDragDropItem>() != null) from.transform.position = to.transform.position;
 		Vector3 d = to.transform.position - before;
 		Notify(from, "OnDrag", new Vector2(d.x, d.y));
 		lastWorldPosition = to.transform.position;
@@ -557,7 +557,7 @@ public class UICamera : MonoBehaviour
 		if (go == null) return null;
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		UILabel lbl = go.GetComponent<UILabel>();
-		if (lbl != null && lbl.enabled && !string.IsNullOrEmpty(lbl.text))
+		if (lbl != null && lbl.enabled && lbl.alpha > 0.001f && !string.IsNullOrEmpty(lbl.text))
 			Append(sb, "\"" + NGUIText.StripSymbols(lbl.text) + "\"");
 		UISprite sprite = go.GetComponent<UISprite>();
 		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) Append(sb, "sprite: " + sprite.spriteName);

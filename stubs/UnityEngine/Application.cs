@@ -147,7 +147,7 @@ static public class Application
 	}
 
 	/// <summary>
-	/// Quit: OnApplicationQuit goes to every behaviour and the input script stops.
+	/// Quit: OnApplicationQuit goes to every behaviour, then every object is destroyed, and the input script stops.
 	/// </summary>
 
 	static public void Quit ()
@@ -155,6 +155,7 @@ static public class Application
 		if (mQuitting) return;
 		mQuitting = true;
 		MonoBehaviour.SendToAll("OnApplicationQuit", null, false);
+		Engine.Unload(true);
 		Engine.mQuit = true;
 	}
 

@@ -71,10 +71,10 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// World-space shape as a box: centre, rotation, half extents (derived types say what their shape is).
+		/// World-space shape as a box: centre, rotation, half extents. Spheres override IsSphere.
 		/// </summary>
 
-		internal virtual void ComputeBox (out Vector3 center, out Quaternion rotation, out Vector3 halfExtents)
+		internal virtual void GetBox (out Vector3 center, out Quaternion rotation, out Vector3 halfExtents)
 		{
 			Transform t = transform;
 			center = t.position;
@@ -82,106 +82,11 @@ namespace UnityEngine
 			halfExtents = Abs(t.lossyScale) * 0.5f;
 		}
 
-		/// <summary>
-		/// World-space sphere, for the shapes that are spheres (false for the others).
-		/// </summary>
-
-		internal virtual bool ComputeSphere (out Vector3 center, out float radius)
+		internal virtual bool GetSphere (out Vector3 center, out float radius)
 		{
 			center = Vector3.zero;
 			radius = 0f;
 			return false;
-		}
-
-		/// <summary>
-		/// The shape's own settings (centre, size, radius...), so that a change to them is noticed.
-		/// </summary>
-
-		internal virtual void ShapeKey (out Vector4 a, out Vector4 b)
-		{
-			a = Vector4.zero;
-			b = Vector4.zero;
-		}
-
-		// The world shape computed last, and what it was computed from: the transforms up to the root with their
-		// local values, and the shape's settings. Queries reuse it while all of these are exactly the same.
-		[NonSerialized] Transform[] mChain;
-		[NonSerialized] Vector3[] mChainPos;
-		[NonSerialized] Quaternion[] mChainRot;
-		[NonSerialized] Vector3[] mChainScale;
-		[NonSerialized] Vector4 mKeyA;
-		[NonSerialized] Vector4 mKeyB;
-		[NonSerialized] bool mIsSphere;
-		[NonSerialized] Vector3 mCenter;
-		[NonSerialized] Quaternion mRotation;
-		[NonSerialized] Vector3 mHalf;
-		[NonSerialized] float mRadius;
-
-		bool ShapeIsCurrent ()
-		{
-			if (mChain == null) return false;
-			Vector4 a, b;
-			ShapeKey(out a, out b);
-			if (!a.Equals(mKeyA) || !b.Equals(mKeyB)) return false;
-			int i = 0;
-
-			for (Transform t = transform; !ReferenceEquals(t, null); t = t.mParent, ++i)
-			{
-				if (i >= mChain.Length || !ReferenceEquals(mChain[i], t)) return false;
-				if (!t.mLocalPosition.Equals(mChainPos[i]) || !t.mLocalRotation.Equals(mChainRot[i]) || !t.mLocalScale.Equals(mChainScale[i])) return false;
-			}
-			return i == mChain.Length;
-		}
-
-		void UpdateShape ()
-		{
-			if (ShapeIsCurrent()) return;
-			int n = 0;
-			for (Transform t = transform; !ReferenceEquals(t, null); t = t.mParent) ++n;
-			Transform[] chain = new Transform[n];
-			Vector3[] pos = new Vector3[n];
-			Quaternion[] rot = new Quaternion[n];
-			Vector3[] scale = new Vector3[n];
-			n = 0;
-
-			for (Transform t = transform; !ReferenceEquals(t, null); t = t.mParent, ++n)
-			{
-				chain[n] = t;
-				pos[n] = t.mLocalPosition;
-				rot[n] = t.mLocalRotation;
-				scale[n] = t.mLocalScale;
-			}
-			ShapeKey(out mKeyA, out mKeyB);
-			mIsSphere = ComputeSphere(out mCenter, out mRadius);
-			ComputeBox(out mCenter, out mRotation, out mHalf);
-			mChain = chain;
-			mChainPos = pos;
-			mChainRot = rot;
-			mChainScale = scale;
-		}
-
-		/// <summary>
-		/// World-space shape as a box: centre, rotation, half extents.
-		/// </summary>
-
-		internal void GetBox (out Vector3 center, out Quaternion rotation, out Vector3 halfExtents)
-		{
-			UpdateShape();
-			center = mCenter;
-			rotation = mRotation;
-			halfExtents = mHalf;
-		}
-
-		/// <summary>
-		/// World-space sphere; false when the shape is not a sphere.
-		/// </summary>
-
-		internal bool GetSphere (out Vector3 center, out float radius)
-		{
-			UpdateShape();
-			center = mCenter;
-			radius = mRadius;
-			return mIsSphere;
 		}
 
 		/// <summary>
@@ -339,9 +244,7 @@ namespace UnityEngine
 		public Vector3 center = Vector3.zero;
 		public float radius = 0.5f;
 
-		internal override void ShapeKey (out Vector4 a, out Vector4 b) { a = new Vector4(center.x, center.y, center.z, radius); b = Vector4.zero; }
-
-		internal override bool ComputeSphere (out Vector3 c, out float r)
+		internal override bool GetSphere (out Vector3 c, out float r)
 		{
 			Transform t = transform;
 			Vector3 s = Abs(t.lossyScale);
@@ -350,10 +253,10 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal override void ComputeBox (out Vector3 c, out Quaternion q, out Vector3 h)
+		internal override void GetBox (out Vector3 c, out Quaternion q, out Vector3 h)
 		{
 			float r;
-			ComputeSphere(out c, out r);
+			GetSphere(out c, out r);
 			q = Quaternion.identity;
 			h = new Vector3(r, r, r);
 		}
@@ -374,9 +277,7 @@ namespace UnityEngine
 
 		public Vector3 extents { get { return size * 0.5f; } set { size = value * 2f; } }
 
-		internal override void ShapeKey (out Vector4 a, out Vector4 b) { a = center; b = size; }
-
-		internal override void ComputeBox (out Vector3 c, out Quaternion q, out Vector3 h)
+		internal override void GetBox (out Vector3 c, out Quaternion q, out Vector3 h)
 		{
 			Transform t = transform;
 			c = t.TransformPoint(center);
@@ -401,9 +302,7 @@ namespace UnityEngine
 
 		public int direction = 1;
 
-		internal override void ShapeKey (out Vector4 a, out Vector4 b) { a = new Vector4(center.x, center.y, center.z, radius); b = new Vector4(height, direction, 0f, 0f); }
-
-		internal override void ComputeBox (out Vector3 c, out Quaternion q, out Vector3 h)
+		internal override void GetBox (out Vector3 c, out Quaternion q, out Vector3 h)
 		{
 			Transform t = transform;
 			c = t.TransformPoint(center);
@@ -424,14 +323,7 @@ namespace UnityEngine
 		public bool convex = false;
 		public bool smoothSphereCollisions = false;
 
-		internal override void ShapeKey (out Vector4 a, out Vector4 b)
-		{
-			Bounds mb = (sharedMesh != null) ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-			a = mb.center;
-			b = mb.size;
-		}
-
-		internal override void ComputeBox (out Vector3 c, out Quaternion q, out Vector3 h)
+		internal override void GetBox (out Vector3 c, out Quaternion q, out Vector3 h)
 		{
 			Transform t = transform;
 			Bounds b = (sharedMesh != null) ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
@@ -458,9 +350,7 @@ namespace UnityEngine
 		public WheelFrictionCurve forwardFriction = WheelFrictionCurve.Default;
 		public WheelFrictionCurve sidewaysFriction = WheelFrictionCurve.Default;
 
-		internal override void ShapeKey (out Vector4 a, out Vector4 b) { a = new Vector4(center.x, center.y, center.z, radius); b = Vector4.zero; }
-
-		internal override bool ComputeSphere (out Vector3 c, out float r)
+		internal override bool GetSphere (out Vector3 c, out float r)
 		{
 			Transform t = transform;
 			Vector3 s = Abs(t.lossyScale);
@@ -469,10 +359,10 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal override void ComputeBox (out Vector3 c, out Quaternion q, out Vector3 h)
+		internal override void GetBox (out Vector3 c, out Quaternion q, out Vector3 h)
 		{
 			float r;
-			ComputeSphere(out c, out r);
+			GetSphere(out c, out r);
 			q = Quaternion.identity;
 			h = new Vector3(r, r, r);
 		}

@@ -294,15 +294,7 @@ static public class Engine
 	{
 		if (index < 0 || index >= mScenes.Count) return;
 
-		// Unload the current level's objects
-		List<GameObject> roots = new List<GameObject>();
-		for (int i = 0; i < GameObject.mAll.Count; ++i)
-		{
-			GameObject go = GameObject.mAll[i];
-			if (!go.mDestroyed && !go.mAsset && !go.mKeep && ReferenceEquals(go.transform.mParent, null)) roots.Add(go);
-		}
-		for (int i = 0; i < roots.Count; ++i) Object.DestroyNow(roots[i]);
-		GameObject.Compact();
+		Unload(false);
 
 		Application.mLoadedLevel = index;
 		Application.mLoadedLevelName = mScenes[index].Key;
@@ -325,6 +317,22 @@ static public class Engine
 		}
 
 		MonoBehaviour.SendToAll("OnLevelWasLoaded", index, true);
+	}
+
+	/// <summary>
+	/// Destroy the loaded objects now: those of the level, or all of them (as quitting does).
+	/// </summary>
+
+	static internal void Unload (bool all)
+	{
+		List<GameObject> roots = new List<GameObject>();
+		for (int i = 0; i < GameObject.mAll.Count; ++i)
+		{
+			GameObject go = GameObject.mAll[i];
+			if (!go.mDestroyed && !go.mAsset && (all || !go.mKeep) && ReferenceEquals(go.transform.mParent, null)) roots.Add(go);
+		}
+		for (int i = 0; i < roots.Count; ++i) Object.DestroyNow(roots[i]);
+		GameObject.Compact();
 	}
 
 	// ============================== Finding objects
