@@ -83,24 +83,70 @@ static public partial class Host
 		});
 
 		// Cannonballs and the loot they leave
-		Engine.RegisterPrefab("Prefabs/Cannonball", delegate()
-		{
-			GameObject go = new GameObject("Cannonball");
-			Rigidbody rb = go.AddComponent<Rigidbody>();
-			rb.mass = 0.1f;
-			go.AddComponent<SphereCollider>().radius = 0.1f;
-			go.AddComponent<Projectile>();
-			return go;
-		});
+		Engine.RegisterPrefab("Prefabs/Cannonball", delegate() { return Barrel<Projectile>("Cannonball").gameObject; });
 
 		Engine.RegisterPrefab("Prefabs/Floating Loot", delegate()
 		{
 			GameObject go = new GameObject("Floating Loot");
+			Rigidbody rb = go.AddComponent<Rigidbody>();
+			rb.useGravity = false;
+			rb.constraints = RigidbodyConstraints.FreezePositionY;
+			rb.drag = 1f;
 			SphereCollider col = go.AddComponent<SphereCollider>();
 			col.isTrigger = true;
 			col.radius = 1f;
 			go.AddComponent<FloatingLoot>();
 			return go;
+		});
+
+		// Barrels thrown by the skills: the mortar's and the water's, and those leaving an effect where they land
+		Engine.RegisterPrefab("Prefabs/Explosive Barrel", delegate() { return Barrel<ExplosiveBarrel>("Explosive Barrel").gameObject; });
+		Engine.RegisterPrefab("Prefabs/Water Barrel", delegate() { return Barrel<WaterBarrel>("Water Barrel").gameObject; });
+
+		foreach (string name in new string[] { "Inferno", "Poison", "Fog" })
+		{
+			string n = name;
+			Engine.RegisterPrefab("Prefabs/" + n + " Barrel", delegate()
+			{
+				ExplosiveProjectile ep = Barrel<ExplosiveProjectile>(n + " Barrel");
+				ep.effect = n;
+				return ep.gameObject;
+			});
+		}
+
+		Engine.RegisterPrefab("Prefabs/Explode Sand Barrel", delegate()
+		{
+			GameObject go = new GameObject("Explode Sand Barrel");
+			go.AddComponent<TNObject>();
+			go.AddComponent<Rigidbody>().mass = 0.2f;
+			go.AddComponent<SphereCollider>().radius = 0.25f;
+			go.AddComponent<ExplodeSandBarrel>();
+			return go;
+		});
+
+		Engine.RegisterPrefab("Prefabs/Clear Sand", delegate()
+		{
+			GameObject go = new GameObject("Clear Sand");
+			go.AddComponent<TNObject>();
+			go.AddComponent<TreeInvalidator>();
+			return go;
+		});
+
+		// Effects the barrels and items leave behind
+		Engine.RegisterPrefab("Effects/Inferno", delegate()
+		{
+			InfernoEffect e = Unit<InfernoEffect>("Inferno");
+			e.lightSource = Add<Light>(e.transform, "Light");
+			e.fireEffect = e.gameObject.AddComponent<AudioSource>();
+			return e.gameObject;
+		});
+		Engine.RegisterPrefab("Effects/Poison", delegate() { return Unit<PoisonEffect>("Poison").gameObject; });
+		Engine.RegisterPrefab("Effects/Fog", delegate() { return Unit<FogEffect>("Fog").gameObject; });
+		Engine.RegisterPrefab("Effects/Lantern", delegate()
+		{
+			LanternEffect e = Unit<LanternEffect>("Lantern");
+			e.lightSource = Add<Light>(e.transform, "Light");
+			return e.gameObject;
 		});
 
 		// Effects without behaviour: plain objects
@@ -110,6 +156,33 @@ static public partial class Host
 			string n = name;
 			Engine.RegisterPrefab("Prefabs/" + n, delegate() { return new GameObject(n); });
 		}
+	}
+
+	/// <summary>
+	/// A networked object holding the behaviour.
+	/// </summary>
+
+	static T Unit<T> (string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<TNObject>();
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// A projectile (a cannonball or a thrown barrel): its rigidbody (falling), its collider, its renderer and trail, and
+	/// its behaviour.
+	/// </summary>
+
+	static T Barrel<T> (string name) where T : Projectile
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<Rigidbody>().mass = 0.2f;
+		go.AddComponent<SphereCollider>().radius = 0.25f;
+		T proj = go.AddComponent<T>();
+		proj.mainRenderer = go.AddComponent<MeshRenderer>();
+		proj.particles = new ParticleSystem[] { Add<ParticleSystem>(go.transform, "Trail") };
+		return proj;
 	}
 
 	/// <summary>
@@ -132,6 +205,11 @@ static public partial class Host
 		GameObject hull = Add(go.transform, "Hull");
 		hull.layer = layerHull;
 		hull.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.5f, 4f) * size;
+		ship.collidersToDisable = new GameObject[] { hull };
+		ship.deathAnimation = go.AddComponent<Animation>();
+		ship.deathAnimation.AddClip(new AnimationClip("Sink", 7f), "Sink");
+		ship.deathAnimation.playAutomatically = false;
+		ship.sinkingEffect = new GameObject("Sinking Effect");
 		ship.obstacle = Add<PFObstacle>(go.transform, "Obstacle");
 		ship.obstacle.radius = 2f * size;
 		ship.aimTarget = Add(go.transform, "Aim Target").transform;
@@ -170,8 +248,8 @@ static public partial class Host
 	static void Hud (Transform unit, float height)
 	{
 		UIGameUnitHud hud = Add<UIGameUnitHud>(unit, "HUD");
-		hud.transform.localPosition = new Vector3(0f, height, 0f);
 		hud.nameTag = Label(hud.transform, "Name");
+		hud.transform.localPosition = new Vector3(0f, height, 0f);
 	}
 
 	/// <summary>

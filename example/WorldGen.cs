@@ -65,8 +65,8 @@ static public partial class Host
 
 	/// <summary>
 	/// The world map under the UI root: "World Map" (its zone entries made by UIWorldMap under "Zones", the region and
-	/// faction labels), the "Region" window (hidden; returned) with Play, the host's Edit / Next / Done and the private
-	/// instance button with its dialog.
+	/// faction labels), the "Region" window (hidden; returned) with Play, the host's Edit / Next / Done, Disconnect and
+	/// the private instance button with its dialog.
 	/// </summary>
 
 	static public UIPanel WorldMapWindows (Transform ui, GameAudio audio)
@@ -87,6 +87,7 @@ static public partial class Host
 		Button(t, "Play").gameObject.AddComponent<UIPlayButton>();
 		UIButton edit = Button(t, "Edit");
 		edit.gameObject.AddComponent<UIEditWorldMap>().label = edit.transform.Find("Label").GetComponent<UILabel>();
+		Button(t, "Disconnect").gameObject.AddComponent<UIDisconnectButton>();
 
 		InstanceWindow(ui, t);
 		return region;

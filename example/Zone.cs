@@ -15,7 +15,7 @@ static public partial class Host
 		// The zone creator: a masked terrain for each climate (chosen by name), and the town placer beside it
 		GameObject zc = Add(null, "Zone Creator");
 		zc.AddComponent<TNObject>();
-		ZoneCreator creator = zc.AddComponent<ZoneCreator>();
+		zc.AddComponent<ZoneCreator>();
 		zc.AddComponent<ProceduralTowns>();
 		Texture2D[] masks = new Texture2D[4];
 		for (int i = 0; i < masks.Length; ++i) masks[i] = IslandMask(i);
@@ -45,7 +45,7 @@ static public partial class Host
 		Add(null, "Game Config").AddComponent<TNObject>().gameObject.AddComponent<GameConfig>();
 		Add<CreatePlayer>(null, "Create Player");
 
-		// The sun with its day animation, the wind, the water, the music and the sounds
+		// The sun with its day animation, the wind, the water and the music
 		GameObject sun = Add(null, "Sun");
 		sun.AddComponent<Light>();
 		sun.AddComponent<Animation>().AddClip(new AnimationClip("Day", 1f), "Day");
@@ -59,7 +59,6 @@ static public partial class Host
 		GameMusic music = Add<GameMusic>(null, "Music");
 		music.normal = new AudioClip[] { Resources.Load<AudioClip>("Music/Normal 1"), Resources.Load<AudioClip>("Music/Normal 2") };
 		music.combat = new AudioClip[] { Resources.Load<AudioClip>("Music/Combat 1"), Resources.Load<AudioClip>("Music/Combat 2") };
-		Add<GameAudio>(null, "Game Audio");
 
 		// Prefabs and materials the game's scripts take from the scene
 		Drararix.GamePrefabs gp = Add<Drararix.GamePrefabs>(null, "Game Prefabs");
@@ -74,14 +73,18 @@ static public partial class Host
 		References refs = Add<References>(null, "References");
 		refs.floatingLootPrefabs = new GameObject[] { Prefab("Prefabs/Floating Loot") };
 
-		// The camera follows the player's ship; the fog of war sits on it
+		// The camera follows the player's ship; the listener, the sounds and the fog of war sit on it
 		GameObject cam = Add(null, "Main Camera");
 		cam.tag = "MainCamera";
 		cam.AddComponent<Camera>();
+		cam.AddComponent<AudioListener>();
+		GameAudio audio = cam.AddComponent<GameAudio>();
+		audio.error = new AudioClip("Error", 0.5f);
+		audio.tap = new AudioClip("Tap", 0.1f);
 		cam.AddComponent<FOWSystem>();
 		GameFOW fow = cam.AddComponent<GameFOW>();
 		fow.effect = cam.AddComponent<FOWImageEffect>();
-		Add<FollowCameraTarget>(null, "Camera Target");
+		Add<FollowCameraTarget>(null, "Camera Target").gameObject.AddComponent<GameObserver>();
 
 		BuildHud();
 	}
@@ -144,6 +147,8 @@ static public partial class Host
 		// The player's name, resources, XP and speed, and the stats window
 		Transform hud = Add(ui, "HUD").transform;
 		Add<UILabel>(hud, "Player Name").gameObject.AddComponent<UIPlayerName>();
+		InstanceWindow(ui, hud);
+		Button(hud, "Disconnect").gameObject.AddComponent<UIDisconnectButton>();
 		foreach (string res in new string[] { "gold", "wood", "stone", "powder" })
 			Add<UILabel>(hud, "Resource " + res).gameObject.AddComponent<UIPlayerResource>().resourceName = res;
 		UIPlayerXP xp = Add<UILabel>(hud, "XP").gameObject.AddComponent<UIPlayerXP>();
@@ -163,24 +168,36 @@ static public partial class Host
 		bar.grid = bar.gameObject.AddComponent<UIGrid>();
 		bar.controllerHelp = Add(bar.transform.parent, "Controller Help");
 		bar.controllerHelp.SetActive(false);
-		GameObject icon = Add(ui, "Skill Icon");
-		icon.AddComponent<BoxCollider>();
-		UISkillIcon si = icon.AddComponent<UISkillIcon>();
-		si.icon = Add<UISprite>(icon.transform, "Icon");
-		si.timer = Add<UISprite>(icon.transform, "Timer");
-		si.highlight = Add<UISprite>(icon.transform, "Highlight");
-		si.selection = Add<UISprite>(icon.transform, "Selection");
-		si.caption = Label(icon.transform, "Caption");
-		si.readyTween = si.highlight.gameObject.AddComponent<TweenAlpha>();
-		si.readyTween.enabled = false;
-		icon.SetActive(false);
-		bar.skillIconPrefab = icon;
+		bar.skillIconPrefab = Asset("UI/Skill Icon", delegate ()
+		{
+			GameObject icon = Add(null, "Skill Icon");
+			Clickable(icon);
+			UISkillIcon si = icon.AddComponent<UISkillIcon>();
+			si.icon = Add<UISprite>(icon.transform, "Icon");
+			si.timer = Add<UISprite>(icon.transform, "Timer");
+			si.highlight = Add<UISprite>(icon.transform, "Highlight");
+			si.selection = Add<UISprite>(icon.transform, "Selection");
+			si.caption = Label(icon.transform, "Caption");
+			si.readyTween = si.highlight.gameObject.AddComponent<TweenAlpha>();
+			si.readyTween.enabled = false;
+			return icon;
+		});
 
 		// The chat: its text box is a child of it
-		UIGameChat chat = Add<UIGameChat>(hud, "Chat");
+		GameObject chatGo = Add(hud, "Chat");
+		chatGo.AddComponent<TNObject>();
+		chatGo.AddComponent<GameChat>();
+		UIGameChat chat = chatGo.AddComponent<UIGameChat>();
 		chat.input = Input(chat.transform, "Input");
-		chat.labelPrefab = Label(ui, "Chat Line").gameObject;
-		chat.labelPrefab.SetActive(false);
+		chat.labelPrefab = Asset("UI/Chat Line", delegate () { return Label(null, "Chat Line").gameObject; });
+
+		// The observer's choice of whom to follow (shown in observer mode)
+		UIObserver obs = Add<UIObserver>(hud, "Observer");
+		obs.root = Add(obs.transform, "Panel");
+		obs.popup = Popup(obs.root.transform, "Target");
+		obs.label = Label(obs.root.transform, "Label");
+		obs.envelop = obs.root.AddComponent<EnvelopContent>();
+		obs.root.SetActive(false);
 
 		// Zone control: a bar for each faction, the contest button
 		UIZoneControl zone = Add<UIZoneControl>(hud, "Zone Control");
@@ -223,26 +240,15 @@ static public partial class Host
 		windows.gameMenu.gameObject.SetActive(false);
 		windows.popup = Popup(windows.transform, "Popup");
 		windows.popup.gameObject.SetActive(false);
-		BuildTalentWindow(windows.transform);
+
+		// The talent window and the inventory, and the HUD buttons that open them (the inventory stays beside other windows)
+		UIPanel talents = BuildTalentWindow(windows.transform);
+		EventDelegate.Add(Button(hud, "Talents").onClick, delegate () { if (UIWindow.current == talents) UIWindow.Close(); else UIWindow.Show(talents); });
+		GameObject inventory = BuildInventory(windows.transform);
+		EventDelegate.Add(Button(hud, "Inventory").onClick, delegate () { NGUITools.SetActive(inventory, !inventory.activeSelf); });
 
 		// The dialog window (always active; its panel hides)
-		UIDialogWindow dialog = Add<UIDialogWindow>(ui, "Dialog");
-		dialog.panel = Add<UIPanel>(dialog.transform, "Panel");
-		Transform dp = dialog.panel.transform;
-		dialog.titleLabel = Label(dp, "Title");
-		dialog.textLabel = Label(dp, "Text");
-		dialog.rewardLabel = Label(dp, "Rewards");
-		dialog.textLabelReward = Label(dp, "Reward Text");
-		dialog.acceptButton = Button(dp, "Accept").gameObject;
-		EventDelegate.Add(dialog.acceptButton.GetComponent<UIButton>().onClick, dialog.Accept);
-		dialog.cancelButton = Button(dp, "Cancel").gameObject;
-		EventDelegate.Add(dialog.cancelButton.GetComponent<UIButton>().onClick, dialog.Decline);
-		dialog.okButton = Button(dp, "OK").gameObject;
-		EventDelegate.Add(dialog.okButton.GetComponent<UIButton>().onClick, dialog.Accept);
-		GameObject item = Add(dp, "Item");
-		dialog.itemIcon = item.AddComponent<UIItemIcon>();
-		dialog.itemIcon.icon = item.AddComponent<UISprite>();
-		dialog.panel.gameObject.SetActive(false);
+		DialogWindowObject(ui);
 
 		// The summary screen (always active; its panel hides) with its row
 		UISummaryScreen summary = Add<UISummaryScreen>(ui, "Summary");
@@ -266,8 +272,8 @@ static public partial class Host
 		UILoadingScreen loading = Add<UILoadingScreen>(ui, "Loading Screen");
 		loading.gameObject.AddComponent<UIWidget>();
 		loading.background = Add<UISprite>(loading.transform, "Background");
-		loading.label = Label(loading.transform, "Label");
-		loading.progress = Add<UIProgressBar>(loading.transform, "Progress");
+		loading.label = Label(loading.background.transform, "Label");
+		loading.progress = Add<UIProgressBar>(loading.background.transform, "Progress");
 	}
 
 	/// <summary>
@@ -298,42 +304,66 @@ static public partial class Host
 		town.editButton = Button(t, "Edit");
 		town.editLabel = Label(t, "Edit Label");
 
-		// Row prefabs: production and demand, a quest, a ship
-		town.productionItem = TownResourceRow(parent, "Production Row");
-		town.demandItem = TownResourceRow(parent, "Demand Row");
-		GameObject quest = Add(parent, "Quest Row");
-		quest.AddComponent<BoxCollider>();
-		UIQuestListing ql = quest.AddComponent<UIQuestListing>();
-		ql.summaryLabel = Label(quest.transform, "Summary");
-		ql.symbolLabel = Label(quest.transform, "Symbol");
-		quest.SetActive(false);
-		town.questItem = quest;
-		GameObject ship = Add(parent, "Ship Row");
-		ship.AddComponent<BoxCollider>();
-		UIShipItem si = ship.AddComponent<UIShipItem>();
-		si.nameLabel = Label(ship.transform, "Name");
-		si.priceLabel = Label(ship.transform, "Price");
-		ship.SetActive(false);
-		town.shipItem = ship;
+		// The shop's item slots (the town sells and buys items through them)
+		Transform shop = Add(t, "Shop").transform;
+		for (int i = 0; i < 25; ++i) ItemSlot(shop, UIItemSlot.Category.TownInventory, i.ToString());
+
+		// Row prefabs (assets the window copies): production and demand, a quest, a ship
+		town.productionItem = Asset("UI/Production Row", delegate() { return TownResourceRow("Production Row"); });
+		town.demandItem = Asset("UI/Demand Row", delegate() { return TownResourceRow("Demand Row"); });
+		town.questItem = Asset("UI/Quest Row", delegate()
+		{
+			GameObject quest = Add(null, "Quest Row");
+			Clickable(quest);
+			UIQuestListing ql = quest.AddComponent<UIQuestListing>();
+			ql.summaryLabel = Label(quest.transform, "Summary");
+			ql.symbolLabel = Label(quest.transform, "Symbol");
+			return quest;
+		});
+		town.shipItem = Asset("UI/Ship Row", delegate()
+		{
+			GameObject ship = Add(null, "Ship Row");
+			Clickable(ship);
+			UIShipItem si = ship.AddComponent<UIShipItem>();
+			si.nameLabel = Label(ship.transform, "Name");
+			si.priceLabel = Label(ship.transform, "Price");
+			return ship;
+		});
 		panel.gameObject.SetActive(false);
 		return town;
 	}
 
 	/// <summary>
-	/// A row of the town's goods (hidden: the town window copies it).
+	/// A row of the town's goods; its button buys (production) or sells (demand) a shipment.
 	/// </summary>
 
-	static GameObject TownResourceRow (Transform parent, string name)
+	static GameObject TownResourceRow (string name)
 	{
-		GameObject go = Add(parent, name);
-		go.AddComponent<BoxCollider>();
+		GameObject go = Add(null, name);
+		Clickable(go);
 		UITownResource tr = go.AddComponent<UITownResource>();
 		tr.resName = Label(go.transform, "Name");
 		tr.modifier = Label(go.transform, "Modifier");
 		tr.price = Label(go.transform, "Price");
-		tr.buySell = Button(go.transform, "Buy Sell").gameObject;
-		go.SetActive(false);
+		UIButton btn = Button(go.transform, "Buy Sell");
+		btn.onClick.Add(new EventDelegate(tr, "ButtonClick"));
+		tr.buySell = btn.gameObject;
 		return go;
+	}
+
+	/// <summary>
+	/// An item slot of the category under the parent, named as the slot.
+	/// </summary>
+
+	static UIItemSlot ItemSlot (Transform parent, UIItemSlot.Category category, string slotName)
+	{
+		GameObject go = Add(parent, slotName);
+		Clickable(go);
+		go.AddComponent<UIWidget>();
+		UIItemSlot slot = go.AddComponent<UIItemSlot>();
+		slot.category = category;
+		slot.slotName = slotName;
+		return slot;
 	}
 
 	/// <summary>
@@ -356,7 +386,7 @@ static public partial class Host
 	/// The talent window (hidden): a talent for each one the config names, and the respec button.
 	/// </summary>
 
-	static void BuildTalentWindow (Transform parent)
+	static UIPanel BuildTalentWindow (Transform parent)
 	{
 		UIPanel panel = Add<UIPanel>(parent, "Talents");
 		Transform t = panel.transform;
@@ -382,5 +412,28 @@ static public partial class Host
 			}
 		}
 		panel.gameObject.SetActive(false);
+		return panel;
+	}
+
+	/// <summary>
+	/// The inventory (hidden): the equipment slots (each takes its type of item), the 25 inventory slots, and the 30 vault
+	/// slots on their tab.
+	/// </summary>
+
+	static GameObject BuildInventory (Transform parent)
+	{
+		GameObject go = Add(parent, "Inventory");
+		go.AddComponent<UIWidget>();
+		Transform eq = Add(go.transform, "Equipment").transform;
+		foreach (string s in new string[] { "Hull", "Sails", "Cannons", "Ammo", "Captain", "Crew", "Specialist", "Flag",
+			"Symbol", "Paint0", "Paint1", "Dye0", "Dye1", "Cargo0", "Cargo1", "Cargo2", "Cargo3" })
+			ItemSlot(eq, UIItemSlot.Category.Equipment, s).typeRestriction = s.TrimEnd('0', '1', '2', '3');
+		Transform items = Add(go.transform, "Items").transform;
+		for (int i = 0; i < 25; ++i) ItemSlot(items, UIItemSlot.Category.Inventory, i.ToString());
+		UIWidget vault = Add<UIWidget>(go.transform, "Vault");
+		Toggle(go.transform, "Vault Tab").gameObject.AddComponent<UIInventoryTab>().tabContent = vault.gameObject;
+		for (int i = 0; i < 30; ++i) ItemSlot(vault.transform, UIItemSlot.Category.TownVault, i.ToString());
+		go.SetActive(false);
+		return go;
 	}
 }

@@ -796,7 +796,7 @@ public class Pathfinding : MonoBehaviour
 			Debug.LogError("You must specify a callback to execute on finish", this);
 			return null;
 		}
-		return NewQuery(false, start, end, minHeight, maxHeight, onStart, callback, ignoreObstacles);
+		return NewQuery(true, start, end, minHeight, maxHeight, onStart, callback, ignoreObstacles);
 	}
 
 	/// <summary>

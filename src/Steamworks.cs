@@ -263,7 +263,8 @@ public class Steamworks : MonoBehaviour
 			}
 			return val;
 		}
-		return 0;
+		SetInt(name, GetInt(name) + 1, sync);
+		return GetInt(name);
 	}
 
 	/// <summary>

@@ -23,6 +23,7 @@ public class UIGameKeyBinding : MonoBehaviour
 
 	KeyCode mKey = (KeyCode)0;
 	bool mLoaded = false;
+	int mRebindFrame = -1;
 
 	/// <summary>
 	/// Key bound to this button (0 if none).
@@ -69,6 +70,7 @@ public class UIGameKeyBinding : MonoBehaviour
 	public void Rebind ()
 	{
 		rebind = this;
+		mRebindFrame = Time.frameCount;
 		UIStatusBar.Show(Localization.Format("Press a key", visibleName));
 	}
 
@@ -78,6 +80,9 @@ public class UIGameKeyBinding : MonoBehaviour
 	{
 		if (rebind == this)
 		{
+			// The click that asked for the rebinding is no key press
+			if (Time.frameCount == mRebindFrame) return;
+
 			if (UICamera.GetKeyDown(KeyCode.Escape)) { rebind = null; return; }
 
 			foreach (KeyCode key in System.Enum.GetValues(typeof(KeyCode)))

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -14,6 +15,34 @@ public class MenuTests
 		string screen = Play.Run("click UI Root/Menu/Create\nwait 1\nshow UI Root/Status Bar/Info\n", data);
 		Assert.Contains("Give yourself a name", screen);
 		Assert.False(Directory.Exists(Path.Combine(data, "Worlds")));
+	}
+
+	[Fact]
+	public void HostGeneratesSavesAndMapsWorld ()
+	{
+		string data = Play.NewData();
+		foreach (string world in new string[] { "Atlantis", "Mu" })
+		{
+			string screen = Play.Run(Play.Names("Alice", world) + "click UI Root/Menu/Create\nwait 3\nshow UI Root/World Map/Zones\n", data);
+			Assert.Contains("server: started on port 5127", screen);
+			Assert.Contains("Generated world " + Play.Get("GameWorld", "seed"), screen);
+			Assert.True(File.Exists(Path.Combine(data, "Worlds/" + world + ".dat")));
+			Assert.Equal("2. WorldGen", Play.Get("UnityEngine.Application", "loadedLevelName"));
+			int zones = ((System.Array)Play.Get("GameWorld", "zones")).Length;
+			Assert.True(zones > 1);
+			Assert.Equal(zones, Regex.Matches(screen, @"Zones/Zone \d+ \(").Count);
+		}
+	}
+
+	[Fact]
+	public void DisconnectSavesPlayerAndReturnsToMenu ()
+	{
+		string data = Play.NewData();
+		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Disconnect\nwait 2\nshow UI Root/Menu/Player Name\n", data);
+		Assert.Contains("server: stopped", screen);
+		Assert.Equal("1. Menu", Play.Get("UnityEngine.Application", "loadedLevelName"));
+		Assert.Contains("Player Name (0, 0, 0) input: Alice", screen);
+		Assert.Contains("faction", File.ReadAllText(Path.Combine(data, "Players/Alice.player")));
 	}
 
 	[Fact]

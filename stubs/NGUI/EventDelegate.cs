@@ -5,9 +5,11 @@ using UnityEngine;
 
 /// <summary>
 /// A callback kept in a widget's event list (onClick, onChange, onSubmit, onFinished...): either a plain delegate,
-/// or a target behaviour and the name of a method without parameters on it.
+/// or a target behaviour and the name of a method without parameters on it. Serializable, so that a copied object's
+/// named-method delegates point at the copy's behaviours.
 /// </summary>
 
+[System.Serializable]
 public class EventDelegate
 {
 	/// <summary>

@@ -159,10 +159,16 @@ namespace TNet
 			Type t = Type.GetType(fullName);
 			if (t != null) return t;
 
-			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+			// The assemblies loaded beside this one first (a process may hold several copies of the game), then the others
+			IEnumerable<Assembly> own = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Serialization).Assembly).Assemblies;
+
+			foreach (IEnumerable<Assembly> list in new IEnumerable<Assembly>[] { own, AppDomain.CurrentDomain.GetAssemblies() })
 			{
-				try { t = asm.GetType(fullName); } catch (Exception) { t = null; }
-				if (t != null) return t;
+				foreach (Assembly asm in list)
+				{
+					try { t = asm.GetType(fullName); } catch (Exception) { t = null; }
+					if (t != null) return t;
+				}
 			}
 			return null;
 		}

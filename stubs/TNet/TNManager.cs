@@ -442,7 +442,8 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Leave the server. OnNetworkDisconnect follows at the next frame.
+	/// Leave the server. OnNetworkDisconnect follows at the next frame, and the channel's scene goes with the connection:
+	/// the first level loads again.
 	/// </summary>
 
 	static public void Disconnect ()
@@ -468,7 +469,11 @@ public class TNManager : MonoBehaviour
 		isActive = true;
 		loadLevelOperation = null;
 		EnsureInstance();
-		mEvents.Add(delegate () { Broadcast("OnNetworkDisconnect"); });
+		mEvents.Add(delegate ()
+		{
+			Broadcast("OnNetworkDisconnect");
+			if (Application.loadedLevel != 0) Application.LoadLevel(0);
+		});
 	}
 
 	/// <summary>

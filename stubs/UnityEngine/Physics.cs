@@ -478,8 +478,8 @@ namespace UnityEngine
 
 			if (ct.depth > 0f)
 			{
-				if (ct.ra != null) ct.ra.transform.position += n * (ct.depth * ia / sum);
-				if (ct.rb != null) ct.rb.transform.position -= n * (ct.depth * ib / sum);
+				if (ct.ra != null) ct.ra.transform.position += Unfrozen(ct.ra, n * (ct.depth * ia / sum));
+				if (ct.rb != null) ct.rb.transform.position -= Unfrozen(ct.rb, n * (ct.depth * ib / sum));
 			}
 
 			Vector3 va = (ct.ra != null) ? ct.ra.velocity : Vector3.zero;
@@ -489,6 +489,15 @@ namespace UnityEngine
 			float j = -vn / sum;
 			if (ct.ra != null) ct.ra.velocity += n * (j * ia);
 			if (ct.rb != null) ct.rb.velocity -= n * (j * ib);
+		}
+
+		// The part of a push that the body's frozen position axes let through.
+		static Vector3 Unfrozen (Rigidbody rb, Vector3 v)
+		{
+			if ((rb.constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
+			if ((rb.constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
+			if ((rb.constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
+			return v;
 		}
 
 		// Shape test for a pair: contact point, the normal pushing a out of b, and the depth.

@@ -1,0 +1,161 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// J7-J10: the world map.
+/// </summary>
+
+public class WorldMapTests
+{
+	/// <summary>
+	/// The lines that host Atlantis as Alice and accept the world options: they end on the world map.
+	/// </summary>
+
+	static readonly string Map = Play.Names("Alice", "Atlantis") +
+		"click UI Root/Menu/Create\nwait 3\nclick UI Root/World Options/Accept\nwait 1\n";
+
+	const string Zones = "UI Root/World Map/Zones/Zone ";
+
+	/// <summary>
+	/// Run the script (in the data folder, if given) with the verb "note TYPE MEMBER": it prints "TYPE MEMBER = VALUE",
+	/// the static member's value at that line (the end of the script closes the game, which resets some of them).
+	/// </summary>
+
+	static string Run (string script, string data = null)
+	{
+		return Play.Run(script, data, () => Play.Verb("note", rest =>
+		{
+			string[] p = rest.Split(' ');
+			((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(rest + " = " + Play.Get(p[0], p[1]));
+		}));
+	}
+
+	/// <summary>
+	/// A data folder holding Alice's profile as text: the nodes given under its root.
+	/// </summary>
+
+	static string WithPlayer (string nodes, string data = null)
+	{
+		data = data ?? Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players/Alice.player"), "Version = 2612110\n" + nodes);
+		return data;
+	}
+
+	[Fact]
+	public void HoverShowsZoneClickChoosesFactionAndPlayLoadsZone ()
+	{
+		string screen = Run(Map + "hover " + Zones + "0\nshow UI Root/World Map/Region Info\n" +
+			"hover " + Zones + "12\nshow UI Root/World Map/Region Info\nclick " + Zones + "12\nnote UIZoneInfo chosenFaction\n" +
+			"note UIZoneInfo chosenZoneID\nclick UI Root/Region/Play\nwait 3\nnote GameZone id\nnote MyPlayer savedFaction\n" +
+			"show UI Root/HUD/Player Name\n");
+
+		Assert.Contains("* Climate: Arid\n* Temperature: 26oC to 35oC\n* 100% Fac2\n* Requires (TP) 0", screen);
+		Assert.Contains("* Climate: Savanna\n* Temperature: 22oC to 32oC\n* 33% Fac0\n* 67% Fac1\n* Requires (TP) 3", screen);
+		Assert.Contains("UIZoneInfo chosenFaction = 1", screen);
+		int chosen = int.Parse(Regex.Match(screen, "chosenZoneID = (\\d+)").Groups[1].Value);
+		Assert.Contains("GameZone id = " + chosen, screen);
+		Assert.Contains("MyPlayer savedFaction = 1", screen);
+		Assert.Contains("Player Name (0, 0, 0) \"Alice\"", screen);
+	}
+
+	[Fact]
+	public void ZoneThatCannotBeChosenIsRefused ()
+	{
+		// A new player: a zone of no player faction chooses nothing
+		string data = Play.NewData();
+		string screen = Run(Map + "click " + Zones + "40\nnote UIZoneInfo chosenZoneID\nshow UI Root/Region/Play\n", data);
+		Assert.Contains("chosenZoneID = -1", screen);
+		Assert.Contains("Play (0, 0, 0) button: disabled", screen);
+
+		// A player of the first faction: another faction's zone shows that faction's info and stays unchosen
+		WithPlayer("\tWorlds\n\t\t" + Play.Get("GameWorld", "seed") + "\n\t\t\tfaction = 1\n", data);
+		screen = Run(Map + "click " + Zones + "73\nshow UI Root/World Map/Faction Title\nshow UI Root/World Map/Faction Info\n" +
+			"note UIZoneInfo chosenZoneID\n", data);
+		Assert.Contains("Faction Title (0, 0, 0) \"Fac3\"", screen);
+		Assert.Contains("Faction Info (0, 0, 0) \"Fac3 Info\"", screen);
+		Assert.DoesNotContain("chosenZoneID = 73", screen);
+	}
+
+	[Fact]
+	public void EditBlocksZonesPlacesHomesAndScrollsChallenge ()
+	{
+		string screen = Run(Map + "click UI Root/Region/Edit\nclick " + Zones + "40\n" +
+			"drag " + Zones + "41 -> " + Zones + "42\nclick UI Root/Region/Edit\n" +
+			"click " + Zones + "3\nclick " + Zones + "73\nclick " + Zones + "73\nhover " + Zones + "3\nhover " + Zones + "73\n" +
+			"show UI Root/World Map/Region Info\nclick " + Zones + "76\nscroll 1\nscroll 1\nshow UI Root/World Map/Region Info\n" +
+			"show UI Root/Region/Edit/Label\nclick UI Root/Region/Edit\nnote UIEditWorldMap stage\n" +
+			"show UI Root/Region/Edit/Label\nshow " + Zones + "41\n");
+
+		dynamic zones = Play.Get("GameWorld", "zones");
+		Assert.True(zones[40].isBlocked && zones[41].isBlocked && zones[42].isBlocked);
+		Assert.Contains("Zone 41 (200, 160, 0) sprite: Zone Blocked", screen);
+		Assert.Equal(8, (int)zones[3].factions[1]);
+		Assert.Contains("Region Info (0, 0, 0) \"* Climate: Arctic\n* Temperature: -9oC to 2oC\n* 100% Fac0", screen);
+		Assert.Equal(8, (int)zones[76].factions[2]);
+		Assert.Equal(2, (int)zones[76].challengeLevel);
+		Assert.Contains("100% Fac2\n* Requires (TP) 6", screen);
+		Assert.Contains("Edit/Label (0, 0, 0) \"Done\"", screen);
+		Assert.Contains("UIEditWorldMap stage = 0", screen);
+		Assert.Contains("Edit/Label (0, 0, 0) \"Edit\"", screen);
+	}
+
+	[Fact]
+	public void DoneWithoutFactionHomeIsRefused ()
+	{
+		string screen = Run(Map + "click UI Root/Region/Edit\nclick UI Root/Region/Edit\nshow UI Root/Region/Edit/Label\n" +
+			"click UI Root/Region/Edit\nnote UIEditWorldMap stage\nshow UI Root/Region/Edit/Label\n");
+		Assert.Contains("Edit/Label (0, 0, 0) \"Back\"", screen);
+		Assert.Contains("UIEditWorldMap stage = 1", screen);
+		Assert.Contains("Edit/Label (0, 0, 0) \"Next\"", screen);
+	}
+
+	[Fact]
+	public void WorldOptionsApply ()
+	{
+		string o = "UI Root/World Options/";
+		string screen = Play.Run(Play.Names("Alice", "Atlantis") + "click UI Root/Menu/Create\nwait 3\n" +
+			"click " + o + "Allow Player Ships\nclick " + o + "Cap Player Stats\nclick " + o + "PvP\n" +
+			"click " + o + "Challenge\nkey RightArrow\nkey RightArrow\nclick " + o + "Damage\nkey LeftArrow\n" +
+			"show " + o + "Challenge\nshow " + o + "Damage\nclick " + o + "Accept\nwait 1\nshow UI Root/Region\n");
+
+		Assert.Equal(true, Play.Get("GameConfig", "capPlayerStats"));
+		Assert.Equal(true, Play.Get("GameConfig", "alwaysAtWar"));
+		Assert.Equal(true, Play.Get("GameConfig", "allowPlayerShips"));	// fixed while this process runs the server
+		Assert.Equal(0.7f, (float)Play.Get("GameConfig", "challengeScale"), 3);
+		Assert.Equal(0.4f, (float)Play.Get("GameConfig", "damageScale"), 3);
+		Assert.Contains("Challenge/Label (0, 0, 0) \"132%\"", screen);
+		Assert.Contains("Damage/Label (0, 0, 0) \"87%\"", screen);
+		Assert.Contains("UI Root/Region/Play", screen);
+	}
+
+	[Fact]
+	public void PrivateInstanceIsCreatedAndLeft ()
+	{
+		string note = "note GameZone regionType\nnote TNManager channelID\nnote MyPlayer zoneID\n";
+		string screen = Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
+			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" + note +
+			"click UI Root/HUD/Instance\nshow UI Root/Dialog/Window/Text\nclick UI Root/Dialog/Window/Accept\nwait 3\n" + note);
+
+		Assert.Contains("GameZone regionType = Questing", screen);
+		Assert.True(int.Parse(Regex.Match(screen, "channelID = (\\d+)").Groups[1].Value) > 10000);
+		Assert.Contains("\"Leave the private region?\"", screen);
+		Assert.Contains("GameZone regionType = World", screen);
+		string zone = Regex.Match(screen, "zoneID = (\\d+)").Groups[1].Value;
+		Assert.Contains("TNManager channelID = " + zone, screen);
+	}
+
+	[Fact]
+	public void HeroicNeedsMoreThan39TalentPoints ()
+	{
+		// 40 talent points take 25 * 40 * 41 = 41000 experience
+		string script = Map + "click UI Root/Region/Instance\nclick UI Root/Instance Dialog/Type\nshow UI Root/Instance Dialog/Type\n";
+		string screen = Play.Run(script, WithPlayer("\tResources\n\t\txp = 40999\n"));
+		Assert.Contains("Type/Combat", screen);
+		Assert.DoesNotContain("Type/Heroic", screen);
+
+		screen = Play.Run(script, WithPlayer("\tResources\n\t\txp = 41000\n"));
+		Assert.Contains("Type/Heroic", screen);
+	}
+}
