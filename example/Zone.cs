@@ -60,6 +60,22 @@ static public partial class Host
 		music.normal = new AudioClip[] { Resources.Load<AudioClip>("Music/Normal 1"), Resources.Load<AudioClip>("Music/Normal 2") };
 		music.combat = new AudioClip[] { Resources.Load<AudioClip>("Music/Combat 1"), Resources.Load<AudioClip>("Music/Combat 2") };
 
+		// A cloud drifting with the wind (its shadow below it), a flock of birds and a school of fish
+		GameCloud cloud = Add<GameCloud>(null, "Cloud");
+		cloud.upper = Add<MeshRenderer>(cloud.transform, "Upper").transform;
+		cloud.upper.localPosition = new Vector3(0f, 20f, 0f);
+		cloud.lower = Add(cloud.transform, "Lower").transform;
+		GameObject child = Asset("Prefabs/Flock Child", delegate () { return Add<MeshRenderer>(null, "Flock Child").gameObject.AddComponent<FlockChild>().gameObject; });
+
+		foreach (Flock.Type type in new Flock.Type[] { Flock.Type.Bird, Flock.Type.Fish })
+		{
+			Flock flock = Add<Flock>(null, type + " Flock");
+			flock.type = type;
+			flock._childPrefab = child;
+			flock._childAmount = 3;
+			flock._autoRandomPosition = true;
+		}
+
 		// Prefabs and materials the game's scripts take from the scene
 		Drararix.GamePrefabs gp = Add<Drararix.GamePrefabs>(null, "Game Prefabs");
 		gp.regularCannonball = gp.regularCannonballB = Prefab("Prefabs/Cannonball");

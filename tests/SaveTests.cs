@@ -16,4 +16,52 @@ public class SaveTests
 		Assert.Equal(false, Play.Get("Steamworks", "isActive"));
 		Assert.Equal("Guest", Play.Get("Steamworks", "username"));
 	}
+
+	/// <summary>
+	/// The saved file (under the data folder) in its text form, read as the game reads it.
+	/// </summary>
+
+	static string Saved (string file) { return Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(file)).ToString(); }
+
+	[Fact]
+	public void ProfileVaultWorldAndFogAreSavedAndLoadedAgain ()
+	{
+		// A player saved before (777 gold) and her vault holding the long guns
+		string data = Play.NewData();
+		string vault = Path.Combine(data, "Vault/0123456789abcdef0123456789abcdef.vault");
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		Directory.CreateDirectory(Path.Combine(data, "Vault"));
+		File.WriteAllText(Path.Combine(data, "Players/Alice.player"), "Version = 1\n\tship = \"Ship0\"\n\tUnlocks\n\t\tShip0 = true\n" +
+			"\tResources\n\t\tgold = ObsInt(777)\n");
+		File.WriteAllText(vault, "Version = 1\n\t0 = PlayerItem\n\t\tname = \"Long Guns\"\n\t\ttype = \"Cannons\"\n" +
+			"\t\ticon = \"Item - Cannons\"\n\t\tquality = 10\n");
+		string chat = "key Slash\nwait 0.1\ntype anon\nshow UI Root/HUD/Chat\n";
+
+		string first = Play.Run(Play.Zone + "show UI Root/HUD/Resource gold\nclick UI Root/HUD/Inventory\n" +
+			"show UI Root/Windows/Inventory/Vault/0\n" + chat + "click UI Root/HUD/Disconnect\nwait 1\n", data);
+		object seed = Play.Get("GameWorld", "seed");
+
+		// Loaded: the gold and the vault's item; saved on leaving: the profile with the change made, the vault, the world, the fog
+		Assert.Contains("Resource gold (0, 0, 0) \"(G) 777\"", first);
+		Assert.Contains("Vault/0/Item Icon (0, 0, 0) sprite: Item - Cannons", first);
+		Assert.Contains("\"Anonymous: ON\"", first);
+		string player = Saved(Path.Combine(data, "Players/Alice.player"));
+		Assert.Contains("anon = true", player);
+		Assert.Matches("\ttime = \\d+", player);
+		Assert.Contains("name = \"Long Guns\"", Saved(vault));
+		Assert.Matches("\ttime = \\d+", Saved(vault));
+		Assert.True(File.Exists(Path.Combine(data, "Worlds/Atlantis.dat")));
+		Assert.True(File.Exists(Path.Combine(data, "FoW/" + seed + "_3.fow")));
+
+		// The day's backup is the first save of the day (on entering the zone), kept as it was
+		string[] backups = Directory.GetFiles(Path.Combine(data, "Backup"), "Alice .player", SearchOption.AllDirectories);
+		Assert.Single(backups);
+		Assert.DoesNotContain("anon", Saved(backups[0]));
+
+		// Playing again loads the same world (not generated anew) and the saved profile (anonymous, so the command turns it off)
+		string second = Play.Run(Play.Zone + chat, data);
+		Assert.DoesNotContain("Generated world", second);
+		Assert.Equal(seed, Play.Get("GameWorld", "seed"));
+		Assert.Contains("\"Anonymous: OFF\"", second);
+	}
 }
