@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// J18-J20: the town window, commissions and the towns' economy.
+/// </summary>
+
+public class TownTests
+{
+	/// <summary>
+	/// Dock at the town and open its window, with the inventory beside it.
+	/// </summary>
+
+	const string Open = "click UI Root/Clickable UI Target\nclick UI Root/HUD/Inventory\nshow UI Root/Windows/Town\n";
+
+	/// <summary>
+	/// The verbs of the runs: "step" marks the end of a step on the screen; "then PATTERN => LINE" reads the screen as the
+	/// player does (the town's goods and quests change from one run to the next): it runs the line (its " ; " parts one
+	/// after the other) with $1... taken from the last match of the pattern on the screen so far.
+	/// </summary>
+
+	static void Then ()
+	{
+		Play.Verb("then", delegate (string rest)
+		{
+			string[] parts = rest.Split(new string[] { " => " }, StringSplitOptions.None);
+			string screen = Play.Get("UnityEngine.Engine", "output").ToString();
+			Match m = new Regex(parts[0], RegexOptions.RightToLeft).Match(screen);
+			string lines = m.Success ? m.Result(parts[1]) : "then: nothing matches " + parts[0];
+			foreach (string line in lines.Split(" ; ")) Play.Call("UnityEngine.Engine", "Execute", line);
+		});
+		Play.Verb("step", delegate (string rest) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
+	}
+
+	/// <summary>
+	/// Change the player's saved file (Players/Alice.player, read with the last run's DataNode) as a player with that
+	/// history would have it.
+	/// </summary>
+
+	static void EditPlayer (string data, Action<dynamic> edit)
+	{
+		string path = Path.Combine(data, "Players", "Alice.player");
+		dynamic player = Play.Call("TNet.DataNode", "Read", (object)File.ReadAllBytes(path));
+		edit(player);
+		using (BinaryWriter writer = new BinaryWriter(File.Create(path))) player.Write(writer, false);
+	}
+
+	/// <summary>
+	/// The last number of the pattern's first group on the screen (gold shows as "(G) 4,897").
+	/// </summary>
+
+	static int Last (string screen, string pattern)
+	{
+		MatchCollection all = Regex.Matches(screen, pattern);
+		Assert.NotEmpty(all);
+		return int.Parse(all[all.Count - 1].Groups[1].Value.Replace(",", ""));
+	}
+
+	const string Gold = "show UI Root/HUD/Resource gold\n";
+	const string GoldShown = "Resource gold \\(0, 0, 0\\) \"\\(G\\) ([\\d,]+)\"";
+
+	[Fact]
+	public void TownWindowTradesCargoItemsShipsAndTheName ()
+	{
+		string data = Play.NewData();
+		Play.Run(Play.Zone, data);
+		EditPlayer(data, delegate (dynamic p) { p.GetChild("Resources", true).SetChild("gold", 5000); });
+
+		// A captain with 5000 gold: the world's towns can't be renamed (but by an admin). She buys a shipment at the
+		// production price and sells it back, buys an item and sells it, buys a ship, and renames a private region's town
+		string[] steps = Play.Run(Play.Zone + Open + "click UI Root/Windows/Town/Edit\nshow UI Root/Status Bar/Info\nstep\n" +
+			"then Inventory/(\\w+)/Modifier \\S+ \\S+ \\S+ \"[1-9] => click UI Root/Windows/Town/Inventory/$1/Buy Sell\n" +
+			"show UI Root/Status Bar/Info\n" + Gold + "step\n" +
+			"click UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Town/Shop/24\n" + Gold + "step\n" +
+			"click UI Root/Windows/Town/Shop/0\nclick UI Root/Windows/Inventory/Items/0\n" + Gold + "show UI Root/Windows/Inventory/Items/0\nstep\n" +
+			"click UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Town/Shop/24\n" + Gold + "show UI Root/Windows/Inventory/Items/0\nstep\n" +
+			"click UI Root/Windows/Town/Ships/Ship1\nwait 1\n" + Gold + "step\n" +
+			"click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\nclick UI Root/Instance Dialog/Type/Questing | Trading\n" +
+			"click UI Root/Instance Dialog/Create\nwait 3\n" + Open + "click UI Root/Windows/Town/Edit\ntype Newport\n" +
+			"show UI Root/Windows/Town/Edit Label\nshow UI Root/Status Bar/Info\n" + Gold + "show Game Root\n", data, Then).Split("-- step");
+
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Only an administrator can do this here\"", steps[0]);
+		Match bought = Regex.Match(steps[1], "Bought Shipment of (Res\\d+) for \\(G\\) (\\d+)");
+		int price = int.Parse(bought.Groups[2].Value);
+		Assert.Matches("Inventory/" + bought.Groups[1].Value + "/Price \\S+ \\S+ \\S+ \"\\(G\\) " + price + "\"", steps[0]);
+		Assert.Equal(5000 - price, Last(steps[1], GoldShown));
+		Assert.Equal(5000 - price + (int)Math.Round(price * 0.75), Last(steps[2], GoldShown));
+
+		string sprite = Regex.Match(steps[0], "Shop/0/Item Icon \\S+ \\S+ \\S+ sprite: ([^\n]+)").Groups[1].Value;
+		Assert.Contains("Inventory/Items/0/Item Icon (0, 0, 0) sprite: " + sprite, steps[3]);
+		Assert.True(Last(steps[3], GoldShown) < Last(steps[2], GoldShown));
+		Assert.DoesNotContain("Items/0/Item Icon", steps[4]);
+		Assert.True(Last(steps[4], GoldShown) > Last(steps[3], GoldShown));
+		Assert.Equal(Last(steps[4], GoldShown) - 500, Last(steps[5], GoldShown));
+
+		Assert.Matches("Ships/Ship1/Price \\S+ \\S+ \\S+ \"Current\"", steps[6]);
+		int cost = Last(steps[6], "Status Bar/Info \\S+ \\S+ \\S+ \"-(\\d+) \\(G\\)\"");
+		Assert.Contains("Edit Label (0, 0, 0) \"Renaming costs (G) " + cost + "\"", steps[6]);
+		Assert.Equal(Last(steps[5], GoldShown) - cost, Last(steps[6], GoldShown));
+		Assert.Contains("Game Root/Newport (", steps[6]);
+	}
+
+	[Fact]
+	public void BuyingIsRefusedWithTooLittleGoldOrAReputationBelowMinusOne ()
+	{
+		// A new captain's 100 gold don't buy a ship of 500
+		string data = Play.NewData();
+		string screen = Play.Run(Play.Zone + Open + "click UI Root/Windows/Town/Ships/Ship1\nshow UI Root/Status Bar/Info\n" + Gold +
+			"show UI Root/Windows/Town/Ships\n", data);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Costs (G) 500, you have (G) 100\"", screen);
+		Assert.Equal(100, Last(screen, GoldShown));
+		Assert.Contains("Ships/Ship0/Price (0, 0, 0) \"Current\"", screen);
+
+		// A captain who fell to -5 with the town's faction gets no item from its shop, whatever the gold
+		EditPlayer(data, delegate (dynamic p)
+		{
+			p.GetChild("Resources", true).SetChild("gold", 5000);
+			p.GetChild("Worlds").children[0].SetChild("rep1", -5f);
+		});
+		screen = Play.Run(Play.Zone + Open + "click UI Root/Windows/Town/Shop/0\nclick UI Root/Windows/Inventory/Items/0\n" + Gold +
+			"show UI Root/Windows/Inventory/Items\nshow UI Root/Windows/Town/Shop/0\n", data);
+		Assert.Equal(5000, Last(screen, GoldShown));
+		Assert.DoesNotContain("Items/0/Item Icon", screen);
+		Assert.Contains("Town/Shop/0/Item Icon", screen);
+	}
+
+	[Fact]
+	public void CommissionIsTakenFromTheListing ()
+	{
+		string[] steps = Play.Run(Play.Zone + Open + "then Quests/(\\w+)/Summary => click UI Root/Windows/Town/Quests/$1\n" +
+			"show UI Root/Dialog/Window\nstep\nclick UI Root/Dialog/Window/Accept\nshow UI Root/Windows/Town\n" +
+			"show UI Root/Windows/Inventory/Equipment/Cargo0\n", null, Then).Split("-- step");
+
+		// The offer names the last quest of the listing; once accepted, its item rides in the cargo and the listing loses it
+		string quest = Regex.Match(steps[0], "Quests/(\\w+)/Summary", RegexOptions.RightToLeft).Groups[1].Value;
+		int listed = Last(steps[0], "Quest Count \\S+ \\S+ \\S+ \"(\\d+)\"");
+		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Commission Offer\"", steps[0]);
+		Assert.Contains("Dialog/Window/Reward Text (0, 0, 0) \"" + quest + " Info\"", steps[0]);
+		Assert.Equal(listed - 1, Last(steps[1], "Quest Count \\S+ \\S+ \\S+ \"(\\d+)\""));
+		Assert.Matches("Equipment/Cargo0/Item Icon \\S+ \\S+ \\S+ sprite: Item - ", steps[1]);
+	}
+
+	[Fact]
+	public void SoldOutProductionReturnsAfterItsCooldown ()
+	{
+		// A captain sailing Ship2 (three cargo slots) buys all of one of the town's goods
+		string data = Play.NewData();
+		Play.Run(Play.Zone, data);
+		EditPlayer(data, delegate (dynamic p)
+		{
+			p.GetChild("Resources", true).SetChild("gold", 5000);
+			p.SetChild("ship", "Ship2");
+			p.GetChild("Unlocks", true).SetChild("Ship2", true);
+		});
+		const string buy = "click UI Root/Windows/Town/Inventory/$1/Buy Sell";
+		string[] steps = Play.Run(Play.Zone + Open +
+			"then Inventory/(\\w+)/Modifier \\S+ \\S+ \\S+ \"[1-3]\" => " + buy + " ; " + buy + " ; " + buy + "\n" +
+			"show UI Root/Status Bar/Info\nshow UI Root/Windows/Town/Inventory\nstep\nwait 185\nshow UI Root/Windows/Town/Inventory\n", data, Then).Split("-- step");
+
+		// Sold out, it comes back one shipment at a time, three minutes later
+		string res = Regex.Match(steps[0], "Inventory/(\\w+)/Modifier \\S+ \\S+ \\S+ \"\\(x\\)\"").Groups[1].Value;
+		Assert.Contains("Bought Shipment of " + res, steps[0]);
+		Assert.Matches("Inventory/" + res + "/Modifier \\S+ \\S+ \\S+ \"1\"", steps[1]);
+	}
+}
