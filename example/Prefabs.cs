@@ -186,8 +186,8 @@ static public partial class Host
 	}
 
 	/// <summary>
-	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the HUD, and
-	/// a rigidbody that floats (no gravity, held at the water's level).
+	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the sail, the
+	/// HUD, and a rigidbody that floats (no gravity, held at the water's level; the wind pushes it a little).
 	/// </summary>
 
 	static GameObject CreateShip (string name, float size)
@@ -207,7 +207,7 @@ static public partial class Host
 		hull.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.5f, 4f) * size;
 		ship.collidersToDisable = new GameObject[] { hull };
 		ship.deathAnimation = go.AddComponent<Animation>();
-		ship.deathAnimation.AddClip(new AnimationClip("Sink", 7f), "Sink");
+		ship.deathAnimation.AddClip(new AnimationClip("Sink", 12f), "Sink");
 		ship.deathAnimation.playAutomatically = false;
 		ship.sinkingEffect = new GameObject("Sinking Effect");
 		ship.obstacle = Add<PFObstacle>(go.transform, "Obstacle");
@@ -215,6 +215,11 @@ static public partial class Host
 		ship.aimTarget = Add(go.transform, "Aim Target").transform;
 		ship.aimTarget.localPosition = new Vector3(0f, 0.5f, 0f);
 		Add<ShipCameraTarget>(go.transform, "Camera Target");
+		go.AddComponent<Buoyancy>();
+		GameObject sail = Add(go.transform, "Sail");
+		sail.AddComponent<SkinnedMeshRenderer>();
+		sail.AddComponent<SkinnedCloth>();
+		sail.AddComponent<ShipSail>();
 		Guns(go, 3, 1.5f * size, 0.6f * size);
 		Hud(go.transform, 2.5f * size);
 		return go;

@@ -305,10 +305,11 @@ public abstract class Vehicle : GameUnit
 		Vector3 right = Vector3.Cross(Vector3.up, fwd);
 		mRb.velocity -= right * (Vector3.Dot(vel, right) * Mathf.Clamp01(dt * 3f));
 
-		// Turning while moving follows the steering angle; turning in place is up to TurnInPlace
+		// Turning while moving follows the steering angle; turning in place is up to TurnInPlace, and with the steering
+		// let go the turning dies out even when not moving
 		float yaw = steer * steeringWheelAngle * Mathf.Deg2Rad * speed / wheelBase;
 		Vector3 av = mRb.angularVelocity;
-		av.y = Mathf.Lerp(av.y, yaw, Mathf.Clamp01(dt * 4f * Mathf.Abs(rel)));
+		av.y = Mathf.Lerp(av.y, yaw, Mathf.Clamp01(dt * 4f * ((steer != 0f) ? Mathf.Abs(rel) : 1f)));
 		mRb.angularVelocity = av;
 		if (steer != 0f) TurnInPlace(steer);
 	}
