@@ -8,7 +8,7 @@ using UnityEngine;
 public class GameTarget : MonoBehaviour
 {
 	/// <summary>
-	/// What the target snaps to. Friendly and Hostile filter units by their reaction to the skill's unit;
+	/// What the target snaps to. Hostile alone keeps to the units hostile to the skill's unit, Friendly lets the friendly ones in too;
 	/// Terrain and Node let the target rest on the ground (Terrain also snaps to the buildings standing on it,
 	/// Node alone moves it onto the closest path node); Closest snaps from further away.
 	/// </summary>
@@ -174,7 +174,6 @@ public class GameTarget : MonoBehaviour
 			if (self != null && (friendly || hostile))
 			{
 				bool enemy = (u != self) && GameConfig.GetReaction(self, u) == GameConfig.Reaction.Hostile;
-				if (friendly && enemy) continue;
 				if (hostile && !friendly && (!enemy || !u.canBeAttacked)) continue;
 			}
 			else if (hostile && u == self) continue;

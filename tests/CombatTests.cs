@@ -1,0 +1,167 @@
+using System;
+using System.Globalization;
+using System.IO;
+using Xunit;
+
+/// <summary>
+/// Jobs J13 (cannons) and J15 (other skills), driven as a player would drive them.
+/// </summary>
+
+public class CombatTests
+{
+	/// <summary>
+	/// A saved player (text form of Players/NAME.player): Alice of the first faction, respawning at Mistwater (the town
+	/// the pirates sail past), with the experience of 150 talent points (Chain Shot comes at level 3) and her skill keys.
+	/// </summary>
+
+	const string Alice = "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 12\n\t\t\tfaction = 1\n\t\t\ttown = \"Mistwater\"\n" +
+		"\tResources\n\t\tgold = ObsInt(1000)\n\t\twood = ObsInt(50)\n\t\tstone = ObsInt(25)\n\t\tpowder = ObsInt(50)\n\t\txp = ObsInt(600000)\n" +
+		"\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillAimedVolley = \"Alpha2\"\n\t\tSkillRecklessVolley = \"Alpha3\"\n" +
+		"\t\tSkillChainShot = \"Alpha4\"\n\t\tSkillRepair = \"Alpha5\"\n\t\tSkillMortar = \"Alpha6\"\n\t\tSkillWater = \"Alpha7\"\n" +
+		"\t\tSkillDeflect = \"Alpha8\"\n\t\tSkillHaste = \"Alpha9\"\n";
+
+	/// <summary>
+	/// Her talents: 15 points in the first tiers open Deflect and Haste, then Improve (which needs Haste).
+	/// </summary>
+
+	const string Talents = "\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tLuck = 5\n\t\tDeflect = 1\n\t\tHaste = 1\n\t\tImprove = 1\n";
+
+	/// <summary>
+	/// A data folder holding the saved player.
+	/// </summary>
+
+	static string DataWithAlice (string more = "")
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice + more);
+		return data;
+	}
+
+	/// <summary>
+	/// The player's eyes and hands on the nearest pirate: sail at it (W, A, D), bring it abeam where the cannons point,
+	/// then press the skill's key and click the pirate (as the player clicks it on the screen). Then the skill's cooldown
+	/// is printed ("cooldown SKILL: SECONDS"; above 0 once it was used).
+	/// </summary>
+
+	static void Broadside (string rest)
+	{
+		string[] args = rest.Split(' ');
+		object me = Play.Get("MyPlayer", "ship");
+		Ready(args[1]);
+
+		for (int step = 0; step < 400; ++step)
+		{
+			float[] p = Pirate(me), m = Where(me), fwd = Vec(Prop(Prop(me, "transform"), "forward"));
+			if (p == null) break;
+			float dx = p[0] - m[0], dz = p[1] - m[1], dist = (float)Math.Sqrt(dx * dx + dz * dz);
+			float bearing = (float)(Math.Acos(Math.Max(-1.0, Math.Min(1.0, (dx * fwd[0] + dz * fwd[1]) / dist))) * 180.0 / Math.PI);
+			bool right = (dx * fwd[1] - dz * fwd[0]) > 0f;
+			string line;
+
+			if (dist > 13f) line = (bearing < 15f) ? "hold W 0.5" : (right ? "hold D 0.2" : "hold A 0.2");
+			else if (bearing < 70f) line = right ? "hold A 0.2" : "hold D 0.2";
+			else if (bearing > 110f) line = right ? "hold D 0.2" : "hold A 0.2";
+			else
+			{
+				Play.Call("UnityEngine.Engine", "Execute", "key " + args[0]);
+				line = string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", p[0], p[1]);
+				Play.Call("UnityEngine.Engine", "Execute", line);
+				break;
+			}
+			Play.Call("UnityEngine.Engine", "Execute", line);
+		}
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		if (Cooldown(args[1]) > 0f) screen.WriteLine("used " + args[1]);
+		Pirate(me);
+		if (mHp != null && (float)mHp < 1f) screen.WriteLine("pirate damaged");
+	}
+
+	/// <summary>
+	/// Wait until the skill has cooled down (skills of one group share their cooldown).
+	/// </summary>
+
+	static void Ready (string skill)
+	{
+		for (int i = 0; i < 100 && Cooldown(skill) > 0f; ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 0.25");
+	}
+
+	static float Cooldown (string skill)
+	{
+		object me = Play.Get("MyPlayer", "ship");
+		return (float)me.GetType().GetMethod("GetSkillCooldown").Invoke(me, new object[] { skill });
+	}
+
+	/// <summary>
+	/// Where the nearest pirate ship is (its health kept in mHp), as the player sees it on the screen; null if none.
+	/// </summary>
+
+	static object mHp;
+
+	static float[] Pirate (object me)
+	{
+		object list = Play.Get("GameShip", "list");
+		Array ships = (Array)list.GetType().GetField("buffer").GetValue(list);
+		int size = (int)list.GetType().GetField("size").GetValue(list);
+		float[] m = Where(me), best = null;
+
+		for (int i = 0; i < size; ++i)
+		{
+			object ship = ships.GetValue(i);
+			if ((int)ship.GetType().GetField("factionID").GetValue(ship) != 0 || !(bool)Prop(ship, "isActive")) continue;
+			float[] p = Where(ship);
+			if (best == null || Dist(p, m) < Dist(best, m)) { best = p; mHp = Prop(ship, "health"); }
+		}
+		return best;
+	}
+
+	static object Prop (object o, string name)
+	{
+		System.Reflection.PropertyInfo p = o.GetType().GetProperty(name);
+		return (p != null) ? p.GetValue(o) : o.GetType().GetField(name).GetValue(o);
+	}
+
+	static float[] Vec (object v) { return new float[] { (float)v.GetType().GetField("x").GetValue(v), (float)v.GetType().GetField("z").GetValue(v) }; }
+	static float[] Where (object unit) { return Vec(Prop(unit, "position")); }
+	static float Dist (float[] a, float[] b) { return (a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]); }
+
+	/// <summary>
+	/// J13: from Mistwater the player sails at the nearest pirate and brings it abeam; Normal, Reckless and Aimed volleys and
+	/// Chain Shot (level 3 and up) fire at it in turn (the volleys share a cooldown) and its health drops; a volley with no
+	/// target under the mouse is refused with the game's message.
+	/// </summary>
+
+	[Fact]
+	public void FightWithCannons ()
+	{
+		string data = DataWithAlice();
+		string screen = Play.Run(Play.Zone + "show UI Root/HUD/Skill Panel\nwait 20\nbroadside Alpha1 SkillNormalVolley\n" +
+			"ready SkillRecklessVolley\nkey Alpha3\nclick-at 0 0\nkey Escape\nbroadside Alpha3 SkillRecklessVolley\n" +
+			"broadside Alpha2 SkillAimedVolley\nbroadside Alpha4 SkillChainShot\nbroadside Alpha1 SkillNormalVolley\n", data, delegate () { Play.Verb("broadside", Broadside); Play.Verb("ready", Ready); });
+
+		Assert.Contains("SkillChainShot", screen);
+		Assert.Contains("used SkillNormalVolley", screen);
+		Assert.Contains("used SkillAimedVolley", screen);
+		Assert.Contains("used SkillRecklessVolley", screen);
+		Assert.Contains("HUD: Target required", screen);
+		Assert.Contains("used SkillChainShot", screen);
+		Assert.True(screen.IndexOf("HUD: Target required") < screen.IndexOf("used SkillRecklessVolley"));
+		Assert.Contains("pirate damaged", screen);
+	}
+
+	/// <summary>
+	/// J15: with the talents, Deflect (below 85% health) and Haste (below 70%) are on the bar; in the fight with the pirate,
+	/// once the ship is hurt, their keys give their buffs.
+	/// </summary>
+
+	[Fact]
+	public void DeflectAndHaste ()
+	{
+		string fight = string.Concat(System.Linq.Enumerable.Repeat("broadside Alpha1 SkillNormalVolley\n", 8));
+		string screen = Play.Run(Play.Zone + "wait 20\n" + fight + "wait 1.5\nkey Alpha8\nwait 1.5\nkey Alpha9\nwait 1\nshow UI Root/HUD/Resource wood\n",
+			DataWithAlice(Talents), delegate () { Play.Verb("broadside", Broadside); });
+
+		Assert.Contains("+BuffHull", screen);		// Deflect's buff tells itself by that name
+		Assert.Contains("+BuffHaste", screen);
+	}
+}
