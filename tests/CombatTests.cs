@@ -1,10 +1,11 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Jobs J13 (cannons) and J15 (other skills), driven as a player would drive them.
+/// Jobs J13 (cannons), J14 (barrels) and J15 (other skills), driven as a player would drive them.
 /// </summary>
 
 public class CombatTests
@@ -164,4 +165,46 @@ public class CombatTests
 		Assert.Contains("+BuffHull", screen);		// Deflect's buff tells itself by that name
 		Assert.Contains("+BuffHaste", screen);
 	}
+
+	/// <summary>
+	/// Press the skill's key and click the sea DIST ahead of the ship, or the nearest pirate ("lob KEY SKILL DIST|pirate");
+	/// prints the nearest pirate's health just before, and "used SKILL at X Z" once fired.
+	/// </summary>
+
+	static void Lob (string rest)
+	{
+		string[] args = rest.Split(' ');
+		object me = Play.Get("MyPlayer", "ship");
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		Ready(args[1]);
+		float d = (args[2] == "pirate") ? 0f : float.Parse(args[2], CultureInfo.InvariantCulture);
+		float[] m = (args[2] == "pirate") ? Pirate(me) : Where(me), fwd = Vec(Prop(Prop(me, "transform"), "forward"));
+		string at = string.Format(CultureInfo.InvariantCulture, "{0:0.0} {1:0.0}", m[0] + fwd[0] * d, m[1] + fwd[1] * d);
+		Pirate(me);
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "pirate {0:0.00}", mHp));
+		Play.Call("UnityEngine.Engine", "Execute", "key " + args[0]);
+		Play.Call("UnityEngine.Engine", "Execute", "click-at " + at);
+		if (Cooldown(args[1]) > 0f) screen.WriteLine("used " + args[1] + " at " + at);
+	}
+
+	/// <summary>
+	/// J14: in a fight (the Mortar is a combat skill) the Mortar's Explosive Barrel lands where clicked and hurts the
+	/// pirate beside it; the Water Barrel clicked on her own hurt ship lands there and heals it.
+	/// </summary>
+
+	[Fact]
+	public void Barrels ()
+	{
+		string screen = Play.Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\nwait 1.2\nlob Alpha6 SkillMortar pirate\nwait 2.5\n" +
+			"show Dynamic Root\nlob Alpha7 SkillWater 0\nwait 2.5\nshow Dynamic Root\n", DataWithAlice(), delegate () { Play.Verb("lob", Lob); Play.Verb("broadside", Broadside); });
+		Match used = Regex.Match(screen, @"used SkillMortar at (\S+) (\S+)\n(.*\n)*?.*Explosion - Water \((\S+), \S+, (\S+)\)");
+		Assert.True(used.Success);
+		Assert.InRange(F(used.Groups[4]) - F(used.Groups[1]), -1f, 1f);		// it lands where clicked
+		Assert.InRange(F(used.Groups[5]) - F(used.Groups[2]), -1f, 1f);
+		MatchCollection hp = Regex.Matches(screen, @"pirate (\S+)\n");
+		Assert.True(F(hp[1].Groups[1]) < F(hp[0].Groups[1]) - 0.1f);		// the mortar's blast hurt the pirate
+		Assert.Matches(@"used SkillWater[^+]*HUD: \+\d+\n(.*\n)*.*Explosion - Water Barrel", screen);
+	}
+
+	static float F (Group g) { return float.Parse(g.Value.TrimEnd(','), CultureInfo.InvariantCulture); }
 }
