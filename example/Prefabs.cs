@@ -204,7 +204,9 @@ static public partial class Host
 
 		GameObject hull = Add(go.transform, "Hull");
 		hull.layer = layerHull;
-		hull.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.5f, 4f) * size;
+		BoxCollider keel = hull.AddComponent<BoxCollider>();
+		keel.size = new Vector3(1.2f * size, 0.75f * size - ship.clearance, 4f * size);
+		keel.center = new Vector3(0f, (0.75f * size + ship.clearance) * 0.5f, 0f);
 		ship.collidersToDisable = new GameObject[] { hull };
 		ship.deathAnimation = go.AddComponent<Animation>();
 		ship.deathAnimation.AddClip(new AnimationClip("Sink", 12f), "Sink");

@@ -196,7 +196,7 @@ public class CombatTests
 	public void Barrels ()
 	{
 		string screen = Play.Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\nwait 1.2\nlob Alpha6 SkillMortar pirate\nwait 2.5\n" +
-			"show Dynamic Root\nlob Alpha7 SkillWater 0\nwait 2.5\nshow Dynamic Root\n", DataWithAlice(), delegate () { Play.Verb("lob", Lob); Play.Verb("broadside", Broadside); });
+			"show Dynamic Root\nhold Space 3\nlob Alpha7 SkillWater 0\nwait 2.5\nshow Dynamic Root\n", DataWithAlice(), delegate () { Play.Verb("lob", Lob); Play.Verb("broadside", Broadside); });
 		Match used = Regex.Match(screen, @"used SkillMortar at (\S+) (\S+)\n(.*\n)*?.*Explosion - Water \((\S+), \S+, (\S+)\)");
 		Assert.True(used.Success);
 		Assert.InRange(F(used.Groups[4]) - F(used.Groups[1]), -1f, 1f);		// it lands where clicked

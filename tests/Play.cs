@@ -38,6 +38,7 @@ static public class Play
 		StringWriter screen = new StringWriter();
 		Set("UnityEngine.Engine", "output", screen);
 		Call("Host", "Register");
+		Verb("sail", Sail);
 		if (setup != null) setup();
 		Call("UnityEngine.Engine", "Run", new StringReader(script));
 		return screen.ToString();
@@ -50,6 +51,34 @@ static public class Play
 	static public void Verb (string name, Action<string> action)
 	{
 		((System.Collections.Generic.Dictionary<string, Action<string>>)Get("UnityEngine.Engine", "commands"))[name] = action;
+	}
+
+	/// <summary>
+	/// The helm as a player works it with the chart: "sail X Z" asks the zone's pathfinding grid for the way there and
+	/// follows it, turning toward every other node with short taps of A and D and sailing on with W.
+	/// </summary>
+
+	static void Sail (string rest)
+	{
+		string[] a = rest.Split(' ');
+		dynamic ship = Get("MyPlayer", "myShip");
+		object end = Activator.CreateInstance(((object)ship.position).GetType(), float.Parse(a[0]), 0f, float.Parse(a[1]));
+		dynamic path = ((dynamic)Get("Pathfinding", "instance")).ExecuteQuery(ship.position, (dynamic)end, float.MinValue,
+			(float)ship.effectiveClearance, null, null, false);
+
+		for (int n = 2; n < path.nodeCount + 2; n += 2)
+		{
+			dynamic to = (n < path.nodeCount) ? path.GetNode(n).pos : (dynamic)end;
+
+			for (int i = 0; i < 100; ++i)
+			{
+				dynamic at = ship.position, fwd = ship.transform.forward;
+				float dx = to.x - at.x, dz = to.z - at.z;
+				if (dx * dx + dz * dz < 9f) break;
+				double angle = Math.Atan2(fwd.x * dz - fwd.z * dx, fwd.x * dx + fwd.z * dz) * 180.0 / Math.PI;
+				Call("UnityEngine.Engine", "Execute", angle > 15.0 ? "hold A 0.05" : angle < -15.0 ? "hold D 0.05" : "hold W 0.25");
+			}
+		}
 	}
 
 	static Type Find (string typeName)

@@ -32,6 +32,42 @@ public class TownTests
 			foreach (string line in lines.Split(" ; ")) Play.Call("UnityEngine.Engine", "Execute", line);
 		});
 		Play.Verb("step", delegate (string rest) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
+		Play.Verb("chart", Chart);
+	}
+
+	/// <summary>
+	/// What the rumours and the chart tell the player: "trade RES A AX AZ B BX BZ", a good that town A produces and town B
+	/// demands, with the places of their docks (the docked town's own goods first).
+	/// </summary>
+
+	static void Chart (string rest)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+		object docked = Play.Get("MyPlayer", "dockedTown");
+
+		for (int pass = 0; pass < 2; ++pass)
+		{
+			for (int a = 0; a < towns.size; ++a)
+			{
+				dynamic ta = towns.buffer[a];
+				if ((pass == 0) != (ta == docked)) continue;
+
+				for (int b = 0; b < towns.size; ++b)
+				{
+					dynamic tb = towns.buffer[b];
+					if (a == b) continue;
+
+					foreach (dynamic p in ta.production.buffer)
+					{
+						if (p == null || p.count < 1 || tb.GetDemand(p.name) < 1) continue;
+						dynamic pa = ta.dock.respawn.position, pb = tb.dock.respawn.position;
+						((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(FormattableString.Invariant(
+							$"trade {p.name} {ta.name} {pa.x} {pa.z} {tb.name} {pb.x} {pb.z}"));
+						return;
+					}
+				}
+			}
+		}
 	}
 
 	/// <summary>
@@ -163,5 +199,38 @@ public class TownTests
 		string res = Regex.Match(steps[0], "Inventory/(\\w+)/Modifier \\S+ \\S+ \\S+ \"\\(x\\)\"").Groups[1].Value;
 		Assert.Contains("Bought Shipment of " + res, steps[0]);
 		Assert.Matches("Inventory/" + res + "/Modifier \\S+ \\S+ \\S+ \"1\"", steps[1]);
+	}
+
+	[Fact]
+	public void AShipmentSellsAtTheDemandPriceAndMeetsTheDemand ()
+	{
+		// A captain with 5000 gold reads where a good is wanted, buys a shipment of it where it's made and sails it there
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 3\n" +
+			"\t\t\tfaction = 1\n\tResources\n\t\tgold = ObsInt(5000)\n");
+		const string trade = "then trade (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) => ";
+		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "chart\n" +
+			trade + "sail $3 $4 ; click $2 ; click UI Root/Windows/Town/Inventory/$1/Buy Sell\n" +
+			trade + "sail $6 $7 ; click $5 ; click UI Root/HUD/Inventory\n" + Gold + "show UI Root/Windows/Town\nstep\n" +
+			"click UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Town/Shop/24\n" + Gold +
+			"show UI Root/Windows/Town\nshow UI Root/Windows/Inventory/Equipment/Cargo0\n", data, Then).Split("-- step");
+		Match m = Regex.Match(steps[0], "trade (\\S+) (\\S+) \\S+ \\S+ (\\S+)");
+		Assert.True(m.Success);
+		string res = m.Groups[1].Value, row = "Inventory/" + res + "/";
+
+		// Docked where it's wanted, the town marks the shipment sellable at its demand price; sold, that price is paid, the
+		// demand is one less, the town a task nearer to growing, and trading earns XP and reputation with the town's faction
+		Assert.Contains("Town Name (0, 0, 0) \"" + m.Groups[3].Value + "\"", steps[0]);
+		int price = Last(steps[0], row + "Price \\S+ \\S+ \\S+ \"\\+ \\(G\\) ([\\d,]+) \\+\"");
+		Assert.Equal(Last(steps[0], GoldShown) + price, Last(steps[1], GoldShown));
+		int demand = Last(steps[0], row + "Modifier \\S+ \\S+ \\S+ \"-(\\d+)\"");
+		Assert.Matches(row + "Modifier \\S+ \\S+ \\S+ " + Regex.Escape("\"" + (demand > 1 ? "-" + (demand - 1) : "(x)") + "\""), steps[1]);
+		Match grew0 = Regex.Match(steps[0], "Size (\\d+) of \\d+: (\\d+) more", RegexOptions.RightToLeft);
+		Match grew1 = Regex.Match(steps[1], "Size (\\d+) of \\d+: (\\d+) more", RegexOptions.RightToLeft);
+		Assert.True(int.Parse(grew1.Groups[2].Value) == int.Parse(grew0.Groups[2].Value) - 1 ||
+			int.Parse(grew1.Groups[1].Value) == int.Parse(grew0.Groups[1].Value) + 1);
+		Assert.DoesNotContain("Cargo0/Item Icon", steps[1]);
+		Assert.Matches("HUD HUD: \\+\\d+ \\(XP\\)\n(.*\n)?HUD HUD: \\+1 Fac1", steps[1]);
 	}
 }

@@ -645,9 +645,11 @@ namespace UnityEngine
 			}
 			else
 			{
-				Bounds b = c.bounds;
+				Vector3 bc, h;
+				Quaternion q;
+				c.GetBox(out bc, out q, out h);
 				Vector3 lowest;
-				if (!Terrain.OverlapBox(t.terrainData, origin, b, out depth, out lowest)) return false;
+				if (!Terrain.OverlapBox(t.terrainData, origin, bc, q, h, out depth, out lowest)) return false;
 				ct.point = lowest;
 			}
 			ct.normal = Vector3.up;

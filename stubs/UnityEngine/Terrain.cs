@@ -354,29 +354,28 @@ namespace UnityEngine
 		/// Whether the box's bottom is under the surface somewhere in its footprint; 'lowest' is the deepest such surface point.
 		/// </summary>
 
-		static internal bool OverlapBox (TerrainData td, Vector3 origin, Bounds b, out float depth, out Vector3 point)
+		static internal bool OverlapBox (TerrainData td, Vector3 origin, Vector3 center, Quaternion rotation, Vector3 half, out float depth, out Vector3 point)
 		{
 			depth = 0f;
-			point = b.center;
+			point = center;
 			if (td == null) return false;
-			Vector3 mn = b.min, mx = b.max;
 			bool found = false;
 			const int n = 5;
 
+			// The box's bottom face, sampled on a grid: its points where the surface is at or above them
 			for (int iz = 0; iz < n; ++iz)
 			{
 				for (int ix = 0; ix < n; ++ix)
 				{
-					float x = mn.x + (mx.x - mn.x) * ix / (n - 1);
-					float z = mn.z + (mx.z - mn.z) * iz / (n - 1);
-					if (!Inside(td, origin, x, z)) continue;
-					float h = SampleHeight(td, origin, new Vector3(x, 0f, z)) + origin.y;
+					Vector3 p = center + rotation * new Vector3(half.x * (2f * ix / (n - 1) - 1f), -half.y, half.z * (2f * iz / (n - 1) - 1f));
+					if (!Inside(td, origin, p.x, p.z)) continue;
+					float h = SampleHeight(td, origin, new Vector3(p.x, 0f, p.z)) + origin.y;
 
-					if (h >= mn.y && h - mn.y >= depth)
+					if (h >= p.y && h - p.y >= depth)
 					{
 						found = true;
-						depth = h - mn.y;
-						point = new Vector3(x, h, z);
+						depth = h - p.y;
+						point = new Vector3(p.x, h, p.z);
 					}
 				}
 			}
