@@ -5,9 +5,9 @@ using TNet;
 static public partial class Host
 {
 	/// <summary>
-	/// The zone: the zone creator with a masked terrain for each climate and the town placer, the pathfinding grid, the
-	/// zone's shared data, the team manager, the player's creator, the sun, wind, water, music, sounds, fog of war and
-	/// the camera, and the HUD.
+	/// The zone: the zone creator with a masked terrain for each climate (with wrecks on its sea floor) and the town
+	/// placer, the pathfinding grid, the zone's shared data, the team manager, the player's creator, the sun, wind,
+	/// water, music, sounds, fog of war and the camera, and the HUD.
 	/// </summary>
 
 	static void BuildZone ()
@@ -19,6 +19,7 @@ static public partial class Host
 		zc.AddComponent<ProceduralTowns>();
 		Texture2D[] masks = new Texture2D[4];
 		for (int i = 0; i < masks.Length; ++i) masks[i] = IslandMask(i);
+		GameObject wreck = Asset("Prefabs/Shipwreck", delegate () { return Add<Shipwreck>(null, "Shipwreck").gameObject; });
 
 		for (int c = -4; c <= 4; ++c)
 		{
@@ -29,6 +30,8 @@ static public partial class Host
 			cmt.curve2 = AnimationCurve.Linear(0f, 0.3f, 1f, 1.1f);
 			cmt.control = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 			cmt.paintTerrain = go.AddComponent<PaintTerrain>();
+			cmt.placeShipWrecks = go.AddComponent<PlaceShipWrecks>();
+			cmt.placeShipWrecks.shipWrecks = new GameObject[] { wreck };
 			go.SetActive(false);
 		}
 

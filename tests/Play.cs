@@ -55,18 +55,19 @@ static public class Play
 
 	/// <summary>
 	/// The helm as a player works it with the chart: "sail X Z" asks the zone's pathfinding grid for the way there and
-	/// follows it, turning toward every other node with short taps of A and D and sailing on with W.
+	/// follows it, turning toward every other node with short taps of A and D and sailing on with W, to within 2 of the point.
 	/// </summary>
 
 	static void Sail (string rest)
 	{
 		string[] a = rest.Split(' ');
 		dynamic ship = Get("MyPlayer", "myShip");
-		object end = Activator.CreateInstance(((object)ship.position).GetType(), float.Parse(a[0]), 0f, float.Parse(a[1]));
+		object end = Activator.CreateInstance(((object)ship.position).GetType(), float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture), 0f,
+			float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture));
 		dynamic path = ((dynamic)Get("Pathfinding", "instance")).ExecuteQuery(ship.position, (dynamic)end, float.MinValue,
 			(float)ship.effectiveClearance, null, null, false);
 
-		for (int n = 2; n < path.nodeCount + 2; n += 2)
+		for (int n = 2; n == 2 || n < path.nodeCount + 2; n += 2)
 		{
 			dynamic to = (n < path.nodeCount) ? path.GetNode(n).pos : (dynamic)end;
 
@@ -74,7 +75,7 @@ static public class Play
 			{
 				dynamic at = ship.position, fwd = ship.transform.forward;
 				float dx = to.x - at.x, dz = to.z - at.z;
-				if (dx * dx + dz * dz < 9f) break;
+				if (dx * dx + dz * dz < ((n < path.nodeCount) ? 9f : 4f)) break;
 				double angle = Math.Atan2(fwd.x * dz - fwd.z * dx, fwd.x * dx + fwd.z * dz) * 180.0 / Math.PI;
 				Call("UnityEngine.Engine", "Execute", angle > 15.0 ? "hold A 0.05" : angle < -15.0 ? "hold D 0.05" : "hold W 0.25");
 			}

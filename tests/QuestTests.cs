@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -33,46 +34,12 @@ public class QuestTests
 	/// A data folder holding the saved player, who respawns at the town.
 	/// </summary>
 
-	static string DataWithAlice (string town)
+	static string DataWithAlice (string town, string more = "")
 	{
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
-		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), string.Format(Alice, town));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), string.Format(Alice, town) + more);
 		return data;
-	}
-
-	/// <summary>
-	/// A value's float fields x and z (a Vector3 of the game's engine).
-	/// </summary>
-
-	static float[] XZ (object v) { return new float[] { (float)v.GetType().GetField("x").GetValue(v), (float)v.GetType().GetField("z").GetValue(v) }; }
-
-	/// <summary>
-	/// The helm as a player works it: "steer X1 Z1 X2 Z2..." turns the ship toward each point in turn with short taps of
-	/// A and D and sails on with W until the ship is there.
-	/// </summary>
-
-	static void Steer (string rest)
-	{
-		string[] a = rest.Split(' ');
-
-		for (int w = 0; w + 1 < a.Length; w += 2)
-		{
-			float x = float.Parse(a[w], System.Globalization.CultureInfo.InvariantCulture);
-			float z = float.Parse(a[w + 1], System.Globalization.CultureInfo.InvariantCulture);
-
-			for (int i = 0; i < 300; ++i)
-			{
-				object ship = Play.Get("MyPlayer", "myShip");
-				float[] p = XZ(ship.GetType().GetProperty("position").GetValue(ship));
-				object t = ship.GetType().GetProperty("transform").GetValue(ship);
-				float[] f = XZ(t.GetType().GetProperty("forward").GetValue(t));
-				float dx = x - p[0], dz = z - p[1];
-				if (dx * dx + dz * dz < 9f) break;
-				double angle = System.Math.Atan2(f[0] * dz - f[1] * dx, f[0] * dx + f[1] * dz) * 180.0 / System.Math.PI;
-				Play.Call("UnityEngine.Engine", "Execute", angle > 15.0 ? "hold A 0.05" : angle < -15.0 ? "hold D 0.05" : "hold W 0.25");
-			}
-		}
 	}
 
 	/// <summary>
@@ -92,24 +59,49 @@ public class QuestTests
 	}
 
 	/// <summary>
+	/// The reward offered the index-th time the screen showed one, a line each ("(G) 64\n(W) 2").
+	/// </summary>
+
+	static string Offer (string screen, int index)
+	{
+		return Regex.Matches(screen, "Rewards \\(0, 0, 0\\) \"\n([^\"]*)\"")[index].Groups[1].Value;
+	}
+
+	/// <summary>
+	/// What the HUD shows for the reward offered the index-th time ("HUD: +64 (G)  +2 (W)").
+	/// </summary>
+
+	static string Gain (string screen, int index)
+	{
+		List<string> parts = new List<string>();
+
+		foreach (string line in Offer(screen, index).Split('\n'))
+		{
+			int space = line.IndexOf(' ');
+			parts.Add("+" + line.Substring(space + 1) + " " + line.Substring(0, space));
+		}
+		return "HUD: " + string.Join("  ", parts);
+	}
+
+	/// <summary>
 	/// Lighthouse: the commission attaches the lighthouse skill; built near the town, it completes the quest with the
-	/// offered reward (gold and wood, XP, reputation with the town's faction).
+	/// offered reward, XP and reputation with the town's faction.
 	/// </summary>
 
 	[Fact]
 	public void LighthouseBuiltNearTheTownCompletesItsCommission ()
 	{
-		string screen = Play.Run(At("Kingsrock") + Take("QuestLighthouse") + "wait 2\n" +
-			"steer -100 102\nkey L\nclick-at -100 96\nwait 3\n" +
-			"show UI Root/HUD/Resource gold\nshow UI Root/Status Bar/Info\n", DataWithAlice("Kingsrock"), delegate () { Play.Verb("steer", Steer); });
+		string screen = Play.Run(At("Blackhold") + Take("QuestLighthouse") + "wait 2\n" +
+			"sail -100 102\nkey L\nclick-at -100 96\nwait 3\nshow UI Root/HUD/Resource gold\nshow UI Root/Status Bar/Info\n",
+			DataWithAlice("Blackhold"));
+		string gold = Regex.Match(Offer(screen, 0), "\\(G\\) (\\d+)").Groups[1].Value;
 
-		Assert.Contains("UI Root/Dialog/Window/Rewards (0, 0, 0) \"\n(G) 64\n(W) 2\"", screen);
 		Assert.Contains("HUD: -20 (W)  -20 (S)", screen);
-		Assert.Contains("HUD: +64 (G)  +2 (W)", screen);
+		Assert.Contains(Gain(screen, 0), screen);
 		Assert.Contains("HUD: +1 Fac1", screen);
 		Assert.Matches("HUD: \\+\\d+ \\(XP\\)", screen);
-		Assert.Contains("Resource gold (0, 0, 0) \"(G) 164\"", screen);
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 64  (W) 2\"", screen);
+		Assert.Contains("Resource gold (0, 0, 0) \"(G) " + (100 + int.Parse(gold)) + "\"", screen);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: " + Offer(screen, 0).Replace("\n", "  ") + "\"", screen);
 	}
 
 	/// <summary>
@@ -122,8 +114,8 @@ public class QuestTests
 	{
 		List<string> quests = null;
 		object pirate = null, captain = null;
-		string screen = Play.Run(At("Kingsrock") + Take("QuestPirate") + Take("QuestDefend") + "wait 3\nquests\n" +
-			"show UI Root/Windows/Town/Quest Count\n", DataWithAlice("Kingsrock"), delegate ()
+		string screen = Play.Run(At("Blackhold") + Take("QuestPirate") + Take("QuestDefend") + "wait 3\nquests\n" +
+			"show UI Root/Windows/Town/Quest Count\n", DataWithAlice("Blackhold"), delegate ()
 		{
 			Play.Verb("quests", delegate (string s)
 			{
@@ -134,25 +126,51 @@ public class QuestTests
 		});
 
 		Assert.Contains("UI Root/Windows/Town/Quest Count (0, 0, 0) \"1\"", screen);
-		Assert.StartsWith("QuestPirate Kingsrock -> ", quests[0]);
-		Assert.StartsWith("QuestDefend Kingsrock -> Captain ", quests[1]);
+		Assert.StartsWith("QuestPirate Blackhold -> ", quests[0]);
+		Assert.StartsWith("QuestDefend Blackhold -> Captain ", quests[1]);
 		Assert.NotNull(pirate);
 		Assert.NotNull(captain);
 	}
 
 	/// <summary>
-	/// Delivery: taken at Blackhold, it completes on reaching its target town, Mistwater, with the offered reward.
+	/// Delivery, Wreck and Discover: taken at Kingsbay, the delivery completes on reaching its target town, Redhaven; the
+	/// wreck commission taken there completes over a wreck on the sea floor; the discovery completes once its hidden
+	/// town, Blackhold, comes in sight. Each gives its offered reward. Ten minutes in, the new captain's first task
+	/// (Tutorial0, in a zone of challenge 0) comes: the town farthest from her, Redhaven, has turned pirate.
 	/// </summary>
 
 	[Fact]
-	public void DeliveryCompletesAtItsTargetTown ()
+	public void DeliveryWreckAndDiscoveryCompleteWhereTheyLead ()
 	{
-		string screen = Play.Run(At("Blackhold") + Take("QuestDelivery") + "wait 2\nsteer 56 60 60 85 50 100 55 124 80 122\nwait 2\n" +
-			"show UI Root/HUD/Resource gold\nshow UI Root/Status Bar/Info\n", DataWithAlice("Blackhold"), delegate () { Play.Verb("steer", Steer); });
+		List<string> left = null, tutorial = null;
+		int pirates = -1;
+		string screen = Play.Run(At("Kingsbay") + Take("QuestDelivery") + Take("QuestDiscover") + "wait 2\n" +
+			"sail 80 122\nwait 2\nshow UI Root/HUD/Resource gold\nshow UI Root/Status Bar/Info\n" +
+			"click Redhaven\nwait 1\n" + Take("QuestWreck") + "wait 1\nwreck\nwait 2\nsail -108 106\nwait 3\nquests\nwait 600\ntutorial\n",
+			DataWithAlice("Kingsbay"), delegate ()
+		{
+			Play.Verb("wreck", delegate (string s)
+			{
+				dynamic w = Play.Call("Shipwreck", "GetClosest", 1000f);
+				Play.Call("UnityEngine.Engine", "Execute", string.Format(System.Globalization.CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
+			});
+			Play.Verb("quests", delegate (string s) { left = Attached(); });
+			Play.Verb("tutorial", delegate (string s)
+			{
+				tutorial = Attached();
+				dynamic town = Play.Call("GameTown", "Find", tutorial[0].Substring(tutorial[0].IndexOf("> ") + 2));
+				pirates = town.factionID;
+			});
+		});
 
+		Assert.Empty(left);
 		Assert.Contains("UI Root/Dialog/Window/Rewards (0, 0, 0) \"\n(G) 51\n(S) 1\"", screen);
 		Assert.Contains("HUD: +51 (G)  +1 (S)", screen);
 		Assert.Contains("Resource gold (0, 0, 0) \"(G) 151\"", screen);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 51  (S) 1\"", screen);
+		Assert.Contains(Gain(screen, 1), screen);
+		Assert.Contains(Gain(screen, 2), screen);
+		Assert.Equal(new string[] { "QuestTutorial0  -> Redhaven" }, tutorial.ToArray());
+		Assert.Equal(0, pirates);
 	}
 }
