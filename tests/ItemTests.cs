@@ -146,6 +146,22 @@ public class ItemTests
 		Assert.Contains("name = \"Cannons\"", Saved(data, Directory.GetFiles(Path.Combine(data, "Vault"))[0]));
 	}
 
+	/// <summary>
+	/// Gear kept from a higher level (its stats ask for 21 talent points) serves a captain of 6 at her level: its
+	/// damage counts as 60 scaled from the item's level (7) down to hers (2), 27 in all.
+	/// </summary>
+
+	[Fact]
+	public void GearAboveThePlayersLevelIsScaledDownToIt ()
+	{
+		string data = Player(1050, 500, "\tdec15 = true\n\tEquipment\n" + Item("Cannons", "Heavy Guns", "Cannons", null, "Damage = 60", "Range = 4"));
+		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Inventory\nshow UI Root/HUD/Stats/Bonus\n" +
+			"hover " + Inv + "Equipment/Cannons\nshow UI Root/Tooltip/Window\n", data);
+		Assert.Contains("Caption (0, 0, 0) \"(TP) 21 Cannons Item\"", screen);
+		Assert.Contains("Damage: 60\nRange: 4", screen);
+		Assert.Contains("Stats/Bonus (0, 0, 0) \"0\n0\n+27\n", screen);
+	}
+
 	[Fact]
 	public void TalentsFollowTiersAndPrerequisitesAndRespecOnlyWhenDocked ()
 	{

@@ -202,19 +202,26 @@ public class TownTests
 	}
 
 	[Fact]
-	public void AShipmentSellsAtTheDemandPriceAndMeetsTheDemand ()
+	public void AShipmentSellsAtTheDemandPriceMeetsTheDemandAndEarnsTheFlag ()
 	{
-		// A captain with 5000 gold reads where a good is wanted, buys a shipment of it where it's made and sails it there
+		// A captain of the first faction with 5000 gold (and none of the starter gear), in the second faction's home and in
+		// good standing with it (150): she reads where a good is wanted, buys a shipment where it's made and sails it there
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
-		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 3\n" +
-			"\t\t\tfaction = 1\n\tResources\n\t\tgold = ObsInt(5000)\n");
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 0\n\t\t\trep2 = 150.0\n" +
+			"\t\t\tfaction = 1\n\tdec15 = true\n\tResources\n\t\tgold = ObsInt(5000)\n");
 		const string trade = "then trade (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) (\\S+) => ";
-		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "chart\n" +
+		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 0") + "chart\n" +
 			trade + "sail $3 $4 ; click $2 ; click UI Root/Windows/Town/Inventory/$1/Buy Sell\n" +
 			trade + "sail $6 $7 ; click $5 ; click UI Root/HUD/Inventory\n" + Gold + "show UI Root/Windows/Town\nstep\n" +
 			"click UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Town/Shop/24\n" + Gold +
-			"show UI Root/Windows/Town\nshow UI Root/Windows/Inventory/Equipment/Cargo0\n", data, Then).Split("-- step");
+			"show UI Root/Windows/Town\nshow UI Root/Windows/Inventory/Equipment/Cargo0\nshow UI Root/Status Bar/Info\n" +
+			"click UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nshow UI Root/Windows/Inventory/Equipment/Flag\nfaction\n",
+			data, delegate ()
+		{
+			Then();
+			Play.Verb("faction", s => ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("faction " + Play.Get("MyPlayer", "factionID")));
+		}).Split("-- step");
 		Match m = Regex.Match(steps[0], "trade (\\S+) (\\S+) \\S+ \\S+ (\\S+)");
 		Assert.True(m.Success);
 		string res = m.Groups[1].Value, row = "Inventory/" + res + "/";
@@ -231,6 +238,11 @@ public class TownTests
 		Assert.True(int.Parse(grew1.Groups[2].Value) == int.Parse(grew0.Groups[2].Value) - 1 ||
 			int.Parse(grew1.Groups[1].Value) == int.Parse(grew0.Groups[1].Value) + 1);
 		Assert.DoesNotContain("Cargo0/Item Icon", steps[1]);
-		Assert.Matches("HUD HUD: \\+\\d+ \\(XP\\)\n(.*\n)?HUD HUD: \\+1 Fac1", steps[1]);
+		Assert.Matches("HUD HUD: \\+\\d+ \\(XP\\)\n(.*\n)?HUD HUD: \\+1 Fac2", steps[1]);
+
+		// Past 150 with the town's faction, the trader is given its flag; flown, her ship sails under that faction
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Flag Reward\"", steps[1]);
+		Assert.Contains("Equipment/Flag/Item Icon (0, 0, 0) sprite: Item - White Flag", steps[1]);
+		Assert.Contains("\nfaction 2\n", steps[1]);
 	}
 }
