@@ -4,6 +4,7 @@ using UnityEngine;
 static public partial class Host
 {
 	const int layerDefault = 0;
+	const int layerIgnoreRaycast = 2;
 	const int layerHull = 9;
 
 	/// <summary>
@@ -13,6 +14,9 @@ static public partial class Host
 
 	static void RegisterPrefabs ()
 	{
+		// The project's physics settings: projectiles (kept out of the raycasts) fly through each other
+		Physics.IgnoreLayerCollision(layerIgnoreRaycast, layerIgnoreRaycast);
+
 		Engine.RegisterPrefab("Prefabs/Player", delegate()
 		{
 			GameObject go = new GameObject("Player");
@@ -55,11 +59,19 @@ static public partial class Host
 			return lh.gameObject;
 		});
 
-		// Targets and highlights of the targeted skills
+		// Targets and highlights of the targeted skills: a marker the player can click (the skills add their GameTarget;
+		// Build Town's spots are clickable targets), kept out of the raycasts and the skills' blocking checks
 		foreach (string name in new string[] { "Ground Target", "Water Target", "Ground Highlight" })
 		{
 			string n = name;
-			Engine.RegisterPrefab("Prefabs/" + n, delegate() { return new GameObject(n).AddComponent<GameTarget>().gameObject; });
+			Engine.RegisterPrefab("Prefabs/" + n, delegate()
+			{
+				GameObject go = new GameObject(n);
+				go.layer = layerIgnoreRaycast;
+				go.AddComponent<MeshRenderer>();
+				go.AddComponent<SphereCollider>().isTrigger = true;
+				return go;
+			});
 		}
 
 		// UI prefabs: the item icon and the clickable target above units
@@ -177,6 +189,7 @@ static public partial class Host
 	static T Barrel<T> (string name) where T : Projectile
 	{
 		GameObject go = new GameObject(name);
+		go.layer = layerIgnoreRaycast;
 		go.AddComponent<Rigidbody>().mass = 0.2f;
 		go.AddComponent<SphereCollider>().radius = 0.25f;
 		T proj = go.AddComponent<T>();

@@ -152,15 +152,20 @@ public class CombatTests
 
 	/// <summary>
 	/// J15: with the talents, Deflect (below 85% health) and Haste (below 70%) are on the bar; in the fight with the pirate,
-	/// once the ship is hurt, their keys give their buffs.
+	/// once the ship is hurt (the player fires broadsides until her health is under 65%), their keys give their buffs.
 	/// </summary>
 
 	[Fact]
 	public void DeflectAndHaste ()
 	{
-		string fight = string.Concat(System.Linq.Enumerable.Repeat("broadside Alpha1 SkillNormalVolley\n", 8));
-		string screen = Play.Run(Play.Zone + "wait 20\n" + fight + "wait 1.5\nkey Alpha8\nwait 1.5\nkey Alpha9\nwait 1\nshow UI Root/HUD/Resource wood\n",
-			DataWithAlice(Talents), delegate () { Play.Verb("broadside", Broadside); });
+		string screen = Play.Run(Play.Zone + "wait 20\nfight Alpha1 SkillNormalVolley\nwait 1.5\nkey Alpha8\nwait 1.5\nkey Alpha9\nwait 1\n",
+			DataWithAlice(Talents), delegate ()
+		{
+			Play.Verb("fight", delegate (string rest)
+			{
+				for (int i = 0; i < 20 && (float)Prop(Play.Get("MyPlayer", "ship"), "health") > 0.65f; ++i) Broadside(rest);
+			});
+		});
 
 		Assert.Contains("+BuffHull", screen);		// Deflect's buff tells itself by that name
 		Assert.Contains("+BuffHaste", screen);
@@ -204,6 +209,60 @@ public class CombatTests
 		MatchCollection hp = Regex.Matches(screen, @"pirate ([\d.]+)\n");
 		Assert.True(F(hp[1].Groups[1]) < F(hp[0].Groups[1]));		// the mortar's blast hurt the pirate
 		Assert.Matches(@"used SkillWater[^+]*HUD: \+\d+\n(.*\n)*.*Explosion - Water Barrel", screen);
+	}
+
+	/// <summary>
+	/// Prints her ship's health, her wood and the health and construction of the buildings: "state HP wood W" and
+	/// "building NAME HP PROGRESS", as the HUD's bars and resources show them.
+	/// </summary>
+
+	static void State (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		dynamic me = Play.Get("MyPlayer", "myShip");
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "state {0:0.000} wood {1} docked {2}", (float)me.health, Play.Call("MyPlayer", "GetResource", "wood"), me.dockedTown != null));
+		dynamic list = Play.Get("GameBuilding", "list");
+
+		for (int i = 0; i < list.size; ++i)
+		{
+			dynamic b = list.buffer[i];
+			if (b.factionID == 1) screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "building {0} {1:0.00} {2:0.00}", b.name, (float)b.health, (float)b.secondaryHealth));
+		}
+	}
+
+	/// <summary>
+	/// J15 Repair: in her home zone Alice builds a guard tower from her construction supplies and repairs (constructs) it,
+	/// the ally unit; she runs aground, and repairs her own ship at sea for wood; aground again, she docks at Amberharbor,
+	/// where her ship is repaired by itself and for free.
+	/// </summary>
+
+	[Fact]
+	public void Repair ()
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice.Replace("zone = 12", "zone = 3").Replace("Blackpoint", "Amberharbor") +
+			"\t\tSkillBuildTower = \"T\"\n\tEquipment\n\t\tCargo0 = PlayerItem\n\t\t\tname = \"Construction Supplies\"\n\t\t\ttype = \"Cargo\"\n" +
+			"\t\t\tquality = 10\n\t\t\tAttach = string[](\"SkillBuildTower\", \"SkillBuildLighthouse\")\n");
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "steer -41 16\nkey T\nclick-at -40 22\nwait 1\nstate\n" +
+			"key Alpha5\nhover Game Root/Guard Tower S1\nclick Game Root/Guard Tower S1\nwait 3\nstate\nsteer -47 17\nstate\n" +
+			"key Alpha5\nhover Alice\nclick Alice\nwait 3\nstate\n" +
+			"steer -36 14 -47 17\nstate\nsteer -32 16\nwait 4\nstate\n", data, delegate ()
+		{
+			Play.Verb("state", State);
+		});
+		MatchCollection st = Regex.Matches(screen, @"state (\S+) wood (\d+) docked (\S+)\nbuilding Guard Tower S1 \S+ (\S+)\n");
+		Assert.Equal(6, st.Count);
+		Assert.Equal("0.00", st[0].Groups[4].Value);
+		Assert.True(F(st[1].Groups[4]) > 0f);		// the tower's construction went on while she repaired it
+		Assert.True(F(st[2].Groups[1]) < 1f);		// aground
+		Assert.True(F(st[3].Groups[1]) > F(st[2].Groups[1]));		// repaired at sea for wood
+		Assert.True(F(st[3].Groups[2]) < F(st[2].Groups[2]));
+		Assert.Matches(@"HUD: Repair start\n(.*\n)*?HUD HUD: -\d+ \(W\)", screen);
+		Assert.True(F(st[4].Groups[1]) < 1f);		// aground again
+		Assert.Equal("True", st[5].Groups[3].Value);		// docked: repaired by itself, for nothing
+		Assert.True(F(st[5].Groups[1]) > F(st[4].Groups[1]));
+		Assert.Equal(st[4].Groups[2].Value, st[5].Groups[2].Value);
 	}
 
 	static float F (Group g) { return float.Parse(g.Value.TrimEnd(','), CultureInfo.InvariantCulture); }

@@ -38,6 +38,7 @@ static public class Play
 		StringWriter screen = new StringWriter();
 		Set("UnityEngine.Engine", "output", screen);
 		Call("Host", "Register");
+		Verb("steer", Steer);
 		Verb("sail", Sail);
 		if (setup != null) setup();
 		Call("UnityEngine.Engine", "Run", new StringReader(script));
@@ -54,33 +55,51 @@ static public class Play
 	}
 
 	/// <summary>
-	/// The helm as a player works it with the chart: "sail X Z" asks the zone's pathfinding grid for the way there and
-	/// follows it, turning toward every other node with short taps of A and D and sailing on with W, to within 2 of the point.
+	/// The helm as a player works it: "steer X1 Z1 X2 Z2..." turns the ship toward each point in turn with short taps of A
+	/// and D and sails on with W until the ship is within 2 of it, then brakes.
+	/// </summary>
+
+	static void Steer (string rest)
+	{
+		string[] a = rest.Split(' ');
+		for (int w = 0; w + 1 < a.Length; w += 2) Helm(F(a[w]), F(a[w + 1]), 4f, 300);
+		Call("UnityEngine.Engine", "Execute", "hold S 1");
+	}
+
+	/// <summary>
+	/// The helm with the chart: "sail X Z" asks the zone's pathfinding grid for the way there and follows it, turning toward
+	/// every other node of the path, to within 2 of the point.
 	/// </summary>
 
 	static void Sail (string rest)
 	{
 		string[] a = rest.Split(' ');
 		dynamic ship = Get("MyPlayer", "myShip");
-		object end = Activator.CreateInstance(((object)ship.position).GetType(), float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture), 0f,
-			float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture));
+		object end = Activator.CreateInstance(((object)ship.position).GetType(), F(a[0]), 0f, F(a[1]));
 		dynamic path = ((dynamic)Get("Pathfinding", "instance")).ExecuteQuery(ship.position, (dynamic)end, float.MinValue,
 			(float)ship.effectiveClearance, null, null, false);
+		for (int n = 2; n < path.nodeCount; n += 2) Helm(path.GetNode(n).pos.x, path.GetNode(n).pos.z, 9f, 100);
+		Helm(F(a[0]), F(a[1]), 4f, 100);
+	}
 
-		for (int n = 2; n == 2 || n < path.nodeCount + 2; n += 2)
+	/// <summary>
+	/// Taps A, D and W until the player's ship is within the square root of 'near' of the point (or the taps run out).
+	/// </summary>
+
+	static void Helm (float x, float z, float near, int taps)
+	{
+		for (int i = 0; i < taps; ++i)
 		{
-			dynamic to = (n < path.nodeCount) ? path.GetNode(n).pos : (dynamic)end;
-
-			for (int i = 0; i < 100; ++i)
-			{
-				dynamic at = ship.position, fwd = ship.transform.forward;
-				float dx = to.x - at.x, dz = to.z - at.z;
-				if (dx * dx + dz * dz < ((n < path.nodeCount) ? 9f : 4f)) break;
-				double angle = Math.Atan2(fwd.x * dz - fwd.z * dx, fwd.x * dx + fwd.z * dz) * 180.0 / Math.PI;
-				Call("UnityEngine.Engine", "Execute", angle > 15.0 ? "hold A 0.05" : angle < -15.0 ? "hold D 0.05" : "hold W 0.25");
-			}
+			dynamic ship = Get("MyPlayer", "myShip");
+			dynamic at = ship.position, fwd = ship.transform.forward;
+			float dx = x - at.x, dz = z - at.z;
+			if (dx * dx + dz * dz < near) break;
+			double angle = Math.Atan2(fwd.x * dz - fwd.z * dx, fwd.x * dx + fwd.z * dz) * 180.0 / Math.PI;
+			Call("UnityEngine.Engine", "Execute", angle > 15.0 ? "hold A 0.05" : angle < -15.0 ? "hold D 0.05" : "hold W 0.25");
 		}
 	}
+
+	static float F (string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
 
 	static Type Find (string typeName)
 	{

@@ -191,7 +191,8 @@ public sealed class GameObject : Object
 	}
 
 	/// <summary>
-	/// The object stopped being active in the hierarchy: OnDisable to its behaviours, their coroutines stop.
+	/// The object stopped being active in the hierarchy: OnDisable to its behaviours, their coroutines stop, its colliders
+	/// lose their ignored collisions.
 	/// </summary>
 
 	internal void DeactivateTree ()
@@ -201,6 +202,8 @@ public sealed class GameObject : Object
 
 		for (int i = 0; i < comps.Count; ++i)
 		{
+			Collider col = comps[i] as Collider;
+			if (!ReferenceEquals(col, null)) Physics.ForgetIgnoredCollisions(col);
 			MonoBehaviour mb = comps[i] as MonoBehaviour;
 			if (ReferenceEquals(mb, null) || mb.mDestroyed) continue;
 			mb.SetEnabledState(false);

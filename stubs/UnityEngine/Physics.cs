@@ -81,6 +81,16 @@ namespace UnityEngine
 			else mIgnored.Remove(k);
 		}
 
+		/// <summary>
+		/// A collider that leaves the scene (its object deactivated) loses the collisions it ignored.
+		/// </summary>
+
+		static internal void ForgetIgnoredCollisions (Collider c)
+		{
+			int s = c.mSerial;
+			if (mIgnored.Count != 0) mIgnored.RemoveWhere(k => (int)(k >> 32) == s || (int)(uint)k == s);
+		}
+
 		static public bool GetIgnoreCollision (Collider a, Collider b) { return a != null && b != null && mIgnored.Contains(Key(a, b)); }
 
 		static public void IgnoreLayerCollision (int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }

@@ -1,0 +1,99 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// J16: building guard towers, siege towers and lighthouses, and founding a colony, driven as a player would drive them.
+/// </summary>
+
+public class BuildTests
+{
+	/// <summary>
+	/// A saved player (text form of Players/NAME.player): Alice of the first faction in her home zone (3), at Amberharbor,
+	/// in a ship with five cargo slots holding the construction supplies (tower and lighthouse; the advanced ones: siege
+	/// tower), the one-off guard tower and lighthouse kits and the colonists (Build Town), with the keys of their skills.
+	/// </summary>
+
+	static readonly string Alice = "Version = 2612110\n\tship = \"Ship6\"\n\tUnlocks\n\t\tShip6 = true\n\tWorlds\n\t\t199432973\n\t\t\tzone = 3\n" +
+		"\t\t\tfaction = 1\n\t\t\ttown = \"Amberharbor\"\n\tResources\n\t\tgold = ObsInt(1000)\n\t\twood = ObsInt(500)\n\t\tstone = ObsInt(500)\n" +
+		"\t\tpowder = ObsInt(500)\n\t\txp = ObsInt(600000)\n\tKeybindings\n\t\tSkillBuildTower = \"T\"\n\t\tSkillBuildSiege = \"Y\"\n" +
+		"\t\tSkillBuildLighthouse = \"L\"\n\t\tSkillBuildOneTower = \"U\"\n\t\tSkillBuildOneLighthouse = \"I\"\n\t\tSkillBuildTown = \"H\"\n" +
+		"\tEquipment\n" + Cargo(0, "Construction Supplies", "SkillBuildTower", "SkillBuildLighthouse") +
+		Cargo(1, "Advanced Construction Supplies", "SkillBuildSiege", "SkillBuildLighthouse") + Cargo(2, "Guard Tower Item", "SkillBuildOneTower") +
+		Cargo(3, "Lighthouse Item", "SkillBuildOneLighthouse") + Cargo(4, "Colonists", "SkillBuildTown");
+
+	/// <summary>
+	/// A cargo item in the slot, attaching the skills.
+	/// </summary>
+
+	static string Cargo (int slot, string name, params string[] skills)
+	{
+		return "\t\tCargo" + slot + " = PlayerItem\n\t\t\tname = \"" + name + "\"\n\t\t\ttype = \"Cargo\"\n\t\t\ticon = \"Item - Crates\"\n" +
+			"\t\t\tquality = 10\n\t\t\tAttach = string[](\"" + string.Join("\", \"", skills) + "\")\n";
+	}
+
+	/// <summary>
+	/// Prints the zone's towns and buildings: "building NAME faction F at X Z" (and "town ...").
+	/// </summary>
+
+	static void Buildings (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+
+		foreach (string kind in new string[] { "GameBuilding", "GameTown" })
+		{
+			dynamic list = Play.Get(kind, "list");
+
+			for (int i = 0; i < list.size; ++i)
+			{
+				dynamic b = list.buffer[i];
+				screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} faction {2} at {3:0} {4:0}",
+					kind == "GameTown" ? "town" : "building", b.name, b.factionID, b.position.x, b.position.z));
+			}
+		}
+	}
+
+	/// <summary>
+	/// J16: sailing round the big island from Amberharbor, Alice builds, each at a free spot on the shore within reach:
+	/// with the one-off kit a guard tower (the kit is used up) and a lighthouse; a siege tower; a guard tower, after a
+	/// first spot within 20 of the siege tower was refused; a lighthouse from its one-off kit. At the unclaimed town spot
+	/// Build Town marks the spot, the create-town window shows the survey, and the name she types founds her colony
+	/// there. A spot beyond the zone's bounds is refused.
+	/// </summary>
+
+	[Fact]
+	public void BuildTowersLighthousesAndAColony ()
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice);
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") +
+			"steer -41 16\nkey U\nclick-at -40 22\nwait 1\nkey L\nclick-at -44 20\n" +
+			"steer -52 8 -60 9\nkey Y\nclick-at -60 14\n" +
+			"steer -70 1 -80 2 -86 11\nkey T\nclick-at -79 11\nclick-at -82 14\n" +
+			"steer -92 8 -104 16 -102 22\nkey I\nclick-at -96 22\n" +
+			"steer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
+			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n" +
+			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\n", data, delegate ()
+		{
+			Play.Verb("buildings", Buildings);
+		});
+
+		foreach (string b in new string[] { "Guard Tower S1 faction 1 at -40 22", "Lighthouse faction 1 at -44 20",
+			"Guard Tower S1 faction 1 at -60 14", "Guard Tower S1 faction 1 at -82 14", "Lighthouse faction 1 at -96 22" })
+			Assert.Contains("building " + b + "\n", screen);
+		Assert.Equal(5, Regex.Matches(screen, "building ").Count);		// nothing at the refused spots
+		Assert.Equal(3, Regex.Matches(screen, @"HUD: -40 \(W\)  -10 \(S\)  -10 \(P\)").Count);
+		Assert.Equal(2, Regex.Matches(screen, @"HUD: -20 \(W\)  -20 \(S\)").Count);
+		Assert.InRange(screen.IndexOf("HUD: Too close 2"), 0, screen.LastIndexOf("HUD: -40 (W)"));		// then built further off
+		Assert.Matches("Create Town/Survey .*\"(.*\n)*?Maximum Size\"", screen);
+		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
+		Assert.Single(Regex.Matches(screen, "HUD: Invalid location"));
+		Assert.True(screen.LastIndexOf("HUD: Invalid location") > screen.LastIndexOf("HUD: -20 (W)"));
+		Assert.Contains("Skill Bar/SkillBuildTower ", screen);
+		Assert.DoesNotContain("SkillBuildOneTower", screen.Substring(screen.LastIndexOf("building ")));	// the kits are used up
+		Assert.DoesNotContain("SkillBuildOneLighthouse", screen.Substring(screen.LastIndexOf("building ")));
+	}
+}
