@@ -85,13 +85,13 @@ public class BuildTests
 			"Guard Tower S1 faction 1 at -60 14", "Guard Tower S1 faction 1 at -82 14", "Lighthouse faction 1 at -96 22" })
 			Assert.Contains("building " + b + "\n", screen);
 		Assert.Equal(5, Regex.Matches(screen, "building ").Count);		// nothing at the refused spots
-		Assert.Equal(3, Regex.Matches(screen, @"HUD: -40 \(W\)  -10 \(S\)  -10 \(P\)").Count);
-		Assert.Equal(2, Regex.Matches(screen, @"HUD: -20 \(W\)  -20 \(S\)").Count);
-		Assert.InRange(screen.IndexOf("HUD: Too close 2"), 0, screen.LastIndexOf("HUD: -40 (W)"));		// then built further off
+		Assert.Equal(3, Regex.Matches(screen, @"HUD Alice: -40 \(W\)  -10 \(S\)  -10 \(P\)").Count);
+		Assert.Equal(2, Regex.Matches(screen, @"HUD Alice: -20 \(W\)  -20 \(S\)").Count);
+		Assert.InRange(screen.IndexOf("HUD Alice: Too close 2"), 0, screen.LastIndexOf("HUD Alice: -40 (W)"));		// then built further off
 		Assert.Matches("Create Town/Survey .*\"(.*\n)*?Maximum Size\"", screen);
 		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
-		Assert.Single(Regex.Matches(screen, "HUD: Invalid location"));
-		Assert.True(screen.LastIndexOf("HUD: Invalid location") > screen.LastIndexOf("HUD: -20 (W)"));
+		Assert.Single(Regex.Matches(screen, "HUD Alice: Invalid location"));
+		Assert.True(screen.LastIndexOf("HUD Alice: Invalid location") > screen.LastIndexOf("HUD Alice: -20 (W)"));
 		Assert.Contains("Skill Bar/SkillBuildTower ", screen);
 		Assert.DoesNotContain("SkillBuildOneTower", screen.Substring(screen.LastIndexOf("building ")));	// the kits are used up
 		Assert.DoesNotContain("SkillBuildOneLighthouse", screen.Substring(screen.LastIndexOf("building ")));

@@ -99,7 +99,7 @@ public class ChatTests
 		Assert.Contains("\"Invite Error\"", screen);
 
 		// A duel takes the player to a private instance; die sinks the ship (its whole health lost)
-		Assert.Matches("HUD HUD: -\\d{3,}\n", screen);
+		Assert.Matches("HUD Alice: -\\d{3,}\n", screen);
 		MatchCollection regions = Regex.Matches(screen, "\"Region #(\\d+): 1\"");
 		Assert.True(int.Parse(regions[regions.Count - 1].Groups[1].Value) > 10000);
 	}

@@ -144,9 +144,9 @@ public class CombatTests
 		Assert.Contains("used SkillNormalVolley", screen);
 		Assert.Contains("used SkillAimedVolley", screen);
 		Assert.Contains("used SkillRecklessVolley", screen);
-		Assert.Contains("HUD: Target required", screen);
+		Assert.Contains("HUD Alice: Target required", screen);
 		Assert.Contains("used SkillChainShot", screen);
-		Assert.True(screen.IndexOf("HUD: Target required") < screen.IndexOf("used SkillRecklessVolley"));
+		Assert.True(screen.IndexOf("HUD Alice: Target required") < screen.IndexOf("used SkillRecklessVolley"));
 		Assert.Contains("pirate damaged", screen);
 	}
 
@@ -208,7 +208,7 @@ public class CombatTests
 		Assert.InRange(F(used.Groups[5]) - F(used.Groups[2]), -3f, 3f);
 		MatchCollection hp = Regex.Matches(screen, @"pirate ([\d.]+)\n");
 		Assert.True(F(hp[1].Groups[1]) < F(hp[0].Groups[1]));		// the mortar's blast hurt the pirate
-		Assert.Matches(@"used SkillWater[^+]*HUD: \+\d+\n(.*\n)*.*Explosion - Water Barrel", screen);
+		Assert.Matches(@"used SkillWater[^+]*HUD Alice: \+\d+\n(.*\n)*.*Explosion - Water Barrel", screen);
 	}
 
 	/// <summary>
@@ -258,7 +258,7 @@ public class CombatTests
 		Assert.True(F(st[2].Groups[1]) < 1f);		// aground
 		Assert.True(F(st[3].Groups[1]) > F(st[2].Groups[1]));		// repaired at sea for wood
 		Assert.True(F(st[3].Groups[2]) < F(st[2].Groups[2]));
-		Assert.Matches(@"HUD: Repair start\n(.*\n)*?HUD HUD: -\d+ \(W\)", screen);
+		Assert.Matches(@"HUD Alice: Repair start\n(.*\n)*?HUD Alice: -\d+ \(W\)", screen);
 		Assert.True(F(st[4].Groups[1]) < 1f);		// aground again
 		Assert.Equal("True", st[5].Groups[3].Value);		// docked: repaired by itself, for nothing
 		Assert.True(F(st[5].Groups[1]) > F(st[4].Groups[1]));

@@ -68,7 +68,7 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// What the HUD shows for the reward offered the index-th time ("HUD: +64 (G)  +2 (W)").
+	/// What the HUD shows for the reward offered the index-th time ("HUD Alice: +64 (G)  +2 (W)").
 	/// </summary>
 
 	static string Gain (string screen, int index)
@@ -80,7 +80,7 @@ public class QuestTests
 			int space = line.IndexOf(' ');
 			parts.Add("+" + line.Substring(space + 1) + " " + line.Substring(0, space));
 		}
-		return "HUD: " + string.Join("  ", parts);
+		return "HUD Alice: " + string.Join("  ", parts);
 	}
 
 	/// <summary>
@@ -96,10 +96,10 @@ public class QuestTests
 			DataWithAlice("Blackhold"));
 		string gold = Regex.Match(Offer(screen, 0), "\\(G\\) (\\d+)").Groups[1].Value;
 
-		Assert.Contains("HUD: -20 (W)  -20 (S)", screen);
+		Assert.Contains("HUD Alice: -20 (W)  -20 (S)", screen);
 		Assert.Contains(Gain(screen, 0), screen);
-		Assert.Contains("HUD: +1 Fac1", screen);
-		Assert.Matches("HUD: \\+\\d+ \\(XP\\)", screen);
+		Assert.Contains("HUD Alice: +1 Fac1", screen);
+		Assert.Matches("HUD Alice: \\+\\d+ \\(XP\\)", screen);
 		Assert.Contains("Resource gold (0, 0, 0) \"(G) " + (100 + int.Parse(gold)) + "\"", screen);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: " + Offer(screen, 0).Replace("\n", "  ") + "\"", screen);
 	}
@@ -165,7 +165,7 @@ public class QuestTests
 
 		Assert.Empty(left);
 		Assert.Contains("UI Root/Dialog/Window/Rewards (0, 0, 0) \"\n(G) 51\n(S) 1\"", screen);
-		Assert.Contains("HUD: +51 (G)  +1 (S)", screen);
+		Assert.Contains("HUD Alice: +51 (G)  +1 (S)", screen);
 		Assert.Contains("Resource gold (0, 0, 0) \"(G) 151\"", screen);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 51  (S) 1\"", screen);
 		Assert.Contains(Gain(screen, 1), screen);

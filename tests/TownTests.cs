@@ -238,7 +238,7 @@ public class TownTests
 		Assert.True(int.Parse(grew1.Groups[2].Value) == int.Parse(grew0.Groups[2].Value) - 1 ||
 			int.Parse(grew1.Groups[1].Value) == int.Parse(grew0.Groups[1].Value) + 1);
 		Assert.DoesNotContain("Cargo0/Item Icon", steps[1]);
-		Assert.Matches("HUD HUD: \\+\\d+ \\(XP\\)\n(.*\n)?HUD HUD: \\+1 Fac2", steps[1]);
+		Assert.Matches("HUD Alice: \\+\\d+ \\(XP\\)\n(.*\n)?HUD Alice: \\+1 Fac2", steps[1]);
 
 		// Past 150 with the town's faction, the trader is given its flag; flown, her ship sails under that faction
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Flag Reward\"", steps[1]);

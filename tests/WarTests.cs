@@ -109,7 +109,7 @@ public class WarTests
 		Assert.Equal(4, parts.Length);
 		Assert.NotEqual(Position(parts[0], name, 0)[0], Position(parts[0], name, 1)[0]);
 		Assert.Contains("Popup/Hire for", parts[1]);
-		Assert.Contains("HUD HUD: Following", parts[1]);
+		Assert.Contains("HUD " + name + ": Following", parts[1]);
 		Assert.Contains("Popup/Dismiss", parts[2]);
 		Assert.Contains("Popup/Hire for", parts[3]);
 		float before = Distance(parts[0], name, "Alice"), after = Distance(parts[1], name, "Alice");
@@ -128,11 +128,11 @@ public class WarTests
 		// The pirate took the bribe (gold spent) and follows; the faction's ship was hired; the third is refused
 		Assert.Contains("Popup/Bribe for", screen);
 		Assert.Matches(@"Resource gold \(0, 0, 0\) ""\(G\) ([0-9]|[1-9][0-9])""", screen);
-		Assert.Equal(2, Regex.Matches(screen, "HUD HUD: Following").Count);
+		Assert.Equal(2, Regex.Matches(screen, "HUD [^:\n]+: Following").Count);
 		Assert.Contains("Info (0, 0, 0) \"Max followers\"", screen);
 
 		// The pirates and the faction's ships fight: their hits show their damage
-		Assert.Matches(new Regex(@"^HUD HUD: -[0-9]+\r?$", RegexOptions.Multiline), screen);
+		Assert.Matches(new Regex(@"^HUD (?!Alice:)[^:\n]+: -[0-9]+\r?$", RegexOptions.Multiline), screen);
 	}
 
 	[Fact]

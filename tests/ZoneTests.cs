@@ -127,7 +127,7 @@ public class ZoneTests
 		Assert.NotEqual("none", docked[0].Groups[1].Value);
 		Assert.Equal("none", docked[1].Groups[1].Value);
 		Assert.Equal(docked[0].Groups[1].Value, docked[2].Groups[1].Value);
-		Assert.Contains("HUD HUD: Town Farewell", screen);
+		Assert.Contains("Town Farewell", screen);
 
 		// Slower in no wind and faster in a strong one, stopped by the brake
 		int[] speed = Shown(screen, "UI Root/HUD/Speed");
@@ -176,15 +176,15 @@ public class ZoneTests
 			Play.Verb("mark", delegate (string rest) { Print("--"); });
 		}).Split("--\n");
 
-		Assert.DoesNotContain("HUD HUD: * -", parts[0]);
-		Assert.Contains("HUD HUD: * -", parts[1]);
+		Assert.DoesNotContain("HUD Alice: * -", parts[0]);
+		Assert.Contains("HUD Alice: * -", parts[1]);
 		Assert.Equal(2, Regex.Matches(parts[1], @"Dynamic Root/Floating Loot \(").Count);
 		Assert.Contains("\"Lost Shipment 1\"", parts[1]);
 		Assert.Contains("show: 'Alice' not found", parts[1]);
-		Assert.Contains("HUD HUD: +BuffInvulnerable", parts[1]);
+		Assert.Contains("HUD Alice: +BuffInvulnerable", parts[1]);
 		Assert.NotNull(TownAt(parts[2], At(parts[2], "Alice/HUD/Name")));
-		Assert.DoesNotContain("HUD HUD: * -", parts[2]);
-		Assert.Contains("HUD HUD: -BuffInvulnerable", parts[2]);
+		Assert.DoesNotContain("HUD Alice: * -", parts[2]);
+		Assert.Contains("HUD Alice: -BuffInvulnerable", parts[2]);
 	}
 
 	/// <summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Floating text over a unit. Nothing floats here: each text goes to the screen device as "HUD OBJECT: TEXT", OBJECT being
-/// the name of what the HUD follows (UIFollowTarget) or else of the HUD's own object. Numbers show with their sign.
+/// the name of what the HUD follows (UIFollowTarget) or else of the object the HUD sits on. Numbers show with their sign.
 /// </summary>
 
 public class HUDText : MonoBehaviour
@@ -32,7 +32,7 @@ public class HUDText : MonoBehaviour
 		else text = NGUIText.StripSymbols(obj.ToString());
 
 		UIFollowTarget follow = NGUITools.FindInParents<UIFollowTarget>(gameObject);
-		string owner = (follow != null && follow.target != null) ? follow.target.name : name;
+		string owner = (follow != null && follow.target != null) ? follow.target.name : (transform.parent != null) ? transform.parent.name : name;
 		if (Engine.output != null) Engine.output.WriteLine("HUD " + owner + ": " + text);
 	}
 
