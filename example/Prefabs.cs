@@ -147,13 +147,13 @@ static public partial class Host
 		// Effects the barrels and items leave behind
 		Engine.RegisterPrefab("Effects/Inferno", delegate()
 		{
-			InfernoEffect e = Unit<InfernoEffect>("Inferno");
+			InfernoEffect e = Area<InfernoEffect>("Inferno", 5f);
 			e.lightSource = Add<Light>(e.transform, "Light");
 			e.fireEffect = e.gameObject.AddComponent<AudioSource>();
 			return e.gameObject;
 		});
-		Engine.RegisterPrefab("Effects/Poison", delegate() { return Unit<PoisonEffect>("Poison").gameObject; });
-		Engine.RegisterPrefab("Effects/Fog", delegate() { return Unit<FogEffect>("Fog").gameObject; });
+		Engine.RegisterPrefab("Effects/Poison", delegate() { return Area<PoisonEffect>("Poison", 5f).gameObject; });
+		Engine.RegisterPrefab("Effects/Fog", delegate() { return Area<FogEffect>("Fog", 6f).gameObject; });
 		Engine.RegisterPrefab("Effects/Lantern", delegate()
 		{
 			LanternEffect e = Unit<LanternEffect>("Lantern");
@@ -179,6 +179,20 @@ static public partial class Host
 		GameObject go = new GameObject(name);
 		go.AddComponent<TNObject>();
 		return go.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// An area effect: its trigger sphere (as wide as the skill's target circle) finds the units inside.
+	/// </summary>
+
+	static T Area<T> (string name, float radius) where T : AreaEffect
+	{
+		T e = Unit<T>(name);
+		e.gameObject.layer = layerIgnoreRaycast;
+		SphereCollider col = e.gameObject.AddComponent<SphereCollider>();
+		col.isTrigger = true;
+		col.radius = radius;
+		return e;
 	}
 
 	/// <summary>

@@ -45,7 +45,7 @@ public class CombatTests
 	/// is printed ("cooldown SKILL: SECONDS"; above 0 once it was used).
 	/// </summary>
 
-	static void Broadside (string rest)
+	static public void Broadside (string rest)
 	{
 		string[] args = rest.Split(' ');
 		object me = Play.Get("MyPlayer", "ship");
@@ -263,6 +263,96 @@ public class CombatTests
 		Assert.Equal("True", st[5].Groups[3].Value);		// docked: repaired by itself, for nothing
 		Assert.True(F(st[5].Groups[1]) > F(st[4].Groups[1]));
 		Assert.Equal(st[4].Groups[2].Value, st[5].Groups[2].Value);
+	}
+
+	/// <summary>
+	/// Fires broadsides at the nearest pirate until it sinks, then prints "sunk", her XP and "kills N" (the kills stat
+	/// the game keeps with Steam, here in PlayerPrefs).
+	/// </summary>
+
+	static void Sink (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		dynamic me = Play.Get("MyPlayer", "myShip"), foe = null, list = Play.Get("GameShip", "list");
+
+		for (int i = 0; i < list.size; ++i)
+		{
+			dynamic s = list.buffer[i];
+			if (s.factionID == 0 && s.isActive && (foe == null || (s.position - me.position).sqrMagnitude < (foe.position - me.position).sqrMagnitude)) foe = s;
+		}
+		for (int i = 0; i < 30 && foe.health > 0f && me.isActive; ++i) Broadside(rest);
+		if (foe.health <= 0f) screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "sunk at {0:0.0} {1:0.0}", foe.position.x, foe.position.z));
+		screen.WriteLine("kills " + Play.Get("Steamworks", "kills") + " xp " + Play.Call("MyPlayer", "GetResource", "xp"));
+	}
+
+	/// <summary>
+	/// Sails over the nearest floating loot ("loot"), printing "loot N" (how many float) and "gold G wood W" before and after.
+	/// </summary>
+
+	static void Loot (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		dynamic me = Play.Get("MyPlayer", "myShip"), list = Play.Get("FloatingLoot", "list"), near = null;
+		for (int i = 0; i < list.size; ++i) if (near == null || (list.buffer[i].position - Flat(me.position)).sqrMagnitude < (near.position - Flat(me.position)).sqrMagnitude) near = list.buffer[i];
+		screen.WriteLine(Purse());
+		if (near == null) return;
+		Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", near.position.x, near.position.y));
+		Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+		screen.WriteLine(Purse());
+	}
+
+	static dynamic Flat (dynamic v) { return Activator.CreateInstance(((object)Play.Get("FloatingLoot", "list")).GetType().GetField("buffer").FieldType.GetElementType().GetProperty("position").PropertyType, v.x, v.z); }
+
+	static string Purse ()
+	{
+		dynamic list = Play.Get("FloatingLoot", "list"), inv = Play.Get("MyPlayer", "inventory");
+		return "loot " + list.size + " gold " + Play.Call("MyPlayer", "GetResource", "gold") + " items " + inv.children.size;
+	}
+
+	/// <summary>
+	/// J13: Alice sinks the pirate with her volleys: a kill gives her XP and counts in the "kills" stat; the pirate drops
+	/// floating loot, and sailing over it picks it up.
+	/// </summary>
+
+	[Fact]
+	public void KillAndLoot ()
+	{
+		string screen = Play.Run(Play.Zone + "wait 20\nsink Alpha1 SkillNormalVolley\nwait 8\nloot\nshow UI Root/HUD\n", DataWithAlice(Talents + "\t\tArmor = 5\n\t\tCrit = 5\n"), delegate () { Play.Verb("broadside", Broadside); Play.Verb("sink", Sink); Play.Verb("loot", Loot); });
+		Match kill = Regex.Match(screen, @"HUD Alice: \+(\d+) \(XP\)\n(.*\n)*?sunk at .*\nkills 1 xp (\d+)\n");
+		Assert.True(kill.Success);		// the kill gave XP and counted in the kills stat
+		Assert.Equal(600000 + int.Parse(kill.Groups[1].Value), int.Parse(kill.Groups[3].Value));
+		Match loot = Regex.Match(screen, @"loot (\d+) gold \d+ items (\d+)\n((.*\n)*?)loot \d+ gold \d+ items (\d+)\n");
+		Assert.True(int.Parse(loot.Groups[1].Value) > 0);		// the wreck's loot floats
+		Assert.True(Regex.IsMatch(loot.Groups[3].Value, @"HUD Alice: \+\d+ \(") || int.Parse(loot.Groups[5].Value) > int.Parse(loot.Groups[2].Value));
+	}
+
+	/// <summary>
+	/// J14: with the talents (Inferno, Poison and Fog come at 10 points), in a fight: the Inferno and Poison barrels land
+	/// by the pirate where clicked, set it burning and poisoned and hurt it; the Fog barrel clicked on her own ship hides
+	/// her in its fog.
+	/// </summary>
+
+	[Fact]
+	public void EffectBarrels ()
+	{
+		string data = DataWithAlice("\t\tSkillInferno = \"Keypad1\"\n\t\tSkillPoison = \"Keypad2\"\n\t\tSkillFog = \"Keypad3\"\n" +
+			Talents + "\t\tInferno = 1\n\t\tPoison = 1\n\t\tFog = 1\n");
+		string screen = Play.Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\nwait 1.2\n" +
+			"lob Keypad1 SkillInferno pirate\nwait 2.5\nshow Dynamic Root\nlob Keypad2 SkillPoison pirate\nwait 2.5\nshow Dynamic Root\n" +
+			"lob Keypad3 SkillFog 0\nwait 2.5\nshow Dynamic Root\npirate\n", data, delegate ()
+		{
+			Play.Verb("lob", Lob);
+			Play.Verb("broadside", Broadside);
+			Play.Verb("pirate", delegate (string rest) { Lob("x y pirate"); });
+		});
+		Match inferno = Regex.Match(screen, @"used SkillInferno at (\S+) (\S+)\n(.*\n)*?Dynamic Root/Inferno \((\S+), \S+, (\S+)\)");
+		Assert.True(inferno.Success);
+		Assert.InRange(F(inferno.Groups[4]) - F(inferno.Groups[1]), -4f, 4f);		// it lands where clicked (led onto the sailing pirate)
+		Assert.InRange(F(inferno.Groups[5]) - F(inferno.Groups[2]), -4f, 4f);
+		Assert.Matches(@"used SkillInferno(.*\n)*?HUD (?!Alice)[^:\n]+: \+BuffInferno\n(.*\n)*?used SkillPoison(.*\n)*?HUD (?!Alice)[^:\n]+: \+BuffPoison\n", screen);
+		Assert.Matches(@"used SkillFog(.*\n)*?HUD Alice: \+BuffFog\n(.*\n)*?Dynamic Root/Fog ", screen);
+		MatchCollection hp = Regex.Matches(screen, @"pirate ([\d.]+)\n");
+		Assert.True(F(hp[3].Groups[1]) < F(hp[0].Groups[1]));		// fire and poison hurt the pirate
 	}
 
 	static float F (Group g) { return float.Parse(g.Value.TrimEnd(','), CultureInfo.InvariantCulture); }

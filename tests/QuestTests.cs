@@ -105,31 +105,88 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// Bounties: the pirate and the defence commissions leave the listing and attach; each one's pirate is out at sea
-	/// under the name the offer gave it.
+	/// A veteran: Alice of the first faction in zone 3 at Blackhold, with 30 talent points (level 10), 15 of them spent,
+	/// level 10 gear in every slot (dec15: the starter pack was given long ago) and her volley's key.
+	/// </summary>
+
+	static string Veteran ()
+	{
+		string gear = "";
+		string[] items = { "Hull", "Hull = 60", "Armor = 24", "Sails", "Sails = 60", "Speed = 24", "Cannons", "Damage = 60", "Range = 24",
+			"Ammo", "Damage = 36", "Piercing = 24", "Crit = 24", "Crew", "Accuracy = 48", "Mobility = 36", "Captain", "Diplomacy = 36", "Crit = 24" };
+
+		for (int i = 0; i < items.Length; ++i)
+		{
+			if (items[i].Contains("=")) gear += "\t\t\t\t" + items[i] + "\n";
+			else gear += "\t\t" + items[i] + " = PlayerItem\n\t\t\tname = \"" + items[i] + "\"\n\t\t\ttype = \"" + items[i] +
+				"\"\n\t\t\ticon = \"Item - " + items[i] + "\"\n\t\t\tquality = 10\n\t\t\tStats\n";
+		}
+		string data = DataWithAlice("Blackhold", "\t\tSkillNormalVolley = \"Alpha1\"\n\tResources\n\t\tgold = ObsInt(100)\n\t\txp = ObsInt(23250)\n" +
+			"\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tLuck = 5\n\tEquipment\n" + gear);
+		return data;
+	}
+
+	/// <summary>
+	/// Sails at the nearest pirate and fires broadsides at it until no bounty (pirate or defence) is left attached.
+	/// </summary>
+
+	static void Hunt (string rest)
+	{
+		for (int i = 0; i < 40; ++i)
+		{
+			bool left = false;
+			foreach (string q in Attached()) if (q.StartsWith("QuestPirate") || q.StartsWith("QuestDefend")) left = true;
+			if (!left) break;
+			CombatTests.Broadside("Alpha1 SkillNormalVolley");
+		}
+	}
+
+	/// <summary>
+	/// A veteran takes Blackhold's pirate bounty and its defence commission (they leave the listing and attach, each one's
+	/// pirate sailing under the name the offer gave it), sails at their pirates and sinks them: each bounty completes with
+	/// its offered reward.
 	/// </summary>
 
 	[Fact]
-	public void BountiesAttachAndTheirPiratesSail ()
+	public void BountiesCompleteWhenTheirPiratesSink ()
 	{
-		List<string> quests = null;
-		object pirate = null, captain = null;
-		string screen = Play.Run(At("Blackhold") + Take("QuestPirate") + Take("QuestDefend") + "wait 3\nquests\n" +
-			"show UI Root/Windows/Town/Quest Count\n", DataWithAlice("Blackhold"), delegate ()
+		List<string> left = null;
+		string screen = Play.Run(At("Blackhold") + Take("QuestPirate") + Take("QuestDefend") + "wait 3\n" +
+			"show UI Root/Windows/Town/Quest Count\nhunt\nwait 2\nquests\n", Veteran(), delegate ()
 		{
-			Play.Verb("quests", delegate (string s)
-			{
-				quests = Attached();
-				pirate = Play.Call("QuestPirate", "FindPirate", quests[0].Substring(quests[0].IndexOf("> ") + 2));
-				captain = Play.Call("QuestPirate", "FindPirate", quests[1].Substring(quests[1].IndexOf("> ") + 2));
-			});
+			Play.Verb("hunt", Hunt);
+			Play.Verb("quests", delegate (string s) { left = Attached(); });
 		});
+		Assert.Contains("UI Root/Windows/Town/Quest Count (0, 0, 0) \"1\"", screen);		// both left the listing
+		Assert.Empty(left);
+		Assert.Contains(Gain(screen, 0), screen);
+		Assert.Contains(Gain(screen, 1), screen);
+	}
 
-		Assert.Contains("UI Root/Windows/Town/Quest Count (0, 0, 0) \"1\"", screen);
-		Assert.StartsWith("QuestPirate Blackhold -> ", quests[0]);
-		Assert.StartsWith("QuestDefend Blackhold -> Captain ", quests[1]);
-		Assert.NotNull(pirate);
-		Assert.NotNull(captain);
+	/// <summary>
+	/// The defence commission fails once its town is lost: the veteran takes Blackhold's and sails to Redhaven; ten minutes
+	/// in, her first task (Tutorial0) turns the town farthest from her, Blackhold, pirate. She sails back and takes it
+	/// (her ship in its dock until it is hers), which completes the task with its gold and item.
+	/// </summary>
+
+	[Fact]
+	public void DefenceFailsWhenItsTownIsLostAndRetakingItCompletesTheFirstTask ()
+	{
+		List<string> flipped = null;
+		string screen = Play.Run(At("Blackhold") + Take("QuestDefend") + "wait 2\nsail 80 122\nflip\nquests\nshow UI Root/Dialog/Window\n" +
+			"click UI Root/Dialog/Window/OK\nsail -110 102\nhold S 2\nwait 40\nshow UI Root/Status Bar/Info\n", Veteran(), delegate ()
+		{
+			Play.Verb("flip", delegate (string s)
+			{
+				for (int i = 0; i < 130 && !string.Join(" ", Attached()).Contains("QuestTutorial0"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 5");
+			});
+			Play.Verb("quests", delegate (string s) { flipped = Attached(); });
+		});
+		Assert.Equal(new string[] { "QuestTutorial0  -> Blackhold" }, flipped.ToArray());		// the defence is gone
+		Assert.Contains("HUD Alice: Quest failed: QuestDefend", screen);
+		Assert.Contains("UI Root/Dialog/Window/Title (0, 0, 0) \"QuestTutorial0\"", screen);
+		Assert.Matches("HUD Blackhold: Captured Objective\n(.*\n)*HUD Alice: \\+[^\n]+\nHUD Alice: \\+250 \\(G\\)", screen);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 250\"", screen);
 	}
 
 	/// <summary>

@@ -201,6 +201,28 @@ public class TownTests
 		Assert.Matches("Inventory/" + res + "/Modifier \\S+ \\S+ \\S+ \"1\"", steps[1]);
 	}
 
+	/// <summary>
+	/// J20: a town's commissions and shop are drawn anew on their timer (11 to 19 minutes with one player): after 19
+	/// minutes the window lists other ones.
+	/// </summary>
+
+	[Fact]
+	public void TheShopAndCommissionsResetOnTheirTimer ()
+	{
+		const string look = "click UI Root/Clickable UI Target\nshow UI Root/Windows/Town/Quests\nshow UI Root/Windows/Town/Shop\nstep\n";
+		string[] steps = Play.Run(Play.Zone + look + "wait 1130\n" + look, null, Then).Split("-- step");
+		string before = Listing(steps[0]), after = Listing(steps[1]);
+		Assert.Contains("Quests/Quest", before);
+		Assert.Contains("Shop/0/Item Icon", after);
+		Assert.NotEqual(before, after);
+	}
+
+	/// <summary>
+	/// The town window's commissions and shop items, as the screen showed them.
+	/// </summary>
+
+	static string Listing (string screen) { return string.Join("\n", Regex.Matches(screen, "(Quests/\\w+|Shop/\\d+/Item Icon) .*")); }
+
 	[Fact]
 	public void AShipmentSellsAtTheDemandPriceMeetsTheDemandAndEarnsTheFlag ()
 	{
