@@ -202,7 +202,7 @@ public class TownTests
 	}
 
 	/// <summary>
-	/// J20: a town's commissions and shop are drawn anew on their timer (11 to 19 minutes with one player): after 19
+	/// J20: a town's commissions and shop are drawn anew on their timer (15 to 25 minutes for a lone player): after 25
 	/// minutes the window lists other ones.
 	/// </summary>
 
@@ -210,7 +210,7 @@ public class TownTests
 	public void TheShopAndCommissionsResetOnTheirTimer ()
 	{
 		const string look = "click UI Root/Clickable UI Target\nshow UI Root/Windows/Town/Quests\nshow UI Root/Windows/Town/Shop\nstep\n";
-		string[] steps = Play.Run(Play.Zone + look + "wait 1130\n" + look, null, Then).Split("-- step");
+		string[] steps = Play.Run(Play.Zone + look + "wait 1510\n" + look, null, Then).Split("-- step");
 		string before = Listing(steps[0]), after = Listing(steps[1]);
 		Assert.Contains("Quests/Quest", before);
 		Assert.Contains("Shop/0/Item Icon", after);
