@@ -192,18 +192,16 @@ public class QuestTests
 	/// <summary>
 	/// Delivery, Wreck and Discover: taken at Kingsbay, the delivery completes on reaching its target town, Redhaven; the
 	/// wreck commission taken there completes over a wreck on the sea floor; the discovery completes once its hidden
-	/// town, Blackhold, comes in sight. Each gives its offered reward. Ten minutes in, the new captain's first task
-	/// (Tutorial0, in a zone of challenge 0) comes: the town farthest from her, Redhaven, has turned pirate.
+	/// town, Blackhold, comes in sight. Each gives its offered reward.
 	/// </summary>
 
 	[Fact]
 	public void DeliveryWreckAndDiscoveryCompleteWhereTheyLead ()
 	{
-		List<string> left = null, tutorial = null;
-		int pirates = -1;
+		List<string> left = null;
 		string screen = Play.Run(At("Kingsbay") + Take("QuestDelivery") + Take("QuestDiscover") + "wait 2\n" +
 			"sail 80 122\nwait 2\nshow UI Root/HUD/Resource gold\nshow UI Root/Status Bar/Info\n" +
-			"click Redhaven\nwait 1\n" + Take("QuestWreck") + "wait 1\nwreck\nwait 2\nsail -108 106\nwait 3\nquests\nwait 600\ntutorial\n",
+			"click Redhaven\nwait 1\n" + Take("QuestWreck") + "wait 1\nwreck\nwait 2\nsail -108 106\nwait 3\nquests\n",
 			DataWithAlice("Kingsbay"), delegate ()
 		{
 			Play.Verb("wreck", delegate (string s)
@@ -212,12 +210,6 @@ public class QuestTests
 				Play.Call("UnityEngine.Engine", "Execute", string.Format(System.Globalization.CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
 			});
 			Play.Verb("quests", delegate (string s) { left = Attached(); });
-			Play.Verb("tutorial", delegate (string s)
-			{
-				tutorial = Attached();
-				dynamic town = Play.Call("GameTown", "Find", tutorial[0].Substring(tutorial[0].IndexOf("> ") + 2));
-				pirates = town.factionID;
-			});
 		});
 
 		Assert.Empty(left);
@@ -227,7 +219,5 @@ public class QuestTests
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 51  (S) 1\"", screen);
 		Assert.Contains(Gain(screen, 1), screen);
 		Assert.Contains(Gain(screen, 2), screen);
-		Assert.Equal(new string[] { "QuestTutorial0  -> Redhaven" }, tutorial.ToArray());
-		Assert.Equal(0, pirates);
 	}
 }

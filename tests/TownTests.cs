@@ -203,14 +203,16 @@ public class TownTests
 
 	/// <summary>
 	/// J20: a town's commissions and shop are drawn anew on their timer (15 to 25 minutes for a lone player): after 25
-	/// minutes the window lists other ones.
+	/// minutes the window lists other ones. The captain waits in a private questing region, where no pirates sink her.
 	/// </summary>
 
 	[Fact]
 	public void TheShopAndCommissionsResetOnTheirTimer ()
 	{
 		const string look = "click UI Root/Clickable UI Target\nshow UI Root/Windows/Town/Quests\nshow UI Root/Windows/Town/Shop\nstep\n";
-		string[] steps = Play.Run(Play.Zone + look + "wait 1510\n" + look, null, Then).Split("-- step");
+		string[] steps = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
+			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" +
+			look + "wait 1510\n" + look, null, Then).Split("-- step");
 		string before = Listing(steps[0]), after = Listing(steps[1]);
 		Assert.Contains("Quests/Quest", before);
 		Assert.Contains("Shop/0/Item Icon", after);
