@@ -214,7 +214,7 @@ static public partial class Host
 
 	/// <summary>
 	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the sail, the
-	/// HUD, and a rigidbody that floats (no gravity, held at the water's level; the wind pushes it a little).
+	/// HUD, and a rigidbody held at the water's level that floats (its buoyancy holds it up once it is freed).
 	/// </summary>
 
 	static GameObject CreateShip (string name, float size)
@@ -222,7 +222,6 @@ static public partial class Host
 		GameObject go = new GameObject(name);
 		go.AddComponent<TNObject>();
 		Rigidbody rb = go.AddComponent<Rigidbody>();
-		rb.useGravity = false;
 		rb.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
 		rb.mass = 10f * size;
 
@@ -244,7 +243,9 @@ static public partial class Host
 		ship.aimTarget = Add(go.transform, "Aim Target").transform;
 		ship.aimTarget.localPosition = new Vector3(0f, 0.5f, 0f);
 		Add<ShipCameraTarget>(go.transform, "Camera Target");
-		go.AddComponent<Buoyancy>();
+		Buoyancy buoyancy = go.AddComponent<Buoyancy>();
+		buoyancy.forceAmount = rb.mass * 200f;
+		buoyancy.accountForWind = false;
 		GameObject sail = Add(go.transform, "Sail");
 		sail.AddComponent<SkinnedMeshRenderer>();
 		sail.AddComponent<SkinnedCloth>();

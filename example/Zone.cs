@@ -274,17 +274,19 @@ static public partial class Host
 		summary.panel = Add<UIPanel>(summary.transform, "Panel");
 		summary.container = Add<UIWidget>(summary.panel.transform, "Container");
 		summary.grid = Add<UIGrid>(summary.container.transform, "Grid");
-		summary.row = Add(ui, "Summary Row");
-		UISummaryRow row = summary.row.AddComponent<UISummaryRow>();
-		row.lblName = Label(row.transform, "Name");
-		row.lblDamage = Label(row.transform, "Damage");
-		row.lblRepair = Label(row.transform, "Repair");
-		row.lblCapture = Label(row.transform, "Capture");
-		row.lblDefend = Label(row.transform, "Defend");
-		row.lblKills = Label(row.transform, "Kills");
-		row.lblDeaths = Label(row.transform, "Deaths");
-		row.lblRep = Label(row.transform, "Rep");
-		summary.row.SetActive(false);
+		summary.row = Asset("UI/Summary Row", delegate ()
+		{
+			UISummaryRow row = Add<UISummaryRow>(null, "Summary Row");
+			row.lblName = Label(row.transform, "Name");
+			row.lblDamage = Label(row.transform, "Damage");
+			row.lblRepair = Label(row.transform, "Repair");
+			row.lblCapture = Label(row.transform, "Capture");
+			row.lblDefend = Label(row.transform, "Defend");
+			row.lblKills = Label(row.transform, "Kills");
+			row.lblDeaths = Label(row.transform, "Deaths");
+			row.lblRep = Label(row.transform, "Rep");
+			return row.gameObject;
+		});
 		summary.panel.gameObject.SetActive(false);
 
 		// The loading screen: shown while the zone is generated

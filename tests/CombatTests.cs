@@ -355,5 +355,95 @@ public class CombatTests
 		Assert.True(F(hp[3].Groups[1]) < F(hp[0].Groups[1]));		// fire and poison hurt the pirate
 	}
 
+	/// <summary>
+	/// The player's eyes on the shallows: a sandbank (ground between -0.3 and 1.5, nothing standing within 5) within 'far'
+	/// of her ship, the nearest one with water at least 3 deep 9 beside it if 'water' (then the water's spot is given).
+	/// </summary>
+
+	static float[] Bank (float far, bool water)
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip");
+		int mask = (int)Play.Call("UnityEngine.LayerMask", "GetMask", new object[] { new string[] { "Default", "Hull" } });
+		float mx = me.position.x, mz = me.position.z, best = float.MaxValue;
+		float[] spot = null;
+
+		for (float x = (float)Math.Round(mx - far); x <= mx + far; x += 1f)
+		{
+			for (float z = (float)Math.Round(mz - far); z <= mz + far; z += 1f)
+			{
+				float h = Ground(x, z), d = (x - mx) * (x - mx) + (z - mz) * (z - mz);
+				if (h < -0.3f || h > 1.5f || d > far * far || (bool)Play.Call("UnityEngine.Physics", "CheckSphere", Point(x, h, z), 5f, mask)) continue;
+				if (!water) return new float[] { x, z };
+
+				for (int k = 0; k < 8; ++k)
+				{
+					float wx = x + 9f * (float)Math.Cos(k * Math.PI / 4.0), wz = z + 9f * (float)Math.Sin(k * Math.PI / 4.0);
+					d = (wx - mx) * (wx - mx) + (wz - mz) * (wz - mz);
+					if (d < best && Ground(wx, wz) < -3f) { best = d; spot = new float[] { wx, wz }; }
+				}
+			}
+		}
+		return spot;
+	}
+
+	/// <summary>
+	/// Sails to a sandbank if none is within reach (11), prints "sand X Z H" (the height of the bank), presses the skill's
+	/// key ("clear KEY") and clicks the bank; prints "used SkillClearSand" once fired, and the height there again 3 seconds
+	/// later.
+	/// </summary>
+
+	static void Clear (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		float[] spot = Bank(11f, false);
+
+		if (spot == null)
+		{
+			float[] water = Bank(40f, true);
+			Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", water[0], water[1]));
+			spot = Bank(11f, false);
+		}
+		string at = string.Format(CultureInfo.InvariantCulture, "{0:0.0} {1:0.0}", spot[0], spot[1]);
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "sand {0} {1:0.00}", at, Ground(spot[0], spot[1])));
+		Play.Call("UnityEngine.Engine", "Execute", "key " + rest);
+		Play.Call("UnityEngine.Engine", "Execute", "click-at " + at);
+		if (Cooldown("SkillClearSand") > 0f) screen.WriteLine("used SkillClearSand");
+		Play.Call("UnityEngine.Engine", "Execute", "wait 3");
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "sand {0} {1:0.00}", at, Ground(spot[0], spot[1])));
+	}
+
+	/// <summary>
+	/// A point of the game's world (a Vector3).
+	/// </summary>
+
+	static object Point (float x, float y, float z) { return Activator.CreateInstance(((object)((dynamic)Play.Get("MyPlayer", "myShip")).position).GetType(), x, y, z); }
+
+	/// <summary>
+	/// The height of the ground (the terrain) at X, Z.
+	/// </summary>
+
+	static float Ground (float x, float z)
+	{
+		dynamic terrain = Play.Get("UnityEngine.Terrain", "activeTerrain");
+		return (float)terrain.SampleHeight((dynamic)Point(x, 0f, z)) + (float)terrain.transform.position.y;
+	}
+
+	/// <summary>
+	/// J14 Clear Sand: in a private Combat region (the only place the skill is on the bar), out of combat, the Clear Sand
+	/// barrel clicked on a sandbank beside her ship (she sails to one) blows the sand away: the ground there sinks.
+	/// </summary>
+
+	[Fact]
+	public void ClearSand ()
+	{
+		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
+			"click UI Root/Instance Dialog/Type/Combat\nclick UI Root/Instance Dialog/Create\nwait 3\nclear C\nshow Game Root\n",
+			DataWithAlice("\t\tSkillClearSand = \"C\"\n"), delegate () { Play.Verb("clear", Clear); });
+		Match sand = Regex.Match(screen, @"sand (\S+ \S+) (\S+)\nHUD Alice: -1 \(W\)  -1 \(P\)\nused SkillClearSand\n(.*\n)*?sand \1 (\S+)\n");
+		Assert.True(sand.Success);		// fired for its wood and powder
+		Assert.True(F(sand.Groups[4]) < F(sand.Groups[2]) - 0.5f);		// the sand there was blown away
+		Assert.Contains("Game Root/Clear Sand", screen);
+	}
+
 	static float F (Group g) { return float.Parse(g.Value.TrimEnd(','), CultureInfo.InvariantCulture); }
 }

@@ -162,6 +162,31 @@ public class ItemTests
 		Assert.Contains("Stats/Bonus (0, 0, 0) \"0\n0\n+27\n", screen);
 	}
 
+	/// <summary>
+	/// J24 mistake: at Blackpoint she sails at the pirate and fires a broadside, which puts her ship in combat; the long
+	/// guns she then puts on (gear of her level, see above) are refused with the game's message and the old cannons stay.
+	/// </summary>
+
+	[Fact]
+	public void EquippingInCombatIsRefused ()
+	{
+		string data = Player(1050, 500, "\tWorlds\n\t\t199432973\n\t\t\tzone = 12\n\t\t\tfaction = 1\n\t\t\ttown = \"Blackpoint\"\n" +
+			"\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\tEquipment\n" + Item("Cannons", "Cannons", "Cannons", null, "Damage = 10", "Range = 4") +
+			"\tInventory\n" + Item("0", "Long Guns", "Cannons", null, "Damage = 20", "Range = 8"));
+		string screen = Play.Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\ncombat\nclick UI Root/HUD/Inventory\n" +
+			"click " + Inv + "Items/0\nclick " + Inv + "Equipment/Cannons\nshow UI Root/Status Bar/Info\n" +
+			"hover " + Inv + "Equipment/Cannons\nshow UI Root/Tooltip/Window/Title\n", data, delegate ()
+		{
+			Play.Verb("broadside", CombatTests.Broadside);
+			Play.Verb("combat", delegate (string s)
+			{
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("in combat " + ((dynamic)Play.Get("MyPlayer", "myShip")).isInCombat);
+			});
+		});
+		Assert.Matches("used SkillNormalVolley\n(.*\n)*?in combat True\n(.*\n)*?UI Root/Status Bar/Info \\(0, 0, 0\\) \"Not combat skill\"\n", screen);
+		Assert.Contains("Window/Title (0, 0, 0) \"Cannons\"", screen);		// the old cannons stay on
+	}
+
 	[Fact]
 	public void TalentsFollowTiersAndPrerequisitesAndRespecOnlyWhenDocked ()
 	{

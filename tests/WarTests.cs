@@ -14,9 +14,11 @@ public class WarTests
 	const string PlayHome = "click UI Root/World Map/Zones/Zone 3\nclick UI Root/Region/Play\nwait 3\n";
 
 	/// <summary>
-	/// Run the script with two verbs: `npc F N VERB` runs VERB on the N-th NPC ship of faction F (by its name, kept from
+	/// Run the script with three verbs: `npc F N VERB` runs VERB on the N-th NPC ship of faction F (by its name, kept from
 	/// the first time it is named), `note Type.member` writes that static value to the notes, one a line ("note pirate":
-	/// the first pirate ship's name; "note towns F": how many towns faction F holds).
+	/// the first pirate ship's name; "note towns F": how many towns faction F holds), `watch SECONDS` waits that long a
+	/// second at a time and notes "NAME repairs itself" the first time an NPC ship's health rose while its Repair skill
+	/// was on itself.
 	/// </summary>
 
 	static string Run (string script, StringBuilder notes)
@@ -31,6 +33,25 @@ public class WarTests
 				string key = p[0] + " " + p[1];
 				if (!names.ContainsKey(key)) names[key] = NpcShip(int.Parse(p[0]), int.Parse(p[1]));
 				Play.Call("UnityEngine.Engine", "Execute", p[2] + " " + names[key]);
+			});
+			Play.Verb("watch", delegate(string s)
+			{
+				Dictionary<object, float> before = new Dictionary<object, float>();
+
+				for (int t = 0; t < int.Parse(s); ++t)
+				{
+					dynamic list = Play.Get("GameShip", "list");
+
+					for (int i = 0; i < list.size; ++i)
+					{
+						dynamic ship = list.buffer[i], repair = ship.GetComponent(((object)ship).GetType().Assembly.GetType("SkillRepair"));
+						if (ship.player != null || repair == null) continue;
+						if (repair.skillTarget == ship && before.ContainsKey(ship) && ship.health > before[ship] && !notes.ToString().Contains(ship.name + " repairs"))
+							notes.AppendLine(ship.name + " repairs itself");
+						before[ship] = ship.health;
+					}
+					Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+				}
 			});
 			Play.Verb("note", delegate(string s)
 			{
@@ -120,10 +141,11 @@ public class WarTests
 	public void PiratesFightTheFactionAndAreBribedButAThirdFollowerIsRefused ()
 	{
 		// The home's challenge raised to 3 makes zone 12 (challenge 1, with a pirate town) the faction's home
+		StringBuilder notes = new StringBuilder();
 		string screen = Run(Play.Names("Alice", "Atlantis") + Host + Challenge(3, 3) + PlayHome + "npc 1 0 show\nnpc 1 1 show\n" +
 			"npc 0 0 rclick\nshow UI Root/Windows/Popup\nclick UI Root/Windows/Popup/Bribe for\nshow UI Root/HUD/Resource gold\n" +
-			"npc 1 0 rclick\nclick UI Root/Windows/Popup/Hire for\nnpc 1 1 rclick\nshow UI Root/Status Bar/Info\nwait 120\n",
-			new StringBuilder());
+			"npc 1 0 rclick\nclick UI Root/Windows/Popup/Hire for\nnpc 1 1 rclick\nshow UI Root/Status Bar/Info\nwatch 120\n",
+			notes);
 
 		// The pirate took the bribe (gold spent) and follows; the faction's ship was hired; the third is refused
 		Assert.Contains("Popup/Bribe for", screen);
@@ -133,6 +155,9 @@ public class WarTests
 
 		// The pirates and the faction's ships fight: their hits show their damage
 		Assert.Matches(new Regex(@"^HUD (?!Alice:)[^:\n]+: -[0-9]+\r?$", RegexOptions.Multiline), screen);
+
+		// J28: out of the fight, a hurt NPC ship uses its Repair skill on itself and its health rises
+		Assert.Contains(" repairs itself", notes.ToString());
 	}
 
 	[Fact]

@@ -1,0 +1,140 @@
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// J21 (capture a town by presence), J22 (the pirates-defeated reward) and J34's summary screen, driven as a player would.
+/// </summary>
+
+public class CaptureTests
+{
+	/// <summary>
+	/// A veteran: Alice of the first faction in zone 12 (challenge 1, with the pirate town Elderharbor), with 750 talent
+	/// points (level 250), her talents in Hull, Damage, Armor and Volley, level 250 gear (dec15: the starter pack was given
+	/// long ago) and her volley's key.
+	/// </summary>
+
+	static string Veteran ()
+	{
+		string gear = "";
+		string[] items = { "Hull", "Hull = 1260", "Armor = 504", "Sails", "Sails = 1260", "Speed = 504", "Cannons", "Damage = 1260", "Range = 504",
+			"Crew", "Accuracy = 1008", "Mobility = 756" };
+
+		for (int i = 0; i < items.Length; ++i)
+		{
+			if (items[i].Contains("=")) gear += "\t\t\t\t" + items[i] + "\n";
+			else gear += "\t\t" + items[i] + " = PlayerItem\n\t\t\tname = \"" + items[i] + "\"\n\t\t\ttype = \"" + items[i] +
+				"\"\n\t\t\ticon = \"Item - " + items[i] + "\"\n\t\t\tquality = 10\n\t\t\tStats\n";
+		}
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 12\n" +
+			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+			"\t\txp = ObsInt(14081250)\n\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tArmor = 5\n\t\tVolley = 5\n\tEquipment\n" + gear);
+		return data;
+	}
+
+	/// <summary>
+	/// The pirate town (the first one of faction 0 when first asked), and what the player sees of it and of herself:
+	/// "pirate town NAME owner F defeated B items N".
+	/// </summary>
+
+	static object mTown;
+
+	static void Note (string rest)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+		for (int i = 0; i < towns.size && mTown == null; ++i) if (towns.buffer[i].factionID == 0) mTown = towns.buffer[i];
+		dynamic town = mTown, inv = Play.Get("MyPlayer", "inventory");
+		((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("pirate town " + town.name + " owner " + town.factionID + " defeated " +
+			Play.Get("GameZone", "piratesDefeated") + " items " + inv.children.size);
+	}
+
+	/// <summary>
+	/// The nearest active pirate ship, or null.
+	/// </summary>
+
+	static dynamic Pirate ()
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip"), list = Play.Get("GameShip", "list"), foe = null;
+
+		for (int i = 0; i < list.size; ++i)
+		{
+			dynamic s = list.buffer[i];
+			if (s.factionID == 0 && s.isActive && (foe == null || (s.position - me.position).sqrMagnitude < (foe.position - me.position).sqrMagnitude)) foe = s;
+		}
+		return foe;
+	}
+
+	/// <summary>
+	/// Sails into the pirate town's dock (in front of it, where its ships dock) and brakes there; while the town is still
+	/// the pirates', fires a volley (key and click, as the player does) at any pirate ship that comes abeam; once the town
+	/// is hers, chases the pirate ships left and sinks them.
+	/// </summary>
+
+	static void Hunt (string rest)
+	{
+		dynamic town = mTown, dock = town.dock.transform;
+		Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}",
+			dock.position.x + dock.forward.x * 8f, dock.position.z + dock.forward.z * 8f));
+
+		for (int i = 0; i < 300 && (town.factionID == 0 || !(bool)Play.Get("GameZone", "piratesDefeated")); ++i)
+		{
+			dynamic me = Play.Get("MyPlayer", "myShip"), foe = Pirate();
+
+			if (town.factionID != 0 && foe != null)
+			{
+				CombatTests.Broadside("Alpha1 SkillNormalVolley");
+				continue;
+			}
+			Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
+			if (foe == null || me.GetSkillCooldown("SkillNormalVolley") > 0f) continue;
+			dynamic to = foe.position - me.position, fwd = me.transform.forward;
+			float dist = (float)to.magnitude, side = (float)(to.x * fwd.x + to.z * fwd.z) / dist;
+
+			if (dist < 13f && side > -0.35f && side < 0.35f)
+			{
+				Play.Call("UnityEngine.Engine", "Execute", "key Alpha1");
+				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)foe.position.x, (float)foe.position.z));
+			}
+		}
+	}
+
+	/// <summary>
+	/// J21, J22 and J34's summary screen: at the lowest challenge, a veteran sails into the pirate town's dock and stays,
+	/// firing at the pirates that come; once its defenders are gone her presence takes the town ("Captured Objective" rises
+	/// from it, with her faction reward), and once no pirate is left afloat the zone's pirates are defeated: XP, resources
+	/// and an item, the status bar's news and the summary screen, where her row counts the capture.
+	/// </summary>
+
+	[Fact]
+	public void PresenceTakesThePirateTownAndDefeatingThePiratesIsRewarded ()
+	{
+		string o = "click UI Root/World Options/";
+		string script = Play.Zone.Replace(o + "Accept", o + "Challenge\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\n" +
+			"show UI Root/World Options/Challenge/Label\n" + o + "Accept");
+		string screen = Play.Run(script + "note\nhunt\nnote\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", Veteran(), delegate ()
+		{
+			mTown = null;
+			Play.Verb("note", Note);
+			Play.Verb("hunt", Hunt);
+		});
+
+		Assert.Contains("World Options/Challenge/Label (0, 0, 0) \"50%\"", screen);
+		MatchCollection notes = Regex.Matches(screen, @"pirate town (.+) owner (\d+) defeated (\w+) items (\d+)\n");
+		Assert.Equal(2, notes.Count);
+		string town = notes[0].Groups[1].Value;
+		Assert.Equal("0", notes[0].Groups[2].Value);
+		Assert.Equal("False", notes[0].Groups[3].Value);
+		Assert.NotEqual("0", notes[1].Groups[2].Value);		// the town changed hands
+		Assert.Equal("True", notes[1].Groups[3].Value);
+		Assert.True(int.Parse(notes[1].Groups[4].Value) > int.Parse(notes[0].Groups[4].Value));		// the reward's item
+		Match won = Regex.Match(screen, "HUD " + Regex.Escape(town) + @": Captured Objective\n(.*\n)*?HUD Alice: \+2 Fac\d\n(.*\n)*?" +
+			@"HUD Alice: \+\d+ \(XP\)\n(HUD Alice: \+\d+ \(\w\)[^\n]*\n)?HUD Alice: \+[^\n]+\n");
+		Assert.True(won.Success);		// the capture's faction reward, then the pirates-defeated XP, resources and item
+		Assert.Contains("UI Root/Status Bar/Info (0, 0, 0) \"Pirates dead\"", screen);
+		Assert.Contains("Summary/Panel/Container/Grid/Summary Row/Name (0, 0, 0) \"Alice\"", screen);
+		Assert.True(int.Parse(Regex.Match(screen, "Grid/Summary Row/Capture \\S+ \\S+ \\S+ \"(\\d+)\"").Groups[1].Value) >= 1);
+	}
+}
