@@ -225,8 +225,10 @@ static public partial class Host
 		rb.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
 		rb.mass = 10f * size;
 
-		GameShip ship = go.AddComponent<GameShip>();
+		// Ship10, the zeppelin of the ZPL quest, is the airship
+		GameShip ship = (name == "Ship10") ? go.AddComponent<GameAirShip>() : go.AddComponent<GameShip>();
 		ship.radius = 1.5f * size;
+		if (ship is GameAirShip) (ship as GameAirShip).offset = Add(go.transform, "Offset").transform;
 
 		GameObject hull = Add(go.transform, "Hull");
 		hull.layer = layerHull;

@@ -266,6 +266,108 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// Alice in the zone and faction, with keys for the Fly/Land, Diving Suit and Improve skills, sailing the airship (Ship10,
+	/// the ZPL quest's reward, unlocked) unless told otherwise.
+	/// </summary>
+
+	static string Skipper (string zone, int faction, bool airship = true)
+	{
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice.Replace("zone = 12", "zone = " + zone).Replace("faction = 1", "faction = " + faction)
+			.Replace("\t\t\ttown = \"Blackpoint\"\n", "") + "\t\tSkillAirShip = \"F\"\n\t\tSkillDivingSuit = \"G\"\n\t\tSkillImprove = \"Alpha0\"\n" + Talents +
+			(airship ? "\tship = \"Ship10\"\n\tUnlocks\n\t\tShip10 = true\n" : ""));
+		return data;
+	}
+
+	/// <summary>
+	/// Prints what the game computed for her ship: "ship TYPE flying F height H", her stone and the floating loot.
+	/// </summary>
+
+	static void Ship (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		dynamic me = Play.Get("MyPlayer", "myShip"), loot = Play.Get("FloatingLoot", "list");
+		string type = ((object)me).GetType().Name;
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "ship {0} flying {1} height {2:0.00} stone {3} loot {4}", type,
+			type == "GameAirShip" && me.isFlying, type == "GameAirShip" ? (float)me.hoveringHeight : 0f, Play.Call("MyPlayer", "GetResource", "stone"), loot.size));
+	}
+
+	/// <summary>
+	/// Sails to the building of her faction that the chart's way brings her closest to and uses Improve on it (key 0, a
+	/// click on the building).
+	/// </summary>
+
+	static void Improve (string rest)
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip"), list = Play.Get("GameBuilding", "list"), near = null;
+		float best = float.MaxValue;
+
+		for (int i = 0; i < list.size; ++i)
+		{
+			dynamic b = list.buffer[i];
+			if (b.factionID != me.factionID) continue;
+			dynamic path = ((dynamic)Play.Get("Pathfinding", "instance")).ExecuteQuery(me.position, b.position, float.MinValue, (float)me.effectiveClearance, null, null, false);
+			if (path == null || path.nodeCount == 0) continue;
+			float d = (path.GetNode(path.nodeCount - 1).pos - b.position).sqrMagnitude;
+			if (d < best) { best = d; near = b; }
+		}
+		string at = string.Format(CultureInfo.InvariantCulture, "{0:0.0} {1:0.0}", near.position.x, near.position.z);
+		Play.Call("UnityEngine.Engine", "Execute", "sail " + at);
+		((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("improve " + near.name);
+		Play.Call("UnityEngine.Engine", "Execute", "key Alpha0");
+		Play.Call("UnityEngine.Engine", "Execute", "click-at " + at);
+	}
+
+	/// <summary>
+	/// J15 Improve and the airship at sea level: in a private questing instance of her home zone (challenge 1) Fly is
+	/// refused (airships rise only above challenge 7); she sails to a tower of her faction and Improve, paid in powder
+	/// and stone, gives it its buff.
+	/// </summary>
+
+	[Fact]
+	public void ImproveAndGroundedAirship ()
+	{
+		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
+			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" +
+			"key F\nwait 2\nship\nimprove\nwait 1\n", Skipper("12", 1), delegate () { Play.Verb("ship", Ship); Play.Verb("improve", Improve); });
+		Assert.Contains("ship GameAirShip flying False height 0.00", screen);
+		Match improve = Regex.Match(screen, @"improve (.+)\n(.*\n)*?HUD Alice: -15 \(P\)  -15 \(S\)\n");
+		Assert.True(improve.Success);
+		Assert.Contains("HUD " + improve.Groups[1].Value + ": +BuffImprove", screen);
+	}
+
+	/// <summary>
+	/// J15 Diving Suit and the airship's flight: a new captain of the third faction gets the Diving Suit with her starter
+	/// items; away from wrecks its key does nothing; over a wreck it costs stone and brings up floating loot. In a zone of
+	/// challenge 8 the airship flies (rising to full height) on its key and lands at sea on it again.
+	/// </summary>
+
+	[Fact]
+	public void DivingSuitAndAirship ()
+	{
+		string dive = Play.Run(Play.Zone.Replace("Zone 12", "Zone 73") + "ship\nkey G\nwait 2\nship\nwreck\nwait 1.5\nkey G\nwait 4\nship\n",
+			Skipper("73", 3, false), delegate ()
+		{
+			Play.Verb("ship", Ship);
+			Play.Verb("wreck", delegate (string s)
+			{
+				dynamic w = Play.Call("Shipwreck", "GetClosest", 1000f);
+				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
+			});
+		});
+		MatchCollection st = Regex.Matches(dive, @"ship GameShip flying False height 0.00 stone (\d+) loot (\d+)\n");
+		Assert.Equal(3, st.Count);
+		Assert.Equal(st[0].Groups[1].Value, st[1].Groups[1].Value);		// no wreck near: nothing happens
+		Assert.Equal(int.Parse(st[1].Groups[1].Value) - 8, int.Parse(st[2].Groups[1].Value));		// salvaged for 8 stone
+		Assert.True(int.Parse(st[2].Groups[2].Value) > int.Parse(st[1].Groups[2].Value));		// the loot came up
+
+		string fly = Play.Run(Play.Zone.Replace("Zone 12", "Zone 35") + "ship\nkey F\nwait 6\nship\nkey F\nwait 4\nship\n", Skipper("35", 1),
+			delegate () { Play.Verb("ship", Ship); });
+		Assert.Matches(@"ship GameAirShip flying False height 0.00 .*\n(.*\n)*?ship GameAirShip flying True height 1.00 .*\n(.*\n)*?ship GameAirShip flying False height 0.00 ", fly);
+	}
+
+	/// <summary>
 	/// Fires broadsides at the nearest pirate until it sinks, then prints "sunk", her XP and "kills N" (the kills stat
 	/// the game keeps with Steam, here in PlayerPrefs).
 	/// </summary>
