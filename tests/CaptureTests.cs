@@ -12,10 +12,10 @@ public class CaptureTests
 	/// <summary>
 	/// A veteran: Alice of the first faction in zone 12 (challenge 1, with the pirate town Elderharbor), with 750 talent
 	/// points (level 250), her talents in Hull, Damage, Armor and Volley, level 250 gear (dec15: the starter pack was given
-	/// long ago) and her volley's key.
+	/// long ago), resources, and her volley's and IWIN's keys.
 	/// </summary>
 
-	static string Veteran ()
+	static string Veteran (string zone = "12")
 	{
 		string gear = "";
 		string[] items = { "Hull", "Hull = 1260", "Armor = 504", "Sails", "Sails = 1260", "Speed = 504", "Cannons", "Damage = 1260", "Range = 504",
@@ -29,8 +29,9 @@ public class CaptureTests
 		}
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
-		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 12\n" +
-			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = " + zone + "\n" +
+			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+			"\t\twood = ObsInt(1000)\n\t\tstone = ObsInt(1000)\n\t\tpowder = ObsInt(1000)\n" +
 			"\t\txp = ObsInt(14081250)\n\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tArmor = 5\n\t\tVolley = 5\n\tEquipment\n" + gear);
 		return data;
 	}
@@ -136,5 +137,53 @@ public class CaptureTests
 		Assert.Contains("UI Root/Status Bar/Info (0, 0, 0) \"Pirates dead\"", screen);
 		Assert.Contains("Summary/Panel/Container/Grid/Summary Row/Name (0, 0, 0) \"Alice\"", screen);
 		Assert.True(int.Parse(Regex.Match(screen, "Grid/Summary Row/Capture \\S+ \\S+ \\S+ \"(\\d+)\"").Groups[1].Value) >= 1);
+	}
+
+	/// <summary>
+	/// J15 IWIN: after ten minutes in combat (the veteran holds her ship in a pirate town's dock in a zone of challenge 8,
+	/// and sails back there if she is sunk) the skill is given; used, it costs its resources and hurts the hostile ships in sight, and it is gone.
+	/// </summary>
+
+	[Fact]
+	public void TenMinutesOfCombatGiveIwin ()
+	{
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 35") + "stay\nbar\nkey I\nwait 2\nbar\n", Veteran("35"), delegate ()
+		{
+			Play.Verb("stay", delegate (string s)
+			{
+				dynamic towns = Play.Get("GameTown", "list"), me = Play.Get("MyPlayer", "myShip"), town = null;
+
+				for (int i = 0; i < towns.size; ++i)
+				{
+					dynamic t = towns.buffer[i];
+					if (t.factionID == 0 && (town == null || (t.dockPos - me.position).sqrMagnitude < (town.dockPos - me.position).sqrMagnitude)) town = t;
+				}
+				dynamic dock = town.dock.transform, at = dock.position + dock.forward * 8f;
+				string sail = string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", (float)at.x, (float)at.z);
+
+				for (int i = 0; i < 120 && !Has("SkillIWIN"); ++i)
+				{
+					me = Play.Get("MyPlayer", "myShip");		// back from her respawn town, if she was sunk
+					Play.Call("UnityEngine.Engine", "Execute", ((me.position - at).magnitude > 12f) ? sail : "hold Space 10");
+				}
+			});
+			Play.Verb("bar", s => ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("IWIN on the bar " + Has("SkillIWIN")));
+		});
+		Assert.Matches("HUD Alice: IWIN ready\n(.*\n)*?IWIN on the bar True\n", screen);
+		Match used = Regex.Match(screen, "IWIN on the bar True\n((.*\n)*?)IWIN on the bar False\n");
+		Assert.True(used.Success);
+		Assert.Matches("HUD Alice: Die\n", used.Groups[1].Value);
+		Assert.Matches("HUD Alice: -\\d+ \\(W\\)  -\\d+ \\(S\\)  -\\d+ \\(P\\)", used.Groups[1].Value);
+		Assert.Matches("HUD (?!Alice:)[^:\n]+: (\\* )?-\\d+", used.Groups[1].Value);
+	}
+
+	/// <summary>
+	/// Whether her ship has the skill.
+	/// </summary>
+
+	static bool Has (string skill)
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip");
+		return me.GetComponent(((object)me).GetType().Assembly.GetType(skill)) != null;
 	}
 }

@@ -220,4 +220,109 @@ public class QuestTests
 		Assert.Contains(Gain(screen, 1), screen);
 		Assert.Contains(Gain(screen, 2), screen);
 	}
+
+	/// <summary>
+	/// Sails to the named town's dock.
+	/// </summary>
+
+	static void Dock (string town)
+	{
+		dynamic t = Play.Call("GameTown", "Find", town);
+		Line(string.Format(System.Globalization.CultureInfo.InvariantCulture, "sail {0} {1}", t.respawnPos.x, t.respawnPos.z));
+	}
+
+	/// <summary>
+	/// Runs an input line.
+	/// </summary>
+
+	static void Line (string line) { Play.Call("UnityEngine.Engine", "Execute", line); }
+
+	/// <summary>
+	/// The commissions the captain took and did (type, source and target), in order.
+	/// </summary>
+
+	static List<string> mDone = new List<string>();
+
+	/// <summary>
+	/// The attached quests once the round trip reached its far town.
+	/// </summary>
+
+	static string mHalf;
+
+	/// <summary>
+	/// A captain reads the region's listings for a migrants and a round-trip commission (again after each of two resets,
+	/// until she has done both): she sails to the town offering one and takes it, then carries the migrants to their
+	/// town, or sails to the far town and back.
+	/// </summary>
+
+	static void Commission (string rest)
+	{
+		mDone.Clear();
+		mHalf = null;
+
+		for (int round = 0; round < 3 && mDone.Count < 2; ++round)
+		{
+			if (round > 0) Line("wait 1510");
+
+			foreach (string type in new string[] { "QuestMigrants", "QuestRoundtrip" })
+			{
+				dynamic towns = Play.Get("GameTown", "list");
+				string source = null, target = null;
+
+				for (int i = 0; i < towns.size && source == null && !string.Join(" ", mDone).Contains(type); ++i)
+				{
+					foreach (dynamic q in towns.buffer[i].quests)
+					{
+						if (q.data.name == type && source == null) { source = towns.buffer[i].name; target = q.target; }
+					}
+				}
+				if (source == null) continue;
+
+				Dock(source);
+				Line("click " + source);
+				Line("wait 1");
+				foreach (string line in Take(type).Trim().Split('\n')) Line(line);
+				if (!string.Join(" ", Attached()).Contains(type)) continue;		// the listing changed before she docked
+				Line("wait 1");
+				Dock(target);
+
+				if (type == "QuestRoundtrip")
+				{
+					Line("wait 1");
+					mHalf = string.Join(" ", Attached());
+					Dock(source);
+				}
+				Line("wait 2");
+				mDone.Add(type + " " + source + " -> " + target);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Migrants and Roundtrip, in a private questing region (its towns and listings differ per run): Alice does
+	/// whichever of them the listings offer; each completes with its offered reward, a round trip only back at its
+	/// town (at the far town it turns back).
+	/// </summary>
+
+	[Fact]
+	public void MigrantsAndRoundtripCompleteWithTheirRewards ()
+	{
+		List<string> left = null;
+		string screen = Play.Run(At("Blackhold") + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
+			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\ncommission\nquests\n",
+			DataWithAlice("Blackhold"), delegate ()
+		{
+			Play.Verb("commission", Commission);
+			Play.Verb("quests", delegate (string s) { left = Attached(); });
+		});
+		Assert.NotEmpty(mDone);
+		Assert.DoesNotMatch("QuestMigrants|QuestRoundtrip", string.Join(" ", left));		// (a quest found in loot may ride along)
+
+		for (int i = 0; i < mDone.Count; ++i)
+		{
+			Assert.Contains(Gain(screen, i), screen);
+			string[] trip = mDone[i].Split(' ');
+			if (trip[0] == "QuestRoundtrip") Assert.Contains("QuestRoundtrip " + trip[1] + " -> " + trip[1], mHalf);
+		}
+	}
 }
