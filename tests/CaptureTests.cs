@@ -17,16 +17,10 @@ public class CaptureTests
 
 	static string Veteran (string zone = "12")
 	{
-		string gear = "";
-		string[] items = { "Hull", "Hull = 1260", "Armor = 504", "Sails", "Sails = 1260", "Speed = 504", "Cannons", "Damage = 1260", "Range = 504",
-			"Crew", "Accuracy = 1008", "Mobility = 756" };
-
-		for (int i = 0; i < items.Length; ++i)
-		{
-			if (items[i].Contains("=")) gear += "\t\t\t\t" + items[i] + "\n";
-			else gear += "\t\t" + items[i] + " = PlayerItem\n\t\t\tname = \"" + items[i] + "\"\n\t\t\ttype = \"" + items[i] +
-				"\"\n\t\t\ticon = \"Item - " + items[i] + "\"\n\t\t\tquality = 10\n\t\t\tStats\n";
-		}
+		string gear = ItemTests.Item("Hull", "Hull", "Hull", null, "Hull = 1260", "Armor = 504") +
+			ItemTests.Item("Sails", "Sails", "Sails", null, "Sails = 1260", "Speed = 504") +
+			ItemTests.Item("Cannons", "Cannons", "Cannons", null, "Damage = 1260", "Range = 504") +
+			ItemTests.Item("Crew", "Crew", "Crew", null, "Accuracy = 1008", "Mobility = 756");
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = " + zone + "\n" +
@@ -69,6 +63,22 @@ public class CaptureTests
 	}
 
 	/// <summary>
+	/// Where the town's ships dock: 8 in front of its dock.
+	/// </summary>
+
+	static dynamic Berth (dynamic town)
+	{
+		dynamic dock = town.dock.transform;
+		return dock.position + dock.forward * 8f;
+	}
+
+	/// <summary>
+	/// The line that sails by the chart to the point.
+	/// </summary>
+
+	static string SailTo (dynamic at) { return string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", (float)at.x, (float)at.z); }
+
+	/// <summary>
 	/// Sails into the pirate town's dock (in front of it, where its ships dock) and brakes there; while the town is still
 	/// the pirates', fires a volley (key and click, as the player does) at any pirate ship that comes abeam; once the town
 	/// is hers, chases the pirate ships left and sinks them.
@@ -76,9 +86,8 @@ public class CaptureTests
 
 	static void Hunt (string rest)
 	{
-		dynamic town = mTown, dock = town.dock.transform;
-		Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}",
-			dock.position.x + dock.forward.x * 8f, dock.position.z + dock.forward.z * 8f));
+		dynamic town = mTown;
+		Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
 
 		for (int i = 0; i < 300 && (town.factionID == 0 || !(bool)Play.Get("GameZone", "piratesDefeated")); ++i)
 		{
@@ -158,8 +167,8 @@ public class CaptureTests
 					dynamic t = towns.buffer[i];
 					if (t.factionID == 0 && (town == null || (t.dockPos - me.position).sqrMagnitude < (town.dockPos - me.position).sqrMagnitude)) town = t;
 				}
-				dynamic dock = town.dock.transform, at = dock.position + dock.forward * 8f;
-				string sail = string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", (float)at.x, (float)at.z);
+				dynamic at = Berth(town);
+				string sail = SailTo(at);
 
 				for (int i = 0; i < 120 && !Has("SkillIWIN"); ++i)
 				{

@@ -328,8 +328,7 @@ public class CombatTests
 	[Fact]
 	public void ImproveAndGroundedAirship ()
 	{
-		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" +
+		string screen = Play.Run(Play.Zone + Play.Instance("Questing | Trading") +
 			"key F\nwait 2\nship\nimprove\nwait 1\n", Skipper("12", 1), delegate () { Play.Verb("ship", Ship); Play.Verb("improve", Improve); });
 		Assert.Contains("ship GameAirShip flying False height 0.00", screen);
 		Match improve = Regex.Match(screen, @"improve (.+)\n(.*\n)*?HUD Alice: -15 \(P\)  -15 \(S\)\n");
@@ -350,11 +349,7 @@ public class CombatTests
 			Skipper("73", 3, false), delegate ()
 		{
 			Play.Verb("ship", Ship);
-			Play.Verb("wreck", delegate (string s)
-			{
-				dynamic w = Play.Call("Shipwreck", "GetClosest", 1000f);
-				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
-			});
+			Play.Verb("wreck", QuestTests.Wreck);
 		});
 		MatchCollection st = Regex.Matches(dive, @"ship GameShip flying False height 0.00 stone (\d+) loot (\d+)\n");
 		Assert.Equal(3, st.Count);
@@ -538,8 +533,7 @@ public class CombatTests
 	[Fact]
 	public void ClearSand ()
 	{
-		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Combat\nclick UI Root/Instance Dialog/Create\nwait 3\nclear C\nshow Game Root\n",
+		string screen = Play.Run(Play.Zone + Play.Instance("Combat") + "clear C\nshow Game Root\n",
 			DataWithAlice("\t\tSkillClearSand = \"C\"\n"), delegate () { Play.Verb("clear", Clear); });
 		Match sand = Regex.Match(screen, @"sand (\S+ \S+) (\S+)\nHUD Alice: -1 \(W\)  -1 \(P\)\nused SkillClearSand\n(.*\n)*?sand \1 (\S+)\n");
 		Assert.True(sand.Success);		// fired for its wood and powder

@@ -32,7 +32,7 @@ public class ItemTests
 	/// A player item line under the node 'slot' (two tabs deep), with its stats.
 	/// </summary>
 
-	static string Item (string slot, string name, string type, string info, params string[] stats)
+	static public string Item (string slot, string name, string type, string info, params string[] stats)
 	{
 		string s = "\t\t" + slot + " = PlayerItem\n\t\t\tname = \"" + name + "\"\n\t\t\ttype = \"" + type + "\"\n\t\t\ticon = \"Item - " + type +
 			"\"\n\t\t\tquality = 10\n" + (info != null ? "\t\t\tinfo = \"" + info + "\"\n" : "");

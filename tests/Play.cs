@@ -160,6 +160,16 @@ static public class Play
 		"click UI Root/World Map/Zones/Zone 12\nclick UI Root/Region/Play\nwait 3\n";
 
 	/// <summary>
+	/// The lines that open a private region of the type ("Combat", "Questing | Trading") from the zone's HUD.
+	/// </summary>
+
+	static public string Instance (string type)
+	{
+		return "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\nclick UI Root/Instance Dialog/Type/" + type +
+			"\nclick UI Root/Instance Dialog/Create\nwait 3\n";
+	}
+
+	/// <summary>
 	/// The lines typing a player name and a world name into the menu.
 	/// </summary>
 

@@ -111,19 +111,25 @@ public class QuestTests
 
 	static string Veteran ()
 	{
-		string gear = "";
-		string[] items = { "Hull", "Hull = 60", "Armor = 24", "Sails", "Sails = 60", "Speed = 24", "Cannons", "Damage = 60", "Range = 24",
-			"Ammo", "Damage = 36", "Piercing = 24", "Crit = 24", "Crew", "Accuracy = 48", "Mobility = 36", "Captain", "Diplomacy = 36", "Crit = 24" };
-
-		for (int i = 0; i < items.Length; ++i)
-		{
-			if (items[i].Contains("=")) gear += "\t\t\t\t" + items[i] + "\n";
-			else gear += "\t\t" + items[i] + " = PlayerItem\n\t\t\tname = \"" + items[i] + "\"\n\t\t\ttype = \"" + items[i] +
-				"\"\n\t\t\ticon = \"Item - " + items[i] + "\"\n\t\t\tquality = 10\n\t\t\tStats\n";
-		}
+		string gear = ItemTests.Item("Hull", "Hull", "Hull", null, "Hull = 60", "Armor = 24") +
+			ItemTests.Item("Sails", "Sails", "Sails", null, "Sails = 60", "Speed = 24") +
+			ItemTests.Item("Cannons", "Cannons", "Cannons", null, "Damage = 60", "Range = 24") +
+			ItemTests.Item("Ammo", "Ammo", "Ammo", null, "Damage = 36", "Piercing = 24", "Crit = 24") +
+			ItemTests.Item("Crew", "Crew", "Crew", null, "Accuracy = 48", "Mobility = 36") +
+			ItemTests.Item("Captain", "Captain", "Captain", null, "Diplomacy = 36", "Crit = 24");
 		string data = DataWithAlice("Blackhold", "\t\tSkillNormalVolley = \"Alpha1\"\n\tResources\n\t\tgold = ObsInt(100)\n\t\txp = ObsInt(23250)\n" +
 			"\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tLuck = 5\n\tEquipment\n" + gear);
 		return data;
+	}
+
+	/// <summary>
+	/// Sails to the nearest wreck on the sea floor.
+	/// </summary>
+
+	static public void Wreck (string rest)
+	{
+		dynamic w = Play.Call("Shipwreck", "GetClosest", 1000f);
+		Play.Call("UnityEngine.Engine", "Execute", string.Format(System.Globalization.CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
 	}
 
 	/// <summary>
@@ -204,11 +210,7 @@ public class QuestTests
 			"click Redhaven\nwait 1\n" + Take("QuestWreck") + "wait 1\nwreck\nwait 2\nsail -108 106\nwait 3\nquests\n",
 			DataWithAlice("Kingsbay"), delegate ()
 		{
-			Play.Verb("wreck", delegate (string s)
-			{
-				dynamic w = Play.Call("Shipwreck", "GetClosest", 1000f);
-				Play.Call("UnityEngine.Engine", "Execute", string.Format(System.Globalization.CultureInfo.InvariantCulture, "sail {0} {1}", w.pos2d.x, w.pos2d.y));
-			});
+			Play.Verb("wreck", Wreck);
 			Play.Verb("quests", delegate (string s) { left = Attached(); });
 		});
 
@@ -308,8 +310,7 @@ public class QuestTests
 	public void MigrantsAndRoundtripCompleteWithTheirRewards ()
 	{
 		List<string> left = null;
-		string screen = Play.Run(At("Blackhold") + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\ncommission\nquests\n",
+		string screen = Play.Run(At("Blackhold") + Play.Instance("Questing | Trading") + "commission\nquests\n",
 			DataWithAlice("Blackhold"), delegate ()
 		{
 			Play.Verb("commission", Commission);

@@ -113,8 +113,7 @@ public class TownTests
 			"click UI Root/Windows/Town/Shop/0\nclick UI Root/Windows/Inventory/Items/0\n" + Gold + "show UI Root/Windows/Inventory/Items/0\nstep\n" +
 			"click UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Town/Shop/24\n" + Gold + "show UI Root/Windows/Inventory/Items/0\nstep\n" +
 			"click UI Root/Windows/Town/Ships/Ship1\nwait 1\n" + Gold + "step\n" +
-			"click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\nclick UI Root/Instance Dialog/Type/Questing | Trading\n" +
-			"click UI Root/Instance Dialog/Create\nwait 3\n" + Open + "click UI Root/Windows/Town/Edit\ntype Newport\n" +
+			Play.Instance("Questing | Trading") + Open + "click UI Root/Windows/Town/Edit\ntype Newport\n" +
 			"show UI Root/Windows/Town/Edit Label\nshow UI Root/Status Bar/Info\n" + Gold + "show Game Root\n", data, Then).Split("-- step");
 
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Only an administrator can do this here\"", steps[0]);
@@ -210,9 +209,7 @@ public class TownTests
 	public void TheShopAndCommissionsResetOnTheirTimer ()
 	{
 		const string look = "click UI Root/Clickable UI Target\nshow UI Root/Windows/Town/Quests\nshow UI Root/Windows/Town/Shop\nstep\n";
-		string[] steps = Play.Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" +
-			look + "wait 1510\n" + look, null, Then).Split("-- step");
+		string[] steps = Play.Run(Play.Zone + Play.Instance("Questing | Trading") + look + "wait 1510\n" + look, null, Then).Split("-- step");
 		string before = Listing(steps[0]), after = Listing(steps[1]);
 		Assert.Contains("Quests/Quest", before);
 		Assert.Contains("Shop/0/Item Icon", after);

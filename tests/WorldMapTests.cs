@@ -134,8 +134,7 @@ public class WorldMapTests
 	public void PrivateInstanceIsCreatedAndLeft ()
 	{
 		string note = "note GameZone regionType\nnote TNManager channelID\nnote MyPlayer zoneID\n";
-		string screen = Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Questing | Trading\nclick UI Root/Instance Dialog/Create\nwait 3\n" + note +
+		string screen = Run(Play.Zone + Play.Instance("Questing | Trading") + note +
 			"click UI Root/HUD/Instance\nshow UI Root/Dialog/Window/Text\nclick UI Root/Dialog/Window/Accept\nwait 3\n" + note);
 
 		Assert.Contains("GameZone regionType = Questing", screen);
