@@ -180,8 +180,13 @@ public class QuestTests
 	{
 		List<string> flipped = null;
 		string screen = Play.Run(At("Blackhold") + Take("QuestDefend") + "wait 2\nsail 80 122\nflip\nquests\nshow UI Root/Dialog/Window\n" +
-			"click UI Root/Dialog/Window/OK\nsail -110 102\nhold S 2\nwait 40\nshow UI Root/Status Bar/Info\n", Veteran(), delegate ()
+			"click UI Root/Dialog/Window/OK\nsail -110 102\nhold S 2\nretaken\nshow UI Root/Status Bar/Info\n", Veteran(), delegate ()
 		{
+			// Up to 40 seconds in her dock, until the task completes (the status bar tells it until another message comes)
+			Play.Verb("retaken", delegate (string s)
+			{
+				for (int i = 0; i < 40 && string.Join(" ", Attached()).Contains("QuestTutorial0"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+			});
 			Play.Verb("flip", delegate (string s)
 			{
 				for (int i = 0; i < 130 && !string.Join(" ", Attached()).Contains("QuestTutorial0"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 5");
