@@ -217,6 +217,114 @@ public class TownTests
 	}
 
 	/// <summary>
+	/// J20: a captain of Ship2 (three cargo slots) reads the chart of a private questing region for a town whose wants she
+	/// can meet: all of its demand, or as many shipments as it needs tasks to grow; she buys them where they're made and
+	/// sells them there.
+	/// </summary>
+
+	[Fact]
+	public void ATownWhoseDemandIsMetGrows ()
+	{
+		string data = Play.NewData();
+		Play.Run(Play.Zone, data);
+		EditPlayer(data, delegate (dynamic p)
+		{
+			p.GetChild("Resources", true).SetChild("gold", 5000);
+			p.SetChild("ship", "Ship2");
+			p.GetChild("Unlocks", true).SetChild("Ship2", true);
+		});
+		string[] steps = Play.Run(Play.Zone + Play.Instance("Questing | Trading") + "supply\n", data, delegate ()
+		{
+			Then();
+			Play.Verb("supply", Supply);
+		}).Split("-- step");
+
+		// Each shipment sold at the demand is a task done; the last of its tasks, or of its demand, grows the town by a size
+		Match before = Regex.Match(steps[0], "Town Info \\S+ \\S+ \\S+ \"Size (\\d+) of", RegexOptions.RightToLeft);
+		Assert.True(before.Success);
+		Assert.Matches("Town Info \\S+ \\S+ \\S+ \"Size " + (int.Parse(before.Groups[1].Value) + 1) + " of", steps[1]);
+	}
+
+	/// <summary>
+	/// The trips that grow a town: the shipments of its demand that the other towns make, bought where they are made (the
+	/// docked town first), three at a time (Ship2's cargo), each load sold at the town, whose window shows before the first
+	/// sale and after the last.
+	/// </summary>
+
+	static void Supply (string rest)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+		object docked = Play.Get("MyPlayer", "dockedTown");
+		string best = null;
+
+		for (int t = 0; t < towns.size; ++t)
+		{
+			dynamic town = towns.buffer[t];
+			System.Collections.Generic.List<string> loads = new System.Collections.Generic.List<string>();
+			bool all = true;
+
+			for (int d = 0; d < town.demand.size; ++d)
+			{
+				dynamic want = town.demand.buffer[d];
+				int need = want.count;
+
+				for (int pass = 0; pass < 2; ++pass)
+				{
+					for (int s = 0; s < towns.size; ++s)
+					{
+						dynamic maker = towns.buffer[s];
+						if (s == t || (pass == 0) != (maker == docked)) continue;
+
+						for (int r = 0; r < maker.production.size; ++r)
+						{
+							dynamic made = maker.production.buffer[r];
+							if (made.name != want.name) continue;
+							for (int i = 0; i < made.count && need > 0; ++i, --need)
+								loads.Add(Dock(maker) + " ; click UI Root/Windows/Town/Inventory/" + want.name + "/Buy Sell");
+						}
+					}
+				}
+				if (need > 0) all = false;
+			}
+			if (loads.Count == 0 || (!all && loads.Count < town.tasksNeeded)) continue;
+			if (!all) loads.RemoveRange(town.tasksNeeded, loads.Count - town.tasksNeeded);
+			string trip = "";
+
+			for (int first = 0; first < loads.Count; first += 3)
+			{
+				int count = Math.Min(3, loads.Count - first);
+				for (int i = first; i < first + count; ++i) trip += (i > first && loads[i].StartsWith(loads[i - 1].Substring(0, loads[i - 1].IndexOf(" ; click UI"))) ? loads[i].Substring(loads[i].IndexOf(" ; click UI")) : loads[i]);
+				trip += Dock(town);
+				if (first == 0) trip += " ; click UI Root/HUD/Inventory ; show UI Root/Windows/Town ; step";
+				for (int i = 0; i < count; ++i) trip += " ; click UI Root/Windows/Inventory/Equipment/Cargo" + i + " ; click UI Root/Windows/Town/Shop/24";
+			}
+			if (best == null || Regex.Matches(trip, " sail ").Count < Regex.Matches(best, " sail ").Count) best = trip + " ; show UI Root/Windows/Town";
+		}
+
+		if (best != null)
+		{
+			foreach (string line in best.Substring(3).Split(" ; ")) Play.Call("UnityEngine.Engine", "Execute", line);
+		}
+		else if (rest.Length < 6)
+		{
+			// None of the region's towns can be supplied: the captain leaves for another private region (six at most)
+			string leave = "click UI Root/HUD/Instance\nclick UI Root/Dialog/Window/Accept\nwait 3\n";
+			foreach (string line in (leave + Play.Instance("Questing | Trading")).Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
+			Supply(rest + "x");
+		}
+	}
+
+	/// <summary>
+	/// The lines sailing to the town's dock and opening its window.
+	/// </summary>
+
+	static string Dock (dynamic town)
+	{
+		dynamic p = town.dock.respawn.position;
+		return FormattableString.Invariant($" ; sail {p.x} {p.z} ; click {town.name}");
+	}
+
+	/// <summary>
 	/// The town window's commissions and shop items, as the screen showed them.
 	/// </summary>
 
