@@ -257,9 +257,9 @@ public class QuestTests
 	static string mHalf;
 
 	/// <summary>
-	/// A captain reads the region's listings for a migrants and a round-trip commission (again after each of two resets,
-	/// until she has done both): she sails to the town offering one and takes it, then carries the migrants to their
-	/// town, or sails to the far town and back.
+	/// A captain reads the region's listings for a migrants, a round-trip and a sightseeing commission (again after each
+	/// of two resets, until she has done all three): she sails to the town offering one and takes it, then carries the
+	/// migrants to their town, sails to the far town and back, or takes the sightseers from town to town.
 	/// </summary>
 
 	static void Commission (string rest)
@@ -267,11 +267,11 @@ public class QuestTests
 		mDone.Clear();
 		mHalf = null;
 
-		for (int round = 0; round < 3 && mDone.Count < 2; ++round)
+		for (int round = 0; round < 3 && mDone.Count < 3; ++round)
 		{
 			if (round > 0) Line("wait 1510");
 
-			foreach (string type in new string[] { "QuestMigrants", "QuestRoundtrip" })
+			foreach (string type in new string[] { "QuestMigrants", "QuestRoundtrip", "QuestSightseeing" })
 			{
 				dynamic towns = Play.Get("GameTown", "list");
 				string source = null, target = null;
@@ -299,6 +299,15 @@ public class QuestTests
 					mHalf = string.Join(" ", Attached());
 					Dock(source);
 				}
+
+				// The sightseers name the next town on reaching each (back out of its harbour when they name the same one)
+				for (int i = 0; i < 6 && Sights() != null; ++i)
+				{
+					Line("wait 1");
+					if (Sights() == target) Dock(source);
+					target = Sights();
+					if (target != null) Dock(target);
+				}
 				Line("wait 2");
 				mDone.Add(type + " " + source + " -> " + target);
 			}
@@ -306,13 +315,23 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// Migrants and Roundtrip, in a private questing region (its towns and listings differ per run): Alice does
-	/// whichever of them the listings offer; each completes with its offered reward, a round trip only back at its
-	/// town (at the far town it turns back).
+	/// The town the attached sightseeing commission leads to next (none once it's done).
+	/// </summary>
+
+	static string Sights ()
+	{
+		foreach (string quest in Attached()) if (quest.StartsWith("QuestSightseeing ")) return quest.Substring(quest.IndexOf(" -> ") + 4);
+		return null;
+	}
+
+	/// <summary>
+	/// Migrants, Roundtrip and Sightseeing, in a private questing region (its towns and listings differ per run): Alice
+	/// does whichever of them the listings offer; each completes with its offered reward, a round trip only back at its
+	/// town (at the far town it turns back), the sightseers after the towns they name one by one.
 	/// </summary>
 
 	[Fact]
-	public void MigrantsAndRoundtripCompleteWithTheirRewards ()
+	public void MigrantsRoundtripAndSightseeingCompleteWithTheirRewards ()
 	{
 		List<string> left = null;
 		string screen = Play.Run(At("Blackhold") + Play.Instance("Questing | Trading") + "commission\nquests\n",
@@ -322,7 +341,7 @@ public class QuestTests
 			Play.Verb("quests", delegate (string s) { left = Attached(); });
 		});
 		Assert.NotEmpty(mDone);
-		Assert.DoesNotMatch("QuestMigrants|QuestRoundtrip", string.Join(" ", left));		// (a quest found in loot may ride along)
+		Assert.DoesNotMatch("QuestMigrants|QuestRoundtrip|QuestSightseeing", string.Join(" ", left));		// (a quest found in loot may ride along)
 
 		for (int i = 0; i < mDone.Count; ++i)
 		{
