@@ -112,10 +112,33 @@ public class CaptureTests
 	}
 
 	/// <summary>
-	/// J21, J22 and J34's summary screen: at the lowest challenge, a veteran sails into the pirate town's dock and stays,
-	/// firing at the pirates that come; once its defenders are gone her presence takes the town ("Captured Objective" rises
-	/// from it, with her faction reward), and once no pirate is left afloat the zone's pirates are defeated: XP, resources
-	/// and an item, the status bar's news and the summary screen, where her row counts the capture.
+	/// Sails to the town whose listing offers a capture commission and takes it.
+	/// </summary>
+
+	static void Take (string rest)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+
+		for (int i = 0; i < towns.size; ++i)
+		{
+			dynamic town = towns.buffer[i];
+
+			foreach (dynamic quest in town.quests)
+			{
+				if (quest.data.name != "QuestCapture") continue;
+				string lines = SailTo(town.respawnPos) + "\nclick " + town.name + "\nwait 1\n" + QuestTests.Take("QuestCapture");
+				foreach (string line in lines.Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
+				return;
+			}
+		}
+	}
+
+	/// <summary>
+	/// J21, J22, J23's capture commission and J34's summary screen: at the lowest challenge, a veteran takes the commission
+	/// to capture the pirate town, sails into its dock and stays, firing at the pirates that come; once its defenders are
+	/// gone her presence takes the town ("Captured Objective" rises from it, with her faction reward, and the commission
+	/// completes with its own), and once no pirate is left afloat the zone's pirates are defeated: XP, resources and an
+	/// item, the status bar's news and the summary screen, where her row counts the capture.
 	/// </summary>
 
 	[Fact]
@@ -124,11 +147,12 @@ public class CaptureTests
 		string o = "click UI Root/World Options/";
 		string script = Play.Zone.Replace(o + "Accept", o + "Challenge\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\n" +
 			"show UI Root/World Options/Challenge/Label\n" + o + "Accept");
-		string screen = Play.Run(script + "note\nhunt\nnote\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", Veteran(), delegate ()
+		string screen = Play.Run(script + "take\nnote\nhunt\nnote\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", Veteran(), delegate ()
 		{
 			mTown = null;
 			Play.Verb("note", Note);
 			Play.Verb("hunt", Hunt);
+			Play.Verb("take", Take);
 		});
 
 		Assert.Contains("World Options/Challenge/Label (0, 0, 0) \"50%\"", screen);
@@ -143,6 +167,7 @@ public class CaptureTests
 		Match won = Regex.Match(screen, "HUD " + Regex.Escape(town) + @": Captured Objective\n(.*\n)*?HUD Alice: \+2 Fac\d\n(.*\n)*?" +
 			@"HUD Alice: \+\d+ \(XP\)\n(HUD Alice: \+\d+ \(\w\)[^\n]*\n)?HUD Alice: \+[^\n]+\n");
 		Assert.True(won.Success);		// the capture's faction reward, then the pirates-defeated XP, resources and item
+		Assert.Contains(QuestTests.Gain(screen, 0), screen);
 		Assert.Contains("UI Root/Status Bar/Info (0, 0, 0) \"Pirates dead\"", screen);
 		Assert.Contains("Summary/Panel/Container/Grid/Summary Row/Name (0, 0, 0) \"Alice\"", screen);
 		Assert.True(int.Parse(Regex.Match(screen, "Grid/Summary Row/Capture \\S+ \\S+ \\S+ \"(\\d+)\"").Groups[1].Value) >= 1);

@@ -28,7 +28,7 @@ public class QuestTests
 	/// The lines that take the town's commission of the given type: its row in the listing, then Accept in the offer.
 	/// </summary>
 
-	static string Take (string type) { return "click UI Root/Windows/Town/Quests/" + type + "\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/Accept\n"; }
+	static public string Take (string type) { return "click UI Root/Windows/Town/Quests/" + type + "\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/Accept\n"; }
 
 	/// <summary>
 	/// A data folder holding the saved player, who respawns at the town.
@@ -71,7 +71,7 @@ public class QuestTests
 	/// What the HUD shows for the reward offered the index-th time ("HUD Alice: +64 (G)  +2 (W)").
 	/// </summary>
 
-	static string Gain (string screen, int index)
+	static public string Gain (string screen, int index)
 	{
 		List<string> parts = new List<string>();
 
