@@ -15,7 +15,7 @@ public class CaptureTests
 	/// long ago), resources, and her volley's and IWIN's keys.
 	/// </summary>
 
-	static string Veteran (string zone = "12")
+	static public string Veteran (string zone = "12")
 	{
 		string gear = ItemTests.Item("Hull", "Hull", "Hull", null, "Hull = 1260", "Armor = 504") +
 			ItemTests.Item("Sails", "Sails", "Sails", null, "Sails = 1260", "Speed = 504") +
@@ -112,10 +112,16 @@ public class CaptureTests
 	}
 
 	/// <summary>
-	/// Sails to the town whose listing offers a capture commission and takes it.
+	/// The town where the last commission was taken.
 	/// </summary>
 
-	static void Take (string rest)
+	static object mOffer;
+
+	/// <summary>
+	/// Sails to the town whose listing offers a commission of the type and takes it.
+	/// </summary>
+
+	static void Take (string type)
 	{
 		dynamic towns = Play.Get("GameTown", "list");
 
@@ -125,9 +131,10 @@ public class CaptureTests
 
 			foreach (dynamic quest in town.quests)
 			{
-				if (quest.data.name != "QuestCapture") continue;
-				string lines = SailTo(town.respawnPos) + "\nclick " + town.name + "\nwait 1\n" + QuestTests.Take("QuestCapture");
+				if (quest.data.name != type) continue;
+				string lines = SailTo(town.respawnPos) + "\nclick " + town.name + "\nwait 1\n" + QuestTests.Take(type);
 				foreach (string line in lines.Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
+				mOffer = town;
 				return;
 			}
 		}
@@ -147,7 +154,7 @@ public class CaptureTests
 		string o = "click UI Root/World Options/";
 		string script = Play.Zone.Replace(o + "Accept", o + "Challenge\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\nkey LeftArrow\n" +
 			"show UI Root/World Options/Challenge/Label\n" + o + "Accept");
-		string screen = Play.Run(script + "take\nnote\nhunt\nnote\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", Veteran(), delegate ()
+		string screen = Play.Run(script + "take QuestCapture\nnote\nhunt\nnote\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", Veteran(), delegate ()
 		{
 			mTown = null;
 			Play.Verb("note", Note);
@@ -171,6 +178,33 @@ public class CaptureTests
 		Assert.Contains("UI Root/Status Bar/Info (0, 0, 0) \"Pirates dead\"", screen);
 		Assert.Contains("Summary/Panel/Container/Grid/Summary Row/Name (0, 0, 0) \"Alice\"", screen);
 		Assert.True(int.Parse(Regex.Match(screen, "Grid/Summary Row/Capture \\S+ \\S+ \\S+ \"(\\d+)\"").Groups[1].Value) >= 1);
+	}
+
+	/// <summary>
+	/// J21's embassy: zone 9 (challenge 1) is the second faction's, and its pirates hold no town. The veteran of the first
+	/// faction takes a bounty there and sinks its pirate, the last one afloat, which defeats the zone's pirates; back in
+	/// that town's dock the zone's control offers an embassy, and once she accepts, the town is her faction's.
+	/// </summary>
+
+	[Fact]
+	public void AnEmbassyIsOfferedOnceThePiratesAreDefeated ()
+	{
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow UI Root/HUD/Zone Control/Contest\n" +
+			"click UI Root/HUD/Zone Control/Contest\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\n" +
+			"show UI Root/Status Bar/Info\nowner\n", Veteran("9"), delegate ()
+		{
+			Play.Verb("take", Take);
+			Play.Verb("clear", delegate (string s)
+			{
+				for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) CombatTests.Broadside("Alpha1 SkillNormalVolley");
+			});
+			Play.Verb("back", delegate (string s) { Play.Call("UnityEngine.Engine", "Execute", SailTo(((dynamic)mOffer).respawnPos)); });
+			Play.Verb("owner", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("owner " + ((dynamic)mOffer).factionID); });
+		});
+		Assert.Contains("Zone Control/Contest/Label (0, 0, 0) \"Establish an Embassy\"", screen);
+		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Establish an Embassy\"", screen);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Town Embassy\"", screen);
+		Assert.Contains("\nowner 1\n", screen);
 	}
 
 	/// <summary>
