@@ -218,7 +218,7 @@ static public partial class Host
 		obs.envelop = obs.root.AddComponent<EnvelopContent>();
 		obs.root.SetActive(false);
 
-		// Zone control: a bar for each faction, the contest button
+		// Zone control at the top of the screen: a bar for each faction, the contest button
 		UIZoneControl zone = Add<UIZoneControl>(hud, "Zone Control");
 		int factions = (GameConfig.factions != null) ? GameConfig.factions.children.size : 8;
 		zone.sprites = new UISprite[factions];
@@ -231,6 +231,7 @@ static public partial class Host
 		zone.contestTween = zone.contestButton.gameObject.AddComponent<TweenAlpha>();
 		zone.contestTween.enabled = false;
 		zone.label = Label(zone.transform, "Label");
+		zone.transform.localPosition = new Vector3(0f, Screen.height * 0.5f - 40f, 0f);
 
 		// Pro tips, the status bar and the tooltip (always active; their windows hide)
 		UIProTip tip = Add<UIProTip>(hud, "Pro Tip");

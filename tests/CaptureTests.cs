@@ -181,30 +181,50 @@ public class CaptureTests
 	}
 
 	/// <summary>
-	/// J21's embassy: zone 9 (challenge 1) is the second faction's, and its pirates hold no town. The veteran of the first
-	/// faction takes a bounty there and sinks its pirate, the last one afloat, which defeats the zone's pirates; back in
-	/// that town's dock the zone's control offers an embassy, and once she accepts, the town is her faction's.
+	/// J21's embassy and contest: zone 9 (challenge 1) is the second faction's, and its pirates hold no town. The veteran of
+	/// the first faction takes a bounty there and sinks its pirate, the last one afloat, which defeats the zone's pirates;
+	/// back in that town's dock the zone's control offers an embassy, and once she accepts, the town is her faction's.
+	/// Then she flies the second faction's flag (she carries it): her mouse over the zone's control, it offers to contest
+	/// the area; accepted, the war starts on its timer and ends once her presence takes the embassy's town, the zone's
+	/// last of another faction, with the summary screen.
 	/// </summary>
 
 	[Fact]
-	public void AnEmbassyIsOfferedOnceThePiratesAreDefeated ()
+	public void AnEmbassyIsEstablishedAndTheZoneContested ()
 	{
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow UI Root/HUD/Zone Control/Contest\n" +
-			"click UI Root/HUD/Zone Control/Contest\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\n" +
-			"show UI Root/Status Bar/Info\nowner\n", Veteran("9"), delegate ()
+		string data = Veteran("9");
+		File.AppendAllText(Path.Combine(data, "Players", "Alice.player"), "\tInventory\n" + ItemTests.Item("0", "Fac2 Flag", "Flag", "2"));
+		const string contest = "UI Root/HUD/Zone Control/Contest";
+		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow " + contest + "\n" +
+			"click " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\nshow UI Root/Status Bar/Info\nowner\nstep\n" +
+			"click UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
+			"hover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
+			"wait 2\nshow UI Root/HUD/Zone Control/Label\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
 		{
+			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
 			Play.Verb("take", Take);
 			Play.Verb("clear", delegate (string s)
 			{
 				for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) CombatTests.Broadside("Alpha1 SkillNormalVolley");
 			});
+			Play.Verb("war", delegate (string s)
+			{
+				for (int i = 0; i < 130 && (bool)Play.Get("GameZone", "isContested"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 5");
+			});
 			Play.Verb("back", delegate (string s) { Play.Call("UnityEngine.Engine", "Execute", SailTo(((dynamic)mOffer).respawnPos)); });
 			Play.Verb("owner", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("owner " + ((dynamic)mOffer).factionID); });
-		});
-		Assert.Contains("Zone Control/Contest/Label (0, 0, 0) \"Establish an Embassy\"", screen);
-		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Establish an Embassy\"", screen);
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Town Embassy\"", screen);
-		Assert.Contains("\nowner 1\n", screen);
+		}).Split("-- step");
+		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Establish an Embassy\"", steps[0]);
+		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Establish an Embassy\"", steps[0]);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Town Embassy\"", steps[0]);
+		Assert.Contains("\nowner 1\n", steps[0]);
+
+		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Contest the Area\"", steps[1]);
+		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Contest the Area\"", steps[1]);
+		Assert.Matches("Zone Control/Label \\S+ \\S+ \\S+ \"Contested zone: 9:5\\d\"", steps[1]);
+		Assert.Contains("\nowner 2\n", steps[2]);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest End\"", steps[2]);
+		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);
 	}
 
 	/// <summary>

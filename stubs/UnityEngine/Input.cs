@@ -49,10 +49,26 @@ static public class Input
 	static public string compositionString { get { return ""; } }
 
 	/// <summary>
-	/// The mouse rests at the middle of the screen.
+	/// The mouse rests at the middle of the screen, or over the widget that a line last pointed at (hover, click): where
+	/// that widget is drawn, the UI's origin being the middle of the screen.
 	/// </summary>
 
-	static public Vector3 mousePosition { get { return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f); } }
+	static public Vector3 mousePosition
+	{
+		get
+		{
+			Vector3 pos = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f), offset = Vector3.zero;
+
+			GameObject go = (Pointer.target != null) ? Pointer.target : Pointer.over;
+
+			for (Transform t = (go != null) ? go.transform : null; t != null; t = t.parent)
+			{
+				if (t.GetComponent<UIRoot>() != null) return pos + offset;
+				offset += t.localPosition;
+			}
+			return pos;
+		}
+	}
 
 	/// <summary>
 	/// Scroll of the mouse wheel this frame (y).

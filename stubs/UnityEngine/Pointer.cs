@@ -41,11 +41,19 @@ static public class Pointer
 	static public Vector3 worldPoint;
 
 	/// <summary>
+	/// What the mouse rests over after the line that pointed at it (none after a click on the world).
+	/// </summary>
+
+	static public GameObject over;
+
+	/// <summary>
 	/// Back to no action (end of every frame).
 	/// </summary>
 
 	static internal void Clear ()
 	{
+		if (kind == Kind.ClickAt) over = null;
+		else if (target != null) over = target;
 		kind = Kind.None;
 		target = null;
 		worldPoint = Vector3.zero;
