@@ -24,7 +24,7 @@ public class CaptureTests
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = " + zone + "\n" +
-			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\t\tSkillBuildTower = \"K\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
 			"\t\twood = ObsInt(1000)\n\t\tstone = ObsInt(1000)\n\t\tpowder = ObsInt(1000)\n" +
 			"\t\txp = ObsInt(14081250)\n\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tArmor = 5\n\t\tVolley = 5\n\tEquipment\n" + gear);
 		return data;
@@ -228,6 +228,68 @@ public class CaptureTests
 	}
 
 	/// <summary>
+	/// J23's tower commission: in zone 21 (challenge 1, the first faction's with pirate towns) the veteran takes by
+	/// presence the pirate town whose listing offers a tower and takes that commission there; she builds the tower from
+	/// her ship near the town (trying spots until one takes it), which completes the commission with its reward.
+	/// </summary>
+
+	[Fact]
+	public void ATowerBuiltNearTheTownCompletesItsCommission ()
+	{
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", Veteran("21"), delegate ()
+		{
+			Play.Verb("towers", delegate (string s)
+			{
+				dynamic list = Play.Get("GameBuilding", "list"), town = mOffer;
+				int count = 0;
+				for (int i = 0; i < list.size; ++i) if (list.buffer[i].name.StartsWith("Guard Tower") && list.buffer[i].factionID == 1 &&
+					(list.buffer[i].position - town.position).magnitude < 22f) ++count;
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("towers " + count);
+			});
+			Play.Verb("siege", delegate (string s)
+			{
+				dynamic towns = Play.Get("GameTown", "list");
+				mOffer = null;
+
+				for (int i = 0; i < towns.size && mOffer == null; ++i)
+					foreach (dynamic quest in towns.buffer[i].quests) if (quest.data.name == "QuestTower" && towns.buffer[i].factionID == 0) mOffer = towns.buffer[i];
+				dynamic town = mOffer;
+				Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
+				for (int i = 0; i < 300 && town.factionID == 0; ++i) Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
+				foreach (string line in ("click " + town.name + "\nwait 1\n" + QuestTests.Take("QuestTower")).Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
+			});
+			Play.Verb("build", Build);
+		});
+		MatchCollection towers = Regex.Matches(screen, "\ntowers (\\d+)\n");
+		Assert.Equal(int.Parse(towers[0].Groups[1].Value) + 1, int.Parse(towers[1].Groups[1].Value));
+		Assert.Contains(QuestTests.Gain(screen, 0).Substring("HUD Alice: ".Length), screen);		// on the HUD, or the status bar in a fight
+	}
+
+	/// <summary>
+	/// The tower's key, then a click on a spot near the ship and within 20 of the commission's town, spot after spot until
+	/// the commission is done (the ship says why a spot won't do: too far, blocked, invalid).
+	/// </summary>
+
+	static void Build (string rest)
+	{
+		dynamic town = mOffer, me = Play.Get("MyPlayer", "myShip");
+		System.Type tower = ((object)me).GetType().Assembly.GetType("QuestTower");
+
+		for (int r = 2; r <= 10 && me.GetComponent(tower) != null; r += 2)
+		{
+			for (int a = 0; a < 360 && me.GetComponent(tower) != null; a += 20)
+			{
+				float x = (float)me.position.x + r * (float)System.Math.Cos(a * System.Math.PI / 180.0);
+				float z = (float)me.position.z + r * (float)System.Math.Sin(a * System.Math.PI / 180.0);
+				float dx = x - (float)town.position.x, dz = z - (float)town.position.z;
+				if (dx * dx + dz * dz > 400f) continue;
+				Play.Call("UnityEngine.Engine", "Execute", "key K");
+				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", x, z));
+			}
+		}
+	}
+
+	/// <summary>
 	/// J15 IWIN: after ten minutes in combat (the veteran holds her ship in a pirate town's dock in a zone of challenge 8,
 	/// and sails back there if she is sunk) the skill is given; used, it costs its resources and hurts the hostile ships in sight, and it is gone.
 	/// </summary>
@@ -261,6 +323,7 @@ public class CaptureTests
 		Match used = Regex.Match(screen, "IWIN on the bar True\n((.*\n)*?)IWIN on the bar False\n");
 		Assert.True(used.Success);
 		Assert.Matches("HUD Alice: Die\n", used.Groups[1].Value);
+		File.WriteAllText("/tmp/tower.out", screen);
 		Assert.Matches("HUD Alice: -\\d+ \\(W\\)  -\\d+ \\(S\\)  -\\d+ \\(P\\)", used.Groups[1].Value);
 		Assert.Matches("HUD (?!Alice:)[^:\n]+: (\\* )?-\\d+", used.Groups[1].Value);
 	}
