@@ -203,10 +203,7 @@ public class CaptureTests
 		{
 			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
 			Play.Verb("take", Take);
-			Play.Verb("clear", delegate (string s)
-			{
-				for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) CombatTests.Broadside("Alpha1 SkillNormalVolley");
-			});
+			Play.Verb("clear", Clear);
 			Play.Verb("war", delegate (string s)
 			{
 				for (int i = 0; i < 130 && (bool)Play.Get("GameZone", "isContested"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 5");
@@ -225,6 +222,41 @@ public class CaptureTests
 		Assert.Contains("\nowner 2\n", steps[2]);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest End\"", steps[2]);
 		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);
+	}
+
+	/// <summary>
+	/// Fires broadsides at the nearest pirate until the zone's pirates are defeated.
+	/// </summary>
+
+	static void Clear (string rest)
+	{
+		for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) CombatTests.Broadside("Alpha1 SkillNormalVolley");
+	}
+
+	/// <summary>
+	/// J22's raids: once the veteran has defeated zone 9's pirates (its bounty's pirate was the last), none is afloat; the
+	/// raid timer (25 to 35 minutes) brings pirate ships back, as the neighbouring zone to the north is the pirates'.
+	/// </summary>
+
+	[Fact]
+	public void PirateRaidsStartOnTheirTimer ()
+	{
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nraid\n", Veteran("9"), delegate ()
+		{
+			Play.Verb("take", Take);
+			Play.Verb("clear", Clear);
+			Play.Verb("raid", delegate (string s)
+			{
+				TextWriter output = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+				float start = (float)Play.Get("UnityEngine.Time", "time");
+				output.WriteLine("pirate " + (Pirate() != null));
+				for (int i = 0; i < 45 && Pirate() == null; ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 60");
+				output.WriteLine(System.FormattableString.Invariant($"pirate {Pirate() != null} after {((float)Play.Get("UnityEngine.Time", "time") - start) / 60f}"));
+			});
+		});
+		Match raid = Regex.Match(screen, "pirate False\n(.*\n)*?pirate True after ([\\d.]+)\n");
+		Assert.True(raid.Success);
+		Assert.InRange(float.Parse(raid.Groups[2].Value, CultureInfo.InvariantCulture), 24f, 40f);
 	}
 
 	/// <summary>
