@@ -24,7 +24,7 @@ public class CaptureTests
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = " + zone + "\n" +
-			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\t\tSkillBuildTower = \"K\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
 			"\t\twood = ObsInt(1000)\n\t\tstone = ObsInt(1000)\n\t\tpowder = ObsInt(1000)\n" +
 			"\t\txp = ObsInt(14081250)\n\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tArmor = 5\n\t\tVolley = 5\n\tEquipment\n" + gear);
 		return data;
@@ -268,7 +268,9 @@ public class CaptureTests
 	[Fact]
 	public void ATowerBuiltNearTheTownCompletesItsCommission ()
 	{
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", Veteran("21"), delegate ()
+		string data = Veteran("21"), path = Path.Combine(data, "Players", "Alice.player");
+		File.WriteAllText(path, File.ReadAllText(path).Replace("\tKeybindings\n", "\tKeybindings\n\t\tSkillBuildTower = \"K\"\n"));
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", data, delegate ()
 		{
 			Play.Verb("towers", delegate (string s)
 			{

@@ -251,6 +251,12 @@ public class QuestTests
 	static List<string> mDone = new List<string>();
 
 	/// <summary>
+	/// For each commission done, the index of its offer among the offers shown (an offer taken too late is shown but not done).
+	/// </summary>
+
+	static List<int> mOffered = new List<int>();
+
+	/// <summary>
 	/// The attached quests once the round trip reached its far town.
 	/// </summary>
 
@@ -265,6 +271,7 @@ public class QuestTests
 	static void Commission (string rest)
 	{
 		mDone.Clear();
+		mOffered.Clear();
 		mHalf = null;
 
 		for (int round = 0; round < 3 && mDone.Count < 3; ++round)
@@ -310,6 +317,7 @@ public class QuestTests
 				}
 				Line("wait 2");
 				mDone.Add(type + " " + source + " -> " + target);
+				mOffered.Add(Regex.Matches(Play.Get("UnityEngine.Engine", "output").ToString(), "Rewards \\(0, 0, 0\\) \"\n").Count - 1);
 			}
 		}
 	}
@@ -345,7 +353,7 @@ public class QuestTests
 
 		for (int i = 0; i < mDone.Count; ++i)
 		{
-			Assert.Contains(Gain(screen, i), screen);
+			Assert.Contains(Gain(screen, mOffered[i]), screen);
 			string[] trip = mDone[i].Split(' ');
 			if (trip[0] == "QuestRoundtrip") Assert.Contains("QuestRoundtrip " + trip[1] + " -> " + trip[1], mHalf);
 		}
