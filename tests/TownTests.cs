@@ -84,6 +84,23 @@ public class TownTests
 	}
 
 	/// <summary>
+	/// A data folder whose captain has 5000 gold and sails Ship2 (three cargo slots).
+	/// </summary>
+
+	static string TraderOfShip2 ()
+	{
+		string data = Play.NewData();
+		Play.Run(Play.Zone, data);
+		EditPlayer(data, delegate (dynamic p)
+		{
+			p.GetChild("Resources", true).SetChild("gold", 5000);
+			p.SetChild("ship", "Ship2");
+			p.GetChild("Unlocks", true).SetChild("Ship2", true);
+		});
+		return data;
+	}
+
+	/// <summary>
 	/// The last number of the pattern's first group on the screen (gold shows as "(G) 4,897").
 	/// </summary>
 
@@ -181,14 +198,7 @@ public class TownTests
 	public void SoldOutProductionReturnsAfterItsCooldown ()
 	{
 		// A captain sailing Ship2 (three cargo slots) buys all of one of the town's goods
-		string data = Play.NewData();
-		Play.Run(Play.Zone, data);
-		EditPlayer(data, delegate (dynamic p)
-		{
-			p.GetChild("Resources", true).SetChild("gold", 5000);
-			p.SetChild("ship", "Ship2");
-			p.GetChild("Unlocks", true).SetChild("Ship2", true);
-		});
+		string data = TraderOfShip2();
 		const string buy = "click UI Root/Windows/Town/Inventory/$1/Buy Sell";
 		string[] steps = Play.Run(Play.Zone + Open +
 			"then Inventory/(\\w+)/Modifier \\S+ \\S+ \\S+ \"[1-3]\" => " + buy + " ; " + buy + " ; " + buy + "\n" +
@@ -225,14 +235,7 @@ public class TownTests
 	[Fact]
 	public void ATownWhoseDemandIsMetGrows ()
 	{
-		string data = Play.NewData();
-		Play.Run(Play.Zone, data);
-		EditPlayer(data, delegate (dynamic p)
-		{
-			p.GetChild("Resources", true).SetChild("gold", 5000);
-			p.SetChild("ship", "Ship2");
-			p.GetChild("Unlocks", true).SetChild("Ship2", true);
-		});
+		string data = TraderOfShip2();
 		string[] steps = Play.Run(Play.Zone + Play.Instance("Questing | Trading") + "supply\n", data, delegate ()
 		{
 			Then();
@@ -260,7 +263,7 @@ public class TownTests
 		for (int t = 0; t < towns.size; ++t)
 		{
 			dynamic town = towns.buffer[t];
-			System.Collections.Generic.List<string> loads = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<(string dock, string buy)> loads = new System.Collections.Generic.List<(string dock, string buy)>();
 			bool all = true;
 
 			for (int d = 0; d < town.demand.size; ++d)
@@ -280,7 +283,7 @@ public class TownTests
 							dynamic made = maker.production.buffer[r];
 							if (made.name != want.name) continue;
 							for (int i = 0; i < made.count && need > 0; ++i, --need)
-								loads.Add(Dock(maker) + " ; click UI Root/Windows/Town/Inventory/" + want.name + "/Buy Sell");
+								loads.Add((Dock(maker), " ; click UI Root/Windows/Town/Inventory/" + want.name + "/Buy Sell"));
 						}
 					}
 				}
@@ -293,7 +296,7 @@ public class TownTests
 			for (int first = 0; first < loads.Count; first += 3)
 			{
 				int count = Math.Min(3, loads.Count - first);
-				for (int i = first; i < first + count; ++i) trip += (i > first && loads[i].StartsWith(loads[i - 1].Substring(0, loads[i - 1].IndexOf(" ; click UI"))) ? loads[i].Substring(loads[i].IndexOf(" ; click UI")) : loads[i]);
+				for (int i = first; i < first + count; ++i) trip += (i > first && loads[i].dock == loads[i - 1].dock ? "" : loads[i].dock) + loads[i].buy;
 				trip += Dock(town);
 				if (first == 0) trip += " ; click UI Root/HUD/Inventory ; show UI Root/Windows/Town ; step";
 				for (int i = 0; i < count; ++i) trip += " ; click UI Root/Windows/Inventory/Equipment/Cargo" + i + " ; click UI Root/Windows/Town/Shop/24";
