@@ -478,7 +478,7 @@ public class GamePlayer : TNBehaviour
 		get
 		{
 			RandomGenerator rnd = new RandomGenerator();
-			rnd.SetSeed((uint)name.GetHashCode());
+			rnd.SetSeed((uint)RandomGenerator.Hash(name));
 			string s = GameConfig.GenerateRandomName(rnd);
 			if (GameZone.challengeLevel < 13)
 				s = Localization.Format("Captain X", s);

@@ -880,7 +880,7 @@ public class GameShip : Ship
 			if (factionID == 0)
 			{
 				RandomGenerator rand = new RandomGenerator();
-				rand.SetSeed((uint)name.GetHashCode());
+				rand.SetSeed((uint)RandomGenerator.Hash(name));
 
 				Color native = new Color(rand.value * 0.2f + 0.2f, rand.value * 0.2f + 0.2f, rand.value * 0.2f + 0.2f);
 
@@ -2569,7 +2569,7 @@ public class GameShip : Ship
 		if (minLevel < 0) minLevel = 0;
 
 		RandomGenerator rand = new RandomGenerator();
-		rand.SetSeed((uint)shipName.GetHashCode());
+		rand.SetSeed((uint)RandomGenerator.Hash(shipName));
 
 		string shipType = ChooseRandomShip(minLevel, rand);
 		DataNode ship = GameConfig.GetShipData(shipType);
@@ -2738,7 +2738,7 @@ public class GameShip : Ship
 			return null;
 		}
 
-		RandomGenerator rand = new RandomGenerator((uint)name.GetHashCode());
+		RandomGenerator rand = new RandomGenerator((uint)RandomGenerator.Hash(name));
 
 		GameObject ship = Instantiate(go, pos, Quaternion.Euler(0f, angle, 0f)) as GameObject;
 		GameShip gs = ship.GetComponent<GameShip>();
@@ -3108,7 +3108,7 @@ public class GameShip : Ship
 			
 			if (mult > 0)
 			{
-				RandomGenerator rand = new RandomGenerator((uint)(name.GetHashCode() + 47157));
+				RandomGenerator rand = new RandomGenerator((uint)(RandomGenerator.Hash(name) + 47157));
 				float spec1Damage	= rand.Range(0.8f, 1.2f);
 				float spec2Enchant	= rand.Range(0.8f, 1.2f);
 

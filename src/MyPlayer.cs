@@ -1326,7 +1326,7 @@ static public class MyPlayer
 	{
 		if (TNManager.channelID < 10000)
 		{
-			int id = 10001 + experience + Mathf.Abs(TNManager.playerName.GetHashCode() % 100000000);
+			int id = 10001 + experience + Mathf.Abs(RandomGenerator.Hash(TNManager.playerName) % 100000000);
 
 			SetRegionProperties(id, type);
 			carryOverKillPoints = 0;
@@ -1364,7 +1364,7 @@ static public class MyPlayer
 		{
 			int id = invite ?
 				UnityEngine.Random.Range(10001, 100000000) :
-				10001 + Mathf.Abs(targetPlayerName.GetHashCode() % 10000000);
+				10001 + Mathf.Abs(RandomGenerator.Hash(targetPlayerName) % 10000000);
 
 			if (invite) UIGameChat.Invite(targetPlayerName, id, 18, GameZone.RegionType.Duel);
 

@@ -24,7 +24,7 @@ public class QuestTutorial0 : QuestCapture
 			}
 
 			RandomGenerator rand = new RandomGenerator();
-			rand.SetSeed((uint)(TNManager.playerName.GetHashCode() + 52787));
+			rand.SetSeed((uint)(RandomGenerator.Hash(TNManager.playerName) + 52787));
 
 			rewardItem = GameConfig.GenerateRandomItem(0, false, 11, rand);
 			rewards.SetChild("gold", 250f);

@@ -20,6 +20,18 @@ public class RandomGenerator
 	public RandomGenerator (uint seed) { SetSeed(seed); }
 
 	/// <summary>
+	/// A string's hash that is the same in every run of the program: names, looks and private regions are seeded from it
+	/// (the runtime's own string hash changes with each start).
+	/// </summary>
+
+	static public int Hash (string s)
+	{
+		uint h = 2166136261u;
+		for (int i = 0; i < s.Length; ++i) h = (h ^ s[i]) * 16777619u;
+		return (int)h;
+	}
+
+	/// <summary>
 	/// Restart the sequence from the specified seed. The seed is mixed so that close seeds give unrelated sequences.
 	/// </summary>
 

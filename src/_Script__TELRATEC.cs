@@ -380,14 +380,14 @@ public abstract class Quest : Attachable
 		if (str.Contains("%RSOURCE%"))
 		{
 			RandomGenerator rand = new RandomGenerator();
-			rand.SetSeed((uint)(source.GetHashCode() + GameZone.id + type.Length));
+			rand.SetSeed((uint)(RandomGenerator.Hash(source) + GameZone.id + type.Length));
 			str = str.Replace("%RSOURCE%", GameConfig.GenerateRandomName(rand));
 		}
 
 		if (str.Contains("%RTARGET%"))
 		{
 			RandomGenerator rand = new RandomGenerator();
-			rand.SetSeed((uint)(target.GetHashCode() + GameZone.id + type.Length));
+			rand.SetSeed((uint)(RandomGenerator.Hash(target) + GameZone.id + type.Length));
 			str = str.Replace("%RTARGET%", GameConfig.GenerateRandomName(rand));
 		}
 		return str;

@@ -81,21 +81,34 @@ public class CaptureTests
 	/// <summary>
 	/// Sails into the pirate town's dock (in front of it, where its ships dock) and brakes there; while the town is still
 	/// the pirates', fires a volley (key and click, as the player does) at any pirate ship that comes abeam; once the town
-	/// is hers, chases the pirate ships left and sinks them.
+	/// is hers, chases the pirate ships left and sinks them. Sunk, she waits for her new ship, and sails back to the dock
+	/// whenever the town is the pirates'.
 	/// </summary>
 
 	static void Hunt (string rest)
 	{
 		dynamic town = mTown;
-		Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
+		bool away = true;
 
 		for (int i = 0; i < 300 && (town.factionID == 0 || !(bool)Play.Get("GameZone", "piratesDefeated")); ++i)
 		{
-			dynamic me = Play.Get("MyPlayer", "myShip"), foe = Pirate();
+			dynamic me = Play.Get("MyPlayer", "myShip");
+
+			if (me == null)
+			{
+				Play.Call("UnityEngine.Engine", "Execute", "wait 1");		// sunk: she comes back in a new ship, in her nearest town
+				away = true;
+				continue;
+			}
+
+			if (away && town.factionID == 0) Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
+			away = false;
+			dynamic foe = Pirate();
 
 			if (town.factionID != 0 && foe != null)
 			{
-				CombatTests.Broadside("Alpha1 SkillNormalVolley");
+				Chase();
+				away = true;
 				continue;
 			}
 			Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
@@ -230,7 +243,19 @@ public class CaptureTests
 
 	static void Clear (string rest)
 	{
-		for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) CombatTests.Broadside("Alpha1 SkillNormalVolley");
+		for (int i = 0; i < 200 && !(bool)Play.Get("GameZone", "piratesDefeated"); ++i) Chase();
+	}
+
+	/// <summary>
+	/// One broadside at the nearest pirate; when it's far, she first sails to it by the chart (a straight line may cross
+	/// land, and ramming the shore costs her hull).
+	/// </summary>
+
+	static void Chase ()
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip"), foe = (me == null) ? null : Pirate();
+		if (foe != null && (float)(foe.position - me.position).magnitude > 13f) Play.Call("UnityEngine.Engine", "Execute", SailTo(foe.position));
+		CombatTests.Broadside("Alpha1 SkillNormalVolley");
 	}
 
 	/// <summary>
@@ -357,7 +382,6 @@ public class CaptureTests
 		Match used = Regex.Match(screen, "IWIN on the bar True\n((.*\n)*?)IWIN on the bar False\n");
 		Assert.True(used.Success);
 		Assert.Matches("HUD Alice: Die\n", used.Groups[1].Value);
-		File.WriteAllText("/tmp/tower.out", screen);
 		Assert.Matches("HUD Alice: -\\d+ \\(W\\)  -\\d+ \\(S\\)  -\\d+ \\(P\\)", used.Groups[1].Value);
 		Assert.Matches("HUD (?!Alice:)[^:\n]+: (\\* )?-\\d+", used.Groups[1].Value);
 	}

@@ -49,12 +49,13 @@ public class CombatTests
 	{
 		string[] args = rest.Split(' ');
 		object me = Play.Get("MyPlayer", "ship");
+		if (me == null) { Play.Call("UnityEngine.Engine", "Execute", "wait 1"); return; }		// sunk: the new ship comes later
 		Ready(args[1]);
 
 		for (int step = 0; step < 400; ++step)
 		{
 			float[] p = Pirate(me), m = Where(me), fwd = Vec(Prop(Prop(me, "transform"), "forward"));
-			if (p == null) break;
+			if (p == null || Play.Get("MyPlayer", "ship") == null) break;
 			float dx = p[0] - m[0], dz = p[1] - m[1], dist = (float)Math.Sqrt(dx * dx + dz * dz);
 			float bearing = (float)(Math.Acos(Math.Max(-1.0, Math.Min(1.0, (dx * fwd[0] + dz * fwd[1]) / dist))) * 180.0 / Math.PI);
 			bool right = (dx * fwd[1] - dz * fwd[0]) > 0f;
@@ -90,6 +91,7 @@ public class CombatTests
 	static float Cooldown (string skill)
 	{
 		object me = Play.Get("MyPlayer", "ship");
+		if (me == null) return 0f;
 		return (float)me.GetType().GetMethod("GetSkillCooldown").Invoke(me, new object[] { skill });
 	}
 
