@@ -295,7 +295,7 @@ public class CaptureTests
 	{
 		string data = Veteran("21"), path = Path.Combine(data, "Players", "Alice.player");
 		File.WriteAllText(path, File.ReadAllText(path).Replace("\tKeybindings\n", "\tKeybindings\n\t\tSkillBuildTower = \"K\"\n"));
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", data, delegate ()
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege QuestTower\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", data, delegate ()
 		{
 			Play.Verb("towers", delegate (string s)
 			{
@@ -305,23 +305,62 @@ public class CaptureTests
 					(list.buffer[i].position - town.position).magnitude < 22f) ++count;
 				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("towers " + count);
 			});
-			Play.Verb("siege", delegate (string s)
-			{
-				dynamic towns = Play.Get("GameTown", "list");
-				mOffer = null;
-
-				for (int i = 0; i < towns.size && mOffer == null; ++i)
-					foreach (dynamic quest in towns.buffer[i].quests) if (quest.data.name == "QuestTower" && towns.buffer[i].factionID == 0) mOffer = towns.buffer[i];
-				dynamic town = mOffer;
-				Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
-				for (int i = 0; i < 300 && town.factionID == 0; ++i) Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
-				foreach (string line in ("click " + town.name + "\nwait 1\n" + QuestTests.Take("QuestTower")).Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
-			});
+			Play.Verb("siege", Siege);
 			Play.Verb("build", Build);
 		});
 		MatchCollection towers = Regex.Matches(screen, "\ntowers (\\d+)\n");
 		Assert.Equal(int.Parse(towers[0].Groups[1].Value) + 1, int.Parse(towers[1].Groups[1].Value));
 		Assert.Contains(QuestTests.Gain(screen, 0).Substring("HUD Alice: ".Length), screen);		// on the HUD, or the status bar in a fight
+	}
+
+	/// <summary>
+	/// J23's subdue: the veteran takes Elderhaven (zone 21), whose listing offers the commission, and takes it; she fires at
+	/// the pirates until the one it names surrenders, mends her hull (her repair's key), and sails back into the town's dock,
+	/// the pirate following her, which completes it with its reward.
+	/// </summary>
+
+	[Fact]
+	public void ASubduedPirateBroughtToTownCompletesItsCommission ()
+	{
+		string data = Veteran("21"), path = Path.Combine(data, "Players", "Alice.player");
+		File.WriteAllText(path, File.ReadAllText(path).Replace("\tKeybindings\n", "\tKeybindings\n\t\tSkillRepair = \"R\"\n"));
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege QuestSubdue\nwait 2\nsubdue\n", data, delegate ()
+		{
+			Play.Verb("siege", Siege);
+			Play.Verb("subdue", delegate (string s)
+			{
+				dynamic me = Play.Get("MyPlayer", "myShip");
+				System.Type type = ((object)me).GetType().Assembly.GetType("QuestSubdue");
+
+				for (int i = 0; i < 100 && me.GetComponent(type) != null; ++i)
+				{
+					if (me.GetComponent(type).subdueStage != 1) { Chase(); continue; }
+					for (int k = 0; k < 30 && (float)me.health < 0.9f; ++k) Play.Call("UnityEngine.Engine", "Execute", (k % 5 == 0) ? "key R" : "hold Space 2");
+					Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(mOffer)));
+					Play.Call("UnityEngine.Engine", "Execute", "hold Space 2");
+				}
+			});
+		});
+		Assert.Matches("HUD [^:\n]+: Surrender\\d\n", screen);
+		Assert.Contains(QuestTests.Gain(screen, 0).Substring("HUD Alice: ".Length), screen);
+	}
+
+	/// <summary>
+	/// Sails into the dock of the pirate town whose listing offers a commission of the type and stays until her presence
+	/// takes the town; then takes the commission.
+	/// </summary>
+
+	static void Siege (string type)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+		mOffer = null;
+
+		for (int i = 0; i < towns.size && mOffer == null; ++i)
+			foreach (dynamic quest in towns.buffer[i].quests) if (quest.data.name == type && towns.buffer[i].factionID == 0) mOffer = towns.buffer[i];
+		dynamic town = mOffer;
+		Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
+		for (int i = 0; i < 300 && town.factionID == 0; ++i) Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
+		foreach (string line in ("click " + town.name + "\nwait 1\n" + QuestTests.Take(type)).Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
 	}
 
 	/// <summary>
