@@ -12,10 +12,10 @@ public class CaptureTests
 	/// <summary>
 	/// A veteran: Alice of the first faction in zone 12 (challenge 1, with the pirate town Elderharbor), with 750 talent
 	/// points (level 250), her talents in Hull, Damage, Armor and Volley, level 250 gear (dec15: the starter pack was given
-	/// long ago), resources, and her volley's and IWIN's keys.
+	/// long ago), resources, and her volley's and IWIN's keys (and the keybinding lines given).
 	/// </summary>
 
-	static public string Veteran (string zone = "12")
+	static public string Veteran (string zone = "12", string keys = "")
 	{
 		string gear = ItemTests.Item("Hull", "Hull", "Hull", null, "Hull = 1260", "Armor = 504") +
 			ItemTests.Item("Sails", "Sails", "Sails", null, "Sails = 1260", "Speed = 504") +
@@ -24,7 +24,7 @@ public class CaptureTests
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = " + zone + "\n" +
-			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n\tResources\n\t\tgold = ObsInt(1000)\n" +
+			"\t\t\tfaction = 1\n\tKeybindings\n\t\tSkillNormalVolley = \"Alpha1\"\n\t\tSkillIWIN = \"I\"\n" + keys + "\tResources\n\t\tgold = ObsInt(1000)\n" +
 			"\t\twood = ObsInt(1000)\n\t\tstone = ObsInt(1000)\n\t\tpowder = ObsInt(1000)\n" +
 			"\t\txp = ObsInt(14081250)\n\tdec15 = true\n\tTalents\n\t\tHull = 5\n\t\tDamage = 5\n\t\tArmor = 5\n\t\tVolley = 5\n\tEquipment\n" + gear);
 		return data;
@@ -145,9 +145,8 @@ public class CaptureTests
 			foreach (dynamic quest in town.quests)
 			{
 				if (quest.data.name != type) continue;
-				string lines = SailTo(town.respawnPos) + "\nclick " + town.name + "\nwait 1\n" + QuestTests.Take(type);
-				foreach (string line in lines.Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
-				mOffer = town;
+				Play.Call("UnityEngine.Engine", "Execute", SailTo(town.respawnPos));
+				Accept(town, type);
 				return;
 			}
 		}
@@ -293,8 +292,7 @@ public class CaptureTests
 	[Fact]
 	public void ATowerBuiltNearTheTownCompletesItsCommission ()
 	{
-		string data = Veteran("21"), path = Path.Combine(data, "Players", "Alice.player");
-		File.WriteAllText(path, File.ReadAllText(path).Replace("\tKeybindings\n", "\tKeybindings\n\t\tSkillBuildTower = \"K\"\n"));
+		string data = Veteran("21", "\t\tSkillBuildTower = \"K\"\n");
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege QuestTower\nwait 2\ntowers\nbuild\nshow UI Root/Status Bar/Info\nwait 1\ntowers\n", data, delegate ()
 		{
 			Play.Verb("towers", delegate (string s)
@@ -322,8 +320,7 @@ public class CaptureTests
 	[Fact]
 	public void ASubduedPirateBroughtToTownCompletesItsCommission ()
 	{
-		string data = Veteran("21"), path = Path.Combine(data, "Players", "Alice.player");
-		File.WriteAllText(path, File.ReadAllText(path).Replace("\tKeybindings\n", "\tKeybindings\n\t\tSkillRepair = \"R\"\n"));
+		string data = Veteran("21", "\t\tSkillRepair = \"R\"\n");
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege QuestSubdue\nwait 2\nsubdue\n", data, delegate ()
 		{
 			Play.Verb("siege", Siege);
@@ -360,7 +357,17 @@ public class CaptureTests
 		dynamic town = mOffer;
 		Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
 		for (int i = 0; i < 300 && town.factionID == 0; ++i) Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
+		Accept(town, type);
+	}
+
+	/// <summary>
+	/// Opens the town's window (she is in its dock) and takes its commission of the type; the town is kept in mOffer.
+	/// </summary>
+
+	static void Accept (dynamic town, string type)
+	{
 		foreach (string line in ("click " + town.name + "\nwait 1\n" + QuestTests.Take(type)).Trim().Split('\n')) Play.Call("UnityEngine.Engine", "Execute", line);
+		mOffer = town;
 	}
 
 	/// <summary>
