@@ -343,7 +343,133 @@ public class CaptureTests
 	}
 
 	/// <summary>
-	/// Sails into the dock of the pirate town whose listing offers a commission of the type and stays until her presence
+	/// J23's smuggling: in a world at war (its PvP option: any faction may take any town), the veteran takes by presence
+	/// Amberford (zone 29, all the pirates'), whose listing offers the commission, and takes it; sailing as a pirate, she
+	/// reaches its target town, which completes it with its reward.
+	/// </summary>
+
+	[Fact]
+	public void SmuggledGoodsReachTheirTown ()
+	{
+		string screen = Play.Run(AtWar("29") + "siege QuestSmuggle\nsmuggle\n", Veteran("29"), delegate ()
+		{
+			Play.Verb("siege", Siege);
+			Play.Verb("smuggle", s => Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(Play.Call("GameTown", "Find", Attached("QuestSmuggle").target)))));
+		});
+		Assert.Contains(QuestTests.Gain(screen, 0), screen);
+	}
+
+	/// <summary>
+	/// J23's colonists: in a world at war, the veteran takes Blackpoint (zone 40, all the pirates') by presence and its
+	/// colonists' commission; Build Town shows her the free spots for a town, she sails to the nearest (fighting off the
+	/// pirates on the way: it's a peaceful skill), marks it, and the name she types founds the town there, which completes
+	/// it with its reward.
+	/// </summary>
+
+	[Fact]
+	public void ColonistsFoundTheirTown ()
+	{
+		string screen = Play.Run(AtWar("40") + "siege QuestColonists\nkey H\nkey H\nspot\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\n" +
+			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n", Veteran("40", "\t\tSkillBuildTown = \"H\"\n"), delegate ()
+		{
+			Play.Verb("siege", Siege);
+			Play.Verb("spot", delegate (string s)
+			{
+				dynamic spots = ((dynamic)Play.Get("ProceduralTowns", "instance")).spots, me = Play.Get("MyPlayer", "myShip"), spot = null;
+				for (int i = 0; i < spots.size; ++i) if (spot == null || (spots.buffer[i].pos - me.position).sqrMagnitude < (spot.pos - me.position).sqrMagnitude) spot = spots.buffer[i];
+				for (int i = 0; i < 60; ++i)
+				{
+					me = Play.Get("MyPlayer", "myShip");
+					dynamic foe = (me == null) ? null : Pirate();
+					if (foe != null && (float)(foe.position - me.position).magnitude < 20f) CombatTests.Broadside("Alpha1 SkillNormalVolley");
+					else if (me == null || me.isInCombat) Play.Call("UnityEngine.Engine", "Execute", "wait 1");		// sunk, or the fight isn't over
+					else if ((float)(spot.pos - me.position).magnitude > 8f) Play.Call("UnityEngine.Engine", "Execute", SailTo(spot.seaNode.pos));
+					else break;
+				}
+			});
+		});
+		Assert.Contains(QuestTests.Gain(screen, 0), screen);
+	}
+
+	/// <summary>
+	/// J23's raid and small boss, and the raid's mistake: in a world at war the veteran takes Stonehold (zone 27) and its
+	/// raid commission, then leaves it to take Blackpoint and its commission for a pirate captain, and holds its dock. The
+	/// captain comes and she sinks it, which completes that commission; the pirates take Stonehold back, which fails the raid.
+	/// </summary>
+
+	[Fact]
+	public void LosingTheRaidedTownFailsTheRaidAndTheCaptainSunkCompletesTheSmallBoss ()
+	{
+		string screen = Play.Run(AtWar("27") + "siege QuestRaid\nsiege QuestSmallBoss\nguard QuestRaid\n", Veteran("27"), delegate ()
+		{
+			Play.Verb("siege", Siege);
+			Play.Verb("guard", Guard);
+		});
+		Assert.Contains("HUD Alice: Quest failed: QuestRaid", screen);
+		Assert.Matches("HUD Captain [^:\n]+: -\\d+\nHUD Alice: \\+\\d+ \\(XP\\)\nHUD Alice: \\+\\d Fac1\nHUD Alice: \\+\\d+ \\(XP\\)\n", screen);		// sunk, then the commission's XP
+	}
+
+	/// <summary>
+	/// J23's raid: in a world at war the veteran takes Stonehold (zone 27) and its raid commission; she holds her ship in
+	/// its dock, firing at the pirates of the raid as they come, until the last is sunk, which completes it with its reward.
+	/// </summary>
+
+	[Fact]
+	public void ARaidFoughtOffCompletesItsCommission ()
+	{
+		string screen = Play.Run(AtWar("27") + "siege QuestRaid\nguard QuestRaid\nshow UI Root/Status Bar/Info\n", Veteran("27"), delegate ()
+		{
+			Play.Verb("siege", Siege);
+			Play.Verb("guard", Guard);
+		});
+		Assert.Contains(QuestTests.Gain(screen, 0).Substring("HUD Alice: ".Length), screen);		// on the HUD, or the status bar while the town's window is open
+	}
+
+	/// <summary>
+	/// Holds her ship where it is, firing a volley (key and click) at any pirate ship that comes abeam, until her
+	/// commission of the type is gone (done, failed, or lost with her ship).
+	/// </summary>
+
+	static void Guard (string type)
+	{
+		for (int i = 0; i < 3600 && Play.Get("MyPlayer", "myShip") != null && Attached(type) != null; ++i)
+		{
+			dynamic me = Play.Get("MyPlayer", "myShip"), foe = Pirate();
+			Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
+			if (foe == null || me.GetSkillCooldown("SkillNormalVolley") > 0f) continue;
+			dynamic to = foe.position - me.position, fwd = me.transform.forward;
+			float dist = (float)to.magnitude, side = (float)(to.x * fwd.x + to.z * fwd.z) / dist;
+
+			if (dist < 13f && side > -0.35f && side < 0.35f)
+			{
+				Play.Call("UnityEngine.Engine", "Execute", "key Alpha1");
+				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)foe.position.x, (float)foe.position.z));
+			}
+		}
+	}
+
+	/// <summary>
+	/// The lines that create a world at war (its PvP option) and play the zone.
+	/// </summary>
+
+	static string AtWar (string zone)
+	{
+		string o = "click UI Root/World Options/";
+		return Play.Zone.Replace(o + "Accept", o + "PvP\n" + o + "Accept").Replace("Zone 12", "Zone " + zone);
+	}
+
+	/// <summary>
+	/// The player's quest of the type, or null.
+	/// </summary>
+
+	static dynamic Attached (string type)
+	{
+		dynamic me = Play.Get("MyPlayer", "myShip");
+		return me.GetComponent(((object)me).GetType().Assembly.GetType(type));
+	}
+
+	/// <summary>
+	/// Sails into the dock of the last listed pirate town that offers a commission of the type and stays until her presence
 	/// takes the town; then takes the commission.
 	/// </summary>
 
@@ -352,7 +478,7 @@ public class CaptureTests
 		dynamic towns = Play.Get("GameTown", "list");
 		mOffer = null;
 
-		for (int i = 0; i < towns.size && mOffer == null; ++i)
+		for (int i = 0; i < towns.size; ++i)
 			foreach (dynamic quest in towns.buffer[i].quests) if (quest.data.name == type && towns.buffer[i].factionID == 0) mOffer = towns.buffer[i];
 		dynamic town = mOffer;
 		Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));

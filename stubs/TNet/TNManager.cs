@@ -899,7 +899,7 @@ public class TNManager : MonoBehaviour
 	#region Remote function calls
 
 	/// <summary>
-	/// Send an RFC to a target: All, AllSaved and Broadcast run here at once; Host runs here if this player hosts;
+	/// Send an RFC to a target: All, AllSaved and Broadcast run here (after the server's answers still to come); Host runs here if this player hosts;
 	/// the others are printed for the remote players. Saved calls are kept by the channel.
 	/// </summary>
 
@@ -956,7 +956,9 @@ public class TNManager : MonoBehaviour
 			else if (host != null && host.isRemote) TNServerInstance.Print(host, CallText(rfcID, rfcName, args));
 		}
 
-		if (local) obj.Execute(rfcID, rfcName, args);
+		// The server answers in order: a call made right after a create finds the object there
+		if (local && mIncoming.size > 0) Enqueue(delegate () { if (obj != null) obj.Execute(rfcID, rfcName, args); });
+		else if (local) obj.Execute(rfcID, rfcName, args);
 	}
 
 	/// <summary>
