@@ -106,7 +106,7 @@ public class UIItemIcon : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Right-click menu: equip the item, store it in the vault or discard it.
+	/// Right-click menu: equip the item, store it in the vault or discard it, or advance the quest it carries.
 	/// </summary>
 
 	public void ShowContextMenu ()
@@ -116,11 +116,13 @@ public class UIItemIcon : MonoBehaviour
 
 		UIItemSlot equip = (slot.category == UIItemSlot.Category.Inventory) ? UIItemSlot.Find(mItem.type) : null;
 		UIItemSlot vault = (slot.category != UIItemSlot.Category.TownVault) ? UIItemSlot.GetEmptyVaultSlot() : null;
+		Quest quest = MyPlayer.GetQuest(mItem);
 
 		popup.Clear();
 		if (equip != null) popup.AddItem(Localization.Get("Equip"), "Equip");
 		if (vault != null) popup.AddItem(Localization.Get("Store"), "Store");
 		if (slot.category == UIItemSlot.Category.Inventory) popup.AddItem(Localization.Get("Discard"), "Discard");
+		if (quest != null && quest.canAdvance) popup.AddItem(Localization.Get("Advance"), "Advance");
 
 		EventDelegate.Set(popup.onChange, delegate ()
 		{
@@ -132,6 +134,7 @@ public class UIItemIcon : MonoBehaviour
 				if (!target.Swap(slot)) NGUITools.PlaySound(GameAudio.instance.error);
 			}
 			else if (choice == "Discard") { slot.item = null; MyPlayer.saveNeeded = true; }
+			else if (choice == "Advance") quest.Advance();
 			UICamera.selectedObject = null;
 		});
 		popup.Show();

@@ -229,6 +229,24 @@ public class QuestTests
 	}
 
 	/// <summary>
+	/// A quest found in a wreck: the shipment to uncover (in her hold, as picked up) names its town when it sets itself up;
+	/// docked there, she advances it from its slot's menu, which completes it with the gold it offered.
+	/// </summary>
+
+	[Fact]
+	public void AFoundShipmentIsUncoveredAtItsTown ()
+	{
+		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestUncoverShipment", "Shipment", null) +
+			"\t\t\tQuest = \"QuestUncoverShipment\"\n\t\t\t\tstep = -1\n");
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/OK\nuncover\nwait 1\n" +
+			"click UI Root/HUD/Inventory\nrclick UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\n", data, delegate ()
+		{
+			Play.Verb("uncover", s => Dock(Attached()[0].Split(' ')[3]));
+		});
+		Assert.Contains(Gain(screen, 0).Substring("HUD Alice: ".Length), screen);
+	}
+
+	/// <summary>
 	/// Sails to the named town's dock.
 	/// </summary>
 
