@@ -155,8 +155,8 @@ public class CaptureTests
 	/// <summary>
 	/// J21, J22, J23's capture commission and J34's summary screen: at the lowest challenge, a veteran takes the commission
 	/// to capture the pirate town, sails into its dock and stays, firing at the pirates that come; once its defenders are
-	/// gone her presence takes the town ("Captured Objective" rises from it, with her faction reward, and the commission
-	/// completes with its own), and once no pirate is left afloat the zone's pirates are defeated: XP, resources and an
+	/// gone her presence takes the town ("Captured Objective" rises from it; the zone being her faction's, the town is
+	/// liberated to a faction at peace with hers; her reward, and the commission completes with its own), and once no pirate is left afloat the zone's pirates are defeated: XP, resources and an
 	/// item, the status bar's news and the summary screen, where her row counts the capture.
 	/// </summary>
 
@@ -180,7 +180,7 @@ public class CaptureTests
 		string town = notes[0].Groups[1].Value;
 		Assert.Equal("0", notes[0].Groups[2].Value);
 		Assert.Equal("False", notes[0].Groups[3].Value);
-		Assert.NotEqual("0", notes[1].Groups[2].Value);		// the town changed hands
+		Assert.Equal("3", notes[1].Groups[2].Value);		// the town changed hands: liberated, it went to a faction at peace with hers
 		Assert.Equal("True", notes[1].Groups[3].Value);
 		Assert.True(int.Parse(notes[1].Groups[4].Value) > int.Parse(notes[0].Groups[4].Value));		// the reward's item
 		Match won = Regex.Match(screen, "HUD " + Regex.Escape(town) + @": Captured Objective\n(.*\n)*?HUD Alice: \+2 Fac\d\n(.*\n)*?" +
@@ -196,22 +196,24 @@ public class CaptureTests
 	/// J21's embassy and contest: zone 9 (challenge 1) is the second faction's, and its pirates hold no town. The veteran of
 	/// the first faction takes a bounty there and sinks its pirate, the last one afloat, which defeats the zone's pirates;
 	/// back in that town's dock the zone's control offers an embassy, and once she accepts, the town is her faction's.
-	/// Then she flies the second faction's flag (she carries it): her mouse over the zone's control, it offers to contest
-	/// the area; accepted, the war starts on its timer and ends once her presence takes the embassy's town, the zone's
-	/// last of another faction, with the summary screen.
+	/// Then she flies the second faction's flag (she carries it, and is its ally): her mouse over the zone's control, it
+	/// offers to contest the area; accepted, the zone's other captain (Bob, joined) is asked to vote and, once the votes
+	/// are in, the war starts and ends once her presence takes the embassy's town, the zone's last of another faction,
+	/// with the summary screen.
 	/// </summary>
 
 	[Fact]
 	public void AnEmbassyIsEstablishedAndTheZoneContested ()
 	{
 		string data = Veteran("9");
-		File.AppendAllText(Path.Combine(data, "Players", "Alice.player"), "\tInventory\n" + ItemTests.Item("0", "Fac2 Flag", "Flag", "2"));
+		string file = Path.Combine(data, "Players", "Alice.player");
+		File.WriteAllText(file, File.ReadAllText(file).Replace("faction = 1\n", "faction = 1\n\t\t\trep2 = 100.0\n") + "\tInventory\n" + ItemTests.Item("0", "Fac2 Flag", "Flag", "2"));
 		const string contest = "UI Root/HUD/Zone Control/Contest";
 		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow " + contest + "\n" +
 			"click " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\nshow UI Root/Status Bar/Info\nowner\nstep\n" +
 			"click UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
-			"hover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
-			"wait 2\nshow UI Root/HUD/Zone Control/Label\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
+			"join Bob\nhover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
+			"wait 16\nshow UI Root/HUD/Chat\nshow UI Root/Status Bar/Info\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
 		{
 			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
 			Play.Verb("take", Take);
@@ -230,7 +232,9 @@ public class CaptureTests
 
 		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Contest the Area\"", steps[1]);
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Contest the Area\"", steps[1]);
-		Assert.Matches("Zone Control/Label \\S+ \\S+ \\S+ \"Contested zone: 9:5\\d\"", steps[1]);
+		Assert.Contains("to Bob: StartVote 1\n", steps[1]);		// the other captain in the zone is asked
+		Assert.Contains("Chat/Message (0, 0, 0) \"Sum: 2\"", steps[1]);		// her own vote, her rank with the second faction, carries it
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest Start\"", steps[1]);
 		Assert.Contains("\nowner 2\n", steps[2]);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest End\"", steps[2]);
 		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);
