@@ -111,16 +111,26 @@ public class CaptureTests
 				away = true;
 				continue;
 			}
-			Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
-			if (foe == null || me.GetSkillCooldown("SkillNormalVolley") > 0f) continue;
-			dynamic to = foe.position - me.position, fwd = me.transform.forward;
-			float dist = (float)to.magnitude, side = (float)(to.x * fwd.x + to.z * fwd.z) / dist;
+			Hold(me, foe);
+		}
+	}
 
-			if (dist < 13f && side > -0.35f && side < 0.35f)
-			{
-				Play.Call("UnityEngine.Engine", "Execute", "key Alpha1");
-				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)foe.position.x, (float)foe.position.z));
-			}
+	/// <summary>
+	/// Holds her ship for half a second; then, if her volley is ready and the pirate is abeam within 13, fires it at the
+	/// pirate (key and click).
+	/// </summary>
+
+	static void Hold (dynamic me, dynamic foe)
+	{
+		Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
+		if (foe == null || me.GetSkillCooldown("SkillNormalVolley") > 0f) return;
+		dynamic to = foe.position - me.position, fwd = me.transform.forward;
+		float dist = (float)to.magnitude, side = (float)(to.x * fwd.x + to.z * fwd.z) / dist;
+
+		if (dist < 13f && side > -0.35f && side < 0.35f)
+		{
+			Play.Call("UnityEngine.Engine", "Execute", "key Alpha1");
+			Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)foe.position.x, (float)foe.position.z));
 		}
 	}
 
@@ -436,20 +446,7 @@ public class CaptureTests
 
 	static void Guard (string type)
 	{
-		for (int i = 0; i < 3600 && Play.Get("MyPlayer", "myShip") != null && Attached(type) != null; ++i)
-		{
-			dynamic me = Play.Get("MyPlayer", "myShip"), foe = Pirate();
-			Play.Call("UnityEngine.Engine", "Execute", "hold Space 0.5");
-			if (foe == null || me.GetSkillCooldown("SkillNormalVolley") > 0f) continue;
-			dynamic to = foe.position - me.position, fwd = me.transform.forward;
-			float dist = (float)to.magnitude, side = (float)(to.x * fwd.x + to.z * fwd.z) / dist;
-
-			if (dist < 13f && side > -0.35f && side < 0.35f)
-			{
-				Play.Call("UnityEngine.Engine", "Execute", "key Alpha1");
-				Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)foe.position.x, (float)foe.position.z));
-			}
-		}
+		for (int i = 0; i < 3600 && Play.Get("MyPlayer", "myShip") != null && Attached(type) != null; ++i) Hold(Play.Get("MyPlayer", "myShip"), Pirate());
 	}
 
 	/// <summary>
