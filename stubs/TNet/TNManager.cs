@@ -899,8 +899,8 @@ public class TNManager : MonoBehaviour
 	#region Remote function calls
 
 	/// <summary>
-	/// Send an RFC to a target: All, AllSaved and Broadcast run here (after the server's answers still to come); Host runs here if this player hosts;
-	/// the others are printed for the remote players. Saved calls are kept by the channel.
+	/// Send an RFC to a target: All, AllSaved and Broadcast run here, and Host does if this player hosts (behind the server's
+	/// answers still to come); the others are printed for the remote players. Saved calls are kept by the channel.
 	/// </summary>
 
 	static internal void SendRFC (TNObject obj, byte rfcID, string rfcName, Target target, object[] args)
