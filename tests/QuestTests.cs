@@ -247,6 +247,38 @@ public class QuestTests
 	}
 
 	/// <summary>
+	/// A found exchange sets itself up asking for a shipment of a resource that the zone's climate doesn't produce, for one of
+	/// its towns; advancing it there without one is refused. With such a shipment in her hold (bought where it is produced),
+	/// advancing it docked at that town takes the shipment and completes it with the reward item it showed.
+	/// </summary>
+
+	[Fact]
+	public void AFoundExchangeTakesAShipmentFromAnotherClimate ()
+	{
+		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestExchange", "Shipment", null) +
+			"\t\t\tQuest = \"QuestExchange\"\n\t\t\t\tstep = -1\n");
+		const string advance = "uncover\nwait 1\nclick UI Root/HUD/Inventory\nrclick UI Root/Windows/Inventory/Equipment/Cargo0\n" +
+			"click UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\n";
+		System.Action uncover = () => Play.Verb("uncover", s => Dock(Attached()[0].Split(' ')[3]));
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window\n" +
+			"click UI Root/Dialog/Window/OK\n" + advance + "wait 15\n", data, uncover);
+		string res = Regex.Match(screen, "Exchange at \\w+: (Res\\d+)").Groups[1].Value;
+		string produced = (string)Play.Call("GameConfig", "GetTownResources", ((dynamic)Play.Get("GameWorld", "zones"))[3].climate);
+		Assert.Equal('.', produced[int.Parse(res.Substring(3))]);
+		Assert.Contains("Info (0, 0, 0) \"Shipment not found\"", screen);
+		string reward = Regex.Match(screen, "Window/Item Icon/Icon \\(0, 0, 0\\) sprite: (.+)").Groups[1].Value;
+
+		string path = Path.Combine(data, "Players", "Alice.player");
+		string player = Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(path)).ToString();
+		File.WriteAllText(path, player.Replace("\tEquipment\n", "\tEquipment\n" + ItemTests.Item("Cargo1", "Shipment", "Shipment", null, res + " = 1")));
+		screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + advance + "show UI Root/Windows/Inventory\n", data, uncover);
+		Assert.Contains("Info (0, 0, 0) \"Quest complete:\"", screen);
+		Assert.Contains("Items/0/Item Icon (0, 0, 0) sprite: " + reward, screen);
+		Assert.DoesNotContain("Cargo0/Item Icon", screen);
+		Assert.DoesNotContain("Cargo1/Item Icon", screen);
+	}
+
+	/// <summary>
 	/// Sails to the named town's dock.
 	/// </summary>
 
