@@ -238,11 +238,8 @@ public class QuestTests
 	{
 		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestUncoverShipment", "Shipment", null) +
 			"\t\t\tQuest = \"QuestUncoverShipment\"\n\t\t\t\tstep = -1\n");
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/OK\nuncover\nwait 1\n" +
-			"click UI Root/HUD/Inventory\nrclick UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\n", data, delegate ()
-		{
-			Play.Verb("uncover", s => Dock(Attached()[0].Split(' ')[3]));
-		});
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/OK\n" +
+			Advance, data, ToTarget);
 		Assert.Contains(Gain(screen, 0).Substring("HUD Alice: ".Length), screen);
 	}
 
@@ -257,26 +254,37 @@ public class QuestTests
 	{
 		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestExchange", "Shipment", null) +
 			"\t\t\tQuest = \"QuestExchange\"\n\t\t\t\tstep = -1\n");
-		const string advance = "uncover\nwait 1\nclick UI Root/HUD/Inventory\nrclick UI Root/Windows/Inventory/Equipment/Cargo0\n" +
-			"click UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\n";
-		System.Action uncover = () => Play.Verb("uncover", s => Dock(Attached()[0].Split(' ')[3]));
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window\n" +
-			"click UI Root/Dialog/Window/OK\n" + advance + "wait 15\n", data, uncover);
+			"click UI Root/Dialog/Window/OK\n" + Advance + "wait 15\n", data, ToTarget);
 		string res = Regex.Match(screen, "Exchange at \\w+: (Res\\d+)").Groups[1].Value;
 		string produced = (string)Play.Call("GameConfig", "GetTownResources", ((dynamic)Play.Get("GameWorld", "zones"))[3].climate);
 		Assert.Equal('.', produced[int.Parse(res.Substring(3))]);
 		Assert.Contains("Info (0, 0, 0) \"Shipment not found\"", screen);
 		string reward = Regex.Match(screen, "Window/Item Icon/Icon \\(0, 0, 0\\) sprite: (.+)").Groups[1].Value;
 
+		// Her saved hold gets the shipment, as bought in a zone whose climate produces it
 		string path = Path.Combine(data, "Players", "Alice.player");
 		string player = Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(path)).ToString();
 		File.WriteAllText(path, player.Replace("\tEquipment\n", "\tEquipment\n" + ItemTests.Item("Cargo1", "Shipment", "Shipment", null, res + " = 1")));
-		screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + advance + "show UI Root/Windows/Inventory\n", data, uncover);
+		screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + Advance + "show UI Root/Windows/Inventory\n", data, ToTarget);
 		Assert.Contains("Info (0, 0, 0) \"Quest complete:\"", screen);
 		Assert.Contains("Items/0/Item Icon (0, 0, 0) sprite: " + reward, screen);
 		Assert.DoesNotContain("Cargo0/Item Icon", screen);
 		Assert.DoesNotContain("Cargo1/Item Icon", screen);
 	}
+
+	/// <summary>
+	/// The lines that sail to the found quest's town ("to target") and advance it from its slot's menu (Cargo0).
+	/// </summary>
+
+	const string Advance = "to target\nwait 1\nclick UI Root/HUD/Inventory\nrclick UI Root/Windows/Inventory/Equipment/Cargo0\n" +
+		"click UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\n";
+
+	/// <summary>
+	/// The verb "to target": sails to the dock of the first attached quest's target town.
+	/// </summary>
+
+	static void ToTarget () { Play.Verb("to", s => Dock(Attached()[0].Split(' ')[3])); }
 
 	/// <summary>
 	/// Sails to the named town's dock.
