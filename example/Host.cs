@@ -21,13 +21,19 @@ static public partial class Host
 	}
 
 	/// <summary>
-	/// A new object under the parent (a root object when the parent is null).
+	/// A new object under the parent, on the parent's layer as NGUITools.AddChild makes them (a root object when the parent
+	/// is null).
 	/// </summary>
 
 	static public GameObject Add (Transform parent, string name)
 	{
 		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
+
+		if (parent != null)
+		{
+			go.transform.parent = parent;
+			go.layer = parent.gameObject.layer;
+		}
 		return go;
 	}
 
@@ -125,6 +131,7 @@ static public partial class Host
 	static public UIRoot Root ()
 	{
 		UIRoot root = Add<UIRoot>(null, "UI Root");
+		root.gameObject.layer = 5;
 		GameObject cam = Add(root.transform, "Camera");
 		cam.AddComponent<Camera>();
 		cam.AddComponent<UICamera>();

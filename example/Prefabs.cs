@@ -14,8 +14,10 @@ static public partial class Host
 
 	static void RegisterPrefabs ()
 	{
-		// The project's physics settings: projectiles (kept out of the raycasts) fly through each other
+		// The project's physics settings: projectiles (kept out of the raycasts) fly through each other, and the UI's
+		// colliders (layer 5) meet nothing of the world
 		Physics.IgnoreLayerCollision(layerIgnoreRaycast, layerIgnoreRaycast);
+		for (int i = 0; i < 32; ++i) Physics.IgnoreLayerCollision(5, i);
 
 		Engine.RegisterPrefab("Prefabs/Player", delegate()
 		{
