@@ -166,8 +166,9 @@ public class CaptureTests
 	/// J21, J22, J23's capture commission and J34's summary screen: at the lowest challenge, a veteran takes the commission
 	/// to capture the pirate town, sails into its dock and stays, firing at the pirates that come; once its defenders are
 	/// gone her presence takes the town ("Captured Objective" rises from it; the zone being her faction's, the town is
-	/// liberated to a faction at peace with hers; her reward, and the commission completes with its own), and once no pirate is left afloat the zone's pirates are defeated: XP, resources and an
-	/// item, the status bar's news and the summary screen, where her row counts the capture.
+	/// liberated to a faction at peace with hers; her reward, and the commission completes with its own), and once no
+	/// pirate is left afloat the zone's pirates are defeated: XP, resources and an item, the status bar's news and the
+	/// summary screen, where her row counts the capture.
 	/// </summary>
 
 	[Fact]

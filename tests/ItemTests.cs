@@ -45,7 +45,7 @@ public class ItemTests
 	/// The saved file (under the data folder) in its text form, read as the game reads it.
 	/// </summary>
 
-	static string Saved (string data, string file) { return Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(Path.Combine(data, file))).ToString(); }
+	static public string Saved (string data, string file) { return Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(Path.Combine(data, file))).ToString(); }
 
 	/// <summary>
 	/// The path of the first child of the object at the path whose name starts with the prefix (its own path if none).

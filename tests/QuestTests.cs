@@ -263,9 +263,8 @@ public class QuestTests
 		string reward = Regex.Match(screen, "Window/Item Icon/Icon \\(0, 0, 0\\) sprite: (.+)").Groups[1].Value;
 
 		// Her saved hold gets the shipment, as bought in a zone whose climate produces it
-		string path = Path.Combine(data, "Players", "Alice.player");
-		string player = Play.Call("TNet.DataNode", "Read", File.ReadAllBytes(path)).ToString();
-		File.WriteAllText(path, player.Replace("\tEquipment\n", "\tEquipment\n" + ItemTests.Item("Cargo1", "Shipment", "Shipment", null, res + " = 1")));
+		string player = ItemTests.Saved(data, "Players/Alice.player");
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), player.Replace("\tEquipment\n", "\tEquipment\n" + ItemTests.Item("Cargo1", "Shipment", "Shipment", null, res + " = 1")));
 		screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + Advance + "show UI Root/Windows/Inventory\n", data, ToTarget);
 		Assert.Contains("Info (0, 0, 0) \"Quest complete:\"", screen);
 		Assert.Contains("Items/0/Item Icon (0, 0, 0) sprite: " + reward, screen);
