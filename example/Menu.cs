@@ -22,11 +22,11 @@ static public partial class Host
 		Transform t = panel.transform;
 		panel.gameObject.SetActive(false);
 		UIMainMenu menu = panel.gameObject.AddComponent<UIMainMenu>();
-		menu.username = Input(t, "Player Name", "Player Name");
+		menu.username = Input(t, "Player Name", "Username");
 		menu.address = Input(t, "Address", "Address");
 		menu.worldName = Input(t, "World Name", "World Name");
 		menu.create = Button(t, "Create");
-		menu.createLabel = menu.create.GetComponentInChildren<UILabel>();
+		menu.createLabel = menu.create.GetComponentInChildren<UILabel>(true);
 		menu.connect = Button(t, "Connect");
 		menu.servers = Button(t, "Servers");
 		menu.playerLabel = Label(t, "Player Label");

@@ -357,7 +357,7 @@ public class UIGameChat : UIChat
 
 						if (int.TryParse(str, out val))
 						{
-							TNManager.Log("[DEV] Goto " + cmd);
+							TNManager.Log("[DEV] Goto " + str);
 							TNManager.SetAdmin(Steamworks.steamID);
 							MyPlayer.TravelTo(val, GameZone.RegionType.World);
 						}
@@ -365,7 +365,7 @@ public class UIGameChat : UIChat
 					}
 					else if (TNManager.isAdmin && cmd == "delete")
 					{
-						TNManager.Log("[DEV] Delete " + cmd);
+						TNManager.Log("[DEV] Delete " + str);
 						TNManager.SetAdmin(Steamworks.steamID);
 						int val = 0;
 

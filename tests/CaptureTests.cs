@@ -224,7 +224,7 @@ public class CaptureTests
 			"click " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\nshow UI Root/Status Bar/Info\nowner\nstep\n" +
 			"click UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
 			"join Bob\nhover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
-			"wait 16\nshow UI Root/HUD/Chat\nshow UI Root/Status Bar/Info\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
+			"wait 16\nshow UI Root/HUD/Chat\nshow UI Root/Status Bar/Info\nhover UI Root/HUD/Zone Control\nwait 2\nshow UI Root/HUD/Zone Control/Label\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
 		{
 			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
 			Play.Verb("take", Take);
@@ -246,6 +246,7 @@ public class CaptureTests
 		Assert.Contains("to Bob: StartVote 1\n", steps[1]);		// the other captain in the zone is asked
 		Assert.Contains("Chat/Message (0, 0, 0) \"Sum: 2\"", steps[1]);		// her own vote, her rank with the second faction, carries it
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest Start\"", steps[1]);
+		Assert.Matches("Zone Control/Label \\S+ \\S+ \\S+ \"Contested zone: 9:\\d\\d\"", steps[1]);		// the war timer counts down
 		Assert.Contains("\nowner 2\n", steps[2]);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest End\"", steps[2]);
 		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);

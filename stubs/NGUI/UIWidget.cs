@@ -40,7 +40,7 @@ public class UIWidget : UIRect
 	public override float alpha
 	{
 		get { return mColor.a; }
-		set { Color c = mColor; c.a = Mathf.Clamp01(value); color = c; }
+		set { float a = Mathf.Clamp01(value); if (mColor.a != a) { mColor.a = a; MarkAsChanged(); } }
 	}
 
 	/// <summary>
