@@ -4,6 +4,7 @@ using TNet;
 /// <summary>
 /// The world-gen scene's keeper of the world data. The host loads the world from Worlds/NAME.dat (generating and saving
 /// a new one from a random seed if there is none), saves it whenever it changes, and shares it with the other players.
+/// The world options (GameConfig's) are kept and shared with it.
 /// The world data stays after the scene is gone, so the zones can refer to it.
 /// </summary>
 
@@ -102,7 +103,7 @@ public class GameWorld : TNBehaviour
 	static public ZoneData GetZone (int x, int y) { return (mWorld != null) ? mWorld.GetZone(x, y) : null; }
 
 	/// <summary>
-	/// Save the world (host), send it to the other players, and notify the listeners.
+	/// Save the world (host), send it with the world options to the other players, and notify the listeners.
 	/// </summary>
 
 	static public void Sync ()
@@ -111,7 +112,8 @@ public class GameWorld : TNBehaviour
 		{
 			if (TNManager.isHosting) Save();
 			if (mInst != null && TNManager.isConnected)
-				mInst.tno.Send("OnSyncWorld", Target.OthersSaved, mWorld.ToArray(), mLocked);
+				mInst.tno.Send("OnSyncWorld", Target.OthersSaved, mWorld.ToArray(), mLocked, GameConfig.allowPlayerShips,
+					GameConfig.capPlayerStats, GameConfig.alwaysAtWar, GameConfig.challengeScale, GameConfig.damageScale);
 		}
 		if (onMapChanged != null) onMapChanged();
 	}
@@ -155,7 +157,8 @@ public class GameWorld : TNBehaviour
 
 	/// <summary>
 	/// Load the world from the specified file, or generate a new one and save it there.
-	/// The file holds the lock flag in its first byte, followed by the world data.
+	/// The file holds the lock flag in its first byte, followed by the world data, then the world options (a file saved
+	/// before they were kept ends with the world data, and the options stay as they are).
 	/// </summary>
 
 	static void Load (string file)
@@ -168,10 +171,11 @@ public class GameWorld : TNBehaviour
 
 		if (bytes != null && bytes.Length > 1)
 		{
-			byte[] data = new byte[bytes.Length - 1];
-			System.Buffer.BlockCopy(bytes, 1, data, 0, data.Length);
-			mWorld = WorldData.FromArray(data);
-			mLocked = (bytes[0] != 0);
+			System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.MemoryStream(bytes));
+			mLocked = (reader.ReadByte() != 0);
+			mWorld = Serialization.ReadObject<WorldData>(reader);
+			if (reader.BaseStream.Position < bytes.Length) SetOptions(reader.ReadBoolean(), reader.ReadBoolean(),
+				reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle());
 		}
 
 		if (mWorld == null || mWorld.zones == null || mWorld.zones.Length == 0)
@@ -186,28 +190,47 @@ public class GameWorld : TNBehaviour
 	}
 
 	/// <summary>
-	/// Save the world to its file.
+	/// Save the world and its options to its file.
 	/// </summary>
 
 	static void Save ()
 	{
 		if (mWorld == null || mWorld.zones == null || string.IsNullOrEmpty(mFile)) return;
-		byte[] data = mWorld.ToArray();
-		byte[] bytes = new byte[data.Length + 1];
-		bytes[0] = (byte)(mLocked ? 1 : 0);
-		System.Buffer.BlockCopy(data, 0, bytes, 1, data.Length);
-		Tools.WriteFile(mFile, bytes, false);
+		System.IO.MemoryStream stream = new System.IO.MemoryStream();
+		System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);
+		writer.Write((byte)(mLocked ? 1 : 0));
+		writer.Write(mWorld.ToArray());
+		writer.Write(GameConfig.allowPlayerShips);
+		writer.Write(GameConfig.capPlayerStats);
+		writer.Write(GameConfig.alwaysAtWar);
+		writer.Write(GameConfig.challengeScale);
+		writer.Write(GameConfig.damageScale);
+		Tools.WriteFile(mFile, stream.ToArray(), false);
 	}
 
 	/// <summary>
-	/// World data sent by another player.
+	/// Set the world options: allow player ships, cap player stats, always at war (PvP), challenge and damage.
+	/// </summary>
+
+	static void SetOptions (bool ships, bool cap, bool war, float challenge, float damage)
+	{
+		GameConfig.allowPlayerShips = ships;
+		GameConfig.capPlayerStats = cap;
+		GameConfig.alwaysAtWar = war;
+		GameConfig.challengeScale = challenge;
+		GameConfig.damageScale = damage;
+	}
+
+	/// <summary>
+	/// World data and options sent by another player.
 	/// </summary>
 
 	[RFC]
-	protected void OnSyncWorld (byte[] data, bool locked)
+	protected void OnSyncWorld (byte[] data, bool locked, bool ships, bool cap, bool war, float challenge, float damage)
 	{
 		mWorld = WorldData.FromArray(data);
 		mLocked = locked;
+		SetOptions(ships, cap, war, challenge, damage);
 		if (TNManager.isHosting) Save();
 		if (onMapChanged != null) onMapChanged();
 	}

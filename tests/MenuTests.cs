@@ -20,12 +20,18 @@ public class MenuTests
 	[Fact]
 	public void HostGeneratesSavesAndMapsWorld ()
 	{
+		// Each start's random numbers begin from a new seed (not the tests' fixed one), so each new world is its own
 		string data = Play.NewData();
+		object last = null;
 		foreach (string world in new string[] { "Atlantis", "Mu" })
 		{
-			string screen = Play.Run(Play.Names("Alice", world) + "click UI Root/Menu/Create\nwait 3\nshow UI Root/World Map/Zones\n", data);
+			string screen = Play.Run(Play.Names("Alice", world) + "click UI Root/Menu/Create\nwait 3\nshow UI Root/World Map/Zones\n", data,
+				delegate () { Play.Call("UnityEngine.Random", "Reset"); });
 			Assert.Contains("server: started on port 5127", screen);
-			Assert.Contains("Generated world " + Play.Get("GameWorld", "seed"), screen);
+			object seed = Play.Get("GameWorld", "seed");
+			Assert.Contains("Generated world " + seed, screen);
+			Assert.NotEqual(last, seed);
+			last = seed;
 			Assert.True(File.Exists(Path.Combine(data, "Worlds/" + world + ".dat")));
 			Assert.Equal("2. WorldGen", Play.Get("UnityEngine.Application", "loadedLevelName"));
 			int zones = ((System.Array)Play.Get("GameWorld", "zones")).Length;

@@ -40,6 +40,8 @@ static public class Play
 		Call("Host", "Register");
 		Verb("steer", Steer);
 		Verb("sail", Sail);
+		// A start's random numbers come from a new seed: runs repeat from seed 0 (world 199432973) unless the setup forgets it
+		Find("UnityEngine.Random").GetProperty("seed").SetValue(null, 0);
 		if (setup != null) setup();
 		Call("UnityEngine.Engine", "Run", new StringReader(script));
 		return screen.ToString();

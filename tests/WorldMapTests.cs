@@ -130,6 +130,25 @@ public class WorldMapTests
 		Assert.Contains("UI Root/Region/Play", screen);
 	}
 
+	/// <summary>
+	/// J9's options are kept with the world: played (locked) with PvP on and the challenge at 152%, the world is sent so
+	/// to Bob who joined (the world, locked, ships, cap, PvP, challenge, damage), and hosted again it comes back so, at war.
+	/// </summary>
+
+	[Fact]
+	public void WorldOptionsAreKeptWithTheWorld ()
+	{
+		string o = "UI Root/World Options/", data = Play.NewData();
+		string first = Play.Run(Play.Zone.Replace("click " + o + "Accept", "join Bob\nclick " + o + "PvP\nclick " + o +
+			"Challenge\nkey RightArrow\nkey RightArrow\nkey RightArrow\nclick " + o + "Accept"), data);
+		Assert.Matches(@"to Bob: OnSyncWorld \[[^\]]*\] true true false true 0.8 0.5\n", first);
+
+		string second = Play.Run(Play.Zone.Replace("click " + o + "Accept", "show " + o + "\nclick " + o + "Accept"), data);
+		Assert.Contains("PvP (0, 0, 0) toggle: on; button: disabled", second);
+		Assert.Contains("Challenge/Label (0, 0, 0) \"152%\"", second);
+		Assert.Equal("Hostile", Play.Call("GameConfig", "GetReaction", 1, 2).ToString());
+	}
+
 	[Fact]
 	public void PrivateInstanceIsCreatedAndLeft ()
 	{

@@ -44,7 +44,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Forget every collider, rigidbody, contact, ignore rule and setting (Engine.Reset calls this), and start
-		/// the other shared state of the math, render and audio stand-ins afresh too (random seed 0, settings, shader globals).
+		/// the other shared state of the math, render and audio stand-ins afresh too (a new random seed, settings, shader globals).
 		/// </summary>
 
 		static public void Reset ()

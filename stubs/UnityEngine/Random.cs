@@ -4,7 +4,8 @@ using System;
 namespace UnityEngine
 {
 	/// <summary>
-	/// The engine's shared random numbers. Setting seed makes the following sequence repeat exactly.
+	/// The engine's shared random numbers. Each start begins from a new seed, as the engine's do; setting seed makes the
+	/// following sequence repeat exactly.
 	/// </summary>
 
 	public sealed class Random
@@ -14,12 +15,12 @@ namespace UnityEngine
 		static bool mReady = false;
 
 		/// <summary>
-		/// The seed last set; setting it restarts the sequence.
+		/// The seed last set (or the start's own); setting it restarts the sequence.
 		/// </summary>
 
 		static public int seed
 		{
-			get { return mSeed; }
+			get { if (!mReady) Init(new System.Random().Next()); return mSeed; }
 			set { Init(value); }
 		}
 
@@ -38,7 +39,7 @@ namespace UnityEngine
 
 		static uint Next ()
 		{
-			if (!mReady) Init(0);
+			if (!mReady) Init(new System.Random().Next());
 			uint t = mA ^ (mA << 11);
 			mA = mB; mB = mC; mC = mD;
 			mD = mD ^ (mD >> 19) ^ t ^ (t >> 8);
@@ -104,9 +105,9 @@ namespace UnityEngine
 		static public Quaternion rotationUniform { get { return rotation; } }
 
 		/// <summary>
-		/// Forgets the seed (used by Engine.Reset so tests start alike).
+		/// Forgets the seed: the next number comes from a new one, as after a start (used by Engine.Reset).
 		/// </summary>
 
-		static public void Reset () { Init(0); }
+		static public void Reset () { mReady = false; }
 	}
 }
