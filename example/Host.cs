@@ -18,6 +18,19 @@ static public partial class Host
 		Engine.RegisterScene("2. WorldGen", BuildWorldGen);
 		Engine.RegisterScene("3. Procedural", BuildZone);
 		RegisterPrefabs();
+		Engine.commands["server"] = OtherServer;
+	}
+
+	/// <summary>
+	/// The `server [PORT]` line: another program's server (a friend's game or a dedicated server) starts on this machine,
+	/// on the port (the game's, 5127, if none). Connect reaches it, and this game's own server stays inactive.
+	/// </summary>
+
+	static void OtherServer (string rest)
+	{
+		int port;
+		if (!int.TryParse(rest, out port)) port = GlobalManager.port;
+		if (!TNServerInstance.StartOther(port)) Debug.Log("server: port " + port + " can't be used");
 	}
 
 	/// <summary>

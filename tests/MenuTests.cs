@@ -69,15 +69,16 @@ public class MenuTests
 	[Fact]
 	public void ConnectJoinsRunningServerOrShowsFailure ()
 	{
-		string connect = "click UI Root/Menu/Player Name\ntype Carol\nclick UI Root/Menu/Address\ntype localhost\n" +
-			"click UI Root/Menu/Connect\nwait 2\nshow UI Root/Status Bar/Info\n";
+		string connect = Play.Connect("Carol") + "show UI Root/Status Bar/Info\n";
 
 		string screen = Play.Run(connect);
 		Assert.Contains("refused", screen);
 		Assert.Equal("1. Menu", Play.Get("UnityEngine.Application", "loadedLevelName"));
 
-		screen = Play.Run("server\n" + connect, null, () => Play.Verb("server", rest => Play.Call("TNServerInstance", "Start", 5127)));
+		// Another program's server on this machine: the game joins it as its client
+		Play.Run("server\n" + connect);
 		Assert.Equal("2. WorldGen", Play.Get("UnityEngine.Application", "loadedLevelName"));
+		Assert.True(((System.Array)Play.Get("GameWorld", "zones")).Length > 1);
 		Assert.Equal("localhost", Play.Call("UnityEngine.PlayerPrefs", "GetString", "AddressList"));
 	}
 

@@ -170,6 +170,16 @@ static public class Play
 	}
 
 	/// <summary>
+	/// The lines that connect from the menu to the server on this machine (localhost) as the player.
+	/// </summary>
+
+	static public string Connect (string player)
+	{
+		return "click UI Root/Menu/Player Name\ntype " + player + "\nclick UI Root/Menu/Address\ntype localhost\n" +
+			"click UI Root/Menu/Connect\nwait 2\n";
+	}
+
+	/// <summary>
 	/// The lines typing a player name and a world name into the menu.
 	/// </summary>
 

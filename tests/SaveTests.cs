@@ -64,4 +64,24 @@ public class SaveTests
 		Assert.Equal(seed, Play.Get("GameWorld", "seed"));
 		Assert.Contains("\"Anonymous: OFF\"", second);
 	}
+
+	[Fact]
+	public void ProfileOverTheCapsIsResetOnAnotherProgramsServer ()
+	{
+		// Carol's profile holds the most gold allowed, Dave's one more; each plays in turn on another program's server
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		foreach (string name in new string[] { "Carol", "Dave" })
+			File.WriteAllText(Path.Combine(data, "Players/" + name + ".player"), "Version = 1\n\tship = \"Ship0\"\n\tUnlocks\n" +
+				"\t\tShip0 = true\n\tResources\n\t\tgold = ObsInt(" + (name == "Carol" ? 100000000 : 100000001) + ")\n");
+		string play = "click UI Root/World Options/Accept\nwait 1\nclick UI Root/World Map/Zones/Zone 12\nclick UI Root/Region/Play\nwait 3\n";
+
+		// Player ships aren't allowed (an option only a client can change), so the server keeps the players' files
+		string screen = Play.Run("server\n" + Play.Connect("Carol") + "click UI Root/World Options/Allow Player Ships\n" + play +
+			"click UI Root/HUD/Disconnect\nwait 2\n" + Play.Connect("Dave") + play, data);
+		string kept = Path.Combine(data, "ServerPlayers/0123456789abcdef0123456789abcdef/");
+		Assert.Contains("gold = ObsInt(100000000)", Saved(kept + "Carol.player"));
+		Assert.Contains("gold = ObsInt(0)", Saved(kept + "Dave.player"));
+		Assert.Contains("server: Infraction #1 (excess gold) by Dave", screen);
+	}
 }

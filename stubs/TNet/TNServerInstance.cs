@@ -1,6 +1,7 @@
 // Plain stand-in of the TNet game server (TNServerInstance): it runs in this process and never opens a socket.
 // Written from the game's calls: channels with their data, created objects and saved calls, players (with the remote ones
 // that an input script's `join NAME` adds; what they are sent is printed), admins, kicks, bans and server-side files.
+// The example can also start it as another program's server on this machine (StartOther): then this game hosts nothing.
 using System;
 using System.IO;
 using TNet;
@@ -96,6 +97,7 @@ static public class TNServerInstance
 	}
 
 	static bool mActive = false;
+	static bool mHosted = false;
 	static int mPort = 0;
 	static int mNextPlayerID = 1;
 	static TNet.List<Player> mPlayers = new TNet.List<Player>();
@@ -109,22 +111,22 @@ static public class TNServerInstance
 	const string mLogFile = "ServerLog.txt";
 
 	/// <summary>
-	/// Whether the server runs.
+	/// Whether this game's own server runs (false while the server is another program's).
 	/// </summary>
 
-	static public bool isActive { get { TNManager.CheckReset(); return mActive; } }
+	static public bool isActive { get { TNManager.CheckReset(); return mActive && mHosted; } }
 
 	/// <summary>
 	/// The port it listens on (0 when stopped).
 	/// </summary>
 
-	static public int port { get { return mActive ? mPort : 0; } }
+	static public int port { get { return isActive ? mPort : 0; } }
 
 	/// <summary>
 	/// Number of players connected, this process's own player included.
 	/// </summary>
 
-	static public int playerCount { get { return mActive ? mPlayers.size : 0; } }
+	static public int playerCount { get { return isActive ? mPlayers.size : 0; } }
 
 	/// <summary>
 	/// The ban list (names, ids or keys).
@@ -165,16 +167,17 @@ static public class TNServerInstance
 	static public bool Start (int tcpPort, int udpPort) { return Start(tcpPort, udpPort, null); }
 
 	/// <summary>
-	/// Start the server (the UDP port and the save file name are not used).
+	/// Start the server (the UDP port and the save file name are not used). Not while another program's runs here.
 	/// </summary>
 
 	static public bool Start (int tcpPort, int udpPort, string fileName)
 	{
 		TNManager.CheckReset();
-		if (tcpPort <= 0 || tcpPort > 65535) return false;
+		if (tcpPort <= 0 || tcpPort > 65535 || (mActive && !mHosted)) return false;
 		if (mActive) Stop();
 
 		mActive = true;
+		mHosted = true;
 		mPort = tcpPort;
 		mNextPlayerID = 1;
 		mPlayers.Clear();
@@ -191,13 +194,25 @@ static public class TNServerInstance
 	}
 
 	/// <summary>
-	/// Stop the server: every player is disconnected and the channels are forgotten.
+	/// Start the server as another program's on this machine (a friend's game or a dedicated server): clients of this
+	/// game connect to it, and this game's own server stays inactive. Stop leaves it running.
+	/// </summary>
+
+	static public bool StartOther (int tcpPort)
+	{
+		if (!Start(tcpPort)) return false;
+		mHosted = false;
+		return true;
+	}
+
+	/// <summary>
+	/// Stop this game's own server: every player is disconnected and the channels are forgotten.
 	/// </summary>
 
 	static public void Stop ()
 	{
 		TNManager.CheckReset();
-		if (!mActive) return;
+		if (!mActive || !mHosted) return;
 		Log("stopped");
 
 		for (int i = 0; i < mPlayers.size; ++i)
@@ -218,6 +233,7 @@ static public class TNServerInstance
 	static internal void ResetState ()
 	{
 		mActive = false;
+		mHosted = false;
 		mPort = 0;
 		mPlayers.Clear();
 		mChannels.Clear();
@@ -356,13 +372,13 @@ static public class TNServerInstance
 
 	/// <summary>
 	/// A player asks for admin rights with a key: granted if the key is on the admin list, and always to this process's
-	/// own player (the server runs in its process).
+	/// own player when the server runs in its process.
 	/// </summary>
 
 	static internal bool SetAdmin (Player p, string key)
 	{
 		if (!mActive || p == null) return false;
-		bool ok = (!p.isRemote) || (!string.IsNullOrEmpty(key) && mAdmins.Contains(key));
+		bool ok = (!p.isRemote && mHosted) || (!string.IsNullOrEmpty(key) && mAdmins.Contains(key));
 		if (ok && !mAdminPlayers.Contains(p.id)) mAdminPlayers.Add(p.id);
 		return ok;
 	}
