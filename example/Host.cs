@@ -18,6 +18,7 @@ static public partial class Host
 		Engine.RegisterScene("2. WorldGen", BuildWorldGen);
 		Engine.RegisterScene("3. Procedural", BuildZone);
 		RegisterPrefabs();
+		RegisterPlayers();
 	}
 
 	/// <summary>

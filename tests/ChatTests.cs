@@ -1,12 +1,11 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
 /// J29-J31: chat, admin commands and observer mode. The other players come from `join NAME`: what they are sent is
-/// printed as "to NAME: ..."; a message from one of them arrives through the test's `from KIND NAME: TEXT` verb.
+/// printed as "to NAME: ..."; what they type into their chat is the `say NAME: TEXT` line.
 /// </summary>
 
 public class ChatTests
@@ -17,38 +16,20 @@ public class ChatTests
 
 	static string Cmd (string text) { return "key Slash\nwait 0.1\ntype " + text + "\n"; }
 
-	/// <summary>
-	/// The `from KIND NAME: TEXT` verb: the chat's own RFC gets a message of that kind (0 local, 4 private) from that
-	/// player of faction 1, as it arrives from the server.
-	/// </summary>
-
-	static void AddFromVerb ()
-	{
-		Play.Verb("from", delegate (string rest)
-		{
-			int colon = rest.IndexOf(':');
-			string[] head = rest.Substring(0, colon).Split(new char[] { ' ' }, 2);
-			object chat = Play.Get("UIGameChat", "instance");
-			Type type = chat.GetType().Assembly.GetType("GameChat");
-			object go = chat.GetType().GetProperty("gameObject").GetValue(chat);
-			object gc = go.GetType().GetMethod("GetComponent", new Type[] { typeof(Type) }).Invoke(go, new object[] { type });
-			type.GetMethod("OnChat", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gc,
-				new object[] { int.Parse(head[0]), head.Length > 1 ? head[1] : "", 2, 1, rest.Substring(colon + 1).Trim() });
-		});
-	}
-
 	[Fact]
 	public void ChatMessagesRepliesIgnoreListAndZoneLinks ()
 	{
 		string data = Play.NewData();
-		string screen = Play.Run(Play.Zone +
-			"from 0: [url=j:5,2,0]Sail to zone 5[/url]\nclick UI Root/HUD/Chat/Message\nwait 3\njoin Bob\n" +
+		string screen = Play.Run(Play.Zone + Play.Instance("Questing | Trading") + "join Carol\nclick UI Root/HUD/Instance\n" +
+			"click UI Root/Dialog/Window/Accept\nwait 3\nsay Carol: /invite Alice\nclick-link 2 UI Root/HUD/Chat/Message\nwait 3\njoin Bob\n" +
 			"click UI Root/HUD/Chat/Input\ntype hello all\n" + Cmd("g hi world") + Cmd("t team plan") + Cmd("gt all of us") +
-			Cmd("pm Bob: a secret") + "from 4 Bob: psst\nkey R\nwait 0.1\ntype thanks\n" + Cmd("r once more") +
-			"show UI Root/HUD/Chat\n" + Cmd("ignore Bob") + "from 0 Bob: unseen\nshow UI Root/HUD/Chat\n", data, AddFromVerb);
+			Cmd("pm Bob: a secret") + "show UI Root/HUD/Chat\nsay Bob: hi\nsay Bob: /g hi all\nsay Bob: /t our plan\n" +
+			"say Bob: /pm Alice: psst\nkey R\nwait 0.1\ntype thanks\n" + Cmd("r once more") + "show UI Root/HUD/Chat\n" +
+			Cmd("ignore Bob") + "say Bob: unseen\nshow UI Root/HUD/Chat\n", data);
 
-		// The zone link took the player to zone 5, where Bob joined
-		Assert.Contains("to Bob: joined channel 5", screen);
+		// Carol's invite took the player back to Carol's private region, where Bob joined
+		Assert.Contains("to Carol: Alice joined the channel", screen);
+		Assert.Matches("to Bob: joined channel [1-9]\\d{4,} ", screen);
 
 		// Local, global, team and global team messages travel with their kind, private ones to Bob alone
 		Assert.Contains("to Bob: OnChat 0 Alice 1 1 hello all", screen);
@@ -56,12 +37,16 @@ public class ChatTests
 		Assert.Contains("to Bob: OnChat 1 Alice 1 1 team plan", screen);
 		Assert.Contains("to Bob: OnChat 3 Alice 1 1 all of us", screen);
 		Assert.Contains("to Bob: OnChat 4 Alice 1 1  a secret", screen);
+		Assert.DoesNotContain("to Carol: OnChat 4", screen);
 		Assert.Contains("\"[Alice]: hello all\"", screen);
 		Assert.Contains("\"[Global][Alice]: hi world\"", screen);
 		Assert.Contains("\"[Team][Alice]: team plan\"", screen);
 		Assert.Contains("\"[To Bob]:  a secret\"", screen);
 
-		// Bob's private message arrives; R answers him, and so does /r
+		// Bob's messages arrive; R answers his private one, and so does /r
+		Assert.Contains("\"[Bob]: hi\"", screen);
+		Assert.Contains("\"[Global][Bob]: hi all\"", screen);
+		Assert.Contains("\"[Team][Bob]: our plan\"", screen);
 		Assert.Contains("\"[Private][Bob]: psst\"", screen);
 		Assert.Contains("to Bob: OnChat 4 Alice 1 1  thanks", screen);
 		Assert.Contains("to Bob: OnChat 4 Alice 1 1 once more", screen);
@@ -69,11 +54,11 @@ public class ChatTests
 		// Ignoring Bob is kept in the ignore list, and his messages no longer show
 		Assert.Contains("\"Ignoring Bob\"", screen);
 		Assert.Equal("Bob", File.ReadAllText(Path.Combine(data, "ClientConfig/ignore.txt")).Trim());
-		Assert.DoesNotContain("unseen", screen);
+		Assert.DoesNotContain("[Bob]: unseen", screen);
 
 		// Next session: the list is loaded again; ignoring him once more takes him off it
-		screen = Play.Run(Play.Zone + "join Bob\nfrom 0 Bob: still ignored\n" + Cmd("ignore Bob") + "from 0 Bob: heard again\n" +
-			"show UI Root/HUD/Chat\n", data, AddFromVerb);
+		screen = Play.Run(Play.Zone + "join Bob\nsay Bob: still ignored\n" + Cmd("ignore Bob") + "say Bob: heard again\n" +
+			"show UI Root/HUD/Chat\n", data);
 		Assert.DoesNotContain("still ignored", screen);
 		Assert.Contains("\"No longer ignoring Bob\"", screen);
 		Assert.Contains("\"[Bob]: heard again\"", screen);
@@ -109,17 +94,23 @@ public class ChatTests
 	{
 		string data = Play.NewData();
 		string screen = Play.Run(Play.Zone + "join Bob\njoin Carol\njoin Dave\n" + Cmd("kick Bob") + Cmd("admin") + Cmd("admin Bob") +
-			Cmd("admin Alice") + Cmd("info Alice") + Cmd("kick Bob") + Cmd("ban Carol") + Cmd("unban Carol") + Cmd("summon Dave") +
-			Cmd("ad hear ye") + Cmd("pac admins only") + Cmd("log") + "show UI Root/HUD/Chat\n" + Cmd("goto 5") + "wait 3\n" +
-			Cmd("delete 3") + "join Carol\n" + Cmd("rename Alice") + "wait 1\n", data);
+			Cmd("admin Alice") + Cmd("info Alice") + Cmd("info Bob") + Cmd("who Bob") + "show UI Root/HUD/Chat\n" + Cmd("kick Bob") +
+			Cmd("ban Carol") + Cmd("unban Carol") + Cmd("summon Dave") + Cmd("ad hear ye") + Cmd("pac admins only") + Cmd("log") +
+			"show UI Root/HUD/Chat\n" + Cmd("goto 5") + "wait 3\n" + Cmd("delete 3") + "join Carol\n" + Cmd("rename Carol") +
+			Cmd("rename Alice") + "wait 1\n", data);
 
 		// Without admin rights, nothing reaches the server
 		Assert.Single(Regex.Matches(screen, "Kicked Bob"));
 
-		Assert.Contains("\"Bob was not found. Did you mean /ad?\"", screen);
+		// Bob's client made his player object in the zone (a guest's, from his own machine): the commands find him
+		const string bob = "2fc1c0beb992cd7096975cfebf9d5c3b";
+		Assert.Contains("server: Added admin " + bob, screen);
 		Assert.Contains("server: Added admin 0123456789abcdef0123456789abcdef", screen);
 		Assert.Contains("\"Alice (127.0.0.1), Steam: Guest (0123456789abcdef0123456789abcdef)\"", screen);
 		Assert.Contains("\"(G) 100, (W) 50, (S) 25, (P) 15\"", screen);
+		Assert.Contains("\"Bob (127.0.0.1), Steam: Guest (" + bob + ")\"", screen);
+		Assert.Contains("\"Bob (Fac1, 0)\"", screen);
+		Assert.Contains("\"Kicking Bob (127.0.0.1)\"", screen);
 		Assert.Contains("to Bob: disconnected (kicked by Alice)", screen);
 		Assert.Contains("to Carol: disconnected (banned by Alice)", screen);
 		Assert.Contains("server: Unbanned Carol", screen);
@@ -132,9 +123,11 @@ public class ChatTests
 		Assert.Contains("server: Player 4: Dave in channel 3", screen);
 		Assert.Contains("server: Channel 3 deleted", screen);
 		Assert.Contains("to Carol: joined channel 5", screen);
+		Assert.Matches("to Carol: RenameSelf WSS [A-Za-z ]+\nto Carol: Kick\n", screen);
 		Assert.Matches("server: Alice is now called WSS [A-Za-z ]+\n", screen);
 		Assert.Matches("server: WSS [A-Za-z ]+ \\(1\\) disconnected", screen);
-		Assert.Equal("0123456789abcdef0123456789abcdef", File.ReadAllText(Path.Combine(data, "ServerConfig/admin.txt")).Trim());
+		string[] admins = File.ReadAllLines(Path.Combine(data, "ServerConfig/admin.txt"));
+		Assert.Equal(new string[] { bob, "0123456789abcdef0123456789abcdef" }, admins);
 		string bans = Path.Combine(data, "ServerConfig/ban.txt");
 		Assert.DoesNotContain("Carol", File.Exists(bans) ? File.ReadAllText(bans) : "");
 	}

@@ -123,14 +123,19 @@ static public class NGUIText
 	}
 
 	/// <summary>
-	/// The target of the first [url=X] link in the text (null if there is none).
+	/// The target of the Nth [url=X] link in the text, 1 the first (null if there is none).
 	/// </summary>
 
-	static public string GetFirstUrl (string text)
+	static public string GetUrl (string text, int n)
 	{
 		if (string.IsNullOrEmpty(text)) return null;
-		int start = text.IndexOf("[url=");
-		if (start == -1) return null;
+		int start = -1;
+
+		for (int i = 0; i < n; ++i)
+		{
+			start = text.IndexOf("[url=", start + 1);
+			if (start == -1) return null;
+		}
 		int end = text.IndexOf(']', start);
 		if (end == -1) return null;
 		return text.Substring(start + 5, end - start - 5);

@@ -9,6 +9,7 @@
 //   click PATH     -> PATH becomes hovered; OnPress(true); PATH becomes UICamera.selectedObject (OnSelect false/true);
 //                     OnPress(false); OnClick. currentTouchID is -1. The static hooks (onPress, onSelect, onClick) run too.
 //   rclick PATH    -> the same with currentTouchID -2 (the right button).
+//   click-link N PATH -> a click, on the label's Nth link: its GetUrlAtPosition gives that link (UILabel.cs).
 //   click-at X Z   -> lastWorldPosition = (X, height, Z); a ray straight down there (Physics.RaycastAll) sets lastHit to the
 //                     nearest solid collider that isn't UI (else the nearest trigger, or the terrain), whose object gets
 //                     the same press/click sequence; with no hit, UICamera.fallThrough does (else the hooks only, with null).

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A text widget. The text keeps its markup (see NGUIText); nothing is laid out here, so a position inside the text
-/// can't be told: GetUrlAtPosition gives the first link of the text.
+/// can't be told: GetUrlAtPosition gives the link that a click-link line points at, else the first link of the text.
 /// </summary>
 
 public class UILabel : UIWidget
@@ -57,8 +57,12 @@ public class UILabel : UIWidget
 	public void ProcessText () { MarkAsChanged(); }
 
 	/// <summary>
-	/// The link under the specified world position. With no layout, that is the first [url=X] of the text (null if none).
+	/// The link under the specified world position. With no layout, that is the Nth [url=X] of the text while a
+	/// `click-link N` line points at this label, else the first (null if there is none).
 	/// </summary>
 
-	public string GetUrlAtPosition (Vector3 worldPos) { return NGUIText.GetFirstUrl(mText); }
+	public string GetUrlAtPosition (Vector3 worldPos)
+	{
+		return NGUIText.GetUrl(mText, (Pointer.link > 0 && Pointer.target == gameObject) ? Pointer.link : 1);
+	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for TNet's TNManager (TNet can't be had here): a small working replacement written from the game's calls.
 // The client side: connection to the in-process server (TNServerInstance), channels, object creation, RFC delivery,
 // player data. What the server answers arrives at the next frame, in order, while TNManager.isActive is set, as it would
-// over a connection; calls to Target.All run here at once; what goes to the `join` players is printed.
+// over a connection; calls to Target.All run here at once; what goes to the `join` players is printed, and what they
+// create and send arrives as the server's answers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -654,10 +655,17 @@ public class TNManager : MonoBehaviour
 	static internal void OnRemotePlayerJoined (Player p) { Enqueue(delegate () { Broadcast("OnNetworkPlayerJoin", p); }); }
 
 	/// <summary>
-	/// A remote player left this channel.
+	/// A remote player left this channel; then its objects that the channel no longer keeps go.
 	/// </summary>
 
-	static internal void OnRemotePlayerLeft (Player p) { Enqueue(delegate () { Broadcast("OnNetworkPlayerLeave", p); }); }
+	static internal void OnRemotePlayerLeft (Player p)
+	{
+		Enqueue(delegate ()
+		{
+			Broadcast("OnNetworkPlayerLeave", p);
+			DestroyLeftObjects(p);
+		});
+	}
 
 	#endregion
 	#region Object creation
@@ -983,7 +991,7 @@ public class TNManager : MonoBehaviour
 		return list;
 	}
 
-	static string CallText (byte rfcID, string rfcName, object[] args)
+	static internal string CallText (byte rfcID, string rfcName, object[] args)
 	{
 		return (rfcName ?? rfcID.ToString(CultureInfo.InvariantCulture)) + FormatArgs(args);
 	}
@@ -1024,6 +1032,53 @@ public class TNManager : MonoBehaviour
 
 		IFormattable f = o as IFormattable;
 		return (f != null) ? f.ToString(null, CultureInfo.InvariantCulture) : o.ToString();
+	}
+
+	#endregion
+	#region What the joined players send
+
+	/// <summary>
+	/// A joined player's client created an object in this player's channel: it appears at the next frame (as the server's
+	/// answer), owned by that player, unless joining the channel already made it.
+	/// </summary>
+
+	static internal void OnRemoteCreate (TNServerInstance.CreatedObject co, int channel)
+	{
+		Enqueue(delegate ()
+		{
+			if (!mConnected || mChannelID != channel || TNObject.Find(co.uid) != null) return;
+			TNServerInstance.Channel c = TNServerInstance.GetChannel(channel);
+			if (c != null && c.created.Contains(co)) CreateNow(co.rccID, co.path, CopyArgs(co.args), co.uid, co.owner);
+		});
+	}
+
+	/// <summary>
+	/// A joined player's RFC reached this player: it runs at the next frame on the object with that id here.
+	/// </summary>
+
+	static internal void OnRemoteCall (uint uid, string rfcName, object[] args)
+	{
+		object[] copy = CopyArgs(args);
+		Enqueue(delegate () { TNObject obj = TNObject.Find(uid); if (obj != null) obj.Execute(0, rfcName, copy); });
+	}
+
+	/// <summary>
+	/// A player left this channel: its objects here that the channel no longer keeps (the ones that weren't persistent) go.
+	/// </summary>
+
+	static void DestroyLeftObjects (Player p)
+	{
+		TNServerInstance.Channel ch = TNServerInstance.GetChannel(mChannelID);
+		TNObject[] all = FindObjectsOfType<TNObject>();
+
+		for (int i = 0; i < all.Length; ++i)
+		{
+			TNObject obj = all[i];
+			if (obj == null || obj.ownerID != p.id) continue;
+			bool kept = false;
+			for (int c = 0; ch != null && c < ch.created.size && !kept; ++c) kept = (ch.created.buffer[c].uid == obj.uid);
+			if (!kept) Destroy(obj.gameObject);
+		}
 	}
 
 	#endregion

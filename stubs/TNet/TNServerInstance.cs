@@ -1,6 +1,7 @@
 // Plain stand-in of the TNet game server (TNServerInstance): it runs in this process and never opens a socket.
 // Written from the game's calls: channels with their data, created objects and saved calls, players (with the remote ones
-// that an input script's `join NAME` adds; what they are sent is printed), admins, kicks, bans and server-side files.
+// that an input script's `join NAME` adds; what they are sent is printed, and what their clients create and send, which
+// the start plays, reaches the others), admins, kicks, bans and server-side files.
 using System;
 using System.IO;
 using TNet;
@@ -334,6 +335,7 @@ static public class TNServerInstance
 		ch.players.Add(p);
 		Print(p, "joined channel " + ch.id + " as player " + p.id + " (" + ch.created.size + " created objects, " + ch.calls.size + " saved calls)");
 		TNManager.OnRemotePlayerJoined(p);
+		if (onJoin != null) onJoin(p, ch.level);
 	}
 
 	static void Kick (Player p, string reason)
@@ -601,6 +603,93 @@ static public class TNServerInstance
 		}
 
 		if (ch.players.size == 0) mChannels.Remove(ch);
+	}
+
+	#endregion
+	#region What the joined players send
+
+	/// <summary>
+	/// Called when a `join` player enters a channel, with the channel's level: the start plays there what that player's own
+	/// client does by itself, through Create and Send.
+	/// </summary>
+
+	static public Action<Player, string> onJoin;
+
+	/// <summary>
+	/// A `join` player by name, or null.
+	/// </summary>
+
+	static public Player FindJoined (string name)
+	{
+		Player p = FindPlayer((name ?? string.Empty).Trim());
+		return (p != null && p.isRemote) ? p : null;
+	}
+
+	/// <summary>
+	/// A joined player's client creates the prefab at this path in its channel, owned by it (it goes when that player leaves):
+	/// the other remote players are told, and this process's player, if in that channel, gets it at the next frame.
+	/// Returns the object's id (0 if the player is in no channel).
+	/// </summary>
+
+	static public uint Create (Player owner, string path, params object[] args)
+	{
+		Channel ch = mActive ? ChannelOf(owner) : null;
+		if (ch == null) return 0;
+
+		CreatedObject co = new CreatedObject();
+		co.uid = ch.nextUID++;
+		co.path = path;
+		co.args = args ?? new object[0];
+		co.owner = owner.id;
+		ch.created.Add(co);
+
+		for (int i = 0; i < ch.players.size; ++i)
+		{
+			Player p = ch.players.buffer[i];
+			if (!p.isRemote) TNManager.OnRemoteCreate(co, ch.id);
+			else if (p != owner) Print(p, "create " + path + " #" + co.uid + " of " + owner.name);
+		}
+		return co.uid;
+	}
+
+	/// <summary>
+	/// A joined player's client sends an RFC to the object with this id: to the players of its channel (All, Others, their
+	/// saved forms, which the channel keeps, or its Host) or to every player (Broadcast). This process's player runs it at
+	/// the next frame; what reaches the other remote players is printed.
+	/// </summary>
+
+	static public void Send (Player from, uint uid, string rfcName, Target target, params object[] args)
+	{
+		if (!mActive || from == null) return;
+		if (args == null) args = new object[0];
+		Channel ch = ChannelOf(from);
+
+		if (target == Target.Broadcast)
+		{
+			for (int i = 0; i < mPlayers.size; ++i) Deliver(from, mPlayers.buffer[i], uid, rfcName, args);
+		}
+		else if (ch != null)
+		{
+			if (target == Target.AllSaved || target == Target.OthersSaved) ch.Save(uid, 0, rfcName, args);
+			if (target == Target.Host) Deliver(from, GetPlayerIn(ch, ch.host), uid, rfcName, args);
+			else for (int i = 0; i < ch.players.size; ++i) Deliver(from, ch.players.buffer[i], uid, rfcName, args);
+		}
+	}
+
+	/// <summary>
+	/// A joined player's client sends an RFC to the object with this id on the player of that name, anywhere on the server.
+	/// </summary>
+
+	static public void Send (Player from, uint uid, string rfcName, string playerName, params object[] args)
+	{
+		if (mActive && from != null) Deliver(from, FindPlayer((playerName ?? string.Empty).Trim()), uid, rfcName, args ?? new object[0]);
+	}
+
+	static void Deliver (Player from, Player to, uint uid, string rfcName, object[] args)
+	{
+		if (to == null || to == from) return;
+		if (to.isRemote) Print(to, TNManager.CallText(0, rfcName, args));
+		else TNManager.OnRemoteCall(uid, rfcName, args);
 	}
 
 	#endregion

@@ -421,7 +421,7 @@ static public class Engine
 	}
 
 	/// <summary>
-	/// Execute one script line: wait, click, rclick, hover, click-at, key, hold, type, show, scroll, or a verb
+	/// Execute one script line: wait, click, click-link, rclick, hover, click-at, key, hold, type, show, scroll, or a verb
 	/// from 'commands'. Every line but wait is followed by one frame (blank lines and # comments do nothing).
 	/// </summary>
 
@@ -455,6 +455,16 @@ static public class Engine
 				if (verb == "click") Input.Press(KeyCode.Mouse0);
 				else if (verb == "rclick") Input.Press(KeyCode.Mouse1);
 				Frame();
+				return;
+			}
+			case "click-link":
+			{
+				// click-link N PATH: a click on the Nth link of the text at PATH
+				int sp = rest.IndexOf(' ');
+				int n;
+				int.TryParse(sp < 0 ? rest : rest.Substring(0, sp), NumberStyles.Integer, CultureInfo.InvariantCulture, out n);
+				Pointer.link = n;
+				Execute("click " + (sp < 0 ? "" : rest.Substring(sp + 1)));
 				return;
 			}
 			case "click-at":

@@ -1,5 +1,5 @@
-// Stand-in for the mouse (the engine can't be had here): the input script's click, rclick, hover and click-at lines
-// set it for exactly one frame, before Update; NGUI's UICamera reads it.
+// Stand-in for the mouse (the engine can't be had here): the input script's click, click-link, rclick, hover and click-at
+// lines set it for exactly one frame, before Update; NGUI's UICamera reads it.
 
 namespace UnityEngine
 {
@@ -41,6 +41,12 @@ static public class Pointer
 	static public Vector3 worldPoint;
 
 	/// <summary>
+	/// For Click: which link of the target's text the mouse is on (1 the first), from a click-link line; 0 for a plain click.
+	/// </summary>
+
+	static public int link;
+
+	/// <summary>
 	/// What the mouse rests over after the line that pointed at it (none after a click on the world).
 	/// </summary>
 
@@ -57,6 +63,7 @@ static public class Pointer
 		kind = Kind.None;
 		target = null;
 		worldPoint = Vector3.zero;
+		link = 0;
 	}
 }
 }
