@@ -390,9 +390,10 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// Migrants, Roundtrip and Sightseeing, in a private questing region (its towns and listings differ per run): Alice
-	/// does whichever of them the listings offer; each completes with its offered reward, a round trip only back at its
-	/// town (at the far town it turns back), the sightseers after the towns they name one by one.
+	/// Migrants, Roundtrip and Sightseeing, in a private questing region: Alice does each of them where the listings offer
+	/// it; each completes with its offered reward, a round trip only back at its town (at the far town it turns back), the
+	/// sightseers after the towns they name one by one. The region's id is 10001 + her XP + her name's hash: with 9 XP its
+	/// five towns are of size 2 and 3 and offer all three (Migrants asks size 3); with none, three of its four are size 1.
 	/// </summary>
 
 	[Fact]
@@ -400,12 +401,12 @@ public class QuestTests
 	{
 		List<string> left = null;
 		string screen = Play.Run(At("Blackhold") + Play.Instance("Questing | Trading") + "commission\nquests\n",
-			DataWithAlice("Blackhold"), delegate ()
+			DataWithAlice("Blackhold", "\tResources\n\t\txp = ObsInt(9)\n"), delegate ()
 		{
 			Play.Verb("commission", Commission);
 			Play.Verb("quests", delegate (string s) { left = Attached(); });
 		});
-		Assert.NotEmpty(mDone);
+		Assert.Equal(3, mDone.Count);		// each of the three types, once
 		Assert.DoesNotMatch("QuestMigrants|QuestRoundtrip|QuestSightseeing", string.Join(" ", left));		// (a quest found in loot may ride along)
 
 		for (int i = 0; i < mDone.Count; ++i)
