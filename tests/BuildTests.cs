@@ -88,7 +88,7 @@ public class BuildTests
 		Assert.Equal(3, Regex.Matches(screen, @"HUD Alice: -40 \(W\)  -10 \(S\)  -10 \(P\)").Count);
 		Assert.Equal(2, Regex.Matches(screen, @"HUD Alice: -20 \(W\)  -20 \(S\)").Count);
 		Assert.InRange(screen.IndexOf("HUD Alice: Too close 2"), 0, screen.LastIndexOf("HUD Alice: -40 (W)"));		// then built further off
-		Assert.Matches("Create Town/Survey .*\"(.*\n)*?Maximum Size\"", screen);
+		Assert.Matches("Create Town/Survey .*\"(.*\n)*?A town here can grow to size \\d+\"", screen);
 		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
 		Assert.Single(Regex.Matches(screen, "HUD Alice: Invalid location"));
 		Assert.True(screen.LastIndexOf("HUD Alice: Invalid location") > screen.LastIndexOf("HUD Alice: -20 (W)"));

@@ -238,16 +238,16 @@ public class CaptureTests
 		}).Split("-- step");
 		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Establish an Embassy\"", steps[0]);
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Establish an Embassy\"", steps[0]);
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Town Embassy\"", steps[0]);
+		Assert.Matches("Status Bar/Info \\(0, 0, 0\\) \"Fac1 opened an embassy in \\w+\"", steps[0]);
 		Assert.Contains("\nowner 1\n", steps[0]);
 
 		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Contest the Area\"", steps[1]);
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Contest the Area\"", steps[1]);
 		Assert.Contains("to Bob: StartVote 1\n", steps[1]);		// the other captain in the zone is asked
 		Assert.Contains("Chat/Message (0, 0, 0) \"Sum: 2\"", steps[1]);		// her own vote, her rank with the second faction, carries it
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest Start\"", steps[1]);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Fac2 contests this zone: it is at war\"", steps[1]);
 		Assert.Contains("\nowner 2\n", steps[2]);
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Contest End\"", steps[2]);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"The war is over: Fac2 holds the zone\"", steps[2]);
 		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);
 	}
 
@@ -420,7 +420,7 @@ public class CaptureTests
 			Play.Verb("siege", Siege);
 			Play.Verb("guard", Guard);
 		});
-		Assert.Contains("HUD Alice: Quest failed: QuestRaid", screen);
+		Assert.Contains("HUD Alice: Quest failed: Defend Stonehold from a raid", screen);
 		Assert.Matches("HUD Captain [^:\n]+: -\\d+\nHUD Alice: \\+\\d+ \\(XP\\)\nHUD Alice: \\+\\d Fac1\nHUD Alice: \\+\\d+ \\(XP\\)\n", screen);		// sunk, then the commission's XP
 	}
 

@@ -194,8 +194,8 @@ public class QuestTests
 			Play.Verb("quests", delegate (string s) { flipped = Attached(); });
 		});
 		Assert.Equal(new string[] { "QuestTutorial0  -> Blackhold" }, flipped.ToArray());		// the defence is gone
-		Assert.Contains("HUD Alice: Quest failed: QuestDefend", screen);
-		Assert.Contains("UI Root/Dialog/Window/Title (0, 0, 0) \"QuestTutorial0\"", screen);
+		Assert.Contains("HUD Alice: Quest failed: Defend Blackhold from Captain ", screen);
+		Assert.Contains("UI Root/Dialog/Window/Title (0, 0, 0) \"Capture Blackhold\"", screen);
 		Assert.Matches("HUD Blackhold: Captured Objective\n(.*\n)*HUD Alice: \\+[^\n]+\nHUD Alice: \\+250 \\(G\\)", screen);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Quest complete: (G) 250\"", screen);
 	}
@@ -259,7 +259,7 @@ public class QuestTests
 		string res = Regex.Match(screen, "Exchange at \\w+: (Res\\d+)").Groups[1].Value;
 		string produced = (string)Play.Call("GameConfig", "GetTownResources", ((dynamic)Play.Get("GameWorld", "zones"))[3].climate);
 		Assert.Equal('.', produced[int.Parse(res.Substring(3))]);
-		Assert.Contains("Info (0, 0, 0) \"Shipment not found\"", screen);
+		Assert.Contains("Info (0, 0, 0) \"No shipment of " + res + " in your hold\"", screen);
 		string reward = Regex.Match(screen, "Window/Item Icon/Icon \\(0, 0, 0\\) sprite: (.+)").Groups[1].Value;
 
 		// Her saved hold gets the shipment, as bought in a zone whose climate produces it

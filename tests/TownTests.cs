@@ -185,11 +185,12 @@ public class TownTests
 			"show UI Root/Dialog/Window\nstep\nclick UI Root/Dialog/Window/Accept\nshow UI Root/Windows/Town\n" +
 			"show UI Root/Windows/Inventory/Equipment/Cargo0\n", null, Then).Split("-- step");
 
-		// The offer names the last quest of the listing; once accepted, its item rides in the cargo and the listing loses it
-		string quest = Regex.Match(steps[0], "Quests/(\\w+)/Summary", RegexOptions.RightToLeft).Groups[1].Value;
+		// The offer describes the last quest of the listing, naming the town that offers it; once accepted, its item rides
+		// in the cargo and the listing loses it
+		string town = Regex.Match(steps[0], "Town Name \\S+ \\S+ \\S+ \"([^\"]+)\"").Groups[1].Value;
 		int listed = Last(steps[0], "Quest Count \\S+ \\S+ \\S+ \"(\\d+)\"");
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Commission Offer\"", steps[0]);
-		Assert.Contains("Dialog/Window/Reward Text (0, 0, 0) \"" + quest + " Info\"", steps[0]);
+		Assert.Matches("Dialog/Window/Reward Text \\(0, 0, 0\\) \"[^\"]*" + Regex.Escape(town), steps[0]);
 		Assert.Equal(listed - 1, Last(steps[1], "Quest Count \\S+ \\S+ \\S+ \"(\\d+)\""));
 		Assert.Matches("Equipment/Cargo0/Item Icon \\S+ \\S+ \\S+ sprite: Item - ", steps[1]);
 	}
@@ -373,7 +374,7 @@ public class TownTests
 		Assert.Matches("HUD Alice: \\+\\d+ \\(XP\\)\n(.*\n)?HUD Alice: \\+1 Fac2", steps[1]);
 
 		// Past 150 with the town's faction, the trader is given its flag; flown, her ship sails under that faction
-		Assert.Contains("Status Bar/Info (0, 0, 0) \"Flag Reward\"", steps[1]);
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"You earned the flag of Fac2\"", steps[1]);
 		Assert.Contains("Equipment/Flag/Item Icon (0, 0, 0) sprite: Item - White Flag", steps[1]);
 		Assert.Contains("\nfaction 2\n", steps[1]);
 	}

@@ -18,7 +18,7 @@ public class WarTests
 	/// the first time it is named), `note Type.member` writes that static value to the notes, one a line ("note pirate":
 	/// the first pirate ship's name; "note towns F": how many towns faction F holds), `watch SECONDS` waits that long a
 	/// second at a time and notes "NAME repairs itself" the first time an NPC ship's health rose while its Repair skill
-	/// was on itself.
+	/// was on itself, `choose TEXT` clicks the open menu's item that starts with TEXT (a price follows it).
 	/// </summary>
 
 	static string Run (string script, StringBuilder notes)
@@ -52,6 +52,11 @@ public class WarTests
 					}
 					Play.Call("UnityEngine.Engine", "Execute", "wait 1");
 				}
+			});
+			Play.Verb("choose", delegate(string s)
+			{
+				string item = ((List<string>)((dynamic)Play.Get("UIGameWindow", "popupList")).items).Find(i => i.StartsWith(s));
+				Play.Call("UnityEngine.Engine", "Execute", "click UI Root/Windows/Popup/" + Play.Call("NGUIText", "StripSymbols", item));
 			});
 			Play.Verb("note", delegate(string s)
 			{
@@ -118,7 +123,7 @@ public class WarTests
 	public void NpcShipsWanderAndAreHiredToEscortThenDismissed ()
 	{
 		string screen = Run(Play.Zone + "npc 1 0 show\nwait 10\nnpc 1 0 show\nshow Alice\nnpc 1 0 rclick\nshow UI Root/Windows/Popup\n" +
-			"click UI Root/Windows/Popup/Hire for\nwait 20\nnpc 1 0 show\nshow Alice\nnpc 1 0 rclick\nshow UI Root/Windows/Popup\n" +
+			"click UI Root/Windows/Popup/Hire for (G) 0\nwait 20\nnpc 1 0 show\nshow Alice\nnpc 1 0 rclick\nshow UI Root/Windows/Popup\n" +
 			"click UI Root/Windows/Popup/Dismiss\nnpc 1 0 rclick\nshow UI Root/Windows/Popup\n", new StringBuilder());
 
 		// It wandered; the right-click menu hired it (free at the player's rank) and it sailed toward the player; then
@@ -129,10 +134,10 @@ public class WarTests
 		string[] parts = screen.Split("UI Root/Windows/Popup (");
 		Assert.Equal(4, parts.Length);
 		Assert.NotEqual(Position(parts[0], name, 0)[0], Position(parts[0], name, 1)[0]);
-		Assert.Contains("Popup/Hire for", parts[1]);
+		Assert.Contains("Popup/Hire for (G) 0", parts[1]);
 		Assert.Contains("HUD " + name + ": Following", parts[1]);
 		Assert.Contains("Popup/Dismiss", parts[2]);
-		Assert.Contains("Popup/Hire for", parts[3]);
+		Assert.Contains("Popup/Hire for (G) 0", parts[3]);
 		float before = Distance(parts[0], name, "Alice"), after = Distance(parts[1], name, "Alice");
 		Assert.True(after < before - 5f, before + " -> " + after);
 	}
@@ -143,15 +148,15 @@ public class WarTests
 		// The home's challenge raised to 3 makes zone 12 (challenge 1, with a pirate town) the faction's home
 		StringBuilder notes = new StringBuilder();
 		string screen = Run(Play.Names("Alice", "Atlantis") + Host + Challenge(3, 3) + PlayHome + "npc 1 0 show\nnpc 1 1 show\n" +
-			"npc 0 0 rclick\nshow UI Root/Windows/Popup\nclick UI Root/Windows/Popup/Bribe for\nshow UI Root/HUD/Resource gold\n" +
-			"npc 1 0 rclick\nclick UI Root/Windows/Popup/Hire for\nnpc 1 1 rclick\nshow UI Root/Status Bar/Info\nwatch 120\n",
+			"npc 0 0 rclick\nshow UI Root/Windows/Popup\nchoose Bribe for\nshow UI Root/HUD/Resource gold\n" +
+			"npc 1 0 rclick\nclick UI Root/Windows/Popup/Hire for (G) 0\nnpc 1 1 rclick\nshow UI Root/Status Bar/Info\nwatch 120\n",
 			notes);
 
 		// The pirate took the bribe (gold spent) and follows; the faction's ship was hired; the third is refused
-		Assert.Contains("Popup/Bribe for", screen);
+		Assert.Matches(@"Popup/Bribe for \(G\) \d+ \(", screen);
 		Assert.Matches(@"Resource gold \(0, 0, 0\) ""\(G\) ([0-9]|[1-9][0-9])""", screen);
 		Assert.Equal(2, Regex.Matches(screen, "HUD [^:\n]+: Following").Count);
-		Assert.Contains("Info (0, 0, 0) \"Max followers\"", screen);
+		Assert.Contains("Info (0, 0, 0) \"2 ships already follow you\"", screen);
 
 		// The pirates and the faction's ships fight: their hits show their damage
 		Assert.Matches(new Regex(@"^HUD (?!Alice:)[^:\n]+: -[0-9]+\r?$", RegexOptions.Multiline), screen);
