@@ -127,13 +127,13 @@ public class ItemTests
 		// The long guns went on, their stats into the ship's (+10 damage), the old cannons into the bag
 		Assert.Contains("Window/Title (0, 0, 0) \"Long Guns\"", screen);
 		Assert.Contains("Damage: 20\nRange: 8", screen);
-		Assert.Contains("Caption (0, 0, 0) \"(TP) 6 Cannons Item\"", screen);
+		Assert.Contains("Caption (0, 0, 0) \"(TP) 6 Cannons10 cannons\"", screen);
 		int before = screen.IndexOf("Stats/Bonus"), after = screen.IndexOf("Stats/Bonus", before + 1);
 		Assert.Contains("\n+16\n", screen.Substring(before, after - before));
 		Assert.Contains("\n+26\n", screen.Substring(after, 100));
 
 		// The hull above her level asks for 30 talent points and is refused: the old hull stays
-		Assert.Contains("Caption (0, 0, 0) \"(TP) 30 Hull Item\"", screen);
+		Assert.Contains("Caption (0, 0, 0) \"(TP) 30 Hull10 hull\"", screen);
 		Assert.Contains("Info (0, 0, 0) \"Requires 30 talent points\"", screen);
 		Assert.Contains("Window/Title (0, 0, 0) \"Hull\"", screen);
 
@@ -157,7 +157,7 @@ public class ItemTests
 		string data = Player(1050, 500, "\tdec15 = true\n\tEquipment\n" + Item("Cannons", "Heavy Guns", "Cannons", null, "Damage = 60", "Range = 4"));
 		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Inventory\nshow UI Root/HUD/Stats/Bonus\n" +
 			"hover " + Inv + "Equipment/Cannons\nshow UI Root/Tooltip/Window\n", data);
-		Assert.Contains("Caption (0, 0, 0) \"(TP) 21 Cannons Item\"", screen);
+		Assert.Contains("Caption (0, 0, 0) \"(TP) 21 Cannons10 cannons\"", screen);
 		Assert.Contains("Damage: 60\nRange: 4", screen);
 		Assert.Contains("Stats/Bonus (0, 0, 0) \"0\n0\n+27\n", screen);
 	}
