@@ -267,6 +267,12 @@ static public partial class Host
 		GameObject inventory = BuildInventory(windows.transform);
 		EventDelegate.Add(Button(hud, "Inventory").onClick, delegate () { NGUITools.SetActive(inventory, !inventory.activeSelf); });
 
+		// The world map's window (hidden: the map sits in the region window) and the HUD button that opens it; its Play
+		// fast-travels
+		UIPanel region = WorldMapWindows(windows.transform, hudRoot.gameCamera.GetComponent<GameAudio>());
+		windows.transform.Find("World Map").parent = region.transform;
+		EventDelegate.Add(Button(hud, "World Map").onClick, delegate () { if (UIWindow.current == region) UIWindow.Close(); else UIWindow.Show(region); });
+
 		// The dialog window (always active; its panel hides)
 		DialogWindowObject(ui);
 

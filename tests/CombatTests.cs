@@ -31,7 +31,7 @@ public class CombatTests
 	/// A data folder holding the saved player.
 	/// </summary>
 
-	static string DataWithAlice (string more = "")
+	static public string DataWithAlice (string more = "")
 	{
 		string data = Play.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "Players"));

@@ -19,16 +19,21 @@ public class WorldMapTests
 
 	/// <summary>
 	/// Run the script (in the data folder, if given) with the verb "note TYPE MEMBER": it prints "TYPE MEMBER = VALUE",
-	/// the static member's value at that line (the end of the script closes the game, which resets some of them).
+	/// the static member's value at that line (the end of the script closes the game, which resets some of them); and
+	/// with CombatTests' "broadside".
 	/// </summary>
 
 	static string Run (string script, string data = null)
 	{
-		return Play.Run(script, data, () => Play.Verb("note", rest =>
+		return Play.Run(script, data, delegate ()
 		{
-			string[] p = rest.Split(' ');
-			((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(rest + " = " + Play.Get(p[0], p[1]));
-		}));
+			Play.Verb("note", rest =>
+			{
+				string[] p = rest.Split(' ');
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(rest + " = " + Play.Get(p[0], p[1]));
+			});
+			Play.Verb("broadside", CombatTests.Broadside);
+		});
 	}
 
 	/// <summary>
@@ -58,6 +63,29 @@ public class WorldMapTests
 		Assert.Contains("GameZone id = " + chosen, screen);
 		Assert.Contains("MyPlayer savedFaction = 1", screen);
 		Assert.Contains("Player Name (0, 0, 0) \"Alice\"", screen);
+	}
+
+	/// <summary>
+	/// J7 in a zone: the HUD's World Map button opens the map, where zone 21 (her faction's, held by another) shows that
+	/// she can fast-travel there and capture it; Play takes her there. In a fight choosing it is refused and Play stays
+	/// disabled.
+	/// </summary>
+
+	[Fact]
+	public void FastTravelFromTheZone ()
+	{
+		string map = "click UI Root/HUD/World Map\nhover UI Root/Windows/Region/World Map/Zones/Zone 21\n" +
+			"show UI Root/Windows/Region/World Map/Region Info\nclick UI Root/Windows/Region/World Map/Zones/Zone 21\n" +
+			"show UI Root/Windows/Region/Play\nclick UI Root/Windows/Region/Play\nwait 3\nnote GameZone id\n";
+		string screen = Run(Play.Zone + map, CombatTests.DataWithAlice());
+		Assert.Contains("* Can fast travel here\n* Can capture\"", screen);
+		Assert.Contains("Play (0, 0, 0)\n", screen);
+		Assert.Contains("GameZone id = 21", screen);
+
+		screen = Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\n" + map, CombatTests.DataWithAlice());
+		Assert.Contains("used SkillNormalVolley", screen);
+		Assert.Contains("Play (0, 0, 0) button: disabled", screen);
+		Assert.Contains("GameZone id = 12", screen);
 	}
 
 	[Fact]
