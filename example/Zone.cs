@@ -92,18 +92,22 @@ static public partial class Host
 		References refs = Add<References>(null, "References");
 		refs.floatingLootPrefabs = new GameObject[] { Prefab("Prefabs/Floating Loot") };
 
-		// The camera follows the player's ship; the listener, the sounds and the fog of war sit on it
-		GameObject cam = Add(null, "Main Camera");
+		// The camera rides above the camera target (which follows the player's ship), looking down on it; the listener,
+		// the sounds and the fog's image effect sit on it, the fog of war's grid stays centred on the zone
+		Transform target = Add<FollowCameraTarget>(null, "Camera Target").transform;
+		target.gameObject.AddComponent<GameObserver>();
+		GameObject cam = Add(target, "Main Camera");
+		cam.transform.localPosition = new Vector3(0f, 26f, -15f);
+		cam.transform.localRotation = Quaternion.Euler(60f, 0f, 0f);
 		cam.tag = "MainCamera";
 		cam.AddComponent<Camera>();
 		cam.AddComponent<AudioListener>();
 		GameAudio audio = cam.AddComponent<GameAudio>();
 		audio.error = new AudioClip("Error", 0.5f);
 		audio.tap = new AudioClip("Tap", 0.1f);
-		cam.AddComponent<FOWSystem>();
-		GameFOW fow = cam.AddComponent<GameFOW>();
-		fow.effect = cam.AddComponent<FOWImageEffect>();
-		Add<FollowCameraTarget>(null, "Camera Target").gameObject.AddComponent<GameObserver>();
+		GameObject fog = Add(null, "Fog of War");
+		fog.AddComponent<FOWSystem>();
+		fog.AddComponent<GameFOW>().effect = cam.AddComponent<FOWImageEffect>();
 
 		BuildHud();
 	}

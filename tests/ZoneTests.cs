@@ -190,7 +190,8 @@ public class ZoneTests
 	/// <summary>
 	/// J34: three minutes in a zone with the HUD in use print no error: the loading screen shows a tip and then hides, the
 	/// status bar names the discovered town, the stats tooltip shows the hull, the speed follows the ship, and the sun, the
-	/// music, the cloud and the flocks move on.
+	/// music, the cloud and the flocks move on; the camera rides above the ship, so the cloud shows and wraps around the
+	/// view (within 60 of the point looked at).
 	/// </summary>
 
 	[Fact]
@@ -200,12 +201,13 @@ public class ZoneTests
 		string screen = Play.Run(zone + "wait 1\nshow UI Root/Loading Screen\nwait 3\nshow UI Root/Loading Screen\nworld\n" +
 			"show UI Root/Status Bar/Info\nshow UI Root/HUD/Pro Tip/Label\nhover UI Root/HUD/Stats/Names\nshow UI Root/Tooltip/Window/Title\n" +
 			"show Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nhold W 5\nshow UI Root/HUD/Speed\nhold D 2\n" +
-			"hold Space 4\nwait 160\nworld\nshow Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\n", null, delegate ()
+			"hold Space 4\nwait 160\nworld\nshow Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nshow Camera Target\n", null, delegate ()
 		{
 			Play.Verb("world", delegate (string rest)
 			{
 				dynamic music = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Music")).GetComponent("AudioSource").clip;
-				Print("world sun " + Play.Get("GameSun", "time") + " fog " + Play.Get("GameFOW", "isActive") + " music " + (music == null ? "none" : (string)music.name));
+				dynamic cloud = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Cloud/Upper")).GetComponent("MeshRenderer").material.color;
+				Print("world sun " + Play.Get("GameSun", "time") + " fog " + Play.Get("GameFOW", "isActive") + " cloud " + cloud.a + " music " + (music == null ? "none" : (string)music.name));
 			});
 		});
 
@@ -224,11 +226,14 @@ public class ZoneTests
 		Assert.True(speed[1] > 0);
 		Assert.Equal(0, speed[2]);
 
-		MatchCollection world = Regex.Matches(screen, @"world sun ([\d.]+) fog True music (.+)");
+		MatchCollection world = Regex.Matches(screen, @"world sun ([\d.]+) fog True cloud 1 music (.+)");
 		Assert.Equal(2, world.Count);
 		Assert.NotEqual(world[0].Groups[1].Value, world[1].Groups[1].Value);
 		Assert.StartsWith("Normal", world[1].Groups[2].Value);
 		foreach (string moving in new string[] { "Cloud", "Bird Flock/Flock Child(Clone)", "Fish Flock/Flock Child(Clone)" })
 			Assert.NotEqual(At(screen, moving, 0), At(screen, moving, Regex.Matches(screen, "\n" + Regex.Escape(moving) + " \\(").Count / 2));
+		float[] cloudAt = At(screen, "Cloud"), view = At(screen, "Camera Target");
+		Assert.InRange(cloudAt[0] - view[0], -60f, 60f);
+		Assert.InRange(cloudAt[1] - view[1], -60f, 60f);
 	}
 }
