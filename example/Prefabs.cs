@@ -215,8 +215,8 @@ static public partial class Host
 	}
 
 	/// <summary>
-	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the sail, the
-	/// HUD, and a rigidbody held at the water's level that floats (its buoyancy holds it up once it is freed).
+	/// A ship of the given size: the hull collider, the pathfinding obstacle, the cannons, the camera target, the sail with
+	/// its trigger, the HUD, and a rigidbody held at the water's level that floats (its buoyancy holds it up once it is freed).
 	/// </summary>
 
 	static GameObject CreateShip (string name, float size)
@@ -225,7 +225,7 @@ static public partial class Host
 		go.AddComponent<TNObject>();
 		Rigidbody rb = go.AddComponent<Rigidbody>();
 		rb.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
-		rb.mass = 10f * size;
+		rb.mass = 500f * size;		// the game's sailing forces scale with it; a barrel's blast (25000 to 50000) only rocks it
 
 		// Ship10, the zeppelin of the ZPL quest, is the airship
 		GameShip ship = (name == "Ship10") ? go.AddComponent<GameAirShip>() : go.AddComponent<GameShip>();
@@ -237,7 +237,6 @@ static public partial class Host
 		BoxCollider keel = hull.AddComponent<BoxCollider>();
 		keel.size = new Vector3(1.2f * size, 0.75f * size - ship.clearance, 4f * size);
 		keel.center = new Vector3(0f, (0.75f * size + ship.clearance) * 0.5f, 0f);
-		ship.collidersToDisable = new GameObject[] { hull };
 		ship.deathAnimation = go.AddComponent<Animation>();
 		ship.deathAnimation.AddClip(new AnimationClip("Sink", 12f), "Sink");
 		ship.deathAnimation.playAutomatically = false;
@@ -254,6 +253,14 @@ static public partial class Host
 		sail.AddComponent<SkinnedMeshRenderer>();
 		sail.AddComponent<SkinnedCloth>();
 		sail.AddComponent<ShipSail>();
+
+		// The sails' trigger, from just above the deck up the masts: shots passing through it tear the sails
+		sail.layer = layerHull;
+		BoxCollider rigging = sail.AddComponent<BoxCollider>();
+		rigging.isTrigger = true;
+		rigging.size = new Vector3(1.2f * size, 3f * size, 3f * size);
+		rigging.center = new Vector3(0f, 2.25f * size + 0.25f, 0f);
+		ship.collidersToDisable = new GameObject[] { hull, sail };
 		Guns(go, 3, 1.5f * size, 0.6f * size);
 		Hud(go.transform, 2.5f * size);
 		return go;

@@ -222,13 +222,17 @@ public class CaptureTests
 		const string contest = "UI Root/HUD/Zone Control/Contest";
 		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow " + contest + "\n" +
 			"click " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\nshow UI Root/Status Bar/Info\nowner\nstep\n" +
-			"click UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
+			"calm\nclick UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
 			"join Bob\nhover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
 			"wait 16\nshow UI Root/HUD/Chat\nshow UI Root/Status Bar/Info\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
 		{
 			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
 			Play.Verb("take", Take);
 			Play.Verb("clear", Clear);
+			Play.Verb("calm", delegate (string s)		// equipping in a fight is refused: she waits it out
+			{
+				for (int i = 0; i < 60 && ((dynamic)Play.Get("MyPlayer", "myShip")).isInCombat; ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+			});
 			Play.Verb("war", delegate (string s)
 			{
 				for (int i = 0; i < 130 && (bool)Play.Get("GameZone", "isContested"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 5");

@@ -96,10 +96,11 @@ public class CombatTests
 	}
 
 	/// <summary>
-	/// Where the nearest pirate ship is (its health kept in mHp), as the player sees it on the screen; null if none.
+	/// Where the nearest pirate ship is (its health and sails kept in mHp and mSails), as the player sees it on the screen;
+	/// null if none.
 	/// </summary>
 
-	static object mHp;
+	static object mHp, mSails;
 
 	static float[] Pirate (object me)
 	{
@@ -113,7 +114,7 @@ public class CombatTests
 			object ship = ships.GetValue(i);
 			if ((int)ship.GetType().GetField("factionID").GetValue(ship) != 0 || !(bool)Prop(ship, "isActive")) continue;
 			float[] p = Where(ship);
-			if (best == null || Dist(p, m) < Dist(best, m)) { best = p; mHp = Prop(ship, "health"); }
+			if (best == null || Dist(p, m) < Dist(best, m)) { best = p; mHp = Prop(ship, "health"); mSails = Prop(ship, "secondaryHealth"); }
 		}
 		return best;
 	}
@@ -129,9 +130,29 @@ public class CombatTests
 	static float Dist (float[] a, float[] b) { return (a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]); }
 
 	/// <summary>
+	/// Chain Shot at the nearest pirate until a ball through its sails slows it (a chance for each ball), or six times;
+	/// prints "sails BEFORE AFTER", the pirate's sails before and a second after.
+	/// </summary>
+
+	static void Chain (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		Pirate(Play.Get("MyPlayer", "ship"));
+		object before = mSails;
+
+		for (int i = 0; i < 6 && !Regex.IsMatch(screen.ToString(), @"HUD (?!Alice)[^:\n]+: \+BuffChainShot"); ++i)
+		{
+			Broadside("Alpha4 SkillChainShot");
+			Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+		}
+		Pirate(Play.Get("MyPlayer", "ship"));
+		screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "sails {0:0.00} {1:0.00}", before, mSails));
+	}
+
+	/// <summary>
 	/// J13: from Blackpoint the player sails at the nearest pirate and brings it abeam; Normal, Reckless and Aimed volleys and
-	/// Chain Shot (level 3 and up) fire at it in turn (the volleys share a cooldown) and its health drops; a volley with no
-	/// target under the mouse is refused with the game's message.
+	/// Chain Shot (level 3 and up) fire at it in turn (the volleys share a cooldown) and its health drops; Chain Shot tears
+	/// its sails and slows it; a volley with no target under the mouse is refused with the game's message.
 	/// </summary>
 
 	[Fact]
@@ -140,7 +161,12 @@ public class CombatTests
 		string data = DataWithAlice();
 		string screen = Play.Run(Play.Zone + "show UI Root/HUD/Skill Panel\nwait 20\nbroadside Alpha1 SkillNormalVolley\n" +
 			"ready SkillRecklessVolley\nkey Alpha3\nclick-at 0 0\nkey Escape\nbroadside Alpha3 SkillRecklessVolley\n" +
-			"broadside Alpha2 SkillAimedVolley\nbroadside Alpha4 SkillChainShot\nbroadside Alpha1 SkillNormalVolley\n", data, delegate () { Play.Verb("broadside", Broadside); Play.Verb("ready", Ready); });
+			"broadside Alpha2 SkillAimedVolley\nchain\nbroadside Alpha1 SkillNormalVolley\n", data, delegate ()
+		{
+			Play.Verb("broadside", Broadside);
+			Play.Verb("ready", Ready);
+			Play.Verb("chain", Chain);
+		});
 
 		Assert.Contains("SkillChainShot", screen);
 		Assert.Contains("used SkillNormalVolley", screen);
@@ -150,6 +176,9 @@ public class CombatTests
 		Assert.Contains("used SkillChainShot", screen);
 		Assert.True(screen.IndexOf("HUD Alice: Target required") < screen.IndexOf("used SkillRecklessVolley"));
 		Assert.Contains("pirate damaged", screen);
+		Assert.Matches(@"HUD (?!Alice)[^:\n]+: \+BuffChainShot", screen);
+		Match sails = Regex.Match(screen, @"sails (\S+) (\S+)\n");
+		Assert.True(F(sails.Groups[2]) < F(sails.Groups[1]));
 	}
 
 	/// <summary>
@@ -196,14 +225,15 @@ public class CombatTests
 
 	/// <summary>
 	/// J14: in a fight (the Mortar is a combat skill) the Mortar's Explosive Barrel lands where clicked and hurts the
-	/// pirate beside it; the Water Barrel clicked on her own hurt ship lands there and heals it.
+	/// pirate beside it; the Water Barrel clicked on her own hurt ship lands there and heals it, and its blast rocks the
+	/// ship without throwing it off (it stays within 2 of the spot).
 	/// </summary>
 
 	[Fact]
 	public void Barrels ()
 	{
 		string screen = Play.Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\nwait 1.2\nlob Alpha6 SkillMortar pirate\nwait 2.5\n" +
-			"show Dynamic Root\nhold Space 3\nlob Alpha7 SkillWater 0\nwait 2.5\nshow Dynamic Root\n", DataWithAlice(), delegate () { Play.Verb("lob", Lob); Play.Verb("broadside", Broadside); });
+			"show Dynamic Root\nhold Space 3\nlob Alpha7 SkillWater 0\nwait 2.5\nshow Dynamic Root\nshow Alice/HUD/Name\n", DataWithAlice(), delegate () { Play.Verb("lob", Lob); Play.Verb("broadside", Broadside); });
 		Match used = Regex.Match(screen, @"used SkillMortar at (\S+) (\S+)\n(.*\n)*?.*Explosion - Water \((\S+), \S+, (\S+)\)");
 		Assert.True(used.Success);
 		Assert.InRange(F(used.Groups[4]) - F(used.Groups[1]), -3f, 3f);		// it lands where clicked (or on the sailing pirate)
@@ -211,6 +241,9 @@ public class CombatTests
 		MatchCollection hp = Regex.Matches(screen, @"pirate ([\d.]+)\n");
 		Assert.True(F(hp[1].Groups[1]) < F(hp[0].Groups[1]));		// the mortar's blast hurt the pirate
 		Assert.Matches(@"used SkillWater[^+]*HUD Alice: \+\d+\n(.*\n)*.*Explosion - Water Barrel", screen);
+		Match water = Regex.Match(screen, @"used SkillWater at (\S+) (\S+)\n(.*\n)*Alice/HUD/Name \((\S+), \S+, (\S+)\)");
+		Assert.InRange(F(water.Groups[4]) - F(water.Groups[1]), -2f, 2f);
+		Assert.InRange(F(water.Groups[5]) - F(water.Groups[2]), -2f, 2f);
 	}
 
 	/// <summary>
