@@ -79,16 +79,17 @@ public class CaptureTests
 	static string SailTo (dynamic at) { return string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", (float)at.x, (float)at.z); }
 
 	/// <summary>
-	/// Sails into the pirate town's dock (in front of it, where its ships dock) and brakes there; while the town is still
-	/// the pirates', fires a volley (key and click, as the player does) at any pirate ship that comes abeam; once the town
-	/// is hers, chases the pirate ships left and sinks them. Sunk, she waits for her new ship, and sails back to the dock
-	/// whenever the town is the pirates'.
+	/// Once her hull is mended (she repairs where she is docked), sails into the pirate town's dock (in front of it, where
+	/// its ships dock) and brakes there; while the town is still the pirates', fires a volley (key and click, as the player
+	/// does) at any pirate ship that comes abeam; once the town is hers, chases the pirate ships left and sinks them. Sunk,
+	/// she waits for her new ship, and sails back to the dock whenever the town is the pirates'.
 	/// </summary>
 
 	static void Hunt (string rest)
 	{
 		dynamic town = mTown;
-		bool away = true;
+		object berthed = null;		// the ship that sailed to the berth
+		for (int i = 0; i < 90 && (float)((dynamic)Play.Get("MyPlayer", "myShip")).health < 1f; ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 1");
 
 		for (int i = 0; i < 300 && (town.factionID == 0 || !(bool)Play.Get("GameZone", "piratesDefeated")); ++i)
 		{
@@ -97,18 +98,17 @@ public class CaptureTests
 			if (me == null)
 			{
 				Play.Call("UnityEngine.Engine", "Execute", "wait 1");		// sunk: she comes back in a new ship, in her nearest town
-				away = true;
 				continue;
 			}
 
-			if (away && town.factionID == 0) Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
-			away = false;
+			if (!ReferenceEquals(me, berthed) && town.factionID == 0) Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(town)));
+			berthed = me;
 			dynamic foe = Pirate();
 
 			if (town.factionID != 0 && foe != null)
 			{
 				Chase();
-				away = true;
+				berthed = null;
 				continue;
 			}
 			Hold(me, foe);
@@ -165,7 +165,7 @@ public class CaptureTests
 	/// <summary>
 	/// J21, J22, J23's capture commission and J34's summary screen: at the lowest challenge, a veteran takes the commission
 	/// to capture the pirate town, sails into its dock and stays, firing at the pirates that come; once its defenders are
-	/// gone her presence takes the town ("Captured Objective" rises from it; the zone being her faction's, the town is
+	/// gone her presence takes the town ("Captured Objective" rises from it; the zone being her faction's, the town may be
 	/// liberated to a faction at peace with hers; her reward, and the commission completes with its own), and once no
 	/// pirate is left afloat the zone's pirates are defeated: XP, resources and an item, the status bar's news and the
 	/// summary screen, where her row counts the capture.
@@ -191,7 +191,9 @@ public class CaptureTests
 		string town = notes[0].Groups[1].Value;
 		Assert.Equal("0", notes[0].Groups[2].Value);
 		Assert.Equal("False", notes[0].Groups[3].Value);
-		Assert.Equal("3", notes[1].Groups[2].Value);		// the town changed hands: liberated, it went to a faction at peace with hers
+		int owner = int.Parse(notes[1].Groups[2].Value);		// the town changed hands: hers, or (liberated, a chance) a faction at peace with hers
+		Assert.NotEqual(0, owner);
+		Assert.NotEqual("Hostile", Play.Call("GameConfig", "GetReaction", 1, owner).ToString());
 		Assert.Equal("True", notes[1].Groups[3].Value);
 		Assert.True(int.Parse(notes[1].Groups[4].Value) > int.Parse(notes[0].Groups[4].Value));		// the reward's item
 		Match won = Regex.Match(screen, "HUD " + Regex.Escape(town) + @": Captured Objective\n(.*\n)*?HUD Alice: \+2 Fac\d\n(.*\n)*?" +

@@ -64,13 +64,14 @@ static public class Play
 	static void Steer (string rest)
 	{
 		string[] a = rest.Split(' ');
-		for (int w = 0; w + 1 < a.Length; w += 2) Helm(F(a[w]), F(a[w + 1]), 4f, 300);
+		object ship = Get("MyPlayer", "myShip");
+		for (int w = 0; w + 1 < a.Length; w += 2) Helm(ship, F(a[w]), F(a[w + 1]), 4f, 300);
 		Call("UnityEngine.Engine", "Execute", "hold S 1");
 	}
 
 	/// <summary>
 	/// The helm with the chart: "sail X Z" asks the zone's pathfinding grid for the way there and follows it, turning toward
-	/// every other node of the path, to within 2 of the point.
+	/// every other node of the path, to within 2 of the point (a ship sunk on the way ends it: the new one sails from elsewhere).
 	/// </summary>
 
 	static void Sail (string rest)
@@ -80,19 +81,21 @@ static public class Play
 		object end = Activator.CreateInstance(((object)ship.position).GetType(), F(a[0]), 0f, F(a[1]));
 		dynamic path = ((dynamic)Get("Pathfinding", "instance")).ExecuteQuery(ship.position, (dynamic)end, float.MinValue,
 			(float)ship.effectiveClearance, null, null, false);
-		for (int n = 2; n < path.nodeCount; n += 2) Helm(path.GetNode(n).pos.x, path.GetNode(n).pos.z, 9f, 100);
-		Helm(F(a[0]), F(a[1]), 4f, 100);
+		for (int n = 2; n < path.nodeCount; n += 2) Helm(ship, path.GetNode(n).pos.x, path.GetNode(n).pos.z, 9f, 100);
+		Helm(ship, F(a[0]), F(a[1]), 4f, 100);
 	}
 
 	/// <summary>
-	/// Taps A, D and W until the player's ship is within the square root of 'near' of the point (or the taps run out).
+	/// Taps A, D and W until the ship is within the square root of 'near' of the point (or the taps run out, or the ship is
+	/// no longer the player's).
 	/// </summary>
 
-	static void Helm (float x, float z, float near, int taps)
+	static void Helm (object me, float x, float z, float near, int taps)
 	{
 		for (int i = 0; i < taps; ++i)
 		{
 			dynamic ship = Get("MyPlayer", "myShip");
+			if (!ReferenceEquals(ship, me)) break;
 			dynamic at = ship.position, fwd = ship.transform.forward;
 			float dx = x - at.x, dz = z - at.z;
 			if (dx * dx + dz * dz < near) break;
