@@ -413,17 +413,38 @@ public class CaptureTests
 
 	/// <summary>
 	/// J23's raid and small boss, and the raid's mistake: in a world at war the veteran takes Stonehold (zone 27) and its
-	/// raid commission, then leaves it to take Blackpoint and its commission for a pirate captain, and holds its dock. The
-	/// captain comes and she sinks it, which completes that commission; the pirates take Stonehold back, which fails the raid.
+	/// raid commission, and stays in its dock until a pirate is in sight (unseen, the raid's pirates can't be fought and take
+	/// no town). Then she leaves the town to them and sails to Blackpoint: the pirates take Stonehold back, which fails the
+	/// raid. She takes Blackpoint and its commission for a pirate captain, and holds its dock till the captain comes; she
+	/// turns her broadside to it and sinks it, which completes that commission.
 	/// </summary>
 
 	[Fact]
 	public void LosingTheRaidedTownFailsTheRaidAndTheCaptainSunkCompletesTheSmallBoss ()
 	{
-		string screen = Play.Run(AtWar("27") + "siege QuestRaid\nsiege QuestSmallBoss\nguard QuestRaid\n", Veteran("27"), delegate ()
+		string screen = Play.Run(AtWar("27") + "siege QuestRaid\nmeet\nguard QuestRaid\nsiege QuestSmallBoss\nsink\n", Veteran("27"), delegate ()
 		{
 			Play.Verb("siege", Siege);
 			Play.Verb("guard", Guard);
+			Play.Verb("meet", delegate (string s)
+			{
+				for (int i = 0; i < 300; ++i)
+				{
+					dynamic me = Play.Get("MyPlayer", "myShip"), foe = Pirate();
+					if (foe != null && foe.discoveredByPlayer && (float)(foe.position - me.position).magnitude < 18f) break;
+					Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
+				}
+				Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(Play.Call("GameTown", "Find", "Blackpoint"))));
+			});
+			Play.Verb("sink", delegate (string s)
+			{
+				for (int i = 0; i < 3600 && Play.Get("MyPlayer", "myShip") != null && Attached("QuestSmallBoss") != null; ++i)
+				{
+					dynamic me = Play.Get("MyPlayer", "myShip"), foe = Play.Call("GameUnit", "Find", (string)Attached("QuestSmallBoss").target);
+					if (foe != null && (float)(foe.position - me.position).magnitude < 13f) CombatTests.Broadside("Alpha1 SkillNormalVolley");
+					else Hold(me, Pirate());
+				}
+			});
 		});
 		Assert.Contains("HUD Alice: Quest failed: Defend Stonehold from a raid", screen);
 		Assert.Matches("HUD Captain [^:\n]+: -\\d+\nHUD Alice: \\+\\d+ \\(XP\\)\nHUD Alice: \\+\\d Fac1\nHUD Alice: \\+\\d+ \\(XP\\)\n", screen);		// sunk, then the commission's XP
