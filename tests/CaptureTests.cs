@@ -79,6 +79,19 @@ public class CaptureTests
 	static string SailTo (dynamic at) { return string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", (float)at.x, (float)at.z); }
 
 	/// <summary>
+	/// The line that sails by the chart toward the point: to the node of the way there some 20 on, or 10 short of the point,
+	/// whichever is nearer (the chart's nodes are open sea: a point off the way would have her circle it, close to the
+	/// shore); to the point itself once it is that near.
+	/// </summary>
+
+	static string Toward (dynamic me, dynamic at)
+	{
+		dynamic path = ((dynamic)Play.Get("Pathfinding", "instance")).ExecuteQuery(me.position, at, float.MinValue, (float)me.effectiveClearance, null, null, false);
+		int n = System.Math.Min(10, (int)path.nodeCount - 5);
+		return SailTo((n > 0) ? path.GetNode(n).pos : at);
+	}
+
+	/// <summary>
 	/// Sails into the pirate town's dock (in front of it, where its ships dock) and brakes there; while the town is still
 	/// the pirates', fires a volley (key and click, as the player does) at any pirate ship that comes abeam; once the town
 	/// is hers, chases the pirate ships left and sinks them. Sunk, she waits for her new ship, and sails back to the dock
@@ -332,15 +345,19 @@ public class CaptureTests
 	}
 
 	/// <summary>
-	/// J23's subdue: the veteran takes Elderhaven (zone 21), whose listing offers the commission, and takes it; she fires at
-	/// the pirates until the one it names surrenders, mends her hull (her repair's key), and sails back into the town's dock,
-	/// the pirate following her, which completes it with its reward.
+	/// J23's subdue: the veteran, her cannons lighter (Damage 600: her gun crew's broadside, its balls landing at once,
+	/// can't sink the pirate between the commission's checks for its surrender), takes Elderhaven (zone 21), whose listing
+	/// offers the commission, and takes it; she sails by the chart toward the pirate it names and holds there, her gun crew
+	/// wearing it down (no volley), until it surrenders. It follows her: she stays by it while either is in a fight (firing
+	/// at the pirates that come abeam) and goes back to it when it falls behind; she mends her hull (her repair's key, and
+	/// a click on her ship) and sails back to the town's dock, which completes it with its reward.
 	/// </summary>
 
 	[Fact]
 	public void ASubduedPirateBroughtToTownCompletesItsCommission ()
 	{
-		string data = Veteran("21", "\t\tSkillRepair = \"R\"\n");
+		string data = Veteran("21", "\t\tSkillRepair = \"R\"\n"), file = Path.Combine(data, "Players", "Alice.player");
+		File.WriteAllText(file, File.ReadAllText(file).Replace("Damage = 1260", "Damage = 600"));
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 21") + "siege QuestSubdue\nwait 2\nsubdue\n", data, delegate ()
 		{
 			Play.Verb("siege", Siege);
@@ -349,12 +366,23 @@ public class CaptureTests
 				dynamic me = Play.Get("MyPlayer", "myShip");
 				System.Type type = ((object)me).GetType().Assembly.GetType("QuestSubdue");
 
-				for (int i = 0; i < 100 && me.GetComponent(type) != null; ++i)
+				for (int i = 0; i < 400 && me.GetComponent(type) != null; ++i)
 				{
-					if (me.GetComponent(type).subdueStage != 1) { Chase(); continue; }
-					for (int k = 0; k < 30 && (float)me.health < 0.9f; ++k) Play.Call("UnityEngine.Engine", "Execute", (k % 5 == 0) ? "key R" : "hold Space 2");
-					Play.Call("UnityEngine.Engine", "Execute", SailTo(Berth(mOffer)));
-					Play.Call("UnityEngine.Engine", "Execute", "hold Space 2");
+					dynamic foe = me.GetComponent(type).targetUnit;
+					bool subdued = me.GetComponent(type).subdueStage == 1;
+					float dist = (foe == null) ? 0f : (float)(foe.position - me.position).magnitude;
+					if (dist > 15f) Play.Call("UnityEngine.Engine", "Execute", Toward(me, foe.position));
+					else if (!subdued || (bool)foe.isInCombat || (bool)me.isInCombat) Hold(me, subdued ? Pirate() : null);
+					else
+					{
+						for (int k = 0; k < 30 && (float)me.health < 0.9f; ++k)
+						{
+							if (k % 5 == 0) Play.Call("UnityEngine.Engine", "Execute", "key R");
+							Play.Call("UnityEngine.Engine", "Execute", (k % 5 == 0) ? string.Format(CultureInfo.InvariantCulture, "click-at {0} {1}", (float)me.position.x, (float)me.position.z) : "hold Space 2");
+						}
+						Play.Call("UnityEngine.Engine", "Execute", Toward(me, Berth(mOffer)));
+						Play.Call("UnityEngine.Engine", "Execute", "hold Space 2");
+					}
 				}
 			});
 		});
@@ -381,31 +409,29 @@ public class CaptureTests
 
 	/// <summary>
 	/// J23's colonists: in a world at war, the veteran takes Blackpoint (zone 40, all the pirates') by presence and its
-	/// colonists' commission; Build Town shows her the free spots for a town, she sails to the nearest (fighting off the
-	/// pirates on the way: it's a peaceful skill), marks it, and the name she types founds the town there, which completes
-	/// it with its reward.
+	/// colonists' commission; she waits out the fight there (firing at the pirates that come abeam: Build Town is a
+	/// peaceful skill), then Build Town shows her the free spots for a town; she sails to the nearest (a pirate tower
+	/// watches it, but the skill is on), marks it, and the name she types founds the town there, which completes it with
+	/// its reward.
 	/// </summary>
 
 	[Fact]
 	public void ColonistsFoundTheirTown ()
 	{
-		string screen = Play.Run(AtWar("40") + "siege QuestColonists\nkey H\nkey H\nspot\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\n" +
+		string screen = Play.Run(AtWar("40") + "siege QuestColonists\ncalm\nkey H\nspot\nwait 0.5\nclick Game Root/Ground Target(Clone)\n" +
 			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n", Veteran("40", "\t\tSkillBuildTown = \"H\"\n"), delegate ()
 		{
 			Play.Verb("siege", Siege);
+			Play.Verb("calm", delegate (string s)
+			{
+				for (int i = 0; i < 400 && ((dynamic)Play.Get("MyPlayer", "myShip")).isInCombat; ++i) Hold(Play.Get("MyPlayer", "myShip"), Pirate());
+			});
 			Play.Verb("spot", delegate (string s)
 			{
 				dynamic spots = ((dynamic)Play.Get("ProceduralTowns", "instance")).spots, me = Play.Get("MyPlayer", "myShip"), spot = null;
 				for (int i = 0; i < spots.size; ++i) if (spot == null || (spots.buffer[i].pos - me.position).sqrMagnitude < (spot.pos - me.position).sqrMagnitude) spot = spots.buffer[i];
-				for (int i = 0; i < 60; ++i)
-				{
-					me = Play.Get("MyPlayer", "myShip");
-					dynamic foe = (me == null) ? null : Pirate();
-					if (foe != null && (float)(foe.position - me.position).magnitude < 20f) CombatTests.Broadside("Alpha1 SkillNormalVolley");
-					else if (me == null || me.isInCombat) Play.Call("UnityEngine.Engine", "Execute", "wait 1");		// sunk, or the fight isn't over
-					else if ((float)(spot.pos - me.position).magnitude > 8f) Play.Call("UnityEngine.Engine", "Execute", SailTo(spot.seaNode.pos));
-					else break;
-				}
+				for (int i = 0; i < 5 && (float)(spot.pos - me.position).magnitude > 8f; ++i) Play.Call("UnityEngine.Engine", "Execute", SailTo(spot.seaNode.pos));
+				Play.Call("UnityEngine.Engine", "Execute", "hold Space 1");
 			});
 		});
 		Assert.Contains(QuestTests.Gain(screen, 0), screen);
