@@ -199,7 +199,7 @@ public class GameWorld : TNBehaviour
 		System.IO.MemoryStream stream = new System.IO.MemoryStream();
 		System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);
 		writer.Write((byte)(mLocked ? 1 : 0));
-		writer.Write(mWorld.ToArray());
+		Serialization.WriteObject(writer, mWorld);
 		writer.Write(GameConfig.allowPlayerShips);
 		writer.Write(GameConfig.capPlayerStats);
 		writer.Write(GameConfig.alwaysAtWar);
