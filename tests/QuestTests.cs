@@ -238,9 +238,10 @@ public class QuestTests
 	{
 		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestUncoverShipment", "Shipment", null) +
 			"\t\t\tQuest = \"QuestUncoverShipment\"\n\t\t\t\tstep = -1\n");
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window/Rewards\nclick UI Root/Dialog/Window/OK\n" +
-			Advance, data, ToTarget);
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window\nclick UI Root/Dialog/Window/OK\n" +
+			Advance + "show UI Root/Dialog/Window/Title\n", data, ToTarget);
 		Assert.Contains(Gain(screen, 0).Substring("HUD Alice: ".Length), screen);
+		Assert.Equal(2, Regex.Matches(screen, "Window/Title \\(0, 0, 0\\) \"Lost Shipment\"").Count);		// found, then uncovered
 	}
 
 	/// <summary>
@@ -256,7 +257,8 @@ public class QuestTests
 			"\t\t\tQuest = \"QuestExchange\"\n\t\t\t\tstep = -1\n");
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window\n" +
 			"click UI Root/Dialog/Window/OK\n" + Advance + "wait 15\n", data, ToTarget);
-		string res = Regex.Match(screen, "Exchange at \\w+: (Res\\d+)").Groups[1].Value;
+		string res = Regex.Match(screen, "trade for a shipment of (Res\\d+)").Groups[1].Value;
+		Assert.Contains("Window/Title (0, 0, 0) \"Exchange Offer\"", screen);
 		string produced = (string)Play.Call("GameConfig", "GetTownResources", ((dynamic)Play.Get("GameWorld", "zones"))[3].climate);
 		Assert.Equal('.', produced[int.Parse(res.Substring(3))]);
 		Assert.Contains("Info (0, 0, 0) \"No shipment of " + res + " in your hold\"", screen);
