@@ -28,12 +28,12 @@ public class FollowCameraLookAt : MonoBehaviour
 
 	void Update ()
 	{
-		bool isActive = (root != null && GraphicsQuality.level >= graphicsLevel);
+		bool isActive = (GraphicsQuality.level >= graphicsLevel);
 
 		if (mActive != isActive)
 		{
 			mActive = isActive;
-			root.SetActive(isActive);
+			if (root != null) root.SetActive(isActive);
 		}
 
 		if (!isActive) return;

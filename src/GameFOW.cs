@@ -30,6 +30,7 @@ public class GameFOW : MonoBehaviour
 			{
 				mInst.mActive = true;
 				mInst.effect.enabled = true;
+				mInst.enabled = true;
 			}
 			else
 			{

@@ -32,7 +32,7 @@ public class GameLightSource : MonoBehaviour
 		}
 
 		float target = (GameSun.isNightTime || !onlyNightTime ? mTargetIntensity : 0f);
-		mLight.intensity = alpha * Mathf.Lerp(mLight.intensity, target, Time.deltaTime * 5f);
+		mLight.intensity = Mathf.Lerp(mLight.intensity, alpha * target, Time.deltaTime * 5f);
 		light.enabled = mLight.intensity > 0.01f;
 	}
 }

@@ -26,7 +26,7 @@ public class GameMusic : MonoBehaviour
 		}
 		set
 		{
-			if (mGlobalVolume != value)
+			if (globalVolume != value)
 			{
 				mLoaded = true;
 				mGlobalVolume = value;

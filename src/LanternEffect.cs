@@ -43,7 +43,7 @@ public class LanternEffect : Effect
 			// Towards night time, fade the light in
 			float target = GameSun.isNightTime ? mTargetIntensity : 0f;
 
-			lightSource.intensity = alpha * Mathf.Lerp(lightSource.intensity, target, Time.deltaTime * 5f);
+			lightSource.intensity = Mathf.Lerp(lightSource.intensity, alpha * target, Time.deltaTime * 5f);
 			lightSource.enabled = (lightSource.intensity > 0.01f);
 		}
 	}

@@ -64,7 +64,7 @@ public class MouseControl : MonoBehaviour
 		if (this.mPressed)
 		{
 			mouseOrTouch = UICamera.GetTouch(this.mTouchID, false);
-			if (mouseOrTouch != null && this.mTouchID < 0 && !Input.GetMouseButton(-this.mTouchID - 1))
+			if (mouseOrTouch == null || (this.mTouchID < 0 && !Input.GetMouseButton(-this.mTouchID - 1)))
 			{
 				this.mPressed = false;
 			}

@@ -30,7 +30,7 @@ public class TreeInvalidator : UnityEngine.MonoBehaviour
 
 	void OnEnable ()
 	{
-		list.Add(this);
+		if (!list.Contains(this)) list.Add(this);
 
 		if (mStarted && mInv == null)
 		{

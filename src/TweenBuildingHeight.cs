@@ -31,7 +31,7 @@ public class TweenBuildingHeight : UITweener
 	{
 		mCurrent = Mathf.Lerp(mFrom, mTo, factor) * mHeight;
 		mMat.SetFloat("_Height", mCurrent);
-		if (factor == 1f && isFinished) mRen.sharedMaterial = mOriginalMat;
+		if (factor == 1f && isFinished) { mRen.sharedMaterial = mOriginalMat; if (mMat != mOriginalMat) Destroy(mMat); }
 	}
 
 	static public TweenBuildingHeight Begin (GameObject go, float duration, float from = 0f, float to = 1f)
@@ -58,6 +58,7 @@ public class TweenBuildingHeight : UITweener
 
 		if (comp.mMat.shader == mBuild0) comp.mMat.shader = mConst0;
 		else if(comp.mMat.shader == mBuild1) comp.mMat.shader = mConst1;
+		else if (comp.mMat.shader == mBuild2) comp.mMat.shader = mConst2;
 		else if (comp.mMat.shader == mConst0) comp.mOriginalMat.shader = mBuild0;
 		else if (comp.mMat.shader == mConst1) comp.mOriginalMat.shader = mBuild1;
 		else if (comp.mMat.shader == mConst2) comp.mOriginalMat.shader = mBuild2;

@@ -60,7 +60,8 @@ public class BuildTests
 	/// with the one-off kit a guard tower (the kit is used up) and a lighthouse; a siege tower; a guard tower, after a
 	/// first spot within 20 of the siege tower was refused; a lighthouse from its one-off kit. At the unclaimed town spot
 	/// Build Town marks the spot, the create-town window shows the survey, and the name she types founds her colony
-	/// there. A spot beyond the zone's bounds is refused.
+	/// there. A spot beyond the zone's bounds is refused. A building whose material has the third building shader rises
+	/// with the third construction shader.
 	/// </summary>
 
 	[Fact]
@@ -76,9 +77,18 @@ public class BuildTests
 			"steer -92 8 -104 16 -102 22\nkey I\nclick-at -96 22\n" +
 			"steer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
 			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n" +
-			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\n", data, delegate ()
+			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\nrise\n", data, delegate ()
 		{
 			Play.Verb("buildings", Buildings);
+			Play.Verb("rise", delegate (string rest)
+			{
+				object root = Play.Call("UnityEngine.Engine", "Find", "Game Root");
+				dynamic go = Activator.CreateInstance(root.GetType(), "Hall");
+				go.AddComponent(root.GetType().Assembly.GetType("UnityEngine.MeshRenderer"));
+				go.renderer.sharedMaterial = (dynamic)Activator.CreateInstance(root.GetType().Assembly.GetType("UnityEngine.Material"), "Windward/Diffuse Bump AO2");
+				Play.Call("TweenBuildingHeight", "Begin", go, 1f, 0f, 1f);
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("rising with " + go.renderer.sharedMaterial.shader.name);
+			});
 		});
 
 		foreach (string b in new string[] { "Guard Tower S1 faction 1 at -40 22", "Lighthouse faction 1 at -44 20",
@@ -95,5 +105,6 @@ public class BuildTests
 		Assert.Contains("Skill Bar/SkillBuildTower ", screen);
 		Assert.DoesNotContain("SkillBuildOneTower", screen.Substring(screen.LastIndexOf("building ")));	// the kits are used up
 		Assert.DoesNotContain("SkillBuildOneLighthouse", screen.Substring(screen.LastIndexOf("building ")));
+		Assert.Contains("rising with Windward/Under Construction Bump AO2\n", screen);
 	}
 }

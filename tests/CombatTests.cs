@@ -562,18 +562,24 @@ public class CombatTests
 
 	/// <summary>
 	/// J14 Clear Sand: in a private Combat region (the only place the skill is on the bar), out of combat, the Clear Sand
-	/// barrel clicked on a sandbank beside her ship (she sails to one) blows the sand away: the ground there sinks.
+	/// barrel clicked on a sandbank beside her ship (she sails to one) blows the sand away: the ground there sinks. Each
+	/// cleared spot counts once toward the skill's limit of cleared spots.
 	/// </summary>
 
 	[Fact]
 	public void ClearSand ()
 	{
-		string screen = Play.Run(Play.Zone + Play.Instance("Combat") + "clear C\nshow Game Root\n",
-			DataWithAlice("\t\tSkillClearSand = \"C\"\n"), delegate () { Play.Verb("clear", Clear); });
+		string screen = Play.Run(Play.Zone + Play.Instance("Combat") + "clear C\nshow Game Root\ncleared\n",
+			DataWithAlice("\t\tSkillClearSand = \"C\"\n"), delegate ()
+		{
+			Play.Verb("clear", Clear);
+			Play.Verb("cleared", delegate (string rest) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("cleared " + ((dynamic)Play.Get("TreeInvalidator", "list")).size); });
+		});
 		Match sand = Regex.Match(screen, @"sand (\S+ \S+) (\S+)\nHUD Alice: -1 \(W\)  -1 \(P\)\nused SkillClearSand\n(.*\n)*?sand \1 (\S+)\n");
 		Assert.True(sand.Success);		// fired for its wood and powder
 		Assert.True(F(sand.Groups[4]) < F(sand.Groups[2]) - 0.5f);		// the sand there was blown away
 		Assert.Contains("Game Root/Clear Sand", screen);
+		Assert.Contains("cleared " + Regex.Matches(screen, "\nGame Root/Clear Sand \\(").Count + "\n", screen);
 	}
 
 	static float F (Group g) { return float.Parse(g.Value.TrimEnd(','), CultureInfo.InvariantCulture); }

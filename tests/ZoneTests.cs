@@ -59,7 +59,8 @@ public class ZoneTests
 
 	/// <summary>
 	/// J11: the zone is generated (terrain, pathfinding grid, towns with their docks, NPC ships), the player's ship waits at
-	/// a town's dock and the HUD shows the name, resources and XP; a combat instance also builds guard towers and lighthouses.
+	/// a town's dock and the HUD shows the name, resources and XP; a combat instance also builds guard towers and lighthouses,
+	/// whose light set to half its brightness shines at about half its intensity.
 	/// </summary>
 
 	[Fact]
@@ -88,12 +89,24 @@ public class ZoneTests
 		Assert.Contains("UI Root/HUD/XP (0, 0, 0) \"(XP) 0 / 50\"", screen);
 
 		screen = Play.Run(Play.Zone + "wait 6\nclick UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\n" +
-			"click UI Root/Instance Dialog/Type/Combat\nclick UI Root/Instance Dialog/Create\nwait 12\nshow Game Root\nshow Alice/HUD/Name\n");
+			"click UI Root/Instance Dialog/Type/Combat\nclick UI Root/Instance Dialog/Create\nwait 12\nshow Game Root\nshow Alice/HUD/Name\nlamp\n", null, delegate ()
+		{
+			// The lighthouse's light at half its brightness, day and night: it flickers around half of its intensity (1)
+			Play.Verb("lamp", delegate (string rest)
+			{
+				dynamic lamp = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Game Root/Lighthouse/Light")).GetComponent("GameLightSource");
+				lamp.alpha = 0.5f;
+				lamp.onlyNightTime = false;
+				Play.Call("UnityEngine.Engine", "Execute", "wait 2");
+				Print("lamp " + ((float)lamp.light.intensity).ToString(CultureInfo.InvariantCulture));
+			});
+		});
 		Assert.Matches(@"\nGame Root/Guard Tower S\d \(", screen);
 		Assert.Contains("\nGame Root/Lighthouse (", screen);
 		Assert.Contains("\nGame Root/Lighthouse/Light (", screen);
 		Assert.True(Docks(screen).Count >= 2);
 		Assert.NotNull(TownAt(screen, At(screen, "Alice/HUD/Name")));
+		Assert.InRange(F(Regex.Match(screen, @"lamp (\S+)").Groups[1].Value), 0.3f, 0.7f);
 	}
 
 	/// <summary>
@@ -191,23 +204,45 @@ public class ZoneTests
 	/// J34: three minutes in a zone with the HUD in use print no error: the loading screen shows a tip and then hides, the
 	/// status bar names the discovered town, the stats tooltip shows the hull, the speed follows the ship, and the sun, the
 	/// music, the cloud and the flocks move on; the camera rides above the ship, so the cloud shows and wraps around the
-	/// view (within 60 of the point looked at).
+	/// view (within 60 of the point looked at). The fog of war, turned off and on again, shades again; an object kept where
+	/// the camera looks (with no root object) follows that point; a second dynamic root takes the first one's place.
 	/// </summary>
 
 	[Fact]
 	public void TheWorldAndHudRunForMinutesWithoutErrors ()
 	{
 		string zone = Play.Zone.Substring(0, Play.Zone.Length - "wait 3\n".Length);
-		string screen = Play.Run(zone + "wait 1\nshow UI Root/Loading Screen\nwait 3\nshow UI Root/Loading Screen\nworld\n" +
+		string screen = Play.Run(zone + "wait 1\nshow UI Root/Loading Screen\nwait 3\nshow UI Root/Loading Screen\nworld\nlook\n" +
 			"show UI Root/Status Bar/Info\nshow UI Root/HUD/Pro Tip/Label\nhover UI Root/HUD/Stats/Names\nshow UI Root/Tooltip/Window/Title\n" +
 			"show Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nhold W 5\nshow UI Root/HUD/Speed\nhold D 2\n" +
-			"hold Space 4\nwait 160\nworld\nshow Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nshow Camera Target\n", null, delegate ()
+			"hold Space 4\nwait 160\nworld\nshow Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nshow Camera Target\nshow Look\nroot\n", null, delegate ()
 		{
 			Play.Verb("world", delegate (string rest)
 			{
 				dynamic music = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Music")).GetComponent("AudioSource").clip;
 				dynamic cloud = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Cloud/Upper")).GetComponent("MeshRenderer").material.color;
 				Print("world sun " + Play.Get("GameSun", "time") + " fog " + Play.Get("GameFOW", "isActive") + " cloud " + cloud.a + " music " + (music == null ? "none" : (string)music.name));
+				Print("fog shading " + ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Fog of War")).GetComponent("GameFOW").enabled);
+			});
+
+			// An object kept where the camera looks, with no root object to show or hide; the fog of war turned off and on again
+			Play.Verb("look", delegate (string rest)
+			{
+				System.Reflection.Assembly game = ((object)((dynamic)Play.Call("UnityEngine.Engine", "Find", "Fog of War")).GetComponent("GameFOW")).GetType().Assembly;
+				((dynamic)Activator.CreateInstance(((object)Play.Call("UnityEngine.Engine", "Find", "Cloud")).GetType(), "Look")).AddComponent(game.GetType("FollowCameraLookAt"));
+				game.GetType("GameConfig").GetField("useFogOfWar").SetValue(null, false);
+				Play.Call("GameFOW", "Refresh");
+				game.GetType("GameConfig").GetField("useFogOfWar").SetValue(null, true);
+				Play.Call("GameFOW", "Refresh");
+			});
+
+			// A second dynamic root awakens: the first one goes (its objects move to the new one)
+			Play.Verb("root", delegate (string rest)
+			{
+				dynamic first = Play.Get("Drararix.DynamicRoot", "instance");
+				((dynamic)Activator.CreateInstance(((object)first.gameObject).GetType(), "Dynamic Root")).AddComponent(((object)first).GetType());
+				Play.Call("UnityEngine.Engine", "Execute", "wait 0.1");
+				Print("first root gone " + (first == null));
 			});
 		});
 
@@ -235,5 +270,12 @@ public class ZoneTests
 		float[] cloudAt = At(screen, "Cloud"), view = At(screen, "Camera Target");
 		Assert.InRange(cloudAt[0] - view[0], -60f, 60f);
 		Assert.InRange(cloudAt[1] - view[1], -60f, 60f);
+
+		// The fog of war shades again once turned back on, the object follows the point looked at, the first root went
+		Assert.Equal(2, Regex.Matches(screen, "fog shading True").Count);
+		float[] look = At(screen, "Look");
+		Assert.InRange(look[0] - view[0], -2f, 2f);
+		Assert.InRange(look[1] - view[1], -2f, 2f);
+		Assert.Contains("first root gone True", screen);
 	}
 }

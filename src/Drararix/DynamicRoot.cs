@@ -47,7 +47,7 @@ namespace Drararix
 					child.parent = myTrans;
 				}
 
-				Destroy(mInst.gameObject);
+				Object.Destroy(mInst.gameObject);
 			}
 
 			mInst = this;
