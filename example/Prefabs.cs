@@ -238,7 +238,9 @@ static public partial class Host
 		keel.size = new Vector3(1.2f * size, 0.75f * size - ship.clearance, 4f * size);
 		keel.center = new Vector3(0f, (0.75f * size + ship.clearance) * 0.5f, 0f);
 		ship.deathAnimation = go.AddComponent<Animation>();
-		ship.deathAnimation.AddClip(new AnimationClip("Sink", 12f), "Sink");
+		AnimationClip sink = new AnimationClip();
+		sink.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 12f, -3f));
+		ship.deathAnimation.AddClip(sink, "Sink");
 		ship.deathAnimation.playAutomatically = false;
 		ship.sinkingEffect = new GameObject("Sinking Effect");
 		ship.obstacle = Add<PFObstacle>(go.transform, "Obstacle");

@@ -20,8 +20,8 @@ static public partial class Host
 		GameObject cam = ui.Find("Camera").gameObject;
 		cam.AddComponent<AudioListener>();
 		GameAudio audio = cam.AddComponent<GameAudio>();
-		audio.error = new AudioClip("Error", 0.5f);
-		audio.tap = new AudioClip("Tap", 0.1f);
+		audio.error = AudioClip.Create("Error", 22050, 1, 44100, false, false);
+		audio.tap = AudioClip.Create("Tap", 4410, 1, 44100, false, false);
 		UIPanel region = WorldMapWindows(ui, audio);
 
 		// The world options, the first window: Accept loads the player and shows the region window

@@ -51,7 +51,7 @@ static public partial class Host
 		// The sun with its day animation, the wind, the water and the music
 		GameObject sun = Add(null, "Sun");
 		sun.AddComponent<Light>();
-		sun.AddComponent<Animation>().AddClip(new AnimationClip("Day", 1f), "Day");
+		sun.AddComponent<Animation>().AddClip(new AnimationClip(), "Day");
 		sun.AddComponent<TNObject>();
 		sun.AddComponent<GameSun>();
 		Add<GameWind>(null, "Wind");
@@ -103,8 +103,8 @@ static public partial class Host
 		cam.AddComponent<Camera>();
 		cam.AddComponent<AudioListener>();
 		GameAudio audio = cam.AddComponent<GameAudio>();
-		audio.error = new AudioClip("Error", 0.5f);
-		audio.tap = new AudioClip("Tap", 0.1f);
+		audio.error = AudioClip.Create("Error", 22050, 1, 44100, false, false);
+		audio.tap = AudioClip.Create("Tap", 4410, 1, 44100, false, false);
 		GameObject fog = Add(null, "Fog of War");
 		fog.AddComponent<FOWSystem>();
 		fog.AddComponent<GameFOW>().effect = cam.AddComponent<FOWImageEffect>();

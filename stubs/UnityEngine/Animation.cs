@@ -8,7 +8,7 @@ namespace UnityEngine
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	/// <summary>
-	/// An animation clip, known by its name and length.
+	/// An animation clip, known by its name and length (that of its curve, where one is set).
 	/// </summary>
 
 	public class AnimationClip : Object
@@ -18,7 +18,16 @@ namespace UnityEngine
 		public WrapMode wrapMode = WrapMode.Default;
 
 		public AnimationClip () { }
-		public AnimationClip (string name, float length) { this.name = name; this.length = length; }
+
+		/// <summary>
+		/// Animate a property along the curve (nothing moves): the clip lasts until the curve's last key (the host sets the
+		/// length of its clips this way).
+		/// </summary>
+
+		public void SetCurve (string relativePath, Type type, string propertyName, AnimationCurve curve)
+		{
+			if (curve != null && curve.length > 0) length = curve[curve.length - 1].time;
+		}
 	}
 
 	/// <summary>

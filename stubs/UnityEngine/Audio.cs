@@ -18,18 +18,18 @@ namespace UnityEngine
 
 		public AudioClip () { }
 
-		/// <summary>
-		/// A clip of the given length (the host makes clips this way).
-		/// </summary>
-
-		public AudioClip (string name, float length) { this.name = name; this.length = length; }
-
 		public int samples { get { return Mathf.RoundToInt(length * frequency); } }
 		public bool isReadyToPlay { get { return true; } }
 
+		/// <summary>
+		/// A clip of the given number of samples at the frequency (the host makes its clips this way).
+		/// </summary>
+
 		static public AudioClip Create (string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
 		{
-			AudioClip c = new AudioClip(name, (float)lengthSamples / Math.Max(1, frequency));
+			AudioClip c = new AudioClip();
+			c.name = name;
+			c.length = (float)lengthSamples / Math.Max(1, frequency);
 			c.channels = channels;
 			c.frequency = frequency;
 			return c;
