@@ -206,18 +206,18 @@ public class GameConfig : TNBehaviour
 	}
 
 	/// <summary>
-	/// An administrator removed this player from the server.
+	/// An administrator removed this player from the server (the call of a player without admin rights is ignored).
 	/// </summary>
 
 	[RFC]
-	void Kick () { TNManager.Disconnect(); }
+	void Kick () { if (TNManager.IsAdmin(TNManager.packetSourceID)) TNManager.Disconnect(); }
 
 	/// <summary>
-	/// An administrator summoned this player to the specified zone.
+	/// An administrator summoned this player to the specified zone (the call of a player without admin rights is ignored).
 	/// </summary>
 
 	[RFC]
-	void Summon (int channelID) { MyPlayer.TravelTo(channelID); }
+	void Summon (int channelID) { if (TNManager.IsAdmin(TNManager.packetSourceID)) MyPlayer.TravelTo(channelID); }
 
 	#endregion
 	#region Reactions

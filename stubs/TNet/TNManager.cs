@@ -61,6 +61,7 @@ public class TNManager : MonoBehaviour
 	static bool mTrying = false;
 	static bool mJoining = false;
 	static bool mAdmin = false;
+	static int mSource = 0;
 	static int mChannelID = 0;
 	static int mTimeout = 10;
 	static int mObjectOwner = -1;
@@ -109,6 +110,24 @@ public class TNManager : MonoBehaviour
 	/// </summary>
 
 	static public bool isAdmin { get { CheckReset(); return mConnected && mAdmin; } }
+
+	/// <summary>
+	/// Whether the server granted the player with this id admin rights (this player's are isAdmin).
+	/// </summary>
+
+	static public bool IsAdmin (int playerID)
+	{
+		CheckReset();
+		if (playerID == mPlayer.id) return mConnected && mAdmin;
+		return mConnected && TNServerInstance.IsAdmin(TNServerInstance.GetPlayer(playerID));
+	}
+
+	/// <summary>
+	/// Id of the player who sent the RFC that is running now: this player's for its own calls, a joined player's for
+	/// theirs, 0 for a call that the channel kept (or when none runs).
+	/// </summary>
+
+	static public int packetSourceID { get { return mSource; } }
 
 	/// <summary>
 	/// Id of the channel this player is in (0 if none).
@@ -621,7 +640,7 @@ public class TNManager : MonoBehaviour
 			{
 				TNServerInstance.SavedCall sc = calls[i];
 				TNObject obj = TNObject.Find(sc.uid);
-				if (obj != null) obj.Execute(sc.id, sc.name, CopyArgs(sc.args));
+				if (obj != null) Execute(0, obj, sc.id, sc.name, CopyArgs(sc.args));
 			}
 		}
 
@@ -965,8 +984,9 @@ public class TNManager : MonoBehaviour
 		}
 
 		// The server answers in order: a call made right after a create finds the object there
-		if (local && mIncoming.size > 0) Enqueue(delegate () { if (obj != null) obj.Execute(rfcID, rfcName, args); });
-		else if (local) obj.Execute(rfcID, rfcName, args);
+		int me = mPlayer.id;
+		if (local && mIncoming.size > 0) Enqueue(delegate () { if (obj != null) Execute(me, obj, rfcID, rfcName, args); });
+		else if (local) Execute(me, obj, rfcID, rfcName, args);
 	}
 
 	/// <summary>
@@ -978,8 +998,20 @@ public class TNManager : MonoBehaviour
 		if (obj == null || target == null) return;
 		if (args == null) args = new object[0];
 
-		if (target == mPlayer) obj.Execute(rfcID, rfcName, args);
+		if (target == mPlayer) Execute(mPlayer.id, obj, rfcID, rfcName, args);
 		else if (mConnected && target.isRemote) TNServerInstance.Print(target, CallText(rfcID, rfcName, args));
+	}
+
+	/// <summary>
+	/// Run the RFC on the object as sent by the player with this id, which packetSourceID tells while it runs.
+	/// </summary>
+
+	static void Execute (int source, TNObject obj, byte rfcID, string rfcName, object[] args)
+	{
+		int before = mSource;
+		mSource = source;
+		try { obj.Execute(rfcID, rfcName, args); }
+		finally { mSource = before; }
 	}
 
 	static System.Collections.Generic.List<Player> AllRemotePlayers ()
@@ -1056,10 +1088,10 @@ public class TNManager : MonoBehaviour
 	/// A joined player's RFC reached this player: it runs at the next frame on the object with that id here.
 	/// </summary>
 
-	static internal void OnRemoteCall (uint uid, string rfcName, object[] args)
+	static internal void OnRemoteCall (Player from, uint uid, string rfcName, object[] args)
 	{
 		object[] copy = CopyArgs(args);
-		Enqueue(delegate () { TNObject obj = TNObject.Find(uid); if (obj != null) obj.Execute(0, rfcName, copy); });
+		Enqueue(delegate () { TNObject obj = TNObject.Find(uid); if (obj != null) Execute(from.id, obj, 0, rfcName, copy); });
 	}
 
 	/// <summary>

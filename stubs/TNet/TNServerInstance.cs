@@ -385,7 +385,7 @@ static public class TNServerInstance
 		return ok;
 	}
 
-	static bool IsAdmin (Player p) { return p != null && mAdminPlayers.Contains(p.id); }
+	static internal bool IsAdmin (Player p) { return p != null && mAdminPlayers.Contains(p.id); }
 
 	/// <summary>
 	/// A request sent with TNManager.BeginSend/EndSend.
@@ -705,7 +705,7 @@ static public class TNServerInstance
 	{
 		if (to == null || to == from) return;
 		if (to.isRemote) Print(to, TNManager.CallText(0, rfcName, args));
-		else TNManager.OnRemoteCall(uid, rfcName, args);
+		else TNManager.OnRemoteCall(from, uid, rfcName, args);
 	}
 
 	#endregion
