@@ -1626,7 +1626,7 @@ public class GamePlayer : TNBehaviour
 			for (int i = 0, imax = skills.Length; i < imax; ++i)
 			{
 				System.Type type = GlobalManager.GetType(skills[i]);
-				if (type != System.Type.Missing) list.Add(type);
+				if (type != null) list.Add(type);
 			}
 		}
 
@@ -1667,7 +1667,7 @@ public class GamePlayer : TNBehaviour
 					if (string.IsNullOrEmpty(file)) file = child.GetChild<string>("buff");
 					if (string.IsNullOrEmpty(file)) continue;
 					System.Type type = GlobalManager.GetType(file);
-					if (type != System.Type.Missing && !list.Contains(type)) list.Add(type);
+					if (type != null && !list.Contains(type)) list.Add(type);
 				}
 			}
 		}

@@ -1053,7 +1053,7 @@ static public class MyPlayer
 	static public bool GetOption (string name, bool defaultValue = false)
 	{
 		DataNode node = TNManager.playerDataNode.GetChild("Options");
-		if (node == null) return false;
+		if (node == null) return defaultValue;
 		return node.GetChild<bool>(name, defaultValue);
 	}
 

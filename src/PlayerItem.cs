@@ -468,7 +468,7 @@ public class PlayerItem : TNet.IDataNodeSerializable, TNet.IBinarySerializable
 
 	public int GetFlagFaction ()
 	{
-		if (type == "Flag" && info.Length == 1)
+		if (type == "Flag" && info != null && info.Length == 1)
 		{
 			int val = 0;
 			int.TryParse(info, out val);

@@ -148,18 +148,21 @@ public class ItemTests
 
 	/// <summary>
 	/// Gear kept from a higher level (its stats ask for 21 talent points) serves a captain of 6 at her level: its
-	/// damage counts as 60 scaled from the item's level (7) down to hers (2), 27 in all.
+	/// damage counts as 60 scaled from the item's level (7) down to hers (2), 27 in all. A flag with no info text goes on.
 	/// </summary>
 
 	[Fact]
 	public void GearAboveThePlayersLevelIsScaledDownToIt ()
 	{
-		string data = Player(1050, 500, "\tdec15 = true\n\tEquipment\n" + Item("Cannons", "Heavy Guns", "Cannons", null, "Damage = 60", "Range = 4"));
+		string data = Player(1050, 500, "\tdec15 = true\n\tEquipment\n" + Item("Cannons", "Heavy Guns", "Cannons", null, "Damage = 60", "Range = 4") +
+			"\tInventory\n" + Item("0", "Plain Flag", "Flag", null));
 		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Inventory\nshow UI Root/HUD/Stats/Bonus\n" +
-			"hover " + Inv + "Equipment/Cannons\nshow UI Root/Tooltip/Window\n", data);
+			"hover " + Inv + "Equipment/Cannons\nshow UI Root/Tooltip/Window\n" +
+			"click " + Inv + "Items/0\nclick " + Inv + "Equipment/Flag\nshow " + Inv + "Equipment/Flag\n", data);
 		Assert.Contains("Caption (0, 0, 0) \"(TP) 21 Cannons10 cannons\"", screen);
 		Assert.Contains("Damage: 60\nRange: 4", screen);
 		Assert.Contains("Stats/Bonus (0, 0, 0) \"0\n0\n+27\n", screen);
+		Assert.Contains(Inv + "Equipment/Flag/Item Icon (0, 0, 0) sprite: Item - Flag", screen);
 	}
 
 	/// <summary>
@@ -217,10 +220,16 @@ public class ItemTests
 		Assert.Contains(Tal + "Hull/Number (0, 0, 0) \"1/5\"", screen);
 	}
 
+	/// <summary>
+	/// J26, with a configuration in the data folder whose factions also have a skill the game lacks (it is left out).
+	/// </summary>
+
 	[Fact]
 	public void SkillsToggleRebindAndReorderIntoThePlayersData ()
 	{
 		string data = Player(0, 100, "\t\tpowder = ObsInt(15)\n");
+		File.WriteAllText(Path.Combine(data, "Config.txt"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Config.txt"))
+			.Replace("\"SkillWater\")", "\"SkillWater\", \"SkillBoarding\")"));
 		StringBuilder active = new StringBuilder();
 		string screen = Play.Run(Play.Zone + "skill click SkillWater\nactive\nskill click SkillWater\nactive\n" +
 			"skill rclick SkillWater\nshow UI Root/Windows/Popup\nclick UI Root/Windows/Popup/Key Binding\n" +
@@ -234,6 +243,10 @@ public class ItemTests
 				active.Append((skill != null ? skill.GetType().Name : "none") + " ");
 			});
 		});
+
+		// The new captain's starter flag still flies; an option never set reads as its default
+		Assert.Contains("HUD Alice: +BuffWhiteFlag", screen);
+		Assert.Equal(true, Play.Call("MyPlayer", "GetOption", "Never Set", true));
 
 		// A click toggles the water barrel on and off; the key bound to it turns it on
 		Assert.Equal("SkillWater none SkillWater ", active.ToString());
