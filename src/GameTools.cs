@@ -368,9 +368,8 @@ public static class GameTools
 					SetStat(list, nr.name, 0);
 				}
 			}
-		
-			list.Sort(CompareStats);
 		}
+		list.Sort(CompareStats);
 		return list;
 	}
 

@@ -1741,6 +1741,7 @@ static public class MyPlayer
 				else if (quality == 14) cd = 7200;
 				else if (quality == 13) cd = 3600;
 				Set("award" + quality, unix + cd);
+				return true;
 			}
 		}
 		else UIChat.Add(Localization.Format("Please wait", before - unix), Color.yellow);
@@ -1774,6 +1775,7 @@ static public class MyPlayer
 				Set("summon" + size, unix + (size + 1) * 300);
 				int maxLevel = Mathf.Min(GameZone.challengeLevel / 2, 5);
 				GameShip.CreateRandom(pos, angle, faction, size, maxLevel);
+				return true;
 			}
 		}
 		else UIChat.Add(Localization.Format("Please wait", before - unix), Color.yellow);
