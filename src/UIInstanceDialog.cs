@@ -16,7 +16,7 @@ public class UIInstanceDialog : MonoBehaviour
 	{
 		get
 		{
-			string s = savedValue;
+			string s = (string)popup.data;
 			if (s == "Quest") return GameZone.RegionType.Questing;
 			if (s == "Duel") return GameZone.RegionType.Duel;
 			if (s == "Heroic") return GameZone.RegionType.Heroic;
@@ -50,6 +50,7 @@ public class UIInstanceDialog : MonoBehaviour
 		if (MyPlayer.talentPoints > 39) popup.AddItem(heroic, "Heroic");
 
 		string type = savedValue;
+		if (!popup.itemData.Contains(type)) type = "Combat";
 
 		for (int i = 0; i < popup.itemData.Count; ++i)
 		{

@@ -411,7 +411,7 @@ public class UIItemSlot : UIDragDropContainer
 
 		if (other.category == Category.TownInventory)
 		{
-			if (myItem == null && theirItem != null)
+			if (myItem == null && theirItem != null && CanEquip(theirItem))
 			{
 				// Destination slot is a town store
 				if (MyPlayer.dockedTown != null && MyPlayer.dockedTown.Buy(theirItem) > 0)

@@ -2,8 +2,8 @@ using UnityEngine;
 using TNet;
 
 /// <summary>
-/// Minimap of the zone: a marker (the unit's map icon) for each unit that is visible on the map, placed over
-/// a square of 'size' pixels that covers the terrain.
+/// Minimap of the zone: a marker (made from 'markerPrefab', showing the unit's map icon) for each unit that is visible
+/// on the map, placed over a square of 'size' pixels that covers the terrain.
 /// </summary>
 
 public class UIMinimap : MonoBehaviour
@@ -11,6 +11,12 @@ public class UIMinimap : MonoBehaviour
 	static List<UIMinimap> mList = new List<UIMinimap>();
 
 	public float size = 200f;
+
+	/// <summary>
+	/// A unit's marker: a sprite with the atlas of the map icons, at the marker's size.
+	/// </summary>
+
+	public UISprite markerPrefab;
 
 	System.Collections.Generic.Dictionary<GameUnit, UISprite> mMarkers = new System.Collections.Generic.Dictionary<GameUnit, UISprite>();
 
@@ -48,9 +54,9 @@ public class UIMinimap : MonoBehaviour
 
 			if (sp == null)
 			{
-				GameObject go = NGUITools.AddChild(gameObject);
+				GameObject go = NGUITools.AddChild(gameObject, markerPrefab.gameObject);
 				go.name = unit.name;
-				sp = go.AddComponent<UISprite>();
+				sp = go.GetComponent<UISprite>();
 				mMarkers[unit] = sp;
 			}
 			sp.spriteName = unit.mapIcon;

@@ -34,8 +34,6 @@ public class UIPlayButton : MonoBehaviour
 	{
 		if (canPlay)
 		{
-			MyPlayer.zoneID = UIZoneInfo.chosenZoneID;
-			MyPlayer.Sync();
 			FastTravel();
 		}
 	}

@@ -25,7 +25,7 @@ public class UISummaryScreen : MonoBehaviour
 
 	static public void UpdateRow (GamePlayer p)
 	{
-		if (NGUITools.GetActive(mInst.panel))
+		if (mInst != null && NGUITools.GetActive(mInst.panel))
 		{
 			Transform t = mInst.grid.transform;
 

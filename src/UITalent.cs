@@ -160,7 +160,7 @@ public class UITalent : MonoBehaviour
 			{
 				UITalent ta = UITalentWindow.list[i];
 				if (ta == this) continue;
-				if (ta.mName == talentName) return ta;
+				if (ta.name == talentName) return ta;
 			}
 		}
 		return null;
@@ -198,7 +198,7 @@ public class UITalent : MonoBehaviour
 			else content = add ? canAddColor : defaultColor;
 		}
 
-		SetColor(border, content, immediate);
+		SetColor(content, border, immediate);
 	}
 
 	void SetColor (Color content, Color border, bool immediate)

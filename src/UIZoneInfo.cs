@@ -75,7 +75,7 @@ public class UIZoneInfo : MonoBehaviour
 				{
 					for (int i = 0; i < mList.size; ++i)
 					{
-						if (mList[i].zone.id == zoneID)
+						if (mList[i].zone != null && mList[i].zone.id == zoneID)
 						{
 							mList[i].Choose();
 							return;

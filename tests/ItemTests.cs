@@ -122,7 +122,8 @@ public class ItemTests
 			"hover " + Inv + "Equipment/Hull\nshow UI Root/Tooltip/Window/Title\n" +
 			"rclick " + Inv + "Items/0\nclick UI Root/Windows/Popup/Store\nshow " + Inv + "Vault/0\n" +
 			"click " + Inv + "Items/2\nclick " + Inv + "Equipment/Paint0\nshow " + Inv + "Equipment/Paint0\n" +
-			"hold W 4\nwait 31\nclick UI Root/HUD/Disconnect\nwait 1\n", data);
+			"click UI Root/Clickable UI Target\nclick UI Root/Windows/Town/Shop/0\nclick " + Inv + "Equipment/Symbol\n" +
+			"show " + Inv + "Equipment/Symbol\nshow UI Root/HUD/Resource gold\nhold W 4\nwait 31\nclick UI Root/HUD/Disconnect\nwait 1\n", data);
 
 		// The long guns went on, their stats into the ship's (+10 damage), the old cannons into the bag
 		Assert.Contains("Window/Title (0, 0, 0) \"Long Guns\"", screen);
@@ -136,6 +137,10 @@ public class ItemTests
 		Assert.Contains("Caption (0, 0, 0) \"(TP) 30 Hull10 hull\"", screen);
 		Assert.Contains("Info (0, 0, 0) \"Requires 30 talent points\"", screen);
 		Assert.Contains("Window/Title (0, 0, 0) \"Hull\"", screen);
+
+		// The shop's first item (shops sell no symbols), dropped on the symbol's slot, is neither bought nor put there
+		Assert.DoesNotContain(Inv + "Equipment/Symbol/Item Icon", screen);
+		Assert.Contains("Resource gold (0, 0, 0) \"(G) 500\"", screen);
 
 		// The old cannons went into the vault; the paint, once dry away from the dock, colours the hull
 		Assert.Contains(Inv + "Vault/0/Item Icon (0, 0, 0) sprite: Item - Cannons", screen);
@@ -193,12 +198,23 @@ public class ItemTests
 		// 30 talent points, 9 of them spent (the offense specialization with its aura), 2000 gold
 		string data = Player(23250, 2000, "\tspec = 1\n\tTalents\n\t\tHull = 5\n\t\tOff0 = 3\n\t\tOff1 = 1\n");
 
-		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Talents\n" +
+		StringBuilder colors = new StringBuilder();
+		string screen = Play.Run(Play.Zone + "click UI Root/HUD/Talents\ncolors Armor\n" +
 			"click " + Tal + "Luck\nclick " + Tal + "Armor\nrclick " + Tal + "Luck\nclick " + Tal + "Off2\nshow " + Tal + "\n" +
 			"click UI Root/HUD/Talents\nclick UI Root/HUD/Talents\nshow " + Tal + "Respec\n" +
 			"click " + Tal + "Respec\nshow " + Tal + "Label\nshow UI Root/HUD/Resource gold\n" +
 			"click " + Tal + "Hull\nclick UI Root/HUD/Talents\nclick UI Root/HUD/Talents\n" +
-			"hold W 4\nclick " + Tal + "Respec\nshow UI Root/Status Bar/Info\nshow " + Tal + "Hull\n", data);
+			"hold W 4\nclick " + Tal + "Respec\nshow UI Root/Status Bar/Info\nshow " + Tal + "Hull\n", data, delegate ()
+		{
+			Play.Verb("colors", delegate (string name)
+			{
+				dynamic t = ((dynamic)Play.Call("UnityEngine.Engine", "Find", Tal + name)).GetComponent("UITalent");
+				colors.Append(FormattableString.Invariant($"border {t.border.color.r} background {t.background.color.r} icon {t.icon.color.r}"));
+			});
+		});
+
+		// Armor, out of reach (tier 10, 9 points spent), has a gray border and background around its icon
+		Assert.Equal("border 0.5 background 0.5 icon 1", colors.ToString());
 
 		// The offense specialization's aura raises the damage of the ship
 		Assert.Contains(": +Damage", screen);

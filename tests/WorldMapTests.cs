@@ -18,9 +18,9 @@ public class WorldMapTests
 	const string Zones = "UI Root/World Map/Zones/Zone ";
 
 	/// <summary>
-	/// Run the script (in the data folder, if given) with the verb "note TYPE MEMBER": it prints "TYPE MEMBER = VALUE",
-	/// the static member's value at that line (the end of the script closes the game, which resets some of them); and
-	/// with CombatTests' "broadside".
+	/// Run the script (in the data folder, if given) with the verb "note TYPE MEMBER [CHILD]": it prints "TYPE MEMBER = VALUE",
+	/// the static member's value at that line (the end of the script closes the game, which resets some of them), or the
+	/// text of that DataNode's child; and with CombatTests' "broadside".
 	/// </summary>
 
 	static string Run (string script, string data = null)
@@ -30,7 +30,9 @@ public class WorldMapTests
 			Play.Verb("note", rest =>
 			{
 				string[] p = rest.Split(' ');
-				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(rest + " = " + Play.Get(p[0], p[1]));
+				object v = Play.Get(p[0], p[1]);
+				if (p.Length > 2) v = ((dynamic)v).GetChild<string>(p[2]);
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(rest + " = " + v);
 			});
 			Play.Verb("broadside", CombatTests.Broadside);
 		});
@@ -76,10 +78,11 @@ public class WorldMapTests
 	{
 		string map = "click UI Root/HUD/World Map\nhover UI Root/Windows/Region/World Map/Zones/Zone 21\n" +
 			"show UI Root/Windows/Region/World Map/Region Info\nclick UI Root/Windows/Region/World Map/Zones/Zone 21\n" +
-			"show UI Root/Windows/Region/Play\nclick UI Root/Windows/Region/Play\nwait 3\nnote GameZone id\n";
+			"show UI Root/Windows/Region/Play\nclick UI Root/Windows/Region/Play\nnote MyPlayer worldData town\nwait 3\nnote GameZone id\n";
 		string screen = Run(Play.Zone + map, CombatTests.DataWithAlice());
 		Assert.Contains("* Can fast travel here\n* Can capture\"", screen);
 		Assert.Contains("Play (0, 0, 0)\n", screen);
+		Assert.Contains("MyPlayer worldData town = \n", screen);		// the town of zone 12 is no respawn point in zone 21
 		Assert.Contains("GameZone id = 21", screen);
 
 		screen = Run(Play.Zone + "wait 20\nbroadside Alpha1 SkillNormalVolley\n" + map, CombatTests.DataWithAlice());
@@ -192,16 +195,25 @@ public class WorldMapTests
 		Assert.Contains("TNManager channelID = " + zone, screen);
 	}
 
+	/// <summary>
+	/// J10: Heroic is offered from 40 talent points on. Chosen there, it is kept as the desired instance on this machine;
+	/// in the zone of a captain of fewer points (another character) the dialog offers and creates Combat instead.
+	/// </summary>
+
 	[Fact]
 	public void HeroicNeedsMoreThan39TalentPoints ()
 	{
 		// 40 talent points take 25 * 40 * 41 = 41000 experience
 		string script = Map + "click UI Root/Region/Instance\nclick UI Root/Instance Dialog/Type\nshow UI Root/Instance Dialog/Type\n";
-		string screen = Play.Run(script, WithPlayer("\tResources\n\t\txp = 40999\n"));
+		string data = WithPlayer("\tResources\n\t\txp = 41000\n");
+		string screen = Play.Run(script + "click UI Root/Instance Dialog/Type/Heroic\n", data);
+		Assert.Contains("Type/Heroic", screen);
+
+		screen = Run(Play.Zone + "click UI Root/HUD/Instance\nclick UI Root/Instance Dialog/Type\nshow UI Root/Instance Dialog\n" +
+			"click UI Root/Instance Dialog/Create\nnote GameZone regionType\n", WithPlayer("\tResources\n\t\txp = 40999\n", data));
 		Assert.Contains("Type/Combat", screen);
 		Assert.DoesNotContain("Type/Heroic", screen);
-
-		screen = Play.Run(script, WithPlayer("\tResources\n\t\txp = 41000\n"));
-		Assert.Contains("Type/Heroic", screen);
+		Assert.Contains("Info (0, 0, 0) \"A private region for combat.", screen);
+		Assert.Contains("GameZone regionType = Combat", screen);
 	}
 }

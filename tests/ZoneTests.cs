@@ -188,17 +188,18 @@ public class ZoneTests
 	}
 
 	/// <summary>
-	/// J34: three minutes in a zone with the HUD in use print no error: the loading screen shows a tip and then hides, the
-	/// status bar names the discovered town, the stats tooltip shows the hull, the speed follows the ship, and the sun, the
-	/// music, the cloud and the flocks move on; the camera rides above the ship, so the cloud shows and wraps around the
-	/// view (within 60 of the point looked at).
+	/// J34: three minutes in a zone with the HUD in use print no error (nor does a summary row updated in the menu, where
+	/// there is no summary screen): the loading screen shows a tip and then hides, the status bar names the discovered
+	/// town, the stats tooltip shows the hull, the speed follows the ship, and the sun, the music, the cloud and the flocks
+	/// move on; the camera rides above the ship, so the cloud shows and wraps around the view (within 60 of the point
+	/// looked at).
 	/// </summary>
 
 	[Fact]
 	public void TheWorldAndHudRunForMinutesWithoutErrors ()
 	{
 		string zone = Play.Zone.Substring(0, Play.Zone.Length - "wait 3\n".Length);
-		string screen = Play.Run(zone + "wait 1\nshow UI Root/Loading Screen\nwait 3\nshow UI Root/Loading Screen\nworld\n" +
+		string screen = Play.Run("row\n" + zone + "wait 1\nshow UI Root/Loading Screen\nwait 3\nshow UI Root/Loading Screen\nworld\n" +
 			"show UI Root/Status Bar/Info\nshow UI Root/HUD/Pro Tip/Label\nhover UI Root/HUD/Stats/Names\nshow UI Root/Tooltip/Window/Title\n" +
 			"show Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nhold W 5\nshow UI Root/HUD/Speed\nhold D 2\n" +
 			"hold Space 4\nwait 160\nworld\nshow Cloud\nshow Bird Flock\nshow Fish Flock\nshow UI Root/HUD/Speed\nshow Camera Target\n", null, delegate ()
@@ -209,6 +210,13 @@ public class ZoneTests
 				dynamic cloud = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Cloud/Upper")).GetComponent("MeshRenderer").material.color;
 				Print("world sun " + Play.Get("GameSun", "time") + " fog " + Play.Get("GameFOW", "isActive") + " cloud " + cloud.a + " music " + (music == null ? "none" : (string)music.name));
 			});
+			Play.Verb("row", delegate (string rest)
+			{
+				// A player's summary row, updated in the menu, where there is no summary screen
+				Type game = Play.Get("GamePlayer", "list").GetType().GetGenericArguments()[0];
+				game.Assembly.GetType("UISummaryScreen").GetMethod("UpdateRow").Invoke(null, new object[] { null });
+				Print("row updated");
+			});
 		});
 
 		foreach (string line in screen.Split('\n'))
@@ -217,6 +225,7 @@ public class ZoneTests
 			Assert.DoesNotContain("Exception", line);
 		}
 
+		Assert.Contains("row updated", screen);
 		Assert.Matches("Loading Screen/Background/Label \\(0, 0, 0\\) \"[^\"]+\"", screen);
 		Assert.Single(Regex.Matches(screen, "Loading Screen/Background/Label"));
 		Assert.Matches("Status Bar/Info \\(0, 0, 0\\) \"Discovered .+\"", screen);
