@@ -16,6 +16,12 @@ public class UIGameKeyBinding : MonoBehaviour
 
 	static public UIGameKeyBinding rebind;
 
+	/// <summary>
+	/// Frame in which the last rebinding ended: its key press clicks no button.
+	/// </summary>
+
+	static int mRebindEnd = -1;
+
 	public string bindingName;
 	public string visibleName;
 	public UILabel caption;
@@ -83,17 +89,18 @@ public class UIGameKeyBinding : MonoBehaviour
 			// The click that asked for the rebinding is no key press
 			if (Time.frameCount == mRebindFrame) return;
 
-			if (UICamera.GetKeyDown(KeyCode.Escape)) { rebind = null; return; }
+			if (UICamera.GetKeyDown(KeyCode.Escape)) { rebind = null; mRebindEnd = Time.frameCount; return; }
 
 			foreach (KeyCode key in System.Enum.GetValues(typeof(KeyCode)))
 			{
 				if (key == 0 || !UICamera.GetKeyDown(key)) continue;
 				rebind = null;
+				mRebindEnd = Time.frameCount;
 				savedKeyBinding = key;
 				break;
 			}
 		}
-		else if (rebind == null && !UICamera.inputHasFocus && savedKeyBinding != 0 && UICamera.GetKeyDown(savedKeyBinding))
+		else if (rebind == null && Time.frameCount != mRebindEnd && !UICamera.inputHasFocus && savedKeyBinding != 0 && UICamera.GetKeyDown(savedKeyBinding))
 		{
 			SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}

@@ -201,7 +201,7 @@ public class UIMainMenu : MonoBehaviour
 	{
 		UpdateState();
 
-		if (playerList != null) playerList.value = gameObject.name;
+		if (playerList != null) playerList.value = username.value;
 		if (worldList != null) worldList.value = worldName.value;
 
 		if (connect != null) EventDelegate.Set(connect.onClick, Connect);

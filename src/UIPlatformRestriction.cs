@@ -22,5 +22,9 @@ public class UIPlatformRestriction : MonoBehaviour
 		gameObject.SetActive(false);
 		else if (!linux && at == RuntimePlatform.LinuxPlayer)
 		gameObject.SetActive(false);
+		else if (!editor && Application.isEditor)
+		gameObject.SetActive(false);
+		else if (!mobile && Application.isMobilePlatform)
+		gameObject.SetActive(false);
 	}
 }

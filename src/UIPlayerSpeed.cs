@@ -28,7 +28,9 @@ public class UIPlayerSpeed : MonoBehaviour
 
 				if (rb != null)
 				{
-					mLbl.text = rb.velocity.ToString();
+					Vector3 v = rb.velocity;
+					v.y = 0f;
+					mLbl.text = Mathf.RoundToInt(v.magnitude * 10f).ToString();
 				}
 			}
 		}

@@ -36,7 +36,15 @@ public class UIStatusBar : MonoBehaviour
 		if (background != null) TweenAlpha.Begin(background.gameObject, 4f, 0f).delay = mFadeOutDelay;
 	}
 
-	public static void Hide () { if (mInst != null) mInst.mFadeOutDelay = 0f; }
+	public static void Hide ()
+	{
+		if (mInst != null)
+		{
+			mInst.mFadeOutDelay = 0f;
+			if (mInst.mTargetAlpha == 0f) mInst.OnFadedIn();
+		}
+	}
+
 	public static void Show (string text) { Show(null, text, 3f); }
 	public static void ShowLocalized (string text) { Show(null, Localization.Get(text), 3f); }
 	public static void Show (string text, float duration) { Show(null, text, duration); }

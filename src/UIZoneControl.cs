@@ -155,7 +155,7 @@ public class UIZoneControl : MonoBehaviour
 		if (targetAlpha != label.alpha)
 		{
 			if (label.alpha == 0f && targetAlpha > 0f) InvokeRepeating("UpdateLabel", 0.001f, 1f);
-			else if (targetAlpha == 0f && label.alpha < 0.01f)
+			else if (targetAlpha == 0f)
 			{
 				targetAlpha = 0f;
 				CancelInvoke("UpdateLabel");
