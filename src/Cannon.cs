@@ -122,7 +122,7 @@ public class Cannon
 		Vector3 windDir;
 		float windAmount;
 		GameWind.GetAt(unit.position, out windDir, out windAmount);
-		baseVelocity *= 1f + 0.1f * Vector2.Dot(dir, windDir) * windAmount;
+		baseVelocity *= 1f + 0.1f * Vector3.Dot(dir, windDir) * windAmount;
 
 		float pitch = CalculatePitch(baseVelocity, dx, dy);
 

@@ -78,17 +78,6 @@ public class ExplosiveBarrel : Projectile
 						if (spec == 0) dmg = Mathf.Lerp(dmg, dmg * 0.5f, 0.01f * ship.GetTalentStrength("Def3"));
 					}
 
-					if (ship.player == null)
-					{
-						BuffUtility bu = ship.GetBuff<BuffUtility>(false);
-						if (bu != null) dmg *= (0.15f + 0.85f * Mathf.Clamp01(1f - bu.strength));
-					}
-					else
-					{
-						int spec = ship.player.Get<int>("spec");
-						if (spec == 0) dmg = Mathf.Lerp(dmg, dmg * 0.5f, 0.01f * ship.GetTalentStrength("Def3"));
-					}
-
 					ApplyDirectDamage(ship, dmg, 0f);
 				}
 				else

@@ -270,7 +270,7 @@ public class FloatingLoot : MonoBehaviour
 			else if (mResources != null)
 			{
 				float mod = 1f + 0.01f * target.GetTalentStrength("Luck");
-				for (int i = 0; i < mResources.Length; ++i) mResources[i].value += Mathf.RoundToInt(mResources[i].value * mod);
+				for (int i = 0; i < mResources.Length; ++i) mResources[i].value = Mathf.RoundToInt(mResources[i].value * mod);
 				MyPlayer.AddResources(mResources);
 				mResources = null;
 			}

@@ -1350,10 +1350,10 @@ public class GameShip : Ship
 					return;
 				}
 
-				mIsTraveling = true;
 				ZoneData next = GameWorld.GetZone(me.x + 1, me.y);
 				if (next == null || next.isBlocked && next.townCount == 0) return;
 
+				mIsTraveling = true;
 				myPos.x = -127f;
 				mCanTravel = false;
 				MyPlayer.TravelTo(next.id, myPos, angle, 0);
@@ -1368,10 +1368,10 @@ public class GameShip : Ship
 					return;
 				}
 
-				mIsTraveling = true;
 				ZoneData next = GameWorld.GetZone(me.x, me.y + 1);
 				if (next == null || next.isBlocked && next.townCount == 0) return;
 
+				mIsTraveling = true;
 				myPos.z = -127f;
 				mCanTravel = false;
 				MyPlayer.TravelTo(next.id, myPos, angle, 3);
@@ -1386,10 +1386,10 @@ public class GameShip : Ship
 					return;
 				}
 
-				mIsTraveling = true;
 				ZoneData next = GameWorld.GetZone(me.x - 1, me.y);
 				if (next == null || next.isBlocked && next.townCount == 0) return;
 
+				mIsTraveling = true;
 				myPos.x = 127f;
 				mCanTravel = false;
 				MyPlayer.TravelTo(next.id, myPos, angle, 2);
@@ -1404,10 +1404,10 @@ public class GameShip : Ship
 					return;
 				}
 
-				mIsTraveling = true;
 				ZoneData next = GameWorld.GetZone(me.x, me.y - 1);
 				if (next == null || next.isBlocked && next.townCount == 0) return;
 
+				mIsTraveling = true;
 				myPos.z = 127f;
 				mCanTravel = false;
 				MyPlayer.TravelTo(next.id, myPos, angle, 1);

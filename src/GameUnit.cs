@@ -848,7 +848,7 @@ public abstract class GameUnit : TNBehaviour
 					GameUnit unit = list[i];
 					if (!unit) continue;
 					if (!unit.isActive || !unit.canBeAttacked) continue;
-					if (GameConfig.GetReaction(unit, this) != GameConfig.Reaction.Hostile)
+					if (GameConfig.GetReaction(unit, this) == GameConfig.Reaction.Hostile)
 					{
 						allEnemiesDefeated = false;
 						break;
@@ -1891,7 +1891,7 @@ public abstract class GameUnit : TNBehaviour
 					b.strength = Mathf.Max(b.strength, strength);
 					SyncBuffs();
 				}
-				else if (time > b.expiration)
+				else if (b.expiration >= 0 && time > b.expiration)
 				{
 					b.expiration = time;
 					b.strength = Mathf.Max(b.strength, strength);
@@ -2008,7 +2008,7 @@ public abstract class GameUnit : TNBehaviour
 				{
 					System.Type t = System.Type.GetType(b.buffName);
 
-					if (t != null && t != System.Type.Missing)
+					if (t != null && t != System.Type.Missing && t.IsSubclassOf(typeof(Buff)))
 					{
 						bf = gameObject.AddComponent(t) as Buff;
 						if (bf != null)

@@ -75,7 +75,7 @@ public abstract class SkillBuildStructure : TargetableSkill
 			// Check the slope there using incremental samples
 			int step = 45;
 			Vector3 dir = Vector3.forward * placeRadius;
-			Quaternion offset = Quaternion.Euler(0f, 360f / step, 0f);
+			Quaternion offset = Quaternion.Euler(0f, step, 0f);
 			float baseHeight = terrain.transform.position.y;
 
 			for (int i = 0; i < 360; i += step)

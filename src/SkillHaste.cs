@@ -43,10 +43,9 @@ public class SkillHaste : GameSkill
 
 			if (mUnit.GetTalentData("Haste", out duration, out bonusAmount))
 			{
+				if (mUnit.doCrit) bonusAmount *= 2f;
 				mUnit.AddBuff("BuffHaste", duration, bonusAmount);
 			}
-
-			if (mUnit.doCrit) bonusAmount *= 2f;
 		}
 
 		Deactivate();

@@ -9,6 +9,6 @@ public class SkillRecklessVolley : SkillVolley
 
 	// Higher deviation in exchange for less cooldown
 	protected override float deviation { get { return (mGuns.baseDeviation + 1f) * 1.1f; } }
-	protected override float damage { get { return base.damage * (cooldown / base.cooldown); } }
+	protected override float damage { get { return base.damage * (baseCooldown / base.baseCooldown); } }
 	protected override float crit { get { return mGuns.baseCrit + 0.5f; } }
 }

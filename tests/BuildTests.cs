@@ -56,11 +56,12 @@ public class BuildTests
 	}
 
 	/// <summary>
-	/// J16: sailing round the big island from Amberharbor, Alice builds, each at a free spot on the shore within reach:
-	/// with the one-off kit a guard tower (the kit is used up) and a lighthouse; a siege tower; a guard tower, after a
-	/// first spot within 20 of the siege tower was refused; a lighthouse from its one-off kit. At the unclaimed town spot
-	/// Build Town marks the spot, the create-town window shows the survey, and the name she types founds her colony
-	/// there. A spot beyond the zone's bounds is refused.
+	/// J16: from Amberharbor Alice builds, each at a free spot of land within reach of her ship: with the one-off kit a
+	/// guard tower south of the town (the kit is used up); sailing round the big island, a siege tower, after a first spot
+	/// on a slope was refused (the ground all round a building must be flat enough); a lighthouse, after a
+	/// guard tower's spot within 20 of the siege tower was refused; the guard tower further on; a lighthouse from its
+	/// one-off kit. At the unclaimed town spot Build Town marks the spot, the create-town window shows the survey, and the
+	/// name she types founds her colony there. A spot beyond the zone's bounds is refused.
 	/// </summary>
 
 	[Fact]
@@ -70,19 +71,18 @@ public class BuildTests
 		Directory.CreateDirectory(Path.Combine(data, "Players"));
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice);
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") +
-			"steer -41 16\nkey U\nclick-at -40 22\nwait 1\nkey L\nclick-at -44 20\n" +
-			"steer -52 8 -60 9\nkey Y\nclick-at -60 14\n" +
-			"steer -70 1 -80 2 -86 11\nkey T\nclick-at -79 11\nclick-at -82 14\n" +
-			"steer -92 8 -104 16 -102 22\nkey I\nclick-at -96 22\n" +
-			"steer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
+			"steer -38 4 -36 -4 -31 -8 -25 -14\nkey U\nclick-at -22 -8\nsteer -22 -18\nsteer -30 -20\nsteer -40 -6\nsteer -41 16\n" +
+			"steer -40.5 20.5\nkey Y\nclick-at -43 23\nclick-at -45 21\nwait 1\nkey T\nclick-at -40 24\nkey Escape\nwait 1\nkey L\nclick-at -40 24\n" +
+			"steer -52 8 -62 5 -72 5\nkey T\nclick-at -72 10\nsteer -80 2 -86 11\nkey I\nclick-at -83 16\n" +
+			"steer -92 8 -104 16 -102 22\nsteer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
 			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n" +
 			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\n", data, delegate ()
 		{
 			Play.Verb("buildings", Buildings);
 		});
 
-		foreach (string b in new string[] { "Guard Tower S1 faction 1 at -40 22", "Lighthouse faction 1 at -44 20",
-			"Guard Tower S1 faction 1 at -60 14", "Guard Tower S1 faction 1 at -82 14", "Lighthouse faction 1 at -96 22" })
+		foreach (string b in new string[] { "Guard Tower S1 faction 1 at -22 -8", "Guard Tower S1 faction 1 at -45 21",
+			"Lighthouse faction 1 at -40 24", "Guard Tower S1 faction 1 at -72 10", "Lighthouse faction 1 at -83 16" })
 			Assert.Contains("building " + b + "\n", screen);
 		Assert.Equal(5, Regex.Matches(screen, "building ").Count);		// nothing at the refused spots
 		Assert.Equal(3, Regex.Matches(screen, @"HUD Alice: -40 \(W\)  -10 \(S\)  -10 \(P\)").Count);
@@ -90,6 +90,7 @@ public class BuildTests
 		Assert.InRange(screen.IndexOf("HUD Alice: Too close 2"), 0, screen.LastIndexOf("HUD Alice: -40 (W)"));		// then built further off
 		Assert.Matches("Create Town/Survey .*\"(.*\n)*?A town here can grow to size \\d+\"", screen);
 		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
+		Assert.InRange(screen.IndexOf("HUD Alice: Too steep"), 0, screen.IndexOf("HUD Alice: Too close 2"));
 		Assert.Single(Regex.Matches(screen, "HUD Alice: Invalid location"));
 		Assert.True(screen.LastIndexOf("HUD Alice: Invalid location") > screen.LastIndexOf("HUD Alice: -20 (W)"));
 		Assert.Contains("Skill Bar/SkillBuildTower ", screen);

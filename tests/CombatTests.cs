@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -150,22 +151,54 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// Prints what the volleys' rules give her ship: "volley N R A", the damage of a Normal, Reckless and Aimed volley, and
+	/// "wind V", the speed of a ball that her first cannon fires at 10 to the north with a full wind from the south (the
+	/// wind is set back after).
+	/// </summary>
+
+	static void Rules (string rest)
+	{
+		dynamic me = Play.Get("MyPlayer", "ship"), wind = ((dynamic)Play.Call("UnityEngine.Engine", "Find", "Wind")).GetComponent("GameWind");
+		string line = "volley";
+
+		foreach (string skill in new string[] { "SkillNormalVolley", "SkillRecklessVolley", "SkillAimedVolley" })
+		{
+			object s = me.GetComponent(skill);
+			line += string.Format(CultureInfo.InvariantCulture, " {0:0.00}", s.GetType().GetProperty("damage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s));
+		}
+		float[] was = { wind.angle, wind.angleVariance, wind.strength, wind.strengthVariance };
+		wind.angle = 0f;
+		wind.angleVariance = 0f;
+		wind.strength = 1f;
+		wind.strengthVariance = 0f;
+		dynamic cannon = me.GetComponent("GunnerCrew").cannons[0];
+		dynamic v = cannon.Fire(cannon.trans.position + (dynamic)Point(0f, 0f, 20f), 10f, 0f, 1f, false);
+		wind.angle = was[0];
+		wind.angleVariance = was[1];
+		wind.strength = was[2];
+		wind.strengthVariance = was[3];
+		((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} wind {1:0.00}", line, (float)v.magnitude));
+	}
+
+	/// <summary>
 	/// J13: from Blackpoint the player sails at the nearest pirate and brings it abeam; Normal, Reckless and Aimed volleys and
 	/// Chain Shot (level 3 and up) fire at it in turn (the volleys share a cooldown) and its health drops; Chain Shot tears
-	/// its sails and slows it; a volley with no target under the mouse is refused with the game's message.
+	/// its sails and slows it; a volley with no target under the mouse is refused with the game's message. A Reckless
+	/// volley deals 5/6 of a Normal one (its cooldown is 5 seconds to 6), an Aimed one 7/6; a wind along a shot speeds it.
 	/// </summary>
 
 	[Fact]
 	public void FightWithCannons ()
 	{
 		string data = DataWithAlice();
-		string screen = Play.Run(Play.Zone + "show UI Root/HUD/Skill Panel\nwait 20\nbroadside Alpha1 SkillNormalVolley\n" +
+		string screen = Play.Run(Play.Zone + "show UI Root/HUD/Skill Panel\nrules\nwait 20\nbroadside Alpha1 SkillNormalVolley\n" +
 			"ready SkillRecklessVolley\nkey Alpha3\nclick-at 0 0\nkey Escape\nbroadside Alpha3 SkillRecklessVolley\n" +
 			"broadside Alpha2 SkillAimedVolley\nchain\nbroadside Alpha1 SkillNormalVolley\n", data, delegate ()
 		{
 			Play.Verb("broadside", Broadside);
 			Play.Verb("ready", Ready);
 			Play.Verb("chain", Chain);
+			Play.Verb("rules", Rules);
 		});
 
 		Assert.Contains("SkillChainShot", screen);
@@ -179,27 +212,41 @@ public class CombatTests
 		Assert.Matches(@"HUD (?!Alice)[^:\n]+: \+BuffChainShot", screen);
 		Match sails = Regex.Match(screen, @"sails (\S+) (\S+)\n");
 		Assert.True(F(sails.Groups[2]) < F(sails.Groups[1]));
+		Match rules = Regex.Match(screen, @"volley (\S+) (\S+) (\S+) wind (\S+)\n");
+		Assert.InRange(F(rules.Groups[2]) / F(rules.Groups[1]), 0.82f, 0.85f);
+		Assert.InRange(F(rules.Groups[3]) / F(rules.Groups[1]), 1.15f, 1.18f);
+		Assert.Equal("11.00", rules.Groups[4].Value);
 	}
 
 	/// <summary>
 	/// J15: with the talents, Deflect (below 85% health) and Haste (below 70%) are on the bar; in the fight with the pirate,
-	/// once the ship is hurt (the player fires broadsides until her health is under 65%), their keys give their buffs.
+	/// once the ship is hurt (the player fires broadsides until her health is under 65%), their keys give their buffs. A buff
+	/// made lasting (Improve's) stays when it is then given for a second only.
 	/// </summary>
 
 	[Fact]
 	public void DeflectAndHaste ()
 	{
-		string screen = Play.Run(Play.Zone + "wait 20\nfight Alpha1 SkillNormalVolley\nwait 1.5\nkey Alpha8\nwait 1.5\nkey Alpha9\nwait 1\n",
+		string screen = Play.Run(Play.Zone + "wait 20\nfight Alpha1 SkillNormalVolley\nwait 1.5\nkey Alpha8\nwait 1.5\nkey Alpha9\nwait 1\nkeep\n",
 			DataWithAlice(Talents), delegate ()
 		{
 			Play.Verb("fight", delegate (string rest)
 			{
 				for (int i = 0; i < 20 && (float)Prop(Play.Get("MyPlayer", "ship"), "health") > 0.65f; ++i) Broadside(rest);
 			});
+			Play.Verb("keep", delegate (string rest)
+			{
+				dynamic me = Play.Get("MyPlayer", "ship");
+				me.AddBuff("BuffImprove", 10f, -1f);
+				me.AddBuff("BuffImprove", 10f, 1f);
+				Play.Call("UnityEngine.Engine", "Execute", "wait 2");
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("kept " + (me.GetComponent("BuffImprove") != null));
+			});
 		});
 
 		Assert.Contains("+BuffHull", screen);		// Deflect's buff tells itself by that name
 		Assert.Contains("+BuffHaste", screen);
+		Assert.Contains("kept True", screen);
 	}
 
 	/// <summary>
@@ -279,7 +326,7 @@ public class CombatTests
 		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), Alice.Replace("zone = 12", "zone = 3").Replace("Blackpoint", "Amberharbor") +
 			"\t\tSkillBuildTower = \"T\"\n\tEquipment\n\t\tCargo0 = PlayerItem\n\t\t\tname = \"Construction Supplies\"\n\t\t\ttype = \"Cargo\"\n" +
 			"\t\t\tquality = 10\n\t\t\tAttach = string[](\"SkillBuildTower\", \"SkillBuildLighthouse\")\n");
-		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "steer -41 16\nkey T\nclick-at -40 22\nwait 1\nstate\n" +
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "steer -41 16\nkey T\nclick-at -45 21\nwait 1\nstate\n" +
 			"key Alpha5\nhover Game Root/Guard Tower S1\nclick Game Root/Guard Tower S1\nwait 3\nstate\nsteer -47 17\nstate\n" +
 			"key Alpha5\nhover Alice\nclick Alice\nwait 3\nstate\n" +
 			"steer -36 14 -47 17\nstate\nsteer -32 16\nwait 4\nstate\n", data, delegate ()
@@ -372,25 +419,53 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// Sails over the nearest floating loot that holds resources, printing "worth NAME N" (the first it holds) with her own
+	/// amount of it ("has N") before, and "has N" after.
+	/// </summary>
+
+	static void Pick (string rest)
+	{
+		TextWriter screen = (TextWriter)Play.Get("UnityEngine.Engine", "output");
+		dynamic me = Play.Get("MyPlayer", "myShip"), list = Play.Get("FloatingLoot", "list"), near = null, res = null;
+		FieldInfo held = ((object)list).GetType().GetField("buffer").FieldType.GetElementType().GetField("mResources", BindingFlags.NonPublic | BindingFlags.Instance);
+
+		for (int i = 0; i < list.size; ++i)
+		{
+			dynamic r = held.GetValue(list.buffer[i]);
+			if (r != null && (near == null || (list.buffer[i].position - Flat(me.position)).sqrMagnitude < (near.position - Flat(me.position)).sqrMagnitude)) { near = list.buffer[i]; res = r[0]; }
+		}
+		string name = res.name;
+		screen.WriteLine("worth " + name + " " + res.value + " has " + Play.Call("MyPlayer", "GetResource", name));
+		Play.Call("UnityEngine.Engine", "Execute", string.Format(CultureInfo.InvariantCulture, "sail {0:0.0} {1:0.0}", near.position.x, near.position.y));
+		Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+		screen.WriteLine("has " + Play.Call("MyPlayer", "GetResource", name));
+	}
+
+	/// <summary>
 	/// J15 Diving Suit and the airship's flight: a new captain of the third faction gets the Diving Suit with her starter
-	/// items; away from wrecks its key does nothing; over a wreck it costs stone and brings up floating loot. In a zone of
-	/// challenge 8 the airship flies (rising to full height) on its key and lands at sea on it again.
+	/// items; away from wrecks its key does nothing; over a wreck it costs stone and brings up floating loot, which gives her
+	/// its resources when she sails over it, and a quarter more at most for her Luck. In a zone of challenge 8 the airship
+	/// flies (rising to full height) on its key and lands at sea on it again.
 	/// </summary>
 
 	[Fact]
 	public void DivingSuitAndAirship ()
 	{
-		string dive = Play.Run(Play.Zone.Replace("Zone 12", "Zone 73") + "ship\nkey G\nwait 2\nship\nwreck\nwait 1.5\nkey G\nwait 4\nship\n",
+		string dive = Play.Run(Play.Zone.Replace("Zone 12", "Zone 73") + "ship\nkey G\nwait 2\nship\nwreck\nwait 1.5\nkey G\nwait 4\nship\npick\n",
 			Skipper("73", 3, false), delegate ()
 		{
 			Play.Verb("ship", Ship);
 			Play.Verb("wreck", QuestTests.Wreck);
+			Play.Verb("pick", Pick);
 		});
 		MatchCollection st = Regex.Matches(dive, @"ship GameShip flying False height 0.00 stone (\d+) loot (\d+)\n");
 		Assert.Equal(3, st.Count);
 		Assert.Equal(st[0].Groups[1].Value, st[1].Groups[1].Value);		// no wreck near: nothing happens
 		Assert.Equal(int.Parse(st[1].Groups[1].Value) - 8, int.Parse(st[2].Groups[1].Value));		// salvaged for 8 stone
 		Assert.True(int.Parse(st[2].Groups[2].Value) > int.Parse(st[1].Groups[2].Value));		// the loot came up
+		Match pick = Regex.Match(dive, @"worth \S+ (\d+) has (\d+)\n(.*\n)*?has (\d+)\n");
+		int worth = int.Parse(pick.Groups[1].Value);
+		Assert.InRange(int.Parse(pick.Groups[4].Value) - int.Parse(pick.Groups[2].Value), worth, 2 * worth - 1);
 
 		string fly = Play.Run(Play.Zone.Replace("Zone 12", "Zone 35") + "ship\nkey F\nwait 6\nship\nkey F\nwait 4\nship\n", Skipper("35", 1),
 			delegate () { Play.Verb("ship", Ship); });

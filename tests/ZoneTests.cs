@@ -99,7 +99,8 @@ public class ZoneTests
 	/// <summary>
 	/// J12: W sails off the dock (the town says farewell), Space and S stop and back the ship into the dock (docked again),
 	/// the speed follows the wind's strength, Space brakes to a stop, D turns the stopped ship only while held; another run
-	/// sails on past the zone's edge into the neighbouring zone.
+	/// sails from Redhaven past the zone's east edge, whose neighbour is blocked (she stays), then past its north edge into
+	/// the neighbouring zone.
 	/// </summary>
 
 	[Fact]
@@ -141,13 +142,18 @@ public class ZoneTests
 		Assert.True(Math.Abs(c1[0] - c0[0]) + Math.Abs(c1[1] - c0[1]) > 0.3f);
 		Assert.True(Math.Abs(c2[0] - c1[0]) + Math.Abs(c2[1] - c1[1]) < 0.1f);
 
-		// Past the edge: another zone, entered at its opposite edge
-		screen = Play.Run(Play.Zone + "wait 6\nzone\nhold W 40\nzone\nshow Alice/HUD/Name\n", null, delegate ()
+		// Past a blocked zone's edge: still in her zone; past the next edge: another zone, entered at its opposite edge
+		string data = Play.NewData();
+		Directory.CreateDirectory(Path.Combine(data, "Players"));
+		File.WriteAllText(Path.Combine(data, "Players", "Alice.player"), "Version = 2612110\n\tWorlds\n\t\t199432973\n\t\t\tzone = 3\n\t\t\tfaction = 1\n\t\t\ttown = \"Redhaven\"\n");
+		screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 6\nzone\nsteer 140 118\nzone\nsteer 125 140\nwait 3\nzone\nshow Alice/HUD/Name\n", data, delegate ()
 		{
 			Play.Verb("zone", delegate (string rest) { Print("zone " + Play.Get("GameZone", "id")); });
 		});
 		MatchCollection zone = Regex.Matches(screen, @"zone (\d+)");
-		Assert.NotEqual(zone[0].Groups[1].Value, zone[1].Groups[1].Value);
+		Assert.Equal("3", zone[0].Groups[1].Value);
+		Assert.Equal("3", zone[1].Groups[1].Value);		// the zone to the east (4) is blocked
+		Assert.Equal("12", zone[2].Groups[1].Value);
 		Assert.True(Math.Abs(At(screen, "Alice/HUD/Name")[1]) > 100f);
 	}
 
