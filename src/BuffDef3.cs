@@ -33,11 +33,11 @@ public class BuffDef3 : Buff
 	public override void OnDeactivate ()
     {
         CancelInvoke("Def3Update");
+        if (mShip != null) mShip.stationaryTurningMultiplier = 1f;
 
         if (mBonus != 0)
         {
             mUnit.AdjustStat(GameTools.statDamage, -mBonus);
-            if (mShip != null) mShip.stationaryTurningMultiplier = 1f;
             mBonus = 0;
         }
     }

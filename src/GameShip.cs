@@ -1466,9 +1466,9 @@ public class GameShip : Ship
 					float dmg = proj.damage;
 
 					// Shredding shots may slow the ship down with a chain shot effect
-					if (proj.type == Projectile.Type.Shredding && Random.value < 0.15f)
+					if (proj.type == Projectile.Type.Shredding)
 					{
-						GetBuff<BuffChainShot>(true).Refresh(1f, 6f);
+						if (Random.value < 0.15f) GetBuff<BuffChainShot>(true).Refresh(1f, 6f);
 					}
 					else
 					{
@@ -3531,7 +3531,7 @@ public class GameShip : Ship
                 v.y = 0f;
                 float dist = Vector3.SqrMagnitude(v - pos);
 
-                if (dist < mag && GameConfig.GetReaction(this, ship) == reaction)
+                if (dist < mag && ship != this && GameConfig.GetReaction(this, ship) == reaction)
 				{
 					mag = dist;
 					closest = ship;

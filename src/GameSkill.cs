@@ -330,6 +330,8 @@ public abstract class GameSkill : Attachable
     {
         if (activeSkill == this && !mUnit.isActive)
         {
+            UICamera.onPress -= GenericPress;
+            UICamera.onKey -= GenericKey;
             OnDeactivate();
             activeSkill = null;
             clickFrame = Time.frameCount;

@@ -2178,6 +2178,7 @@ public abstract class GameUnit : TNBehaviour
 				e.progress = 1f;
 				return;
 			}
+			if (e.skillName == skillName) return;
 		}
 
 		// No entry -- add one

@@ -125,6 +125,7 @@ public class GunnerCrew : TNBehaviour
 	{
 		float vel = baseVelocity;
 		if (vel == mLastVelocity) return;
+		mLastVelocity = vel;
 
 		cannons.Clear();
 		mCalculatedRange = 0f;
@@ -364,6 +365,7 @@ public class GunnerCrew : TNBehaviour
 					{
 						type = 3;
 					}
+					else type = 1;
 				}
 			}
 

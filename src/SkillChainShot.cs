@@ -175,7 +175,7 @@ public class SkillChainShot : TargetableSkill
 	{
 		Vector3 pos = target.aimPosition + Vector3.up * 1.5f;
 		GameShip ship = target as GameShip;
-		if (ship) pos += ship.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / mGuns.baseVelocity);
+		if (ship) pos += ship.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / velocity);
 		return pos;
 	}
 }
