@@ -526,7 +526,6 @@ public abstract class Capturable : TNBehaviour
 	protected void OnCaptureTick (float[] control, bool audio)
 	{
 		if (control == null || control.Length != GameConfig.factions.children.size) return;
-		StartAudio();
 		mControl = control;
 		if (mUnit == null) return;
 

@@ -1807,6 +1807,7 @@ public class GameTown : GameUnit
 				for (int i = 0; i < owner.production.size; ++i)
 				{
 					TownResource tr = owner.production[i];
+					if (string.IsNullOrEmpty(target) && tr.count > 1) return true;
 					if (tr.name == target) return (tr.count > 1);
 				}
 				return false;

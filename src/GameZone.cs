@@ -212,6 +212,7 @@ public class GameZone : TNBehaviour
 				MyPlayer.saveNeeded = true;
 				int myRank = MyPlayer.GetReputationRank(MyPlayer.activeFaction);
 				mInst.mVoteInProgress = true;
+				mInst.mChallengeSum = 0;
 				mInst.tno.Send("StartVote", Target.Others, TNManager.playerID);
 				mInst.tno.Send("ContestResponse", Target.All, TNManager.playerID, myRank);
 				mInst.StartCoroutine(mInst.WaitForResponses());
@@ -1085,7 +1086,7 @@ public class GameZone : TNBehaviour
 		{
 			return attackerFaction == zone.dominantPlayerFaction;
 		}
-		else if (attackerFaction == 0 || isContested || GameConfig.alwaysAtWar)
+		else if (attackerFaction == 0 || (zone != null && zone.isAtWar) || GameConfig.alwaysAtWar)
 		{
 			// This zone has been contested or the faction is the pirate faction or this zone is free for all -- allow capture to dominance level of 50%
 			return true;

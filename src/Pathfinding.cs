@@ -65,7 +65,7 @@ public class Pathfinding : MonoBehaviour
             int xMax = mCountX - 1;
             int yMax = mCountY - 1;
 
-            for (int x = 0; x < xMax; ++x)
+            for (int x = 0; x <= xMax; ++x)
             {
                 if (mNodes[x, 0].isValid) return false;
                 if (mNodes[x, yMax].isValid) return false;
@@ -346,6 +346,8 @@ public class Pathfinding : MonoBehaviour
 
         PFNode start = mNodes[sx, sy];
         ValidateNode(start);
+        mOpen.Clear();
+        mClosed.Clear();
         mOpen.Add(start);
 
 		for (;;)
@@ -486,7 +488,7 @@ public class Pathfinding : MonoBehaviour
         int sy = Mathf.Clamp(y, 0, mCountY - 1);
         var node = mNodes[sx, sy];
         var hasHeightRestriction = (minHeight != float.MinValue || maxHeight != float.MaxValue);
-        isPassable = node.isValid && (ignoreObstacles || node.blockers == 0) && (node.blockers == 0) && (!reachable || node.isReachable);
+        isPassable = node.isValid && (ignoreObstacles || node.blockers == 0) && (!reachable || node.isReachable);
 
         if (isPassable)
         {

@@ -206,7 +206,7 @@ public class ProceduralTowns : MonoBehaviour
 		if (node.pos.y > maxHeight) return 1;
 		if (Physics.CheckSphere(node.pos, 1f, (int)sphereCheckLayers)) return -1;
 
-		Vector3 pos = new Vector3(x, 0f, y);
+		Vector3 pos = new Vector3(node.pos.x, 0f, node.pos.z);
 
 		for (int i = 0; i < GameBuilding.list.size; ++i)
 		{

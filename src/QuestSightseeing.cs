@@ -61,7 +61,7 @@ public class QuestSightseeing : Quest
 					{
 						string name = GameTown.list[i].name;
 
-						if (name != source)
+						if (name != source && name != town.name)
 						{
 							if (visited == null || !visited.Contains(name))
 							{

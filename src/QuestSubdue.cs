@@ -7,7 +7,7 @@ public class QuestSubdue : Quest
 	public int subdueStage = 0;
 	[System.NonSerialized] GameTown mDefend;
 
-	public override GameUnit destination { get { return stage < 1 ? targetUnit : mDefend; } }
+	public override GameUnit destination { get { return subdueStage < 1 ? targetUnit : mDefend; } }
 
 	protected override void OnEnable ()
 	{

@@ -124,7 +124,7 @@ public class QuestZPL : Quest
 			}
 			case 2:
 			{
-				if (!RemoveCargo("Res1", 1))
+				if (isInRightTown && !RemoveCargo("Res1", 1))
 				{
 					string raw = Localization.Get("Res1");
 					UIStatusBar.Show(Localization.Format("ZPL Task 1", source, raw));
@@ -146,7 +146,7 @@ public class QuestZPL : Quest
 			}
 			case 3:
 			{
-				if (!RemoveCargo("Res19", 2))
+				if (isInRightTown && !RemoveCargo("Res19", 2))
 				{
 					string raw = Localization.Get("Res19");
 					UIStatusBar.Show(Localization.Format("ZPL Task 2", source, 2, raw));
@@ -168,7 +168,7 @@ public class QuestZPL : Quest
 			}
 			case 4:
 			{
-				if (!RemoveCargo("Res23", 3))
+				if (isInRightTown && !RemoveCargo("Res23", 3))
 				{
 					string raw = Localization.Get("Res23");
 					UIStatusBar.Show(Localization.Format("ZPL Task 2", source, 3, raw));
@@ -190,7 +190,7 @@ public class QuestZPL : Quest
 			}
 			case 5:
 			{
-				if (!RemoveCargo("Res16", 4))
+				if (isInRightTown && !RemoveCargo("Res16", 4))
 				{
 					string raw = Localization.Get("Res16");
 					UIStatusBar.Show(Localization.Format("ZPL Task 2", source, 4, raw));
@@ -313,6 +313,12 @@ public class QuestZPL : Quest
 			if (pi == null) continue;
 			int val = pi.GetStat(resName, 0);
 			if (val == 0) continue;
+
+			if (val > needed)
+			{
+				pi.SetStat(resName, val - needed);
+				break;
+			}
 
 			data.RemoveChild("Cargo" + i);
 			needed -= val;

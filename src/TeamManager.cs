@@ -220,7 +220,7 @@ public class TeamManager : TNBehaviour
 					}
 				}
 			}
-			else if (level > 8 && UnityEngine.Random.value < (12 - level) * 0.05f)
+			else if (level > 8 && UnityEngine.Random.value < (level - 8) * 0.05f)
 			{
 				size++;
 			}

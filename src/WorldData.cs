@@ -177,7 +177,7 @@ public class WorldData : IBinarySerializable
 		{
 			Debug.LogWarning("Game data not present -- forcing it to load");
 			GameConfig.LoadLocalData();
-			return;
+			if (GameConfig.data == null) return;
 		}
 
 		TNet.DataNode factions = GameConfig.data.GetChild("Factions");

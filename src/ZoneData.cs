@@ -38,7 +38,7 @@ public class ZoneData : IBinarySerializable
 	// Whether this zone is completely blocked off
 	public bool isBlocked = false;
 
-	// Amount of time the zone has been contested (less than 0 means countdown to war)
+	// Amount of time the zone stays contested (less than 0: the time it can't be challenged after a war)
 	public float contestedTime = 0f;
 
 	// Number of human players currently present in this zone
@@ -88,7 +88,7 @@ public class ZoneData : IBinarySerializable
     {
         get
         {
-            int level = distance[0] - 2; // two lower levels than normal
+            int level = challengeLevel - 2; // two lower levels than normal
             return level;
         }
     }
@@ -282,7 +282,7 @@ public class ZoneData : IBinarySerializable
 	}
 
 	/// <summary>
-	/// Whether the zone is currently in war (actual war or within countdown to war)
+	/// Whether the zone is currently in war (contested, or held by more than one faction in an always-at-war world)
 	/// </summary>
 
 	public bool isAtWar

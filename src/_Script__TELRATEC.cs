@@ -306,8 +306,6 @@ public abstract class Quest : Attachable
 
 			if (Get("region", id) != id)
 			{
-                isValid = false;
-			
 				// The player is in a different region than the one this quest was created in
 				OnInit();
 				Complete(false);

@@ -56,11 +56,31 @@ public class BuildTests
 	}
 
 	/// <summary>
+	/// Prints how near the free spots for a town come to a building: "spots N nearest D".
+	/// </summary>
+
+	static void Spots (string rest)
+	{
+		dynamic spots = ((dynamic)Play.Get("ProceduralTowns", "instance")).spots, list = Play.Get("GameBuilding", "list");
+		double nearest = double.MaxValue;
+
+		for (int i = 0; i < spots.size; ++i)
+		{
+			for (int b = 0; b < list.size; ++b)
+			{
+				dynamic d = spots.buffer[i].pos - list.buffer[b].position;
+				nearest = Math.Min(nearest, Math.Sqrt((float)d.x * (float)d.x + (float)d.z * (float)d.z));
+			}
+		}
+		((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(string.Format(CultureInfo.InvariantCulture, "spots {0} nearest {1:0.0}", spots.size, nearest));
+	}
+
+	/// <summary>
 	/// J16: sailing round the big island from Amberharbor, Alice builds, each at a free spot on the shore within reach:
 	/// with the one-off kit a guard tower (the kit is used up) and a lighthouse; a siege tower; a guard tower, after a
-	/// first spot within 20 of the siege tower was refused; a lighthouse from its one-off kit. At the unclaimed town spot
-	/// Build Town marks the spot, the create-town window shows the survey, and the name she types founds her colony
-	/// there. A spot beyond the zone's bounds is refused.
+	/// first spot within 20 of the siege tower was refused; a lighthouse from its one-off kit. Build Town finds the free
+	/// spots for a town (none within 6 of a building); at the unclaimed one it marks the spot, the create-town window shows
+	/// the survey, and the name she types founds her colony there. A spot beyond the zone's bounds is refused.
 	/// </summary>
 
 	[Fact]
@@ -74,11 +94,12 @@ public class BuildTests
 			"steer -52 8 -60 9\nkey Y\nclick-at -60 14\n" +
 			"steer -70 1 -80 2 -86 11\nkey T\nclick-at -79 11\nclick-at -82 14\n" +
 			"steer -92 8 -104 16 -102 22\nkey I\nclick-at -96 22\n" +
-			"steer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
+			"steer -102 27\nkey H\nwait 0.5\nspots\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
 			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n" +
 			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\n", data, delegate ()
 		{
 			Play.Verb("buildings", Buildings);
+			Play.Verb("spots", Spots);
 		});
 
 		foreach (string b in new string[] { "Guard Tower S1 faction 1 at -40 22", "Lighthouse faction 1 at -44 20",
@@ -90,6 +111,7 @@ public class BuildTests
 		Assert.InRange(screen.IndexOf("HUD Alice: Too close 2"), 0, screen.LastIndexOf("HUD Alice: -40 (W)"));		// then built further off
 		Assert.Matches("Create Town/Survey .*\"(.*\n)*?A town here can grow to size \\d+\"", screen);
 		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
+		Assert.True(double.Parse(Regex.Match(screen, "spots [1-9]\\d* nearest ([\\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) >= 6.0);		// none next to a building
 		Assert.Single(Regex.Matches(screen, "HUD Alice: Invalid location"));
 		Assert.True(screen.LastIndexOf("HUD Alice: Invalid location") > screen.LastIndexOf("HUD Alice: -20 (W)"));
 		Assert.Contains("Skill Bar/SkillBuildTower ", screen);

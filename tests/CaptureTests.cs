@@ -238,7 +238,7 @@ public class CaptureTests
 		string[] steps = Play.Run(Play.Zone.Replace("Zone 12", "Zone 9") + "take QuestPirate\nwait 3\nclear\nback\nshow " + contest + "\n" +
 			"click " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\nwait 1\nshow UI Root/Status Bar/Info\nowner\nstep\n" +
 			"calm\nclick UI Root/HUD/Inventory\nclick UI Root/Windows/Inventory/Items/0\nclick UI Root/Windows/Inventory/Equipment/Flag\nclick UI Root/HUD/Inventory\n" +
-			"join Bob\nhover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
+			"join Bob\nbob StartVote\nclick UI Root/Dialog/Window/Cancel\nbob EndVote\nhover " + contest + "\nshow " + contest + "\nclick " + contest + "\nshow UI Root/Dialog/Window/Title\nclick UI Root/Dialog/Window/Accept\n" +
 			"wait 16\nshow UI Root/HUD/Chat\nshow UI Root/Status Bar/Info\nhover UI Root/HUD/Zone Control\nwait 2\nshow UI Root/HUD/Zone Control/Label\nstep\nback\nwar\nowner\nshow UI Root/Status Bar/Info\nshow UI Root/Summary/Panel\n", data, delegate ()
 		{
 			Play.Verb("step", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("-- step"); });
@@ -254,6 +254,7 @@ public class CaptureTests
 			});
 			Play.Verb("back", delegate (string s) { Play.Call("UnityEngine.Engine", "Execute", SailTo(((dynamic)mOffer).respawnPos)); });
 			Play.Verb("owner", delegate (string s) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("owner " + ((dynamic)mOffer).factionID); });
+			Play.Verb("bob", Bob);
 		}).Split("-- step");
 		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Establish an Embassy\"", steps[0]);
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Establish an Embassy\"", steps[0]);
@@ -262,6 +263,7 @@ public class CaptureTests
 
 		Assert.Contains("Zone Control/Contest/Label (0, 320, 0) \"Contest the Area\"", steps[1]);
 		Assert.Contains("Dialog/Window/Title (0, 0, 0) \"Contest the Area\"", steps[1]);
+		Assert.Contains("to Bob: ContestResponse 1 -2\n", steps[1]);		// she voted against Bob's contest
 		Assert.Contains("to Bob: StartVote 1\n", steps[1]);		// the other captain in the zone is asked
 		Assert.Contains("Chat/Message (0, 0, 0) \"Sum: 2\"", steps[1]);		// her own vote, her rank with the second faction, carries it
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"Fac2 contests this zone: it is at war\"", steps[1]);
@@ -269,6 +271,26 @@ public class CaptureTests
 		Assert.Contains("\nowner 2\n", steps[2]);
 		Assert.Contains("Status Bar/Info (0, 0, 0) \"The war is over: Fac2 holds the zone\"", steps[2]);
 		Assert.Matches("Summary Row/Capture \\S+ \\S+ \\S+ \"[1-9]", steps[2]);
+	}
+
+	/// <summary>
+	/// What Bob's client sends to the zone: "bob StartVote", his contest of it (Alice is asked) with his own vote, +1;
+	/// "bob EndVote", its end (Alice's vote against it made the sum -1).
+	/// </summary>
+
+	static void Bob (string rfc)
+	{
+		dynamic bob = Play.Call("TNServerInstance", "FindJoined", "Bob");
+		System.Type target = ((object)bob).GetType().Assembly.GetType("TNet.Target");
+		dynamic inst = ((object)Play.Get("MyPlayer", "myShip")).GetType().Assembly.GetType("GameZone")
+			.GetField("mInst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		object all = System.Enum.Parse(target, "All"), others = System.Enum.Parse(target, "Others");
+		if (rfc == "EndVote") Play.Call("TNServerInstance", "Send", (object)bob, (uint)inst.tno.uid, rfc, all, new object[] { -1 });
+		else
+		{
+			Play.Call("TNServerInstance", "Send", (object)bob, (uint)inst.tno.uid, rfc, others, new object[] { (int)bob.id });
+			Play.Call("TNServerInstance", "Send", (object)bob, (uint)inst.tno.uid, "ContestResponse", all, new object[] { (int)bob.id, 1 });
+		}
 	}
 
 	/// <summary>

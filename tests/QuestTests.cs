@@ -230,7 +230,8 @@ public class QuestTests
 
 	/// <summary>
 	/// A quest found in a wreck: the shipment to uncover (in her hold, as picked up) names its town when it sets itself up;
-	/// docked there, she advances it from its slot's menu, which completes it with the gold it offered.
+	/// docked there, she advances it from its slot's menu, which completes it with the gold it offered. The town now makes
+	/// more than one shipment of the uncovered good: a commission for goods in excess can be offered there.
 	/// </summary>
 
 	[Fact]
@@ -239,9 +240,36 @@ public class QuestTests
 		string data = DataWithAlice("Kingsbay", "\tEquipment\n" + ItemTests.Item("Cargo0", "QuestUncoverShipment", "Shipment", null) +
 			"\t\t\tQuest = \"QuestUncoverShipment\"\n\t\t\t\tstep = -1\n");
 		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nshow UI Root/Dialog/Window\nclick UI Root/Dialog/Window/OK\n" +
-			Advance + "show UI Root/Dialog/Window/Title\n", data, ToTarget);
+			Advance + "show UI Root/Dialog/Window/Title\nexcess\n", data, delegate ()
+		{
+			ToTarget();
+			Play.Verb("excess", Excess);
+		});
 		Assert.Contains(Gain(screen, 0).Substring("HUD Alice: ".Length), screen);
 		Assert.Equal(2, Regex.Matches(screen, "Window/Title \\(0, 0, 0\\) \"Lost Shipment\"").Count);		// found, then uncovered
+		Assert.Matches("excess [^\n]+ True\n", screen);
+		Assert.DoesNotMatch("excess [^\n]+ False\n", screen);
+	}
+
+	/// <summary>
+	/// Prints "excess TOWN OFFERED" for each town that makes more than one shipment of a good: whether a commission for
+	/// goods in excess (a quest type whose target is "Excess") can be offered there.
+	/// </summary>
+
+	static void Excess (string rest)
+	{
+		dynamic towns = Play.Get("GameTown", "list");
+
+		for (int i = 0; i < towns.size; ++i)
+		{
+			dynamic town = towns.buffer[i], entry = System.Activator.CreateInstance(((object)town).GetType().GetNestedType("QuestEntry"));
+			bool excess = false;
+			foreach (dynamic p in town.production) if (p.count > 1) excess = true;
+			if (!excess) continue;
+			entry.data = ((dynamic)Play.Call("GameConfig", "GetQuest", "QuestDelivery")).Clone();
+			entry.data.SetChild("target", "Excess");
+			((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("excess " + town.name + " " + entry.Validate(town));
+		}
 	}
 
 	/// <summary>
@@ -272,6 +300,41 @@ public class QuestTests
 		Assert.Contains("Items/0/Item Icon (0, 0, 0) sprite: " + reward, screen);
 		Assert.DoesNotContain("Cargo0/Item Icon", screen);
 		Assert.DoesNotContain("Cargo1/Item Icon", screen);
+	}
+
+	/// <summary>
+	/// Quests carried in, in a ship of four cargo slots at Kingsbay: a great project at its second stage (Blackhold's,
+	/// wanting a shipment of Res1), advanced away from Blackhold, is refused and leaves her shipment in her hold; a chart
+	/// of wrecks taken in another region (12) fails as she enters this one, and leaves her hold; sightseers from Kingsbay
+	/// who have seen Amberharbor, taken to Redhaven, name the one town they haven't seen, Blackhold, as the next.
+	/// </summary>
+
+	[Fact]
+	public void QuestsCarriedInKeepTheirCargoFailInAnotherRegionAndLeadOn ()
+	{
+		string data = DataWithAlice("Kingsbay", "\tship = \"Ship4\"\n\tUnlocks\n\t\tShip4 = true\n\tEquipment\n" +
+			ItemTests.Item("Cargo0", "Plans", "Scroll", null) + "\t\t\tQuest = \"QuestZPL\"\n\t\t\t\tstep = 2\n\t\t\t\tsource = \"Blackhold\"\n" +
+			ItemTests.Item("Cargo1", "Shipment", "Shipment", null, "Res1 = 1") +
+			ItemTests.Item("Cargo2", "Chart of wrecks", "Map", null) + "\t\t\tQuest = \"QuestWreck\"\n\t\t\t\tregion = 12\n" +
+			ItemTests.Item("Cargo3", "Sightseers", "Migrants", null) + "\t\t\tQuest = \"QuestSightseeing\"\n\t\t\t\tstep = 2\n" +
+			"\t\t\t\tsource = \"Kingsbay\"\n\t\t\t\ttarget = \"Redhaven\"\n\t\t\t\tvisited = List<string>(\"Amberharbor\")\n");
+		string screen = Play.Run(Play.Zone.Replace("Zone 12", "Zone 3") + "wait 1\nclick UI Root/HUD/Inventory\n" +
+			"rclick UI Root/Windows/Inventory/Equipment/Cargo0\nclick UI Root/Windows/Popup/Advance\nshow UI Root/Status Bar/Info\ncargo\n" +
+			"sail 80 122\nwait 2\nquests\n", data, delegate ()
+		{
+			Play.Verb("quests", s => ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine("quests " + string.Join(", ", Attached())));
+			Play.Verb("cargo", delegate (string s)
+			{
+				dynamic slots = ((dynamic)Play.Get("MyPlayer", "equipment")).children;
+				string names = "cargo";
+				for (int i = 0; i < slots.size; ++i) if (slots.buffer[i].name.StartsWith("Cargo")) names += " " + slots.buffer[i].name;
+				((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(names);
+			});
+		});
+		Assert.Contains("Status Bar/Info (0, 0, 0) \"Only docked at Blackhold\"", screen);
+		Assert.Contains("\ncargo Cargo0 Cargo1 Cargo3\n", screen);
+		Assert.Contains("HUD Alice: Quest failed: Find a shipwreck", screen);
+		Assert.Contains(", QuestSightseeing Kingsbay -> Blackhold\n", screen);
 	}
 
 	/// <summary>

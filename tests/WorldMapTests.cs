@@ -118,6 +118,8 @@ public class WorldMapTests
 
 		dynamic zones = Play.Get("GameWorld", "zones");
 		Assert.True(zones[40].isBlocked && zones[41].isBlocked && zones[42].isBlocked);
+		Assert.Equal(13, (int)zones[40].challengeLevel);		// a blocked zone has no challenge of its own: the default, and pirates two below
+		Assert.Equal(11, (int)zones[40].pirateLevel);
 		Assert.Contains("Zone 41 (200, 160, 0) sprite: Zone Blocked", screen);
 		Assert.Equal(8, (int)zones[3].factions[1]);
 		Assert.Contains("Region Info (0, 0, 0) \"* Climate: Arctic\n* Temperature: -9oC to 2oC\n* 100% Fac0", screen);

@@ -58,8 +58,9 @@ public class ZoneTests
 	static void Print (string text) { ((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(text); }
 
 	/// <summary>
-	/// J11: the zone is generated (terrain, pathfinding grid, towns with their docks, NPC ships), the player's ship waits at
-	/// a town's dock and the HUD shows the name, resources and XP; a combat instance also builds guard towers and lighthouses.
+	/// J11: the zone is generated (terrain, pathfinding grid, towns with their docks, NPC ships: the grid finds the open water
+	/// under each, the ships themselves ignored), the player's ship waits at a town's dock and the HUD shows the name,
+	/// resources and XP; a combat instance also builds guard towers and lighthouses.
 	/// </summary>
 
 	[Fact]
@@ -71,15 +72,24 @@ public class ZoneTests
 			Play.Verb("grid", delegate (string rest) { Print("grid " + ((dynamic)Play.Get("Pathfinding", "instance")).isValid); });
 			Play.Verb("npcs", delegate (string rest)
 			{
-				dynamic ships = Play.Get("GameShip", "list");
-				int npcs = 0;
-				for (int i = 0; i < ships.size; ++i) if (ships.buffer[i].player == null) ++npcs;
-				Print("npcs " + npcs);
+				dynamic ships = Play.Get("GameShip", "list"), grid = Play.Get("Pathfinding", "instance");
+				int npcs = 0, open = 0;
+
+				// The open water under each NPC ship (they sail by the chart), the ships themselves ignored
+				for (int i = 0; i < ships.size; ++i)
+				{
+					if (ships.buffer[i].player != null) continue;
+					++npcs;
+					if (grid.FindClosestPassableNode(ships.buffer[i].position, float.MinValue, float.MaxValue, false, false, true) != null) ++open;
+				}
+				Print("npcs " + npcs + " open " + open);
 			});
 		});
 		Assert.Contains("\nTerrain (", screen);
 		Assert.Contains("grid True", screen);
-		Assert.Matches("npcs [1-9]", screen);
+		Match npcs = Regex.Match(screen, "npcs ([1-9]\\d*) open (\\d+)");
+		Assert.True(npcs.Success);
+		Assert.Equal(npcs.Groups[1].Value, npcs.Groups[2].Value);
 		Assert.NotEmpty(Docks(screen));
 		Assert.NotNull(TownAt(screen, At(screen, "Alice/HUD/Name")));
 		Assert.Contains("UI Root/HUD/Player Name (0, 0, 0) \"Alice\"", screen);
