@@ -63,8 +63,9 @@ public class GameWind : MonoBehaviour
 			p = Mathf.Max(1f, mInst.period);
 		}
 
-		// Server time in seconds, wrapped to keep the float precise
-		float t = (float)(TNManager.serverTime % 3600000L) * 0.001f;
+		// Server time in seconds, wrapped to keep the float precise: every thirty periods (two hours at the default), a whole
+		// number of cycles of every term below, so the wind doesn't jump
+		float t = (float)(TNManager.serverTime % (long)(p * 30000f)) * 0.001f;
 		float phase = t * (Mathf.PI * 2f) / p;
 
 		if (atmospheric)

@@ -42,7 +42,8 @@ public class CombatTests
 	/// <summary>
 	/// The player's eyes and hands on the nearest pirate: sail at it (W, A, D), bring it abeam where the cannons point,
 	/// then press the skill's key and click the pirate (as the player clicks it on the screen). Then the skill's cooldown
-	/// is printed ("cooldown SKILL: SECONDS"; above 0 once it was used).
+	/// is printed ("cooldown SKILL: SECONDS"; above 0 once it was used). With "near" after the skill she stays where she
+	/// is: a pirate further than 13 off she leaves alone.
 	/// </summary>
 
 	static public void Broadside (string rest)
@@ -61,6 +62,7 @@ public class CombatTests
 			bool right = (dx * fwd[1] - dz * fwd[0]) > 0f;
 			string line;
 
+			if (dist > 13f && args.Length > 2) break;
 			if (dist > 13f) line = (bearing < 15f) ? "hold W 0.5" : (right ? "hold D 0.2" : "hold A 0.2");
 			else if (bearing < 70f) line = right ? "hold A 0.2" : "hold D 0.2";
 			else if (bearing > 110f) line = right ? "hold D 0.2" : "hold A 0.2";

@@ -172,7 +172,8 @@ public class QuestTests
 	/// <summary>
 	/// The defence commission fails once its town is lost: the veteran takes Blackhold's and sails to Redhaven; ten minutes
 	/// in, her first task (Tutorial0) turns the town farthest from her, Blackhold, pirate. She sails back and takes it
-	/// (her ship in its dock until it is hers), which completes the task with its gold and item.
+	/// (her ship in its dock until it is hers, firing from there at a pirate that protects it), which completes the task
+	/// with its gold and item.
 	/// </summary>
 
 	[Fact]
@@ -182,10 +183,17 @@ public class QuestTests
 		string screen = Play.Run(At("Blackhold") + Take("QuestDefend") + "wait 2\nsail 80 122\nflip\nquests\nshow UI Root/Dialog/Window\n" +
 			"click UI Root/Dialog/Window/OK\nsail -110 102\nhold S 2\nretaken\nshow UI Root/Status Bar/Info\n", Veteran(), delegate ()
 		{
-			// Up to 40 seconds in her dock, until the task completes (the status bar tells it until another message comes)
+			// Up to 40 seconds in her dock, until the task completes (the status bar tells it until another message comes); at
+			// a pirate that protects the town (the game makes it her target as she docks) she fires from there till it sinks
 			Play.Verb("retaken", delegate (string s)
 			{
-				for (int i = 0; i < 40 && string.Join(" ", Attached()).Contains("QuestTutorial0"); ++i) Play.Call("UnityEngine.Engine", "Execute", "wait 1");
+				for (int i = 0; i < 40 && string.Join(" ", Attached()).Contains("QuestTutorial0"); ++i)
+				{
+					dynamic foe = Play.Get("MyPlayer", "target");
+					bool ship = foe != null && ((object)foe).GetType().Assembly.GetType("GameShip").IsInstanceOfType(foe);
+					for (int k = 0; k < 40 && ship && foe.factionID == 0 && foe.isActive; ++k) CombatTests.Broadside("Alpha1 SkillNormalVolley near");
+					Line("wait 1");
+				}
 			});
 			Play.Verb("flip", delegate (string s)
 			{
