@@ -56,13 +56,34 @@ public class BuildTests
 	}
 
 	/// <summary>
+	/// Prints how near the free spots for a town come to a building: "spots N nearest D".
+	/// </summary>
+
+	static void Spots (string rest)
+	{
+		dynamic spots = ((dynamic)Play.Get("ProceduralTowns", "instance")).spots, list = Play.Get("GameBuilding", "list");
+		double nearest = double.MaxValue;
+
+		for (int i = 0; i < spots.size; ++i)
+		{
+			for (int b = 0; b < list.size; ++b)
+			{
+				dynamic d = spots.buffer[i].pos - list.buffer[b].position;
+				nearest = Math.Min(nearest, Math.Sqrt((float)d.x * (float)d.x + (float)d.z * (float)d.z));
+			}
+		}
+		((TextWriter)Play.Get("UnityEngine.Engine", "output")).WriteLine(string.Format(CultureInfo.InvariantCulture, "spots {0} nearest {1:0.0}", spots.size, nearest));
+	}
+
+	/// <summary>
 	/// J16: from Amberharbor Alice builds, each at a free spot of land within reach of her ship: with the one-off kit a
 	/// guard tower south of the town (the kit is used up); sailing round the big island, a siege tower, after a first spot
 	/// on a slope was refused (the ground all round a building must be flat enough); a lighthouse, after a
 	/// guard tower's spot within 20 of the siege tower was refused; the guard tower further on; a lighthouse from its
-	/// one-off kit. At the unclaimed town spot Build Town marks the spot, the create-town window shows the survey, and the
-	/// name she types founds her colony there. A spot beyond the zone's bounds is refused. A building whose material has
-	/// the third building shader rises with the third construction shader.
+	/// one-off kit. Build Town finds the free spots for a town (none within 6 of a building); at the unclaimed one it marks
+	/// the spot, the create-town window shows the survey, and the name she types founds her colony there. A spot beyond
+	/// the zone's bounds is refused. A building whose material has the third building shader rises with the third
+	/// construction shader.
 	/// </summary>
 
 	[Fact]
@@ -75,11 +96,12 @@ public class BuildTests
 			"steer -38 4 -36 -4 -31 -8 -25 -14\nkey U\nclick-at -22 -8\nsteer -22 -18\nsteer -30 -20\nsteer -40 -6\nsteer -41 16\n" +
 			"steer -40.5 20.5\nkey Y\nclick-at -43 23\nclick-at -45 21\nwait 1\nkey T\nclick-at -40 24\nkey Escape\nwait 1\nkey L\nclick-at -40 24\n" +
 			"steer -52 8 -62 5 -72 5\nkey T\nclick-at -72 10\nsteer -80 2 -86 11\nkey I\nclick-at -83 16\n" +
-			"steer -92 8 -104 16 -102 22\nsteer -102 27\nkey H\nwait 0.5\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
+			"steer -92 8 -104 16 -102 22\nsteer -102 27\nkey H\nwait 0.5\nspots\nclick Game Root/Ground Target(Clone)\nshow UI Root/Windows/Create Town/Survey\n" +
 			"click UI Root/Windows/Create Town/Town Name\ntype Newport\nwait 1\n" +
 			"steer -124 27\nkey T\nclick-at -130 27\nbuildings\nshow UI Root/HUD/Skill Panel\nrise\n", data, delegate ()
 		{
 			Play.Verb("buildings", Buildings);
+			Play.Verb("spots", Spots);
 			Play.Verb("rise", delegate (string rest)
 			{
 				object root = Play.Call("UnityEngine.Engine", "Find", "Game Root");
@@ -101,6 +123,7 @@ public class BuildTests
 		Assert.Matches("Create Town/Survey .*\"(.*\n)*?A town here can grow to size \\d+\"", screen);
 		Assert.Matches("town Newport faction 1 at -96 2[68]\n", screen);
 		Assert.InRange(screen.IndexOf("HUD Alice: Too steep"), 0, screen.IndexOf("HUD Alice: Too close 2"));
+		Assert.True(double.Parse(Regex.Match(screen, "spots [1-9]\\d* nearest ([\\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) >= 6.0);		// none next to a building
 		Assert.Single(Regex.Matches(screen, "HUD Alice: Invalid location"));
 		Assert.True(screen.LastIndexOf("HUD Alice: Invalid location") > screen.LastIndexOf("HUD Alice: -20 (W)"));
 		Assert.Contains("Skill Bar/SkillBuildTower ", screen);
