@@ -118,7 +118,7 @@ public class TNManager : MonoBehaviour
 	static public bool IsAdmin (int playerID)
 	{
 		CheckReset();
-		if (playerID == mPlayer.id) return mConnected && mAdmin;
+		if (playerID == mPlayer.id) return isAdmin;
 		return mConnected && TNServerInstance.IsAdmin(TNServerInstance.GetPlayer(playerID));
 	}
 
