@@ -1651,13 +1651,13 @@ public class GameShip : Ship
 
 	protected override void FixedUpdate ()
 	{
-		bool ia = isActive;
+		bool active = isActive;
 
 		Vector3 wind;
 		float windSpeed;
 		GameWind.GetAt(mTrans.position, out wind, out windSpeed);
 
-		if (ia)
+		if (active)
 		{
 			AdvanceTime(Time.deltaTime);
 
@@ -1703,7 +1703,7 @@ public class GameShip : Ship
 		}
 
 		// Sync now if not synchronized recently
-		if (ia && mNextSync < Time.time) Sync();
+		if (active && mNextSync < Time.time) Sync();
 	}
 
 	#endregion
@@ -2842,7 +2842,7 @@ public class GameShip : Ship
 			}
 			
 			// Support skill
-			float val_sup = stat.GetChild<float>("Support");
+			float support = stat.GetChild<float>("Support");
 
 			gs.mAI.useWater = false;
 
@@ -2850,9 +2850,9 @@ public class GameShip : Ship
 			{
 				ship.AddComponent<SkillWater>();
 
-				if (val_sup > 2f && (factionID != 0 || GameZone.regionType == GameZone.RegionType.Heroic || rand.value < lower))
+				if (support > 2f && (factionID != 0 || GameZone.regionType == GameZone.RegionType.Heroic || rand.value < lower))
 				{
-					if (val_sup > 3.1f || rand.value < 0.5f)
+					if (support > 3.1f || rand.value < 0.5f)
 					{
 						gs.mAI.useWater = true;
 					}
@@ -3168,12 +3168,12 @@ public class GameShip : Ship
 		dir.y = 0f;
 		dir.Normalize();
 
-        Vector3 right = forward;
-        float angle = Vector3.Angle(right, dir);
-        float matching = Vector3.Dot(right, dir);
+        Vector3 fwd = forward;
+        float angle = Vector3.Angle(fwd, dir);
+        float matching = Vector3.Dot(fwd, dir);
 
         // Figure out whether the ship should be turning left or right
-        Vector3 cross = Vector3.Cross(right, Vector3.up);
+        Vector3 cross = Vector3.Cross(fwd, Vector3.up);
 
         if (Vector3.Dot(cross, dir) > 0f)
         {
