@@ -191,7 +191,7 @@ public class GameShip : Ship
 	{
 		if (receiver != null && receiver.netPlayer.id == mAdversary)
 		{
-			return xp = xp * 10f;
+			return xp * 10f;
 		}
 		return xp;
 	}
@@ -1307,8 +1307,7 @@ public class GameShip : Ship
 		}
 
 		// Drag curve based on flat speed
-		float atv = relativeMovementSpeed;
-		float f = Mathf.Clamp(atv, -1f, 1f);
+		float f = Mathf.Clamp(relativeMovementSpeed, -1f, 1f);
 		f = velocityDragCurve.Evaluate(1f - (f * 0.5f + 0.5f));
 
 		// Additional drag to slow down destroyed units
@@ -1736,7 +1735,7 @@ public class GameShip : Ship
 		else
 		{
 			TNet.Player ply = TNManager.GetPlayer(ownerID);
-			if (ply != null) tno.Send(21, ply, primary, secondary, (source != null) ? source.tno.uid : (uint)0, threshold);
+			if (ply != null) tno.Send(21, ply, primary, secondary, (source != null) ? source.tno.uid : 0, threshold);
 		}
 	}
 
