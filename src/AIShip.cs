@@ -360,12 +360,12 @@ public class AIShip : TNBehaviour
 					{
 						if (state == State.Idle && mShip == updateTarget && GameConfig.GetReaction(updateTarget, gs) != GameConfig.Reaction.Hostile)
 						{
-							int myTier0 = (mShip.adversary == 0) ? mShip.bossTier : 3;
-							int otherTier0 = (gs.adversary == 0) ? gs.bossTier : 3;
+							int myTier = (mShip.adversary == 0) ? mShip.bossTier : 3;
+							int otherTier = (gs.adversary == 0) ? gs.bossTier : 3;
 
 							if (GameZone.challengeLevel > 3 && mFollowTarget == null && gs.player == null && gs.followerCount < 2 && gs.isMine)
 							{
-								if (otherTier0 > myTier0)
+								if (otherTier > myTier)
 								{
 									// This is so that higher-tier ships don't turn off followers, if any
 									if (gs.GetComponent<AIShip>().followTarget == null)
@@ -689,9 +689,9 @@ public class AIShip : TNBehaviour
 					mShip.brake = (!gsTarget && speedMul < 0.01f);
 
 					float worldAngle = Vector3.Angle(myForward, delta);
-					Vector3 carForward = Vector3.Cross(myForward, Vector3.up);
+					Vector3 cross = Vector3.Cross(myForward, Vector3.up);
 
-					if (Vector3.Dot(carForward, delta) > 0f)
+					if (Vector3.Dot(cross, delta) > 0f)
 						worldAngle = -worldAngle;
 
 					mShip.baseSteerPower = Mathf.Clamp(worldAngle / 45f, -1f, 1f);
@@ -1020,12 +1020,12 @@ public class AIShip : TNBehaviour
 		// If we have an adversary, we should be chasing them
 		if (mShip.adversary != 0 && !mShip.isPlayerClose)
 		{
-			GamePlayer ai = GamePlayer.Find(mShip.adversary);
+			GamePlayer adversary = GamePlayer.Find(mShip.adversary);
 
-			if (ai != null && ai.ship != null && ai.ship.isActive)
+			if (adversary != null && adversary.ship != null && adversary.ship.isActive)
 			{
-				currentTarget = ai.ship;
-				mNavigationTarget = ai.ship.position;
+				currentTarget = adversary.ship;
+				mNavigationTarget = adversary.ship.position;
 				mForcedNavigation = true;
 			}
 		}
