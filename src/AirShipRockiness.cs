@@ -24,7 +24,7 @@ public class AirShipRockiness : MonoBehaviour
 		StartCoroutine(PeriodicRandomRot());
 	}
 
-	static float Abc (float val)
+	static float EaseInOut (float val)
 	{
 		val -= Mathf.Sin(val * Mathf.PI * 2) / (Mathf.PI * 2);
 		return val;
@@ -37,7 +37,7 @@ public class AirShipRockiness : MonoBehaviour
 	void Update ()
 	{
 		Quaternion rot0 = Quaternion.Slerp(from0, to0, factor0);
-		Quaternion rot1 = Quaternion.Slerp(rot0, to1, Abc(factor1));
+		Quaternion rot1 = Quaternion.Slerp(rot0, to1, EaseInOut(factor1));
 
 		mTrans.localRotation = rot1;
 
