@@ -14,6 +14,6 @@ public class DummyRCC : TNBehaviour
 		if (tno.isMine) DestroySelf();
 	}
 
-	[RCC(15)] protected static GameObject CreateLoot1 (GameObject go, Vector3 pos, Vector3 euler, PlayerItem item) { return Drararix.DynamicRoot.Create(go); }
-	[RCC(16)] protected static GameObject CreateLoot2 (GameObject go, Vector3 pos, Vector3 euler, NamedInt[] resources) { return Drararix.DynamicRoot.Create(go); }
+	[RCC(15)] protected static GameObject CreateItemLoot (GameObject go, Vector3 pos, Vector3 euler, PlayerItem item) { return Drararix.DynamicRoot.Create(go); }
+	[RCC(16)] protected static GameObject CreateResourceLoot (GameObject go, Vector3 pos, Vector3 euler, NamedInt[] resources) { return Drararix.DynamicRoot.Create(go); }
 }
