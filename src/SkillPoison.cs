@@ -138,13 +138,11 @@ public class SkillPoison : TargetableSkill
 
 		if (col && col.enabled)
 		{
-			var collds = mUnit.colliders;
-
-			foreach (var ccc in collds)
+			foreach (var unitCol in mUnit.colliders)
 			{
-				if (ccc && ccc.enabled)
+				if (unitCol && unitCol.enabled)
 				{
-					Physics.IgnoreCollision(ccc, col);
+					Physics.IgnoreCollision(unitCol, col);
 				}
 			}
 		}
