@@ -80,9 +80,9 @@ public class SkillFog : TargetableSkill
 		base.OnUse(pos);
 
 		// The target position is also affected by accuracy (only at 30%)
-		float accuracy = 0.3f * GameTools.GetDeviationAngle(mUnit.GetStat(GameTools.statAccuracy));
-		pos.x += UnityEngine.Random.Range(-accuracy, accuracy);
-		pos.z += UnityEngine.Random.Range(-accuracy, accuracy);
+		float deviation = 0.3f * GameTools.GetDeviationAngle(mUnit.GetStat(GameTools.statAccuracy));
+		pos.x += UnityEngine.Random.Range(-deviation, deviation);
+		pos.z += UnityEngine.Random.Range(-deviation, deviation);
 
 		Vector3 start = mUnit.position + Vector3.up;
 
