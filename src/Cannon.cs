@@ -26,10 +26,10 @@ public class Cannon
 	{
 		pitch *= Mathf.Deg2Rad;
 		float gravity = -Physics.gravity.y;
-		float time = (velocity * Mathf.Cos(pitch)) / gravity;
+		float range = (velocity * Mathf.Cos(pitch)) / gravity;
 		float vs = velocity * Mathf.Sin(pitch);
-		time *= (vs + Mathf.Sqrt(Mathf.Max(0f, vs * vs - 2f * gravity * height)));
-		return time;
+		range *= (vs + Mathf.Sqrt(Mathf.Max(0f, vs * vs - 2f * gravity * height)));
+		return range;
 	}
 
 	public static Vector3 CalculateMortarVelocity (Vector3 muzzlePos, Vector3 targetPos, float time)
