@@ -128,8 +128,7 @@ public class Cannon
 
 		if (resetCooldown)
 		{
-			float time = Time.time;
-			mRechargeTime = time + baseRecharge * Random.Range(0.85f, 1.15f);
+			mRechargeTime = Time.time + baseRecharge * Random.Range(0.85f, 1.15f);
 			mFireTime = 0f;
 		}
 

@@ -32,8 +32,7 @@ public abstract class GameSkill : Attachable
 	{
 		get
 		{
-            string text = Localization.Get(mName + " Info");
-            StringBuilder sb = new StringBuilder(text);
+            StringBuilder sb = new StringBuilder(Localization.Get(mName + " Info"));
 
             NamedInt[] res = requiredResources;
 

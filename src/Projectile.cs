@@ -202,10 +202,8 @@ public class Projectile : MonoBehaviour
 				{
 					if (GameZone.friendlyFire || GameConfig.GetReaction(factionID, unit.factionID) == GameConfig.Reaction.Hostile)
 					{
-						float d = damage;
-
 						if (type != Type.NoDirectDamage)
-							ApplyDirectDamage(unit, d);
+							ApplyDirectDamage(unit, damage);
 
 						if (unit.isActive && source != null && source.player != null && source.player.Get<int>("spec") == 1)
 						{
