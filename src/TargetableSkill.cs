@@ -44,20 +44,20 @@ public abstract class TargetableSkill : GameSkill
 
 		mPrefab = Resources.Load<GameObject>(highlightPrefabPath);
 
-		string[] cmp = raycastLayers;
+		string[] layers = raycastLayers;
 
-		if (cmp != null)
+		if (layers != null)
 		{
-			for (int i = 0, imax = cmp.Length; i < imax; ++i)
-				mRaycastMask |= 1 << (LayerMask.NameToLayer(cmp[i]) & 31);
+			for (int i = 0, imax = layers.Length; i < imax; ++i)
+				mRaycastMask |= 1 << (LayerMask.NameToLayer(layers[i]) & 31);
 		}
 
-		cmp = eliminationLayers;
+		layers = eliminationLayers;
 
-		if (cmp != null)
+		if (layers != null)
 		{
-			for (int i = 0, imax = cmp.Length; i < imax; ++i)
-				mEliminationMask |= 1 << (LayerMask.NameToLayer(cmp[i]) & 31);
+			for (int i = 0, imax = layers.Length; i < imax; ++i)
+				mEliminationMask |= 1 << (LayerMask.NameToLayer(layers[i]) & 31);
 		}
 	}
 
