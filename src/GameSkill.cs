@@ -40,15 +40,15 @@ public abstract class GameSkill : Attachable
             {
                 if (sb.Length > 0) sb.Append("\n\n");
 
-                bool first = false;
+                bool notFirst = false;
 
                 for (int i = 0; i < res.Length; ++i)
                 {
                     NamedInt v = res[i];
                     int requirement = v.value;
 
-                    if (first) sb.Append("  ");
-                    first = true;
+                    if (notFirst) sb.Append("  ");
+                    notFirst = true;
                     sb.Append("[c] ");
                     sb.Append(GameTools.GetResourceSymbol(v.name));
                     sb.Append(MyPlayer.GetResource(v.name) < requirement ? " [990000]" : " [006600]");
