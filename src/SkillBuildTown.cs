@@ -128,12 +128,12 @@ public class SkillBuildTown : GameSkill
 		// The controller scheme disables hover, so we need to automatically set the nearest location
 		if (UICamera.currentScheme == UICamera.ControlScheme.Controller && MyPlayer.ship != null)
 		{
-			Vector3 mPos = MyPlayer.ship.position;
+			Vector3 shipPos = MyPlayer.ship.position;
 			float dist = float.MaxValue;
 			for (int i = 0; i < mTargets.size; ++i)
 			{
 				Entry e = mTargets[i];
-				float d = (e.spot.pos - mPos).sqrMagnitude;
+				float d = (e.spot.pos - shipPos).sqrMagnitude;
 				if (d < dist) { dist = d; closest = e; }
 			}
 		}
