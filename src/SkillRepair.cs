@@ -240,7 +240,7 @@ public class SkillRepair : GameSkill
 
 				if (mDesiredTarget == MyPlayer.ship)
 				{
-					UIProTip.Hide(2, true); // Repair repairs
+					UIProTip.Hide((int)GameProtips.AllTips.Repair, true); // Repair repairs
 				}
 
 				StartRepairs(mDesiredTarget.id);
