@@ -349,23 +349,23 @@ public class GunnerCrew : TNBehaviour
 			{
 				if (!isCrit)
 				{
-					type = 0;
+					type = (byte)Projectile.Type.Regular;
 				}
-				else if (type == 0 || type == 1)
+				else if (type == (byte)Projectile.Type.Regular || type == (byte)Projectile.Type.Critical)
 				{
 					if (mUnit.GetStat(GameTools.statCorrosive, true) > 0)
 					{
-						type = 2;
+						type = (byte)Projectile.Type.Corrosive;
 					}
 					else if (mUnit.GetStat(GameTools.statExplosive, true) > 0)
 					{
-						type = 4;
+						type = (byte)Projectile.Type.Explosive;
 					}
 					else if (mUnit.GetStat(GameTools.statShredding, true) > 0)
 					{
-						type = 3;
+						type = (byte)Projectile.Type.Shredding;
 					}
-					else type = 1;
+					else type = (byte)Projectile.Type.Critical;
 				}
 			}
 

@@ -121,7 +121,7 @@ public abstract class SkillVolley : TargetableSkill
 		for (int i = 0; i < mGuns.cannons.size; ++i)
 		{
 			Cannon cannon = mGuns.cannons[i];
-			mGuns.Fire(cannon, pos, damage, deviation, velocity, crit, false, false, 1, true);
+			mGuns.Fire(cannon, pos, damage, deviation, velocity, crit, false, false, (byte)Projectile.Type.Critical, true);
 		}
 
 		tno.Send("PlayVS", TNet.Target.All);
