@@ -11,7 +11,7 @@ public class BuffDef0 : Buff
 
 	public override void OnActivate ()
 	{
-		if (mUnit.player != null && mUnit.player.Get<int>("spec") == 0)
+		if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Defense)
 		{
 			strength = 0.01f * mUnit.GetTalentStrength("Def0");
 			InvokeRepeating("Def0Update", 0.001f, 0.5f);

@@ -12,7 +12,7 @@ public class BuffDef1 : Buff
 
 	public override void OnActivate ()
 	{
-		if (mUnit.player != null && mUnit.player.Get<int>("spec") == 0)
+		if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Defense)
 		{
 			strength = 0.01f * mUnit.GetTalentStrength("Def1");
 			InvokeRepeating("Def1Update", 0.001f, 1f);

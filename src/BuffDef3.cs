@@ -21,7 +21,7 @@ public class BuffDef3 : Buff
 
 	public override void OnActivate ()
 	{
-		if (mUnit.player != null && mUnit.player.Get<int>("spec") == 0)
+		if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Defense)
 		{
 			strength = 0.01f * mUnit.GetTalentStrength("Def3");
             InvokeRepeating("Def3Update", 0.001f, 1f);

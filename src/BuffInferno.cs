@@ -67,7 +67,7 @@ public class BuffInferno : Buff
 						BuffUtility utility = mUnit.GetBuff<BuffUtility>(false);
 						if (utility != null) mult *= 0.15f + 0.85f * Mathf.Clamp01(1f - utility.strength);
 					}
-					else if (mUnit.player.Get<int>("spec") == 0)
+					else if (mUnit.player.Get<int>("spec") == (int)Specialization.Defense)
 					{
 						mult = Mathf.Lerp(mult, 0f, 0.01f * mUnit.GetTalentStrength("Def3"));
 					}

@@ -12,7 +12,7 @@ public class BuffOff1 : Buff
 
 	public override void OnActivate ()
 	{
-		if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+		if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Offense)
 		{
 			strength = 0.01f * mUnit.GetTalentStrength("Off1");
 			InvokeRepeating("Off1Update", 0.001f, 1f);

@@ -49,7 +49,7 @@ public class BuffPoison : Buff
 			mult *= GameTools.GetDamageReduction(mUnit.GetStat(GameTools.statArmor, true) / 2);
 
 			// Cooling reduces damage taken
-			if (mUnit.player != null && mUnit.player.specialization == 0)
+			if (mUnit.player != null && mUnit.player.specialization == (int)Specialization.Defense)
 				mult = Mathf.Lerp(mult, 0f, 0.01f * mUnit.GetTalentStrength("Def3"));
 
 			// Apply the damage

@@ -12,7 +12,7 @@ public class BuffSup1 : Buff
 
 	public override void OnActivate ()
 	{
-		if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+		if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 		{
 			strength = 0.01f * mUnit.GetTalentStrength("Sup1");
 			InvokeRepeating("Sup1Update", 0.001f, 1f);

@@ -75,7 +75,7 @@ public class ExplosiveBarrel : Projectile
 					else
 					{
 						int spec = ship.player.Get<int>("spec");
-						if (spec == 0) dmg = Mathf.Lerp(dmg, dmg * 0.5f, 0.01f * ship.GetTalentStrength("Def3"));
+						if (spec == (int)Specialization.Defense) dmg = Mathf.Lerp(dmg, dmg * 0.5f, 0.01f * ship.GetTalentStrength("Def3"));
 					}
 
 					ApplyDirectDamage(ship, dmg, 0f);

@@ -205,7 +205,7 @@ public class Projectile : MonoBehaviour
 						if (type != Type.NoDirectDamage)
 							ApplyDirectDamage(unit, damage);
 
-						if (unit.isActive && source != null && source.player != null && source.player.Get<int>("spec") == 1)
+						if (unit.isActive && source != null && source.player != null && source.player.Get<int>("spec") == (int)Specialization.Offense)
 						{
 							float t = source.GetTalentStrength("Off0");
 

@@ -23,7 +23,7 @@ public class SkillChainShot : TargetableSkill
 		get
 		{
 			// Apply the offensive 2 talent reduction
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Offense)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2"));
 
 			return base.cooldown;
@@ -141,7 +141,7 @@ public class SkillChainShot : TargetableSkill
 
 		float boost = damage;
 		boost *= 1f + 0.01f * mUnit.GetTalentStrength("Volley");
-		boost *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", 2);
+		boost *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", (int)Specialization.Support);
 
 		// Cannon configuration stats
 		float dev = deviation;

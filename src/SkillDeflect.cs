@@ -32,7 +32,7 @@ public class SkillDeflect : GameSkill
 		get
 		{
 			// Apply the defensive 2 talent reduction
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 0)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Defense)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Def2"));
 
 			return base.cooldown;

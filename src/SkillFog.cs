@@ -32,7 +32,7 @@ public class SkillFog : TargetableSkill
 		get
 		{
 			// Apply the support 2 talent reduction
-			if (mUnit.player != null && mUnit.player.talentPoints > 25 && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.talentPoints > 25 && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 				return 0.7f * Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Sup2"));
 
 			return base.cooldown;
@@ -111,7 +111,7 @@ public class SkillFog : TargetableSkill
 				stick = true;
 			}
 
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 			{
 				float sup3 = mUnit.GetTalentStrength("Sup3");
 

@@ -23,7 +23,7 @@ public class SkillImprove : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Sup2"));
 			return base.cooldown;
 		}

@@ -27,7 +27,7 @@ public class SkillInferno : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Offense)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2"));
 			return base.cooldown;
 		}
@@ -78,11 +78,11 @@ public class SkillInferno : TargetableSkill
 			{
 				int spec = mUnit.player.specialization;
 
-				if (spec == 1)
+				if (spec == (int)Specialization.Offense)
 				{
 					cling = mUnit.GetTalentStrength("Off3") > 0f;
 				}
-				else if (spec == 2)
+				else if (spec == (int)Specialization.Support)
 				{
 					bonusAmount *= (1f + 0.01f * mUnit.GetTalentStrength("Sup3"));
 				}

@@ -26,7 +26,7 @@ public class SkillMortar : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Offense)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2"));
 			return base.cooldown;
 		}
@@ -67,7 +67,7 @@ public class SkillMortar : TargetableSkill
 
 		// The damage this attack will cause
 		float damage = GetDamage(Mathf.Lerp(mUnit.maxDamage, mUnit.maxSupport, 0.5f));
-		damage *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", 2);
+		damage *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", (int)Specialization.Support);
 		if (mUnit.doCrit) damage *= 2f;
 
 		// Send the RFC

@@ -28,7 +28,7 @@ public class SkillPoison : TargetableSkill
 		get
 		{
 			if (mUnit.player != null)
-				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2", 1));
+				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2", (int)Specialization.Offense));
 			return base.cooldown;
 		}
 	}
@@ -86,13 +86,13 @@ public class SkillPoison : TargetableSkill
 			{
 				int spec = mUnit.player.specialization;
 
-				if (spec == 1)
+				if (spec == (int)Specialization.Offense)
 				{
-					cling = mUnit.GetTalentStrength("Off3", 1) > 0f;
+					cling = mUnit.GetTalentStrength("Off3", (int)Specialization.Offense) > 0f;
 				}
-				else if (spec == 2)
+				else if (spec == (int)Specialization.Support)
 				{
-					bonusAmount *= (1f + 0.01f * mUnit.GetTalentStrength("Sup3", 2));
+					bonusAmount *= (1f + 0.01f * mUnit.GetTalentStrength("Sup3", (int)Specialization.Support));
 				}
 			}
 

@@ -16,7 +16,7 @@ public abstract class SkillVolley : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Offense)
 			{
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2"));
 			}
@@ -113,7 +113,7 @@ public abstract class SkillVolley : TargetableSkill
 
 		float damage = this.damage;
 		damage *= 1f + 0.01f * mUnit.GetTalentStrength("Volley");
-		damage *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", 2);
+		damage *= 1f + 0.01f * mUnit.GetTalentStrength("Sup2", (int)Specialization.Support);
 		float deviation = this.deviation;
 		float velocity = this.velocity;
 		float crit = this.crit;

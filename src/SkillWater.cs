@@ -25,7 +25,7 @@ public class SkillWater : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 			{
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Sup2"));
 			}
