@@ -373,10 +373,10 @@ public class SkillRepair : GameSkill
 				}
 
 				// Moving also interrupts
-				GameShip shipS = mSkillTarget as GameShip;
+				GameShip targetShip = mSkillTarget as GameShip;
 				bool flying = (mSkillTarget is GameAirShip) && (mSkillTarget as GameAirShip).isFlying;
 
-				if (flying || (shipS != null && Mathf.Abs(shipS.moveAxis.y) > 0.2f) || (ship != null && Mathf.Abs(ship.moveAxis.y) > 0.2f))
+				if (flying || (targetShip != null && Mathf.Abs(targetShip.moveAxis.y) > 0.2f) || (ship != null && Mathf.Abs(ship.moveAxis.y) > 0.2f))
 				{
 					if (mSkillTarget.hudText != null)
 					{
