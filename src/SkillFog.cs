@@ -32,7 +32,7 @@ public class SkillFog : TargetableSkill
 		get
 		{
 			// Apply the support 2 talent reduction
-			if (mUnit.player != null && mUnit.player.talentPoints > 25 && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.talentPoints > 25 && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 				return 0.7f * Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Sup2"));
 
 			return base.cooldown;
@@ -80,9 +80,9 @@ public class SkillFog : TargetableSkill
 		base.OnUse(pos);
 
 		// The target position is also affected by accuracy (only at 30%)
-		float accuracy = 0.3f * GameTools.GetDeviationAngle(mUnit.GetStat(GameTools.statAccuracy));
-		pos.x += UnityEngine.Random.Range(-accuracy, accuracy);
-		pos.z += UnityEngine.Random.Range(-accuracy, accuracy);
+		float deviation = 0.3f * GameTools.GetDeviationAngle(mUnit.GetStat(GameTools.statAccuracy));
+		pos.x += UnityEngine.Random.Range(-deviation, deviation);
+		pos.z += UnityEngine.Random.Range(-deviation, deviation);
 
 		Vector3 start = mUnit.position + Vector3.up;
 
@@ -111,7 +111,7 @@ public class SkillFog : TargetableSkill
 				stick = true;
 			}
 
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)Specialization.Support)
 			{
 				float sup3 = mUnit.GetTalentStrength("Sup3");
 
