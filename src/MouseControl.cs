@@ -80,27 +80,27 @@ public class MouseControl : MonoBehaviour
 		{
 			MouseControl.isActive = true;
 			Ray ray = Camera.main.ScreenPointToRay(mouseOrTouch.pos);
-			float num;
-			if (this.mPlane.Raycast(ray, out num))
+			float dist;
+			if (this.mPlane.Raycast(ray, out dist))
 			{
 				if (this.mTouchID == -2)
 				{
-					ship.SteerTowards(ray.GetPoint(num));
+					ship.SteerTowards(ray.GetPoint(dist));
 					ship.baseEnginePower = 0f;
 				}
 				else
 				{
-					ship.SteerAndMoveTowards(ray.GetPoint(num), true);
+					ship.SteerAndMoveTowards(ray.GetPoint(dist), true);
 				}
 			}
-			float num2 = ship.baseEnginePower;
-			if (num2 > 0.9f)
+			float targetPower = ship.baseEnginePower;
+			if (targetPower > 0.9f)
 			{
-				num2 = 1f;
+				targetPower = 1f;
 			}
-			this.mPower = Mathf.MoveTowards(this.mPower, num2, Time.deltaTime * 2f);
+			this.mPower = Mathf.MoveTowards(this.mPower, targetPower, Time.deltaTime * 2f);
 			ship.baseEnginePower = this.mPower;
-			if (num2 == 0f && this.mTouchID != -1 && this.mPower < 0.01f)
+			if (targetPower == 0f && this.mTouchID != -1 && this.mPower < 0.01f)
 			{
 				ship.brake = true;
 			}
