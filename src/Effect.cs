@@ -231,17 +231,17 @@ public abstract class Effect : TNBehaviour
 
 			for (int i = 0, imax = item.effects.Length; i < imax; ++i)
 			{
-				string remote = item.effects[i];
-				int rq = item.quality;
-				int local;
+				string type = item.effects[i];
+				int itemQuality = item.quality;
+				int best;
 
-				if (mPlayerEffects.TryGetValue(remote, out local))
+				if (mPlayerEffects.TryGetValue(type, out best))
 				{
-					if (local < rq) mPlayerEffects[remote] = rq;
+					if (best < itemQuality) mPlayerEffects[type] = itemQuality;
 				}
 				else
 				{
-					mPlayerEffects[remote] = rq;
+					mPlayerEffects[type] = itemQuality;
 				}
 			}
 		}
