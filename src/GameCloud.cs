@@ -33,12 +33,12 @@ public class GameCloud : MonoBehaviour
     {
         if (Time.timeScale == 0f) return;
 
-        Vector3 pos;
+        Vector3 wind;
         float strength;
-        GameWind.GetAt(mTrans.position, out pos, out strength, true);
-        pos.y = 0f;
+        GameWind.GetAt(mTrans.position, out wind, out strength, true);
+        wind.y = 0f;
         Vector3 loc = mTrans.position;
-        loc += pos * (strength * Time.deltaTime * maxSpeed);
+        loc += wind * (strength * Time.deltaTime * maxSpeed);
 
         mTrans.position = loc;
 
