@@ -59,7 +59,7 @@ public class Flock : MonoBehaviour
 	{
 		get
 		{
-			Vector2 circle = Random.insideUnitCircle * (float)_positionSphere; 
+			Vector2 circle = Random.insideUnitCircle * _positionSphere; 
 			Vector3 myPosition = mTrans.position;
 			myPosition.x += circle.x;
 			myPosition.z += circle.y;
@@ -106,7 +106,7 @@ public class Flock : MonoBehaviour
 
 		for (int i = 0; i < _childAmount; i++)
 		{
-			GameObject go = Instantiate(_childPrefab) as GameObject;
+			GameObject go = Instantiate(_childPrefab);
 			go.transform.parent = mTrans;
 			FlockChild child = go.GetComponent<FlockChild>();
 			child.flock = this;
