@@ -40,8 +40,8 @@ public class GameSun : TNBehaviour
 		// Update the day's time
 		if (dayLength > 0f)
 		{
-			double serverTime = 0.25 + (TNManager.serverTime - mStart) * 0.001 / dayLength;
-			dayTime = (float)(serverTime - (long)serverTime);
+			double days = 0.25 + (TNManager.serverTime - mStart) * 0.001 / dayLength;
+			dayTime = (float)(days - (long)days);
 			time = dayTime;
 		}
 
