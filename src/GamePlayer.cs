@@ -71,11 +71,11 @@ public class GamePlayer : TNBehaviour
 
 				if (string.IsNullOrEmpty(shipName))
 				{
-					PlayerItem beta = netPlayer.dataNode.GetChild<PlayerItem>("Ship");
+					PlayerItem legacyShip = netPlayer.dataNode.GetChild<PlayerItem>("Ship");
 
-					if (beta != null)
+					if (legacyShip != null)
 					{
-						shipName = beta.name;
+						shipName = legacyShip.name;
 						netPlayer.dataNode.RemoveChild("Ship");
 					}
 				}
@@ -204,11 +204,11 @@ public class GamePlayer : TNBehaviour
 	/// Set the Steam information for this player.
 	/// </summary>
 
-	[RFC] void SetUserData (string a, string b, string c)
+	[RFC] void SetUserData (string id, string user, string ip)
 	{
-		steamID = a;
-		steamUser = b;
-		ipAddress = c;
+		steamID = id;
+		steamUser = user;
+		ipAddress = ip;
 	}
 
 	/// <summary>
@@ -493,14 +493,14 @@ public class GamePlayer : TNBehaviour
 
 	static public int CountNonObservers ()
 	{
-		int num = 0;
+		int count = 0;
 
 		for (int i = 0; i < list.size; ++i)
 		{
 			GamePlayer gp = list[i];
-			if (gp && !gp.isObserver) ++num;
+			if (gp && !gp.isObserver) ++count;
 		}
-		return num;
+		return count;
 	}
 
 	static bool mServerSide = false;
@@ -1194,10 +1194,10 @@ public class GamePlayer : TNBehaviour
 		GameTown destination = respawnTown;
 		Vector3 pos = respawnPos;
 		float angle = respawnAngle;
-		int opSide = respawnSide;
-		GameTown what = destination;
+		int side = respawnSide;
+		GameTown savedTown = destination;
 
-		if (destination == null && opSide == -1)
+		if (destination == null && side == -1)
 		{
 			destination = FindClosest(towns, pos);
 		}
@@ -1214,16 +1214,16 @@ public class GamePlayer : TNBehaviour
 			pos = destination.respawnPos;
 			angle = destination.respawnAngle;
 
-			if (tno.isMine) Respawn(destination.id, pos, angle, what != destination);
+			if (tno.isMine) Respawn(destination.id, pos, angle, savedTown != destination);
 			else
 			{
 				mRespawning = true;
-				tno.Send("Respawn", player, destination.id, pos, angle, what != destination);
+				tno.Send("Respawn", player, destination.id, pos, angle, savedTown != destination);
 			}
 		}
 		else
 		{
-			bool rnd = (opSide == -1 || pos == Vector3.zero);
+			bool rnd = (side == -1 || pos == Vector3.zero);
 
 			// If the player has no respawn town, choose a random spot in the world, preferably close to the edges
 			if (rnd)
@@ -1717,35 +1717,35 @@ public class GamePlayer : TNBehaviour
 		for (int b = 0; b < equips.children.size; ++b)
 		{
 			DataNode child = equipment.children[b];
-			PlayerItem beta = child.Get<PlayerItem>();
-			if (beta == null) continue;
+			PlayerItem item = child.Get<PlayerItem>();
+			if (item == null) continue;
 
 			// Attach scripts from attachment list
-			if (beta.attachables != null)
+			if (item.attachables != null)
 			{
-				for (int x = 0, max = beta.attachables.Length; x < max; ++x)
+				for (int x = 0, max = item.attachables.Length; x < max; ++x)
 				{
-					string attachable = beta.attachables[x];
+					string attachable = item.attachables[x];
 					if (string.IsNullOrEmpty(attachable)) continue;
 					System.Type type = GlobalManager.GetType(attachable);
 
 					if (type != null && !list.Contains(type))
 					{
 						list.Add(type);
-						ship.Attach(type, beta, ref added);
+						ship.Attach(type, item, ref added);
 					}
 				}
 			}
 
-			if (beta.quest != null)
+			if (item.quest != null)
 			{
-				string quest = beta.quest.Get<string>();
+				string quest = item.quest.Get<string>();
 				if (string.IsNullOrEmpty(quest)) continue;
 				System.Type type = GlobalManager.GetType(quest);
 
 				if (type != null)
 				{
-					Attachable att = ship.Attach(type, beta, ref added);
+					Attachable att = ship.Attach(type, item, ref added);
 
 					if (select && att)
 					{
