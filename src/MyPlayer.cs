@@ -482,11 +482,11 @@ static public class MyPlayer
 
 		if (GetReputationRank(factionID) == 6 && Steamworks.UnlockAchievement("Admiral", true))
 		{
-			DataNode node2 = data.GetChild("Custom", true).GetChild("pennant", true);
+			DataNode pennant = data.GetChild("Custom", true).GetChild("pennant", true);
 
-			if (node2.value == null || node2.Get<string>("Triangle") == "Triangle")
+			if (pennant.value == null || pennant.Get<string>("Triangle") == "Triangle")
 			{
-				node2.value = "Double";
+				pennant.value = "Double";
 				if (myShip != null) myShip.pennantTex = "Double";
 				saveNeeded = true;
 				Sync();
@@ -1115,9 +1115,9 @@ static public class MyPlayer
 	static public int ModifyResource (string name, int value, bool notify = true)
 	{
 		int val = GetResource(name);
-		int val2 = value + val;
-		if (val2 < 0) return val2;
-		SetResource(name, val2);
+		int total = value + val;
+		if (total < 0) return total;
+		SetResource(name, total);
 
 		if (notify)
 		{
@@ -1130,8 +1130,8 @@ static public class MyPlayer
 
 			if (value > 0) NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
 		}
-		if (onResourceChanged != null) onResourceChanged(name, val2);
-		return val2;
+		if (onResourceChanged != null) onResourceChanged(name, total);
+		return total;
 	}
 
 	/// <summary>
