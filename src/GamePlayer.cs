@@ -1068,7 +1068,7 @@ public class GamePlayer : TNBehaviour
 				}
 			}
 
-			if (player != null && player != this && (float)min * 1.25f < ping)
+			if (player != null && player != this && min * 1.25f < ping)
 			{
 				TNManager.SetHost(player.netPlayer);
 			}

@@ -29,7 +29,7 @@ public static class GameTools
 		if (!loop && (pos - GameAudio.position).sqrMagnitude > 40f * 40f) return null;
 		
 		// Create a temporary game object for the sound
-		GameObject go = Drararix.DynamicRoot.Create(clip as Object, pos, Quaternion.identity);
+		GameObject go = Drararix.DynamicRoot.Create(clip, pos, Quaternion.identity);
 
 		// Add the audio source and set the clip
 		AudioSource source = NGUITools.AddMissingComponent<AudioSource>(go);

@@ -1157,7 +1157,7 @@ static public class MyPlayer
 				}
 				else if (r.name == "hp")
 				{
-					if (myShip != null) myShip.AdjustHP((float)r.value / myShip.maxHealth, 0f, null, 1f);
+					if (myShip != null) myShip.AdjustHP(r.value / myShip.maxHealth, 0f, null, 1f);
 				}
 				else
 				{
@@ -1202,7 +1202,7 @@ static public class MyPlayer
 				}
 				else if (r.name == "hp")
 				{
-					if (myShip != null) myShip.AdjustHP((float)value / myShip.maxHealth, 0f, null, 1f);
+					if (myShip != null) myShip.AdjustHP(value / myShip.maxHealth, 0f, null, 1f);
 				}
 				else
 				{
@@ -2363,7 +2363,7 @@ static public class MyPlayer
 
 		if (go == null) return false;
 
-		Quest q = go.GetComponent<T>() as Quest;
+		Quest q = go.GetComponent<T>();
 
 		if (q != null)
 		{
