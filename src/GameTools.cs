@@ -19,8 +19,7 @@ public static class GameTools
 	{
 		if (clip == null) return null;
 
-		float vol = NGUITools.soundVolume;
-		volume *= vol;
+		volume *= NGUITools.soundVolume;
 
 		// Return right away if the sound is muted
 		if (!loop && volume < 0.01f) return null;
