@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using TNet;
 
-#region GameCore
 /// <summary>
 /// Quests are persistent tasks given to players by the local NPCs.
 /// </summary>
@@ -563,9 +562,7 @@ public abstract class Quest : Attachable
 		}
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that involves capturing a town.
 /// </summary>
@@ -592,9 +589,7 @@ public class QuestCapture : Quest
 		}
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that involves delivering a certain number of colonists to a new town.
 /// </summary>
@@ -603,9 +598,7 @@ public class QuestColonists : Quest
 {
 
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that tasks the player with protecting a town from a pirate raid.
 /// Unlike the raid quest where the player is fighting a spawning squad of pirates, here the player simply has to protect
@@ -703,9 +696,7 @@ public class QuestDefend : Quest
 		QuestPirate.CreatePirate(target, pos, Quaternion.LookRotation(toEnd).eulerAngles.y);
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Deliver the specified resources at the specified point.
 /// </summary>
@@ -726,9 +717,7 @@ public class QuestDelivery : Quest
 		}
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that involves discovering an unexplored point on the map.
 /// </summary>
@@ -763,9 +752,7 @@ public class QuestDiscover : Quest
 		}
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Exchange goods for goods.
 /// </summary>
@@ -878,9 +865,7 @@ public class QuestExchange : Quest
 		return false;
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that involves taking a fuel item to a specified lighthouse.
 /// </summary>
@@ -914,9 +899,7 @@ public class QuestLighthouse : Quest
 		Complete(IsClose(pos));
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that deals with transporting migrants to a certain destination.
 /// </summary>
@@ -939,9 +922,7 @@ public class QuestMigrants : Quest
 		}
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that involves transporting someone
 /// </summary>
@@ -964,10 +945,8 @@ public class QuestMigrants2 : Quest
 		}
 	}
 }
-#endregion
 
 
-#region Game/Quest
 /// <summary>
 /// Quest that tasks the player with defeating a pirate that lives on a random empty spot of land.
 /// This quest will go into territory occupied by pirates and thus will spawn the less numerous players.
@@ -1143,9 +1122,7 @@ public class QuestPirate : Quest
 		GameShip.CreateRandom(shipName, pos, angle, 0, extraChallenge, hp, damage, boss);
 	}
 }
-#endregion
 
-#region Game/Quest
 /// <summary>
 /// Quest that tasks the player with defending a particular town or territory from a pirate raid.
 /// </summary>
@@ -1324,4 +1301,3 @@ public class QuestRaid : Quest
 		}
 	}
 }
-#endregion
