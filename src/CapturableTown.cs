@@ -178,7 +178,7 @@ public class CapturableTown : Capturable
 
 			if (loot > 0)
 			{
-				float percent = (float)loot;
+				float percent = loot;
 				bool firstShip = true;
 
 				// The loot is reduced for every additional ship of the conquering faction in sight range

@@ -1097,7 +1097,7 @@ public class GameTown : GameUnit
 					// New algorithm
 					float b = mult * 0.5f * dem.basePrice;
 					float th = (1f / MyPlayer.GetPriceModifier(factionID)) - 1f;
-					float sup = Mathf.Lerp((float)qty * 0.02f, (float)deltaD * 0.01f, 0.5f);
+					float sup = Mathf.Lerp(qty * 0.02f, deltaD * 0.01f, 0.5f);
 					return Mathf.RoundToInt((20 + b) * (1f + sup + th + distFactor));
 				}
 			}
@@ -1133,7 +1133,7 @@ public class GameTown : GameUnit
 					// New algorithm
 					float b = mult * 0.5f * prod.basePrice;
 					float th = MyPlayer.GetPriceModifier(factionID) - 1f;
-					float sup = Mathf.Lerp((float)qty * 0.02f, (float)deltaD * 0.01f, 0.5f);
+					float sup = Mathf.Lerp(qty * 0.02f, deltaD * 0.01f, 0.5f);
 					return Mathf.RoundToInt(b * (1f - sup + th));
 				}
 			}

@@ -100,7 +100,7 @@ public class GameZone : TNBehaviour
 	{
 		get
 		{
-			int level = (int)Mathf.Min(MyPlayer.level, challengeLevel);
+			int level = Mathf.Min(MyPlayer.level, challengeLevel);
 			return GameConfig.GetRewardMultiplier(level);
 		}
 	}
@@ -113,7 +113,7 @@ public class GameZone : TNBehaviour
 	{
 		get
 		{
-			int level = (int)Mathf.Min(MyPlayer.level, challengeLevel);
+			int level = Mathf.Min(MyPlayer.level, challengeLevel);
 			return GameConfig.GetItemCostMultiplier(level);
 		}
 	}
@@ -809,7 +809,7 @@ public class GameZone : TNBehaviour
 		{
 			for (int i = 0, imax = (3 + (townSize / 2)); i < imax; ++i)
 			{
-				int rnd = (int)mRandom.Range(baseResources.Length);
+				int rnd = mRandom.Range(baseResources.Length);
 				AddResource(production, baseResources[rnd], 0);
 			}
 		}
@@ -850,7 +850,7 @@ public class GameZone : TNBehaviour
 		{
 			for (int i = 0, imax = (1 + townSize); i < imax; ++i)
 			{
-				int rnd = (int)mRandom.Range(availableResources.size);
+				int rnd = mRandom.Range(availableResources.size);
 				TownResource tr = availableResources[rnd];
 				AddResource(demands, tr.name, tr.basePrice);
 			}

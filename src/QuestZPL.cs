@@ -137,7 +137,7 @@ public class QuestZPL : Quest
 				{
 					string res = "Res19";
 					string raw = Localization.Get(res);
-					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL3", (object)2, raw));
+					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL3", 2, raw));
 					item.info = Localization.Format("ZPL Task 2", source, 2, raw) + "\n\n" + Localization.Format("Found in", raw) + GameConfig.GetResourceClimates(res);
 					stage = 3;
 					return true;
@@ -159,7 +159,7 @@ public class QuestZPL : Quest
 				{
 					string res = "Res23";
 					string raw = Localization.Get(res);
-					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL4", (object)3, raw));
+					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL4", 3, raw));
 					item.info = Localization.Format("ZPL Task 2", source, 3, raw) + "\n\n" + Localization.Format("Found in", raw) + GameConfig.GetResourceClimates(res);
 					stage = 4;
 					return true;
@@ -181,7 +181,7 @@ public class QuestZPL : Quest
 				{
 					string res = "Res16";
 					string raw = Localization.Get(res);
-					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL5", (object)4, raw));
+					UIDialogWindow.Show(Localization.Get("QuestZPL"), Localization.Format("ZPL5", 4, raw));
 					item.info = Localization.Format("ZPL Task 2", source, 4, raw) + "\n\n" + Localization.Format("Found in", raw) + GameConfig.GetResourceClimates(res);
 					stage = 5;
 					return true;

@@ -56,7 +56,7 @@ public class TeamManager : TNBehaviour
 		if (mInst != null)
 		{
 			int playerCount = GamePlayer.CountNonObservers();
-			long cooldown = (long)Random.Range(25 * 60, 35 * 60);
+			long cooldown = Random.Range(25 * 60, 35 * 60);
 
 			if (playerCount > 1)
 			{

@@ -343,7 +343,7 @@ public class WorldData : IBinarySerializable
 		}
 
 		// Step 1: Make sure that each faction gets a chance to be in direct contact with its neighbor
-		ExploreTheWorld(zones, genFactions, rand, (int)(desiredZones));
+		ExploreTheWorld(zones, genFactions, rand, desiredZones);
 		NGUITools.Destroy(go);
 
 		// Transfer data from generator into world data
