@@ -29,7 +29,7 @@ public class ZoneCreator : TNBehaviour
 		
 		if (GetMask(zones, size, x, y) == 1)
 		{
-			for (int i = 0; i < 8; ++i) mask |= (1 << (i & 0x1F));
+			for (int i = 0; i < 8; ++i) mask |= (1 << i);
 			return mask;
 		}
 
@@ -55,7 +55,7 @@ public class ZoneCreator : TNBehaviour
 		{
 			if (((mask >> i) & 1) == 1)
 			{
-				mask |= 5 << ((i - 1) & 0x1F);
+				mask |= 5 << (i - 1);
 			}
 		}
 
