@@ -64,16 +64,16 @@ public class GameDock : MonoBehaviour
 			{
 				int size = town.townSize;
 				Transform tr = respawnRoot;
-				int num = -1;
+				int bestSize = -1;
 
 				for (int i = 0; i < tr.childCount; ++i)
 				{
 					Transform child = tr.GetChild(i);
 					int val;
 
-					if (int.TryParse(child.name, out val) && size >= val && num < val)
+					if (int.TryParse(child.name, out val) && size >= val && bestSize < val)
 					{
-						num = val;
+						bestSize = val;
 						mRespawn = child;
 					}
 				}

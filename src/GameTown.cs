@@ -1453,14 +1453,14 @@ public class GameTown : GameUnit
 
 	int CountQuests (string type)
 	{
-		int num = 0;
+		int count = 0;
 
 		for (int i = 0; i < mQuests.size; ++i)
 		{
 			QuestEntry qe = mQuests[i];
-			if (qe.data.name == type) ++num;
+			if (qe.data.name == type) ++count;
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -1603,12 +1603,12 @@ public class GameTown : GameUnit
 
 	void Complete (int grant)
 	{
-		int num = mTaskRequirement - 1;
+		int remaining = mTaskRequirement - 1;
 
-		if (num > 0)
+		if (remaining > 0)
 		{
-			SetQR(num);
-			tno.Send("SetQR", Target.OthersSaved, num);
+			SetQR(remaining);
+			tno.Send("SetQR", Target.OthersSaved, remaining);
 
 			if (grant == 1)
 			{
@@ -1661,9 +1661,9 @@ public class GameTown : GameUnit
 	{
 		get
 		{
-			int num = 0;
-			for (int i = 0; i < list.size; ++i) if (list[i].discoveredByPlayer) ++num;
-			return num;
+			int count = 0;
+			for (int i = 0; i < list.size; ++i) if (list[i].discoveredByPlayer) ++count;
+			return count;
 		}
 	}
 

@@ -296,16 +296,16 @@ public class QuestZPL : Quest
 		int slots = MyPlayer.cargoSlots;
 		DataNode data = MyPlayer.equipment;
 
-		int num = 0;
+		int total = 0;
 
 		for (int i = 0; i < slots; ++i)
 		{
 			PlayerItem pi = data.GetChild<PlayerItem>("Cargo" + i);
 			if (pi == null) continue;
-			num += pi.GetStat(resName, 0);
+			total += pi.GetStat(resName, 0);
 		}
 
-		if (num < needed) return false;
+		if (total < needed) return false;
 
 		for (int i = 0; i < slots; ++i)
 		{
