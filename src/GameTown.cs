@@ -626,7 +626,7 @@ public class GameTown : GameUnit
 		// Up to 10 attempts at coming up with a unique name
 		for (int i = 0; i < 10; ++i)
 		{
-			bool expect = false;
+			bool taken = false;
 
 			for (int j = 0; j < list.size; ++j)
 			{
@@ -634,14 +634,14 @@ public class GameTown : GameUnit
 
 				if (gt.name == name)
 				{
-					expect = true;
+					taken = true;
 					RandomGenerator rg = new RandomGenerator((uint)(j + i * 1000));
 					name = GameConfig.GenerateTownName(rg);
 					break;
 				}
 			}
 
-			if (!expect) break;
+			if (!taken) break;
 		}
 
 		// Create the town
@@ -915,11 +915,11 @@ public class GameTown : GameUnit
 			}
 
 			// Town sells at a markup
-			int sheesh = GetTownBuyPrice(item.gold);
+			int price = GetTownBuyPrice(item.gold);
 
-			if (sheesh > 0)
+			if (price > 0)
 			{
-				MyPlayer.ModifyResource("gold", sheesh, true);
+				MyPlayer.ModifyResource("gold", price, true);
 
 				if (TNManager.isHosting)
 				{
@@ -927,7 +927,7 @@ public class GameTown : GameUnit
 				}
 				else tno.Send("OnSell", Target.Host, item);
 			}
-			return sheesh;
+			return price;
 		}
 		return 0;
 	}
@@ -1614,8 +1614,8 @@ public class GameTown : GameUnit
 			{
 				// +1 resource on last quest
 				int ranInt = GameConfig.random.Range(production.size);
-				TownResource TRes = production[ranInt];
-				if (TRes.count < 4) ++TRes.count;
+				TownResource tr = production[ranInt];
+				if (tr.count < 4) ++tr.count;
 			}
 			else if (grant == 2)
 			{
