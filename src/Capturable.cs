@@ -157,8 +157,7 @@ public abstract class Capturable : TNBehaviour
 	protected virtual void Start ()
 	{
 		mUnit = GetComponent<GameUnit>();
-		TNet.DataNode nodes = GameConfig.factions;
-		int factions = nodes.children.size;
+		int factions = GameConfig.factions.children.size;
 
 		if (mPresence == null) mPresence = new float[factions];
 

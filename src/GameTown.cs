@@ -1613,8 +1613,7 @@ public class GameTown : GameUnit
 			if (grant == 1)
 			{
 				// +1 resource on last quest
-				int ranInt = GameConfig.random.Range(production.size);
-				TownResource tr = production[ranInt];
+				TownResource tr = production[GameConfig.random.Range(production.size)];
 				if (tr.count < 4) ++tr.count;
 			}
 			else if (grant == 2)
