@@ -412,11 +412,11 @@ public abstract class Quest : Attachable
 			if (success)
 			{
 				Steamworks.UnlockAchievement("First Quest");
-				int del = Steamworks.IncrementStat("quests");
+				int completed = Steamworks.IncrementStat("quests");
 				
-				if (del < 50)
+				if (completed < 50)
 				{
-					if (del == 12 || del == 25 || del == 38) Steamworks.ShowAchievementProgress("Quester", del, 50);
+					if (completed == 12 || completed == 25 || completed == 38) Steamworks.ShowAchievementProgress("Quester", completed, 50);
 				}
 				else Steamworks.UnlockAchievement("Quester");
 
@@ -665,11 +665,11 @@ public class QuestDefend : Quest
 
 		if (mTargetUnit != null)
 		{
-			AIShip final = mTargetUnit.GetComponent<AIShip>();
+			AIShip ai = mTargetUnit.GetComponent<AIShip>();
 
 			if (mDefend != null)
 			{
-				final.NavigateTo(mDefend.respawnPos, 0);
+				ai.NavigateTo(mDefend.respawnPos, 0);
 			}
 			
 			// Make this unit the target to make it easier for the player to find

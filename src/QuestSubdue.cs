@@ -21,9 +21,9 @@ public class QuestSubdue : Quest
 		GameUnit.onKill -= OnKill;
 	}
 
-	void OnKill (GameUnit mUnit)
+	void OnKill (GameUnit unit)
 	{
-		if (mTargetUnit == mUnit && tno.isMine) Complete(false);
+		if (mTargetUnit == unit && tno.isMine) Complete(false);
 	}
 
 	protected override void OnInit ()
