@@ -25,14 +25,14 @@ public class PlaceAmbiance : MonoBehaviour
 	{
 		Transform trans = (root == null) ? transform : root;
 
-		bool playing = !Application.isPlaying;
+		bool editing = !Application.isPlaying;
 		int childCount = trans.childCount;
 
 		while (childCount > 0)
 		{
 			Transform t = trans.GetChild(--childCount);
 
-			if (playing)
+			if (editing)
 			{
 				DestroyImmediate(t.gameObject);
 			}

@@ -31,14 +31,14 @@ public class PlaceShipWrecks : MonoBehaviour
 	{
 		Transform trans = (root == null) ? transform : root;
 
-		bool playing = !Application.isPlaying;
+		bool editing = !Application.isPlaying;
 		int childCount = trans.childCount;
 
 		while (childCount > 0)
 		{
 			Transform t = trans.GetChild(--childCount);
 
-			if (playing)
+			if (editing)
 			{
 				DestroyImmediate(t.gameObject);
 			}
