@@ -232,13 +232,13 @@ public class WorldData : IBinarySerializable
 		zones[startIndex + size + size].isBlocked = false;
 
 		// Fill in the movement grid for pathfinding
-		bool[,] blocked = new bool[mSize, mSize];
+		bool[,] passable = new bool[mSize, mSize];
 
 		for (int y = 0; y < mSize; ++y)
 			for (int x = 0; x < mSize; ++x)
-				blocked[x, y] = !zones[x + y * size].isBlocked;
+				passable[x, y] = !zones[x + y * size].isBlocked;
 
-		pf.SetGrid(blocked);
+		pf.SetGrid(passable);
 
 		// Place random factions
 		var spawnCol = new List<int>();
@@ -740,20 +740,20 @@ public class WorldData : IBinarySerializable
 					var node = fac.pathToCenter.GetNode(fac.explorationIndex);
 
 					int index = (node.x + node.y * mSize);
-					GenZone node1 = zones[index];
+					GenZone zone = zones[index];
 
 					// Neutral zone encountered - appropriate its land
-					if (node1.isNeutral)
+					if (zone.isNeutral)
 					{
 						fac.influence = fac.influence >> 1;
-						node1.SetFaction(fac.id, random.Range(fac.influence / 2, fac.influence + 1), 255);
+						zone.SetFaction(fac.id, random.Range(fac.influence / 2, fac.influence + 1), 255);
 						fac.zones.Add(index);
 						++fac.explorationIndex;
 						--zoneCount;
 					}
 					else // Convert it into a contested zone
 					{
-						node1.SetFaction(fac.id, (fac.influence == 0) ? 0 : 1, 255);
+						zone.SetFaction(fac.id, (fac.influence == 0) ? 0 : 1, 255);
 						fac.zones.Add(index);
 						fac.explorationIndex = -1;
 					}
