@@ -72,7 +72,7 @@ public class CreateMaskedTerrain : MonoBehaviour
 		float inv = 1f / (vertexWidth - 1);
 		Color maskColor = Color.white;
 		Color cliffColor = Color.black;
-		float mLastBreak = 0f;
+		float lastBreak = 0f;
 
 		for (int y = 0; y < vertexWidth; ++y)
 		{
@@ -140,9 +140,9 @@ public class CreateMaskedTerrain : MonoBehaviour
 
 			float progress = (float)y / (float)vertexWidth;
 
-			if (progress - mLastBreak > 0.1f)
+			if (progress - lastBreak > 0.1f)
 			{
-				mLastBreak = progress;
+				lastBreak = progress;
 				UILoadingScreen.Show("Generating terrain...", Mathf.Lerp(minProgress, maxTerrainProgress, progress));
 				yield return null;
 			}

@@ -138,10 +138,10 @@ public class ZoneData : IBinarySerializable
 	{
 		get
 		{
-			float rot = baseTemperature;
+			float baseTemp = baseTemperature;
 			float range = 3f;
 			if (isBlocked) range += 5f;
-			return new Vector2(rot - range, rot + range);
+			return new Vector2(baseTemp - range, baseTemp + range);
 		}
 	}
 
