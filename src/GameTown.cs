@@ -1791,13 +1791,13 @@ public class GameTown : GameUnit
 			
 			if (t == "New Lighthouse")
 			{
-				int cnt = owner.CountNearby<Lighthouse>(30f);
+				int cnt = owner.CountNearby<Lighthouse>(QuestLighthouse.maxDistance);
 				return cnt == 0;
 			}
 
 			if (t == "New Tower")
 			{
-				int cnt = owner.CountNearby<GuardTower>(22f);
+				int cnt = owner.CountNearby<GuardTower>(QuestTower.maxDistance);
 				return cnt < 2;
 			}
 
