@@ -626,7 +626,7 @@ public class GameTown : GameUnit
 		// Up to 10 attempts at coming up with a unique name
 		for (int i = 0; i < 10; ++i)
 		{
-			bool expect = false;
+			bool taken = false;
 
 			for (int j = 0; j < list.size; ++j)
 			{
@@ -634,14 +634,14 @@ public class GameTown : GameUnit
 
 				if (gt.name == name)
 				{
-					expect = true;
+					taken = true;
 					RandomGenerator rg = new RandomGenerator((uint)(j + i * 1000));
 					name = GameConfig.GenerateTownName(rg);
 					break;
 				}
 			}
 
-			if (!expect) break;
+			if (!taken) break;
 		}
 
 		// Create the town
@@ -915,11 +915,11 @@ public class GameTown : GameUnit
 			}
 
 			// Town sells at a markup
-			int sheesh = GetTownBuyPrice(item.gold);
+			int price = GetTownBuyPrice(item.gold);
 
-			if (sheesh > 0)
+			if (price > 0)
 			{
-				MyPlayer.ModifyResource("gold", sheesh, true);
+				MyPlayer.ModifyResource("gold", price, true);
 
 				if (TNManager.isHosting)
 				{
@@ -927,7 +927,7 @@ public class GameTown : GameUnit
 				}
 				else tno.Send("OnSell", Target.Host, item);
 			}
-			return sheesh;
+			return price;
 		}
 		return 0;
 	}
@@ -1097,7 +1097,7 @@ public class GameTown : GameUnit
 					// New algorithm
 					float b = mult * 0.5f * dem.basePrice;
 					float th = (1f / MyPlayer.GetPriceModifier(factionID)) - 1f;
-					float sup = Mathf.Lerp((float)qty * 0.02f, (float)deltaD * 0.01f, 0.5f);
+					float sup = Mathf.Lerp(qty * 0.02f, deltaD * 0.01f, 0.5f);
 					return Mathf.RoundToInt((20 + b) * (1f + sup + th + distFactor));
 				}
 			}
@@ -1133,7 +1133,7 @@ public class GameTown : GameUnit
 					// New algorithm
 					float b = mult * 0.5f * prod.basePrice;
 					float th = MyPlayer.GetPriceModifier(factionID) - 1f;
-					float sup = Mathf.Lerp((float)qty * 0.02f, (float)deltaD * 0.01f, 0.5f);
+					float sup = Mathf.Lerp(qty * 0.02f, deltaD * 0.01f, 0.5f);
 					return Mathf.RoundToInt(b * (1f - sup + th));
 				}
 			}
@@ -1453,14 +1453,14 @@ public class GameTown : GameUnit
 
 	int CountQuests (string type)
 	{
-		int num = 0;
+		int count = 0;
 
 		for (int i = 0; i < mQuests.size; ++i)
 		{
 			QuestEntry qe = mQuests[i];
-			if (qe.data.name == type) ++num;
+			if (qe.data.name == type) ++count;
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -1603,19 +1603,18 @@ public class GameTown : GameUnit
 
 	void Complete (int grant)
 	{
-		int num = mTaskRequirement - 1;
+		int remaining = mTaskRequirement - 1;
 
-		if (num > 0)
+		if (remaining > 0)
 		{
-			SetQR(num);
-			tno.Send("SetQR", Target.OthersSaved, num);
+			SetQR(remaining);
+			tno.Send("SetQR", Target.OthersSaved, remaining);
 
 			if (grant == 1)
 			{
 				// +1 resource on last quest
-				int ranInt = GameConfig.random.Range(production.size);
-				TownResource TRes = production[ranInt];
-				if (TRes.count < 4) ++TRes.count;
+				TownResource tr = production[GameConfig.random.Range(production.size)];
+				if (tr.count < 4) ++tr.count;
 			}
 			else if (grant == 2)
 			{
@@ -1661,9 +1660,9 @@ public class GameTown : GameUnit
 	{
 		get
 		{
-			int num = 0;
-			for (int i = 0; i < list.size; ++i) if (list[i].discoveredByPlayer) ++num;
-			return num;
+			int count = 0;
+			for (int i = 0; i < list.size; ++i) if (list[i].discoveredByPlayer) ++count;
+			return count;
 		}
 	}
 
@@ -1792,13 +1791,13 @@ public class GameTown : GameUnit
 			
 			if (t == "New Lighthouse")
 			{
-				int cnt = owner.CountNearby<Lighthouse>(30f);
+				int cnt = owner.CountNearby<Lighthouse>(QuestLighthouse.maxDistance);
 				return cnt == 0;
 			}
 
 			if (t == "New Tower")
 			{
-				int cnt = owner.CountNearby<GuardTower>(22f);
+				int cnt = owner.CountNearby<GuardTower>(QuestTower.maxDistance);
 				return cnt < 2;
 			}
 
