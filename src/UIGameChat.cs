@@ -653,18 +653,18 @@ public class UIGameChat : UIChat
 			// Find out which item was clicked
 			string url = lbl.GetUrlAtPosition(UICamera.lastWorldPosition);
 			if (string.IsNullOrEmpty(url) || url.Length < 3 || url[1] != ':') return;
-			char var = url[0];
+			char kind = url[0];
 			url = url.Substring(2);
 
 			if (UICamera.currentTouchID != -2)
 			{
-				if (var == 'p')
+				if (kind == 'p')
 				{
 					mSkipPrefix = true;
 					input.isSelected = true;
 					input.value = "/pm " + url + ": ";
 				}
-				else if (var == 'j')
+				else if (kind == 'j')
 				{
 					string[] args = url.Split(',');
 					if (args.Length < 3) return;
@@ -678,7 +678,7 @@ public class UIGameChat : UIChat
 					}
 				}
 			}
-			else if (var == 'p')
+			else if (kind == 'p')
 			{
 				UIPopupList popup = UIGameWindow.popupList;
 
