@@ -21,7 +21,7 @@ public class UISkillBar : MonoBehaviour
 	public GameObject controllerHelp;
 	static UISkillBar mInstance = null;
 
-	static EventDelegate.Callback ep;
+	static EventDelegate.Callback mHideHelp;
 
 	static public bool isEditing
 	{
@@ -45,8 +45,8 @@ public class UISkillBar : MonoBehaviour
 				}
 				else
 				{
-					ep = delegate() { mInstance.controllerHelp.SetActive(false); };
-					EventDelegate.Set(TweenAlpha.Begin(mInstance.controllerHelp, 0.1f, 0f).onFinished, ep);
+					mHideHelp = delegate() { mInstance.controllerHelp.SetActive(false); };
+					EventDelegate.Set(TweenAlpha.Begin(mInstance.controllerHelp, 0.1f, 0f).onFinished, mHideHelp);
 				}
 
 				// Update key bindings everywhere
@@ -122,7 +122,7 @@ public class UISkillBar : MonoBehaviour
 		bool sm = grid.animateSmoothly;
 		Transform myTrans = grid.transform;
 		Transform panelTrans = grid.GetComponentInParent<UIPanel>().transform;
-		bool activatedNewSkill = false;
+		bool removedOldIcons = false;
 
 		if (panelTrans == myTrans)
 		{
@@ -150,7 +150,7 @@ public class UISkillBar : MonoBehaviour
 			{
 				Destroy(go);
 			}
-			activatedNewSkill = true;
+			removedOldIcons = true;
 		}
 
 		if (ship != null && ship.isActive)
@@ -220,7 +220,7 @@ public class UISkillBar : MonoBehaviour
 				}
 			}
 
-			if (activatedNewSkill)
+			if (removedOldIcons)
 				NGUITools.NormalizeWidgetDepths(panelTrans.gameObject);
 			mLast = ship;
 		}
