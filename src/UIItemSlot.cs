@@ -113,10 +113,10 @@ public class UIItemSlot : UIDragDropContainer
 	{
 		for (int i = 0; i < list.size; ++i)
 		{
-			UIItemSlot item = list[i];
-			if (item.slotName == name)
+			UIItemSlot slot = list[i];
+			if (slot.slotName == name)
 			{
-				item.Refresh();
+				slot.Refresh();
 				break;
 			}
 		}
@@ -130,8 +130,8 @@ public class UIItemSlot : UIDragDropContainer
 	{
 		for (int i = 0; i < list.size; ++i)
 		{
-			UIItemSlot item = list[i];
-			if (item.slotName == name) return item;
+			UIItemSlot slot = list[i];
+			if (slot.slotName == name) return slot;
 		}
 		return null;
 	}
