@@ -60,9 +60,9 @@ public class UIWorldOptions : MonoBehaviour
 
 		bool canChangeOptions = GameConfig.canChangeOptions;
 
-		allowPlayerShips.GetComponent<UIButton>().isEnabled = (canChangeOptions && TNServerInstance.isActive == false);
-        capPlayerStats.GetComponent<UIButton>().isEnabled = (canChangeOptions && GameWorld.isLocked == false);
-        pvp.GetComponent<UIButton>().isEnabled = (canChangeOptions && GameWorld.isLocked == false);
+		allowPlayerShips.GetComponent<UIButton>().isEnabled = (canChangeOptions && !TNServerInstance.isActive);
+        capPlayerStats.GetComponent<UIButton>().isEnabled = (canChangeOptions && !GameWorld.isLocked);
+        pvp.GetComponent<UIButton>().isEnabled = (canChangeOptions && !GameWorld.isLocked);
 
         if (TNManager.playerID == 1)
 		{

@@ -59,7 +59,7 @@ public class UIZoneControl : MonoBehaviour
 		{
 			UpdateBars();
 
-			if (mIndicatorVisible == false)
+			if (!mIndicatorVisible)
 			{
 				mIndicatorVisible = true;
 				TweenAlpha.Begin(indicatorTween.gameObject, 0.2f, 1f);
@@ -85,7 +85,7 @@ public class UIZoneControl : MonoBehaviour
 
 		bool allowed =
 			// Must not be always at war
-			GameConfig.alwaysAtWar == false &&
+			!GameConfig.alwaysAtWar &&
 
 			// Pirates must be defeated
 			GameZone.piratesDefeated &&
@@ -180,7 +180,7 @@ public class UIZoneControl : MonoBehaviour
 				GameTown.Count(MyPlayer.activeFaction) == 0 &&
 				GameTown.Count(MyPlayer.dockedTown.factionID) > 2 &&
 				MyPlayer.dockedTown.factionID == GameWorld.region.dominantFaction &&
-				GameConfig.GetFaction(MyPlayer.dockedTown.factionID).GetChild<bool>("inviteOnly") == false;
+				!GameConfig.GetFaction(MyPlayer.dockedTown.factionID).GetChild<bool>("inviteOnly");
 		}
 	}
 

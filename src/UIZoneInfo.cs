@@ -158,7 +158,7 @@ public class UIZoneInfo : MonoBehaviour
 
 	void OnScroll (float delta)
 	{
-		if (GameWorld.isLocked == false)
+		if (!GameWorld.isLocked)
 		{
 			if (delta == 0) return;
 			if (delta < 0f && delta > -1f) delta = -1f;
@@ -273,7 +273,7 @@ public class UIZoneInfo : MonoBehaviour
 				text += "\n* " + Localization.Get("Can FT");
 			}
 
-			if (GameConfig.alwaysAtWar == false && zone.dominantFaction != MyPlayer.savedFaction)
+			if (!GameConfig.alwaysAtWar && zone.dominantFaction != MyPlayer.savedFaction)
 			{
 				if (GameZone.CanCaptureToOwn(zone.id, MyPlayer.savedFaction))
 				{
