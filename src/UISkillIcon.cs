@@ -121,7 +121,7 @@ public class UISkillIcon : UIDragDropItem
 		}
 		get
 		{
-			return (mBinding != null) ? mBinding.savedKeyBinding : (KeyCode)0;
+			return (mBinding != null) ? mBinding.savedKeyBinding : KeyCode.None;
 		}
 	}
 
@@ -155,8 +155,8 @@ public class UISkillIcon : UIDragDropItem
 
 				if (caption != null)
 				{
-					KeyCode key = (mSkill != null) ? keyBinding : (KeyCode)0;
-					caption.text = (key == 0) ? string.Empty : NGUITools.KeyToCaption(key);
+					KeyCode key = (mSkill != null) ? keyBinding : KeyCode.None;
+					caption.text = (key == KeyCode.None) ? string.Empty : NGUITools.KeyToCaption(key);
 				}
 			}
 			else if (caption != null) caption.text = string.Empty;
@@ -337,7 +337,7 @@ public class UISkillIcon : UIDragDropItem
 				if (!string.IsNullOrEmpty(cdr)) return cd + " (" + Localization.Get(cdr) + ")";
 				return cd;
 			}
-			else if (keyBinding != 0)
+			else if (keyBinding != KeyCode.None)
 			{
 				return Localization.Format("KeyBinding", NGUITools.KeyToCaption(keyBinding));
 			}
