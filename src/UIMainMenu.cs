@@ -371,7 +371,7 @@ public class UIMainMenu : MonoBehaviour
 
 			if (open)
 			{
-				Steamworks.SetPublicStatus("Playing on a public server", new System.Net.IPEndPoint(Tools.externalAddress, 5127));
+				Steamworks.SetPublicStatus("Playing on a public server", new System.Net.IPEndPoint(Tools.externalAddress, GlobalManager.port));
 			}
 			else
 			{
