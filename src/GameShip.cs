@@ -221,7 +221,7 @@ public class GameShip : Ship
 
 		if (player != null)
 		{
-			if (player != null && player.Get<int>("spec") == 2)
+			if (player != null && player.Get<int>("spec") == (int)Specialization.Support)
 			{
 				float amt = (0.01f * GetTalentStrength("Sup3"));
 				mSupport *= 1f + amt;
@@ -238,7 +238,7 @@ public class GameShip : Ship
 		mAdversary = GetStat("Adversary", false);
 
 		// Support skill
-		if (player != null &&  player.Get<int>("spec") == 2)
+		if (player != null &&  player.Get<int>("spec") == (int)Specialization.Support)
 		{
 			float val = GetTalentStrength("Sup0");
 
@@ -1562,7 +1562,7 @@ public class GameShip : Ship
 								if (damage > 0.1f)
 								{
 									if (player == null && isBoss) damage *= 0.75f;
-									else if (player != null && player.Get<int>("spec") == 0) damage = Mathf.Lerp(damage, 0f, 0.03f * GetTalentStrength("Def2"));
+									else if (player != null && player.Get<int>("spec") == (int)Specialization.Defense) damage = Mathf.Lerp(damage, 0f, 0.03f * GetTalentStrength("Def2"));
 									if (damage != 0f) AdjustHP(-damage, 0f);
 								}
 							}
@@ -3450,7 +3450,7 @@ public class GameShip : Ship
 						gold = (rank < 6 &&
 							MyPlayer.myShip.killCount < 6 &&
 							GamePlayer.me.talentPoints > 25 &&
-							GamePlayer.me.specialization != 2) ?
+							GamePlayer.me.specialization != (int)Specialization.Support) ?
 							Mathf.RoundToInt(MyPlayer.GetPriceModifier(factionID) * experienceValue) : 0;
 					}
 

@@ -1004,7 +1004,7 @@ public abstract class GameUnit : TNBehaviour
 				if (distance < maxSight * maxSight)
 				{
 					// Players are able to see from further away
-					if (!(unit is GameAirShip) && unit.player != null && unit.player.specialization == 0)
+					if (!(unit is GameAirShip) && unit.player != null && unit.player.specialization == (int)Specialization.Defense)
 					{
 						distance = Mathf.Sqrt(distance);
 						distance *= 0.5f;
@@ -2149,7 +2149,7 @@ public abstract class GameUnit : TNBehaviour
 						if (val == group)
 						{
 							// Water skills cool down faster for players of specialization 2
-							if (player != null && node.name == "SkillWater" && player.specialization == 2)
+							if (player != null && node.name == "SkillWater" && player.specialization == (int)Specialization.Support)
 							{
 								SetCooldown(node.name, Random.Range(0.35f, 0.45f) * cooldown);
 							}
