@@ -14,7 +14,7 @@ public class InfernoEffect : AreaEffect
 	{
 		base.OnStart();
 
-		if (source != null && source.player != null && source.player.Get<int>("spec") == 1)
+		if (source != null && source.player != null && source.player.Get<int>("spec") == (int)Specialization.Offense)
 		{
 			penalty = 0.01f * source.GetTalentStrength("Off3");
 		}

@@ -12,7 +12,7 @@ public class PoisonEffect : AreaEffect
 	{
 		base.OnStart();
 
-		if (source != null && source.player != null && source.player.Get<int>("spec") == 1)
+		if (source != null && source.player != null && source.player.Get<int>("spec") == (int)Specialization.Offense)
 		{
 			penalty = 0.01f * source.GetTalentStrength("Off3");
 		}
