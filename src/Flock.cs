@@ -106,7 +106,7 @@ public class Flock : MonoBehaviour
 
 		for (int i = 0; i < _childAmount; i++)
 		{
-			GameObject go = Instantiate(_childPrefab);
+			GameObject go = Instantiate(_childPrefab) as GameObject;
 			go.transform.parent = mTrans;
 			FlockChild child = go.GetComponent<FlockChild>();
 			child.flock = this;
