@@ -49,7 +49,7 @@ public abstract class TargetableSkill : GameSkill
 		if (layers != null)
 		{
 			for (int i = 0, imax = layers.Length; i < imax; ++i)
-				mRaycastMask |= 1 << (LayerMask.NameToLayer(layers[i]) & 31);
+				mRaycastMask |= 1 << LayerMask.NameToLayer(layers[i]);
 		}
 
 		layers = eliminationLayers;
@@ -57,7 +57,7 @@ public abstract class TargetableSkill : GameSkill
 		if (layers != null)
 		{
 			for (int i = 0, imax = layers.Length; i < imax; ++i)
-				mEliminationMask |= 1 << (LayerMask.NameToLayer(layers[i]) & 31);
+				mEliminationMask |= 1 << LayerMask.NameToLayer(layers[i]);
 		}
 	}
 
